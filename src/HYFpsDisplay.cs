@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so it displays nothing.
+/// </summary>
+public class HYFpsDisplay : MonoBehaviour {
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no data; only its presence on a field matters.
+/// </summary>
+public class HYUnityLayerAttribute : PropertyAttribute {
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using FENVEVEX;
+
+public class RigidbodyStateRenderer : MonoBehaviour 
+{
+}

@@ -1,0 +1,11 @@
+namespace SynoRo
+{
+	/// <summary>
+	/// The bullet count comes from the names, not the values: ThreeBullets is 1.
+	/// </summary>
+	public enum BulletsPerShot
+	{
+		OneBullet,
+		ThreeBullets
+	};
+}

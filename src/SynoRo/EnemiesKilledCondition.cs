@@ -1,0 +1,73 @@
+using UnityEngine;
+
+namespace SynoRo {
+public class EnemiesKilledCondition : TimedCondition
+	{
+		public int m_enemiesToKill = 1;
+		private int m_killCount = 0;
+		private bool m_killingSpree = false;
+		
+		// Use this for initialization
+		void Start () {
+			GameController.Instance.EnemyKilled.AddListener(OnEnemyKilled);
+		}
+		
+		/// <summary>
+		/// True only while a spree is live, the timer has not run out and the count equals the
+		/// target exactly.
+		/// </summary>
+		public override bool Evaluate(){
+			if(GameController.Instance != null )
+			{
+				bool killedEnaughEnemies = false;
+				if(m_killingSpree)
+				{
+					if(!TimerTick())
+					{
+						// Uses ==, so kills beyond the target during one spree never match until
+						// the spree resets.
+						if(m_killCount == m_enemiesToKill)
+						{
+							killedEnaughEnemies = true;
+						}
+						else
+						{
+							//keep timer ticking
+						}
+					}
+					else
+					{
+						//time over
+						StopSpree();
+					}
+						
+				}
+				else
+				{
+					ResetTimer();
+					killedEnaughEnemies = false;
+				}
+				
+				return killedEnaughEnemies;
+			}
+		
+			return false;
+		}
+		
+		/// <summary>
+		/// Each kill restarts the timer, so kills only need to be less than time apart.
+		/// </summary>
+		public void OnEnemyKilled()
+		{
+			ResetTimer();
+			m_killingSpree = true;
+			m_killCount++;
+		}
+		
+		void StopSpree()
+		{
+			m_killCount = 0;
+			m_killingSpree = false;
+		}
+	}
+}
