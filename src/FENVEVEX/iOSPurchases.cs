@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Runtime.InteropServices;
 using UnityEngine;
-using SimpleJSON;
 
 namespace FENVEVEX
 {

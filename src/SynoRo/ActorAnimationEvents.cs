@@ -204,12 +204,12 @@ namespace SynoRo
 
 		public void SetSpotlightDarknessIntensity_Smooth(float intensity)
 		{
-			GameController.Instance.SpotlightEffect.SetDarknessIntensity(intensity, smooth: true);
+			GameController.Instance.SpotlightEffect.SetDarknessIntensity(intensity, smoothTransition: true);
 		}
 		
 		public void SetSpotlightDarknessIntensity_Immediate(float intensity)
 		{
-			GameController.Instance.SpotlightEffect.SetDarknessIntensity(intensity, smooth: false);
+			GameController.Instance.SpotlightEffect.SetDarknessIntensity(intensity, smoothTransition: false);
 		}
 	}
 }

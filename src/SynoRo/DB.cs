@@ -429,6 +429,21 @@ namespace SynoRo
         #region Versioning
         public static void CompareRevision(string url)
         {
+            // A missing bundle is left to the load that follows, which handles it.
+            if (!System.IO.File.Exists(url))
+            {
+                return;
+            }
+            string version;
+            uint revision;
+            uint crc = AssetBundleHeader.ReadCrcFromFooter(url, out version, out revision);
+            // The newest revision among the bundles read is the one reported.
+            if (dbVersion == null || revision > dbRevision)
+            {
+                dbCrc = crc;
+                dbVersion = version;
+                dbRevision = revision;
+            }
         }
 
         public static uint dbCrc;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using HY.Plugins;
 using UnityEngine.Events;
 
 namespace SynoRo

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using JSON;
 using FENVEVEX;
 
 namespace SynoRo

@@ -62,7 +62,7 @@ namespace SynoRo
 				string title = Localization.GetString("_RESTORE_TITLE_INFO");
 				string body = Localization.GetString("_RESTORE_BODY_INFO");
 				string buttonLabel = Localization.GetString("_RESTORE_BUTTON_OK");
-				yield return HYRoot.StartCo(HYRoot.MessageBox.Show(title, body, buttonLabel));
+				yield return HYRoot.StartCo(HYRoot.MessageBox.Show(title, body, new string[] { buttonLabel }));
 				yield return HYRoot.StartCo(PurchasesManager.RestoreGames());
 				if (PersistentData.IsVip)
 				{
@@ -174,7 +174,7 @@ namespace SynoRo
 						while (true)
 						{
 							int opt = -1;
-							yield return HYRoot.StartCo(HYRoot.MessageBox.Show(Localization.GetString("_OUTDATED_VERSION_TITLE"), Localization.GetString("_OUTDATED_VERSION_BODY"), Localization.GetString("_OUTDATED_VERSION_BUTTON")));
+							yield return HYRoot.StartCo(HYRoot.MessageBox.Show(Localization.GetString("_OUTDATED_VERSION_TITLE"), Localization.GetString("_OUTDATED_VERSION_BODY"), new string[] { Localization.GetString("_OUTDATED_VERSION_BUTTON") }));
 							opt = HYRoot.MessageBox.ButtonPressed;
 							if (opt == 0)
 							{
@@ -187,7 +187,7 @@ namespace SynoRo
 				}
 				else if (!HYRoot.AppInfo.IsGenuine)// Testing/Internal Releases
 				{
-					yield return HYRoot.StartCo(HYRoot.MessageBox.Show("Test Version", "Application not genuine", "Continue"));
+					yield return HYRoot.StartCo(HYRoot.MessageBox.Show("Test Version", "Application not genuine", new string[] { "Continue" }));
 				}
 			}
 		}

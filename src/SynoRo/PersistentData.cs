@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Globalization;
 using UnityEngine;
-using SynoRo.UI;
 namespace SynoRo
 {
 	// Class to manage all the persistence system in the game

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Linq;
-using Synoro;
 
 namespace SynoRo
 {
@@ -59,7 +58,7 @@ namespace SynoRo
                     {
                         // When the game is not NORMAL, the state stays WaitingForTrue, so the clip
                         // fires on a later frame once play resumes, if the conditions still hold.
-                        if (GameController.Instance.gameStatus == GameController.GameStatus.NORMAL || triggerWhenNotPlaying)
+                        if (GameController.Instance.gameStatus == GameController.GameStatus.Playing || triggerWhenNotPlaying)
                         {
                             m_state = State.WaitingForAnyFalse;
                             ExecuteTrigger();

@@ -281,7 +281,7 @@ namespace SynoRo
 		 */
 		private void SetUpWeapon()
 		{
-			m_weaponController.AimType = m_aimEnabled ? (predictTargetPos ? AimType.PlayerNeedsPrediction : AimType.Enemies) : AimType.None;
+			m_weaponController.AimType = m_aimEnabled ? (predictTargetPos ? AimType.PredictedTargetPosition : AimType.CurrentTargetPosition) : AimType.None;
 			m_weaponController.BulletsLayer = gameObject.layer;
 			// Each call adds one more listener. A built-in weapon that is selected again gets
 			// another one, and the Fire trigger then fires once per listener.

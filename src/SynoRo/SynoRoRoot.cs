@@ -383,14 +383,6 @@ public class SynoRoRoot : FENVEVEX.HYRoot
         PersistentData.OutfitSelected = id;
     }
 
-	private void InitPushNotification()
-	{
-	}    
-
-	private void InitAppShare ()
-	{
-	}
-
 
     public static int GetWorldByLevel(int level)
     {
@@ -505,6 +497,7 @@ public class SynoRoRoot : FENVEVEX.HYRoot
         // quit call.
         if( pauseStatus )
         {
+            PersistentData.CheckSession();
             PersistentData.Save();
         }
         else

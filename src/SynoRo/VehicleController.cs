@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using SynoRo.Gui;
-using UIEvents;
-using HYUtils;
-using HYTypes;
+using static SynoRo.UIEvents;
 
 namespace SynoRo
 {
@@ -103,7 +101,7 @@ namespace SynoRo
                     m_cinematicModeEnabled = value;
                     
 			        // Input stays off when the game is not running, even when cinematic mode ends.
-			        VehicleInput.InputEnabled = GameController.Instance.gameStatus == GameStatus.Running
+			        VehicleInput.InputEnabled = GameController.Instance.gameStatus == GameController.GameStatus.Playing
 					        && !m_cinematicModeEnabled;
 
                     VehiclePhysics.CinematicModeEnabled = m_cinematicModeEnabled;

@@ -2,8 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using SynoRo;
-using HYUtils;
-using HYTypes;
+using Ferr;
 
 namespace SynoRo
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using SynoRo.Gui;
-using UIEvents;
+using static SynoRo.UIEvents;
 
 namespace SynoRo
 {

@@ -1,0 +1,38 @@
+// The start: launches the game from its first scene, runs frames and prints the log and what the device shows.
+using System;
+using UnityEngine;
+
+namespace SynoRo.Example
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
+			Player.Reset();
+			Host.Launch();
+			int dialogsShown = 0;
+			for (int i = 0; i < frames; i++)
+			{
+				Player.Frame();
+				for (; dialogsShown < Player.Dialogs.Count; dialogsShown++)
+				{
+					Player.Dialog dialog = Player.Dialogs[dialogsShown];
+					Console.WriteLine("[device] dialog \"" + dialog.Title + "\": " + dialog.Message.Replace("\n", " ") + " [" + string.Join("] [", dialog.Buttons) + "]");
+				}
+			}
+			Console.WriteLine("[example] " + frames + " frames, " + Time.time.ToString("0.00") + " s; frame rate " + Application.targetFrameRate + "; dialogs on screen " + Player.Dialogs.Count);
+			if (Player.Dialogs.Count > 0)
+			{
+				Console.WriteLine("[example] pressing button 0 of \"" + Player.Dialogs[Player.Dialogs.Count - 1].Title + "\"");
+				Player.PressDialogButton(0);
+				Player.RunFrames(10);
+			}
+			foreach (string url in Player.OpenedUrls)
+			{
+				Console.WriteLine("[device] opened " + url);
+			}
+			return 0;
+		}
+	}
+}
