@@ -2,6 +2,8 @@
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -34,13 +36,25 @@ namespace SynoRo.Tests
 			{
 				if (s_staticConstructRan)
 				{
-					typeof(StaticConstruct).TypeInitializer.Invoke(null, null);
+					RunTypeInitializer(typeof(StaticConstruct));
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();
 			});
 			SceneManager.LoadSceneAsync(Host.FirstScene);
 			Player.Frame();
+		}
+
+		// Runs a static constructor's code again (invoking TypeInitializer does nothing once the type is initialized).
+		protected static void RunTypeInitializer(System.Type type)
+		{
+			DynamicMethod rerun = new DynamicMethod("Rerun", null, System.Type.EmptyTypes, typeof(GameTest).Module, true);
+			ILGenerator il = rerun.GetILGenerator();
+			il.Emit(OpCodes.Ldc_I8, (long)type.TypeInitializer.MethodHandle.GetFunctionPointer());
+			il.Emit(OpCodes.Conv_I);
+			il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, typeof(void), System.Type.EmptyTypes, null);
+			il.Emit(OpCodes.Ret);
+			((Action)rerun.CreateDelegate(typeof(Action)))();
 		}
 
 		protected static List<string> Errors()

@@ -1,0 +1,165 @@
+using System;
+using System.Collections;
+using System.IO;
+using FENVEVEX;
+using SynoRo.Example;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+namespace SynoRo.Tests
+{
+	// Saved data, settings, cheats from config, pause and resume. Each test starts as a fresh process
+	// would (the game's static state new) and leaves it so.
+	public class PersistentDataTests : GameTest
+	{
+		public PersistentDataTests()
+		{
+			NewProcess();
+		}
+
+		public override void Dispose()
+		{
+			NewProcess();
+			omniata.OmniataComponent.ChannelFolder = null;
+		}
+
+		// The statics a new process of the app starts with.
+		internal static void NewProcess()
+		{
+			foreach (System.Type type in new[] { typeof(PersistentData), typeof(UserSettings), typeof(ConfigDownloader), typeof(CoLock) })
+			{
+				RunTypeInitializer(type);
+			}
+		}
+
+		// The app is closed and started again on the same device: its files stay.
+		internal static void Restart()
+		{
+			string kept = Path.Combine(Path.GetTempPath(), "synoro-kept-" + Guid.NewGuid().ToString("N"));
+			Directory.Move(Application.persistentDataPath, kept);
+			Player.Reset();
+			Directory.Delete(Application.persistentDataPath);
+			Directory.Move(kept, Application.persistentDataPath);
+			NewProcess();
+			Boot();
+		}
+
+		internal static string SaveFile
+		{
+			get { return Path.Combine(Application.persistentDataPath, "savegame"); }
+		}
+
+		static T Scene<T>(string name) where T : Component
+		{
+			return GameObject.Find(name).GetComponent<T>();
+		}
+
+		static float Mixer(string parameter)
+		{
+			float value;
+			Assert.True(SynoRoRoot.AppSettings.m_audioMusicGroup.audioMixer.GetFloat(parameter, out value));
+			return value;
+		}
+
+		[Fact]
+		public void SavedValuesSurviveARestart()
+		{
+			Boot();
+			PersistentData.MusicCfg = false;
+			PersistentData.UnlockGame("l0002");
+			PersistentData.UnlockItem("UVAW1001");
+			PersistentData.AddCoins(40, "l0002");
+			Player.Pause(true);
+
+			Restart();
+
+			Assert.False(PersistentData.MusicCfg);
+			Assert.True(PersistentData.IsGameUnlocked("L0002"));
+			Assert.True(PersistentData.IsItemUnlocked("UVAW1001"));
+			Assert.False(PersistentData.IsItemUnlocked("UVAW1002"));
+			Assert.Equal(40.0, ((Hashtable)PersistentData.GetOnlineData()["Coins"])["L0002"]);
+		}
+
+		[Fact]
+		public void ASaveFromAnotherDeviceIsDiscarded()
+		{
+			File.WriteAllText(SaveFile, Json.jsonEncode(new Hashtable { { "DeviceID", "another-device" }, { "PreserveBattery", true }, { "GamesDelta", new ArrayList { "L0002" } } }));
+
+			Boot();
+
+			Assert.False(PersistentData.PreserveBattery);
+			Assert.False(PersistentData.IsGameUnlocked("L0002"));
+			Assert.Equal(60, Application.targetFrameRate);
+			Player.Pause(true);
+			Hashtable saved = (Hashtable)Json.jsonDecode(File.ReadAllText(SaveFile));
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier, saved["DeviceID"]);
+			Assert.Empty((ArrayList)saved["GamesDelta"]);
+		}
+
+		[Fact]
+		public void SaveWritesOnlyWhatChangedAndUnlocksSaveAtOnce()
+		{
+			Boot();
+			Player.Pause(true);
+			File.Delete(SaveFile);
+
+			PersistentData.Save();
+			Assert.False(File.Exists(SaveFile));
+
+			PersistentData.IsVip = true;
+			Assert.True(File.Exists(SaveFile));
+			File.Delete(SaveFile);
+			PersistentData.UnlockGame("F0001");
+			Assert.True(File.Exists(SaveFile));
+		}
+
+		[Fact]
+		public void CoinsOfEachGameStayApart()
+		{
+			Boot();
+			string shown = null;
+			Host.SerializedField<UIEvents.HUDEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "hudEvents").TotalCoinsChangeEv.AddListener(s => shown = s);
+			Scene<UIActions>("UIActions").LoadDemoGame();
+			Assert.Equal("F0001", SynoRoRoot.GameID);
+
+			PersistentData.AddCoins(25, "l0002");
+			PersistentData.AddCoins(100);
+			PersistentData.AddCoins(-30);
+
+			Assert.Equal(70, PersistentData.Coins);
+			Assert.Equal("70", shown);
+			Hashtable coins = (Hashtable)PersistentData.GetOnlineData()["Coins"];
+			Assert.Equal(70, coins["F0001"]);
+			Assert.Equal(25, coins["L0002"]);
+		}
+
+		[Fact]
+		public void SettingsGoToTheMixerAndFrameRateAndComeBackAtTheNextStart()
+		{
+			Boot();
+			UIActions settings = Scene<UIActions>("UIActions");
+			settings.SetMusic(false);
+			settings.SetSoundFX(false);
+			settings.SetPreserveBatteryEnabled(true);
+			settings.SetPlayClipsEnabled(false);
+			Assert.Equal(-80f, Mixer("MusicVolume"));
+			Assert.Equal(-80f, Mixer("SoundVolume"));
+			Assert.Equal(30, Application.targetFrameRate);
+			Player.Pause(true);
+
+			Restart();
+
+			Assert.Equal(-80f, Mixer("MusicVolume"));
+			Assert.Equal(-80f, Mixer("SoundVolume"));
+			Assert.Equal(30, Application.targetFrameRate);
+			Assert.False(PersistentData.PlayClipsEnabled);
+			settings = Scene<UIActions>("UIActions");
+			settings.SetMusic(true);
+			settings.SetPreserveBatteryEnabled(false);
+			Assert.Equal(0f, Mixer("MusicVolume"));
+			Assert.Equal(-80f, Mixer("SoundVolume"));
+			Assert.Equal(60, Application.targetFrameRate);
+		}
+	}
+}
