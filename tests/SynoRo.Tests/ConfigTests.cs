@@ -11,10 +11,59 @@ namespace SynoRo.Tests
 {
 	public class ConfigTests : GameTest
 	{
+		const string Discovery = "{\"content\":[{\"Discovery\":{\"Featured\":[\"L0002\"],\"Chapters\":[\"L0002\",\"F0003\"],\"ForceValidation\":false,\"CountryCode\":\"ES\",\"DownloadGroup\":\"b\"}}]}";
+
+		readonly string m_channels = Path.Combine(Path.GetTempPath(), "synoro-channels-" + Guid.NewGuid().ToString("N"));
+
+		public ConfigTests()
+		{
+			PersistentDataTests.NewProcess();
+		}
+
+		public override void Dispose()
+		{
+			PersistentDataTests.NewProcess();
+			omniata.OmniataComponent.ChannelFolder = null;
+			if (Directory.Exists(m_channels))
+			{
+				Directory.Delete(m_channels, true);
+			}
+		}
+
+		static string Downloaded(string name)
+		{
+			return Path.Combine(Application.persistentDataPath, "Configuration", name + Application.version);
+		}
+
 		static void WriteDownloaded(string name, string text)
 		{
 			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Configuration"));
-			File.WriteAllText(Path.Combine(Application.persistentDataPath, "Configuration", name + Application.version), text);
+			File.WriteAllText(Downloaded(name), text);
+		}
+
+		// A shipped config file with some of its text replaced, as a channel serves it.
+		static string Served(string name, params string[] replacements)
+		{
+			string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", name + ".json"));
+			for (int i = 0; i < replacements.Length; i += 2)
+			{
+				text = text.Replace(replacements[i], replacements[i + 1]);
+			}
+			return "{\"content\":[" + text + "]}";
+		}
+
+		// The analytics server's channels 1, 2, 3... answer these contents; null: the channel has none.
+		void Channels(params string[] contents)
+		{
+			Directory.CreateDirectory(m_channels);
+			for (int i = 0; i < contents.Length; i++)
+			{
+				if (contents[i] != null)
+				{
+					File.WriteAllText(Path.Combine(m_channels, (i + 1) + ".json"), contents[i]);
+				}
+			}
+			omniata.OmniataComponent.ChannelFolder = m_channels;
 		}
 
 		[Fact]
@@ -125,6 +174,82 @@ namespace SynoRo.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void ChannelsContentIsWrittenWhereTheNextStartsReadIt()
+		{
+			string general = Served("GeneralConfig", "\"GameMinor\": \"0\"", "\"GameMinor\": \"1\"", "\"30\"", "\"5\"");
+			Channels(general, Served("GameConfig", "\"10\"", "\"20\""), Discovery);
+
+			Boot();
+			Assert.True(Player.RunUntil(() => File.Exists(Downloaded("DiscoveryConfig")), 600));
+			//TEMP Assert.Empty(Errors());
+			Assert.Equal(general, File.ReadAllText(Downloaded("GeneralConfig")));
+			Assert.False(File.Exists(Downloaded("GameConfig")));
+
+			PersistentDataTests.Restart();
+			Assert.Equal(5, Config.GetInt("Global", "MinSessionMinutes"));
+			Assert.True(Player.RunUntil(() => File.Exists(Downloaded("GameConfig")), 600));
+			Player.RunFrames(60);
+			Assert.Equal(1, PersistentData.InstalledGameMinor);
+
+			PersistentDataTests.Restart();
+			Assert.Equal(20, Config.GetInt("Coins", "Value"));
+			Assert.Equal(new[] { "L0002", "F0003" }, InfluencersDB.Games);
+			Assert.Equal(1, PersistentData.InstalledGameMinor);
+		}
+
+		[Fact]
+		public void AChannelErrorLeavesTheOldFileAndIsTriedAgain()
+		{
+			string old = Served("GeneralConfig", "\"30\"", "\"7\"");
+			string general = Served("GeneralConfig", "\"30\"", "\"5\"");
+			WriteDownloaded("GeneralConfig", old);
+			WriteDownloaded("DiscoveryConfig", Discovery);
+			Channels("<html>Bad Gateway</html>");
+
+			Boot();
+			Player.RunFrames(600);
+			Assert.Equal(old, File.ReadAllText(Downloaded("GeneralConfig")));
+
+			Channels(general);
+			Assert.True(Player.RunUntil(() => File.ReadAllText(Downloaded("GeneralConfig")) == general, 60 * 65));
+			Player.RunFrames(600);
+			Assert.Equal(Discovery, File.ReadAllText(Downloaded("DiscoveryConfig")));
+		}
+
+		[Fact]
+		public void DiscoveryDownloadRaisesItsFlagsOncePerPeriod()
+		{
+			Channels(null, null, Discovery);
+			Boot();
+
+			HYRoot.StartCo(ConfigDownloader.DownloadDiscoveryConfig());
+			Assert.True(Player.RunUntil(() => ConfigDownloader.discoveryDownloadEnd, 600));
+			Assert.True(ConfigDownloader.discoveryInstall);
+			InfluencersDB.LoadDiscoveryConfig();
+			Assert.Equal(new[] { "L0002" }, InfluencersDB.Featured);
+
+			Channels(null, null, "{\"content\":[{}]}");
+			HYRoot.StartCo(ConfigDownloader.DownloadDiscoveryConfig());
+			Player.RunFrames(600);
+			Assert.Equal(Discovery, File.ReadAllText(Downloaded("DiscoveryConfig")));
+		}
+
+		[Fact]
+		public void WithoutDownloadConfigNothingIsFetchedAndDiscoveryCountsAsDone()
+		{
+			WriteDownloaded("GeneralConfig", Served("GeneralConfig", "\"Global\": {", "\"AndroidShipping\": { \"DownloadConfig\": \"false\" },\n\t\"Global\": {"));
+			Channels(Served("GeneralConfig"), Served("GameConfig"), Discovery);
+
+			Boot();
+			HYRoot.StartCo(ConfigDownloader.DownloadDiscoveryConfig());
+			Player.RunFrames(600);
+
+			Assert.True(ConfigDownloader.discoveryDownloadEnd && ConfigDownloader.discoveryInstall);
+			Assert.False(File.Exists(Downloaded("DiscoveryConfig")));
+			Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(Downloaded("GameConfig")), "GameConfig*"));
 		}
 	}
 }

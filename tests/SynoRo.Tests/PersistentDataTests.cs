@@ -31,11 +31,15 @@ namespace SynoRo.Tests
 			{
 				RunTypeInitializer(type);
 			}
+			HealthDefinitionManager.Definitions.Clear();
+			WeaponDefinitionManager.Definitions.Clear();
+			BulletDefinitionManager.Definitions.Clear();
 		}
 
-		// The app is closed and started again on the same device: its files stay.
+		// The app goes to the background, is closed and started again on the same device: its files stay.
 		internal static void Restart()
 		{
+			Player.Pause(true);
 			string kept = Path.Combine(Path.GetTempPath(), "synoro-kept-" + Guid.NewGuid().ToString("N"));
 			Directory.Move(Application.persistentDataPath, kept);
 			Player.Reset();
@@ -70,7 +74,6 @@ namespace SynoRo.Tests
 			PersistentData.UnlockGame("l0002");
 			PersistentData.UnlockItem("UVAW1001");
 			PersistentData.AddCoins(40, "l0002");
-			Player.Pause(true);
 
 			Restart();
 
@@ -146,7 +149,6 @@ namespace SynoRo.Tests
 			Assert.Equal(-80f, Mixer("MusicVolume"));
 			Assert.Equal(-80f, Mixer("SoundVolume"));
 			Assert.Equal(30, Application.targetFrameRate);
-			Player.Pause(true);
 
 			Restart();
 
