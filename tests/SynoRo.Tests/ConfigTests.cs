@@ -35,14 +35,14 @@ namespace SynoRo.Tests
 			return Path.Combine(Application.persistentDataPath, "Configuration", name + Application.version);
 		}
 
-		static void WriteDownloaded(string name, string text)
+		internal static void WriteDownloaded(string name, string text)
 		{
 			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Configuration"));
 			File.WriteAllText(Downloaded(name), text);
 		}
 
 		// A shipped config file with some of its text replaced, as a channel serves it.
-		static string Served(string name, params string[] replacements)
+		internal static string Served(string name, params string[] replacements)
 		{
 			string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", name + ".json"));
 			for (int i = 0; i < replacements.Length; i += 2)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using FENVEVEX;
 using SynoRo.Example;
 using UnityEngine;
@@ -29,6 +30,13 @@ namespace SynoRo.Tests
 		{
 			foreach (System.Type type in new[] { typeof(PersistentData), typeof(UserSettings), typeof(ConfigDownloader), typeof(CoLock) })
 			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				{
+					if (!field.IsLiteral && !field.IsInitOnly)
+					{
+						field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+					}
+				}
 				RunTypeInitializer(type);
 			}
 			HealthDefinitionManager.Definitions.Clear();
@@ -162,6 +170,45 @@ namespace SynoRo.Tests
 			Assert.Equal(0f, Mixer("MusicVolume"));
 			Assert.Equal(-80f, Mixer("SoundVolume"));
 			Assert.Equal(60, Application.targetFrameRate);
+		}
+
+		// A general config from the server that switches cheats on or off and sets them all against their defaults.
+		static void ServeCheats(string enabled)
+		{
+			ConfigTests.WriteDownloaded("GeneralConfig", ConfigTests.Served("GeneralConfig", "\"Global\": {", "\"AndroidShipping\": { \"CheatsEnabled\": \"" + enabled + "\", \"CheatsConfig\": { "
+				+ "\"OutOfFuelEnabled\": false, \"FlippedOverEnabled\": false, \"InstantDeathTriggersEnabled\": false, \"VehicleDestroyedEnabled\": false, "
+				+ "\"UnlockAllGamesEnabled\": true, \"UnlockAllLevelsEnabled\": true, \"UnlockAllItemsEnabled\": true, \"PlayerTakesDamage\": false, "
+				+ "\"EnemiesTakeDamage\": false, \"IsDemo\": true, \"AutoSelectItems\": true, \"DemoGameID\": \"L0002\" } },\n\t\"Global\": {"));
+		}
+
+		[Fact]
+		public void CheatsFromConfigUnlockGamesLevelsAndItems()
+		{
+			ServeCheats("true");
+
+			Boot();
+
+			Assert.True(PersistentData.IsGameUnlocked("F0003") && PersistentData.IsAnyGameUnlocked());
+			Assert.True(PersistentData.IsItemUnlocked("UVAW1001"));
+			Assert.Equal(30, PersistentData.GameProgress("F0003"));
+			Assert.False(UserSettings.m_playerTakesDamage || UserSettings.m_outOfFuelEnabled);
+			Assert.True(UserSettings.m_isDemo);
+			Assert.Equal("L0002", UserSettings.m_demoGameID);
+		}
+
+		[Fact]
+		public void WithoutCheatsEnabledTheSwitchesKeepTheirDefaults()
+		{
+			ServeCheats("false");
+
+			Boot();
+
+			Assert.False(PersistentData.IsGameUnlocked("F0003") || PersistentData.IsAnyGameUnlocked());
+			Assert.False(PersistentData.IsItemUnlocked("UVAW1001"));
+			Assert.Equal(0, PersistentData.GameProgress("F0003"));
+			Assert.True(UserSettings.m_playerTakesDamage && UserSettings.m_outOfFuelEnabled);
+			Assert.False(UserSettings.m_isDemo);
+			Assert.Equal("F0001", UserSettings.m_demoGameID);
 		}
 	}
 }
