@@ -497,11 +497,11 @@ public class SynoRoRoot : FENVEVEX.HYRoot
         // quit call.
         if( pauseStatus )
         {
-            PersistentData.CheckSession();
             PersistentData.Save();
         }
         else
         {
+            PersistentData.CheckSession();
             DoActivationProcess(); 
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using FENVEVEX;
@@ -209,6 +210,24 @@ namespace SynoRo.Tests
 			Assert.True(UserSettings.m_playerTakesDamage && UserSettings.m_outOfFuelEnabled);
 			Assert.False(UserSettings.m_isDemo);
 			Assert.Equal("F0001", UserSettings.m_demoGameID);
+		}
+
+		[Fact]
+		public void ResumingActivatesAndCountsASessionAfterTheMinimumTimeAway()
+		{
+			File.WriteAllText(SaveFile, Json.jsonEncode(new Hashtable { { "DeviceID", SystemInfo.deviceUniqueIdentifier }, { "Session", 3 },
+				{ "SessionDT", DateTime.UtcNow.AddHours(-2).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture) } }));
+			Boot();
+
+			Player.Pause(false);
+			Assert.Equal(4, PersistentData.Session);
+			Assert.True(PersistentData.InstallSent);
+			Player.Pause(true);
+			Player.Pause(false);
+			Assert.Equal(4, PersistentData.Session);
+
+			Assert.Equal(2, HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked.FindAll(e => e.Key == "om_load").Count);
+			Assert.Empty(Errors());
 		}
 	}
 }
