@@ -1,5 +1,6 @@
 // The start: launches the game from its first scene, runs frames and prints the log and what the device shows.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace SynoRo.Example
@@ -11,14 +12,16 @@ namespace SynoRo.Example
 			int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
 			Player.Reset();
 			Host.Launch();
-			int dialogsShown = 0;
+			HashSet<Player.Dialog> shown = new HashSet<Player.Dialog>();
 			for (int i = 0; i < frames; i++)
 			{
 				Player.Frame();
-				for (; dialogsShown < Player.Dialogs.Count; dialogsShown++)
+				foreach (Player.Dialog dialog in Player.Dialogs)
 				{
-					Player.Dialog dialog = Player.Dialogs[dialogsShown];
-					Console.WriteLine("[device] dialog \"" + dialog.Title + "\": " + dialog.Message.Replace("\n", " ") + " [" + string.Join("] [", dialog.Buttons) + "]");
+					if (shown.Add(dialog))
+					{
+						Console.WriteLine("[device] frame " + (i + 1) + ": dialog \"" + dialog.Title + "\": " + dialog.Message.Replace("\n", " ") + " [" + string.Join("] [", dialog.Buttons) + "]");
+					}
 				}
 			}
 			Console.WriteLine("[example] " + frames + " frames, " + Time.time.ToString("0.00") + " s; frame rate " + Application.targetFrameRate + "; dialogs on screen " + Player.Dialogs.Count);

@@ -19,9 +19,9 @@ namespace SynoRo.Tests
 			Assert.NotNull(HYRoot.Ranking);
 			Assert.NotNull(HYRoot.PushNotification);
 			Assert.NotNull(HYRoot.AppShare);
-			Assert.Equal(60, Application.targetFrameRate);
 
 			Assert.True(Player.RunUntil(() => Player.Dialogs.Count > 0, 600));
+			Assert.Equal(60, Application.targetFrameRate);
 			Assert.Equal("Update needed", Player.Dialogs[0].Title);
 			Assert.False(HYRoot.AppInfo.IsGenuine);
 
@@ -40,6 +40,7 @@ namespace SynoRo.Tests
 				Json.jsonEncode(new Hashtable { { "DeviceID", SystemInfo.deviceUniqueIdentifier }, { "PreserveBattery", true } }));
 
 			Boot();
+			Player.Frame();
 
 			Assert.True(PersistentData.PreserveBattery);
 			Assert.Equal(30, Application.targetFrameRate);

@@ -1,7 +1,9 @@
 // Test base: each test starts on a fresh engine stand-in (objects, clock, PlayerPrefs, a new
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -19,6 +21,14 @@ namespace SynoRo.Tests
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
 			BulletDefinitionManager.Definitions.Clear();
+			SetStatic(typeof(PersistentData), "data", new Hashtable());
+			SetStatic(typeof(FENVEVEX.IMessageBox), "currentWindow", 0);
+			SetStatic(typeof(FENVEVEX.IMessageBox), "totalWindows", 0);
+		}
+
+		protected static void SetStatic(System.Type type, string name, object value)
+		{
+			type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 		}
 
 		public virtual void Dispose()
@@ -26,15 +36,15 @@ namespace SynoRo.Tests
 		}
 
 		// Launches the game from its first scene, as the example does, and runs the first frame.
-		// StaticConstruct's static constructor runs once a process, so later boots run it again by hand.
-		protected static void Boot()
+		// StaticConstruct's static constructor runs once a process, so later boots run its code again by hand.
+		protected static unsafe void Boot()
 		{
 			Host.RegisterPrefabs();
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
 				if (s_staticConstructRan)
 				{
-					typeof(StaticConstruct).TypeInitializer.Invoke(null, null);
+					((delegate*<void>)typeof(StaticConstruct).TypeInitializer.MethodHandle.GetFunctionPointer())();
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();

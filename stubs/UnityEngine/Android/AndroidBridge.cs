@@ -1,5 +1,5 @@
-// Stand-in for the game's Android plugin class com.BrinetroGames.Plugin.AndroidBridge, for the members AndroidAppInfo and AndroidMessageBox call
-// (not the plugin's code). This device refuses every licence and integrity check.
+// Stand-in for the game's Android plugin class com.BrinetroGames.Plugin.AndroidBridge, for the members AndroidAppInfo, AndroidMessageBox,
+// AndroidShare and AndroidPushNotification call (not the plugin's code). This device refuses every licence and integrity check.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -13,6 +13,7 @@ namespace UnityEngine
 		const long DefaultFreeSpace = 8L * 1024 * 1024 * 1024;
 
 		internal static readonly List<Player.Dialog> s_dialogs = new List<Player.Dialog>();
+		internal static readonly List<Player.Share> s_shares = new List<Player.Share>();
 		internal static long s_freeSpace = DefaultFreeSpace;
 		static AndroidBridge s_instance = new AndroidBridge();
 
@@ -26,6 +27,7 @@ namespace UnityEngine
 			Player.OnReset += () =>
 			{
 				s_dialogs.Clear();
+				s_shares.Clear();
 				s_freeSpace = DefaultFreeSpace;
 				s_instance = new AndroidBridge();
 			};
@@ -105,6 +107,23 @@ namespace UnityEngine
 		public void ShowWithResponse(string title, string message, string[] buttons)
 		{
 			s_dialogs.Add(new Player.Dialog(title, message, buttons, m_callbackObject, m_callbackMethod));
+		}
+
+		// The share sheet opens with the text (and the image file).
+		public void Share(string text)
+		{
+			s_shares.Add(new Player.Share(text, null));
+		}
+
+		public void ShareWithImage(string text, string imagePath)
+		{
+			s_shares.Add(new Player.Share(text, imagePath));
+		}
+
+		// The push registration token for the sender (the project number), given back at once; stable for a device.
+		public string GetGCMToken(string projectNumber)
+		{
+			return SystemInfo.deviceUniqueIdentifier + ":APA91b" + projectNumber;
 		}
 	}
 }

@@ -23,6 +23,36 @@ namespace UnityEngine
 			}
 		}
 
+		public sealed class Share
+		{
+			public readonly string Text;
+			// The image file shared with the text; null for text alone.
+			public readonly string ImagePath;
+
+			internal Share(string text, string imagePath)
+			{
+				Text = text;
+				ImagePath = imagePath;
+			}
+		}
+
+		public sealed class LocalNotification
+		{
+			public readonly string Title;
+			public readonly string Text;
+			// Seconds from when it was scheduled.
+			public readonly float Delay;
+			public readonly int Id;
+
+			internal LocalNotification(string title, string text, float delay, int id)
+			{
+				Title = title;
+				Text = text;
+				Delay = delay;
+				Id = id;
+			}
+		}
+
 		// The native dialogs on screen, oldest first.
 		public static IReadOnlyList<Dialog> Dialogs
 		{
@@ -52,6 +82,42 @@ namespace UnityEngine
 		public static int TaskMovedToBackCount
 		{
 			get { return UnityPlayerActivity.s_movedToBack; }
+		}
+
+		// What the app gave the device's share sheet, oldest first.
+		public static IReadOnlyList<Share> Shares
+		{
+			get { return AndroidBridge.s_shares; }
+		}
+
+		// The local notifications scheduled on the device (cancelling them all empties the list).
+		public static IReadOnlyList<LocalNotification> LocalNotifications
+		{
+			get { return LocalNotificationPlugin.s_scheduled; }
+		}
+
+		// The store's price of a product, as GetPrices gives it (default "1.99" and "$1.99"; currency "USD"); ids as the game requests them, lower case.
+		public static void SetStorePrice(string productId, string price, string priceWithFormat)
+		{
+			IAPAndroid.s_prices[productId] = new[] { price, priceWithFormat };
+		}
+
+		// The account has paid for the product: buying it completes, and restores report it, until the game consumes it.
+		public static void SetStorePurchase(string productId)
+		{
+			IAPAndroid.s_paid.Add(productId);
+		}
+
+		// The PlayClips content server's folder (layout in PlayClipsSdk.cs); none by default, so downloads end with errors.
+		public static void SetPlayClipsContentFolder(string path)
+		{
+			PlayClipsSdk.s_contentFolder = path;
+		}
+
+		// The statistics events sent to the PlayClips SDK, oldest first: TYPE|appId|appVersion[|channels|p1|p2].
+		public static IReadOnlyList<string> PlayClipsEvents
+		{
+			get { return PlayClipsSdk.s_events; }
 		}
 	}
 }

@@ -16,6 +16,7 @@ namespace UnityEngine
 		byte[] m_bytes = new byte[0];
 		string m_error;
 		volatile bool m_done;
+		Task m_task;
 		bool m_bundleRead;
 		AssetBundle m_bundle;
 
@@ -53,7 +54,7 @@ namespace UnityEngine
 			}
 			else
 			{
-				Task.Run(() => Send(postData, headers));
+				m_task = Task.Run(() => Send(postData, headers));
 			}
 		}
 
@@ -96,9 +97,17 @@ namespace UnityEngine
 			m_done = true;
 		}
 
+		// The simulated clock runs far ahead of real time, so a frame that asks waits for the answer (up to 10 s).
 		public override bool keepWaiting
 		{
-			get { return !m_done; }
+			get
+			{
+				if (!m_done)
+				{
+					m_task.Wait(TimeSpan.FromSeconds(10));
+				}
+				return !m_done;
+			}
 		}
 
 		// Null while there is no error.
