@@ -184,7 +184,7 @@ namespace SynoRo.Tests
 
 			Boot();
 			Assert.True(Player.RunUntil(() => File.Exists(Downloaded("DiscoveryConfig")), 600));
-			//TEMP Assert.Empty(Errors());
+			Assert.Empty(Errors());
 			Assert.Equal(general, File.ReadAllText(Downloaded("GeneralConfig")));
 			Assert.False(File.Exists(Downloaded("GameConfig")));
 

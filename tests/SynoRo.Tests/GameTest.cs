@@ -1,9 +1,9 @@
 // Test base: each test starts on a fresh engine stand-in (objects, clock, PlayerPrefs, a new
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Reflection.Emit;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -21,6 +21,14 @@ namespace SynoRo.Tests
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
 			BulletDefinitionManager.Definitions.Clear();
+			SetStatic(typeof(PersistentData), "data", new Hashtable());
+			SetStatic(typeof(FENVEVEX.IMessageBox), "currentWindow", 0);
+			SetStatic(typeof(FENVEVEX.IMessageBox), "totalWindows", 0);
+		}
+
+		protected static void SetStatic(System.Type type, string name, object value)
+		{
+			type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 		}
 
 		public virtual void Dispose()
@@ -28,33 +36,21 @@ namespace SynoRo.Tests
 		}
 
 		// Launches the game from its first scene, as the example does, and runs the first frame.
-		// StaticConstruct's static constructor runs once a process, so later boots run it again by hand.
-		protected static void Boot()
+		// StaticConstruct's static constructor runs once a process, so later boots run its code again by hand.
+		protected static unsafe void Boot()
 		{
 			Host.RegisterPrefabs();
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
 				if (s_staticConstructRan)
 				{
-					RunTypeInitializer(typeof(StaticConstruct));
+					((delegate*<void>)typeof(StaticConstruct).TypeInitializer.MethodHandle.GetFunctionPointer())();
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();
 			});
 			SceneManager.LoadSceneAsync(Host.FirstScene);
 			Player.Frame();
-		}
-
-		// Runs a static constructor's code again (invoking TypeInitializer does nothing once the type is initialized).
-		protected static void RunTypeInitializer(System.Type type)
-		{
-			DynamicMethod rerun = new DynamicMethod("Rerun", null, System.Type.EmptyTypes, typeof(GameTest).Module, true);
-			ILGenerator il = rerun.GetILGenerator();
-			il.Emit(OpCodes.Ldc_I8, (long)type.TypeInitializer.MethodHandle.GetFunctionPointer());
-			il.Emit(OpCodes.Conv_I);
-			il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, typeof(void), System.Type.EmptyTypes, null);
-			il.Emit(OpCodes.Ret);
-			((Action)rerun.CreateDelegate(typeof(Action)))();
 		}
 
 		protected static List<string> Errors()

@@ -26,8 +26,8 @@ namespace SynoRo.Tests
 			omniata.OmniataComponent.ChannelFolder = null;
 		}
 
-		// The statics a new process of the app starts with.
-		internal static void NewProcess()
+		// The statics a new process of the app starts with: defaults, then their static constructor's code again.
+		internal static unsafe void NewProcess()
 		{
 			foreach (System.Type type in new[] { typeof(PersistentData), typeof(UserSettings), typeof(ConfigDownloader), typeof(CoLock) })
 			{
@@ -38,7 +38,7 @@ namespace SynoRo.Tests
 						field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
 					}
 				}
-				RunTypeInitializer(type);
+				((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
 			}
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
