@@ -29,7 +29,7 @@ namespace SynoRo.Tests
 		// The statics a new process of the app starts with: defaults, then their static constructor's code again.
 		internal static unsafe void NewProcess()
 		{
-			foreach (System.Type type in new[] { typeof(PersistentData), typeof(UserSettings), typeof(ConfigDownloader), typeof(CoLock) })
+			foreach (System.Type type in new[] { typeof(PersistentData), typeof(UserSettings), typeof(ConfigDownloader), typeof(CoLock), typeof(PurchasesManager) })
 			{
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				{
@@ -83,8 +83,14 @@ namespace SynoRo.Tests
 			PersistentData.UnlockGame("l0002");
 			PersistentData.UnlockItem("UVAW1001");
 			PersistentData.AddCoins(40, "l0002");
+			PersistentData.GameActivation("l0002");
+			PersistentData.GameActivation("L0002");
+			Assert.Single(Player.PlayClipsEvents, e => e.StartsWith("ACTIVATION|"));
+			Assert.Single(HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked, e => e.Key == "Chapter_Activation");
 
 			Restart();
+			PersistentData.GameActivation("L0002");
+			Assert.DoesNotContain(Player.PlayClipsEvents, e => e.StartsWith("ACTIVATION|"));
 
 			Assert.False(PersistentData.MusicCfg);
 			Assert.True(PersistentData.IsGameUnlocked("L0002"));
@@ -218,15 +224,31 @@ namespace SynoRo.Tests
 			File.WriteAllText(SaveFile, Json.jsonEncode(new Hashtable { { "DeviceID", SystemInfo.deviceUniqueIdentifier }, { "Session", 3 },
 				{ "SessionDT", DateTime.UtcNow.AddHours(-2).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture) } }));
 			Boot();
+			HYRoot.PushNotification.CreateLocalNotification("Come back", 3600f);
 
 			Player.Pause(false);
 			Assert.Equal(4, PersistentData.Session);
-			Assert.True(PersistentData.InstallSent);
+			Assert.Empty(Player.LocalNotifications);
 			Player.Pause(true);
 			Player.Pause(false);
 			Assert.Equal(4, PersistentData.Session);
 
+			Assert.Single(Player.PlayClipsEvents, e => e.StartsWith("INSTALL|"));
 			Assert.Equal(2, HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked.FindAll(e => e.Key == "om_load").Count);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void QuittingRemovesTheStoreObserver()
+		{
+			Boot();
+			HYRoot.StartCo(PurchasesManager.SetUp());
+			Assert.True(Player.RunUntil(() => PurchasesManager.IsInitialize, 1200));
+			Assert.Contains("PriceWithFormat", PurchasesManager.GetPurchases.GetPrices("unlock"));
+
+			Player.Quit();
+
+			Assert.Equal("{}", PurchasesManager.GetPurchases.GetPrices("unlock"));
 			Assert.Empty(Errors());
 		}
 	}
