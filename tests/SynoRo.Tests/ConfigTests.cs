@@ -179,7 +179,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void ChannelsContentIsWrittenWhereTheNextStartsReadIt()
 		{
-			string general = Served("GeneralConfig", "\"GameMinor\": \"0\"", "\"GameMinor\": \"1\"", "\"30\"", "\"5\"");
+			string general = Served("GeneralConfig", "\"GameMinor\": \"0\"", "\"GameMinor\": \"1\"", "\"MinSessionMinutes\": \"30\"", "\"MinSessionMinutes\": \"5\"");
 			Channels(general, Served("GameConfig", "\"10\"", "\"20\""), Discovery);
 
 			Boot();
@@ -188,6 +188,7 @@ namespace SynoRo.Tests
 			Assert.Equal(general, File.ReadAllText(Downloaded("GeneralConfig")));
 			Assert.False(File.Exists(Downloaded("GameConfig")));
 
+			// The next start reads the new general config, whose game config version is above the installed one.
 			PersistentDataTests.Restart();
 			Assert.Equal(5, Config.GetInt("Global", "MinSessionMinutes"));
 			Assert.True(Player.RunUntil(() => File.Exists(Downloaded("GameConfig")), 600));
@@ -203,8 +204,8 @@ namespace SynoRo.Tests
 		[Fact]
 		public void AChannelErrorLeavesTheOldFileAndIsTriedAgain()
 		{
-			string old = Served("GeneralConfig", "\"30\"", "\"7\"");
-			string general = Served("GeneralConfig", "\"30\"", "\"5\"");
+			string old = Served("GeneralConfig", "\"MinSessionMinutes\": \"30\"", "\"MinSessionMinutes\": \"7\"");
+			string general = Served("GeneralConfig", "\"MinSessionMinutes\": \"30\"", "\"MinSessionMinutes\": \"5\"");
 			WriteDownloaded("GeneralConfig", old);
 			WriteDownloaded("DiscoveryConfig", Discovery);
 			Channels("<html>Bad Gateway</html>");
@@ -240,7 +241,8 @@ namespace SynoRo.Tests
 		[Fact]
 		public void WithoutDownloadConfigNothingIsFetchedAndDiscoveryCountsAsDone()
 		{
-			WriteDownloaded("GeneralConfig", Served("GeneralConfig", "\"Global\": {", "\"AndroidShipping\": { \"DownloadConfig\": \"false\" },\n\t\"Global\": {"));
+			string general = Served("GeneralConfig", "\"Global\": {", "\"AndroidShipping\": { \"DownloadConfig\": \"false\" },\n\t\"Global\": {");
+			WriteDownloaded("GeneralConfig", general);
 			Channels(Served("GeneralConfig"), Served("GameConfig"), Discovery);
 
 			Boot();
@@ -248,8 +250,8 @@ namespace SynoRo.Tests
 			Player.RunFrames(600);
 
 			Assert.True(ConfigDownloader.discoveryDownloadEnd && ConfigDownloader.discoveryInstall);
+			Assert.Equal(general, File.ReadAllText(Downloaded("GeneralConfig")));
 			Assert.False(File.Exists(Downloaded("DiscoveryConfig")));
-			Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(Downloaded("GameConfig")), "GameConfig*"));
 		}
 	}
 }

@@ -6,7 +6,6 @@ using System.Reflection;
 using FENVEVEX;
 using SynoRo.Example;
 using UnityEngine;
-using UnityEngine.Audio;
 using Xunit;
 
 namespace SynoRo.Tests
@@ -23,7 +22,6 @@ namespace SynoRo.Tests
 		public override void Dispose()
 		{
 			NewProcess();
-			omniata.OmniataComponent.ChannelFolder = null;
 		}
 
 		// The statics a new process of the app starts with: defaults, then their static constructor's code again.
