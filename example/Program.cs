@@ -1,5 +1,6 @@
 // The start: launches the game from its first scene, runs frames and prints the log and what the device shows.
 using System;
+using SynoRo.Servers;
 using UnityEngine;
 
 namespace SynoRo.Example
@@ -10,11 +11,14 @@ namespace SynoRo.Example
 		{
 			int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
 			Player.Reset();
+			using BackendServer servers = new BackendServer();
 			Host.Launch();
 			int dialogsShown = 0;
 			for (int i = 0; i < frames; i++)
 			{
 				Player.Frame();
+				// The servers answer in real time, so each frame leaves them a moment.
+				System.Threading.Thread.Sleep(1);
 				for (; dialogsShown < Player.Dialogs.Count; dialogsShown++)
 				{
 					Player.Dialog dialog = Player.Dialogs[dialogsShown];
@@ -31,6 +35,10 @@ namespace SynoRo.Example
 			foreach (string url in Player.OpenedUrls)
 			{
 				Console.WriteLine("[device] opened " + url);
+			}
+			foreach (Request request in servers.Received)
+			{
+				Console.WriteLine("[server] " + request.HttpMethod + " " + request.Path + " " + request.Body + " -> " + request.HttpStatus + " " + request.Response);
 			}
 			return 0;
 		}
