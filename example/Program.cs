@@ -17,8 +17,6 @@ namespace SynoRo.Example
 			for (int i = 0; i < frames; i++)
 			{
 				Player.Frame();
-				// The servers answer in real time, so each frame leaves them a moment.
-				System.Threading.Thread.Sleep(1);
 				for (; dialogsShown < Player.Dialogs.Count; dialogsShown++)
 				{
 					Player.Dialog dialog = Player.Dialogs[dialogsShown];

@@ -1,7 +1,10 @@
 // Test base: each test starts on a fresh engine stand-in (objects, clock, PlayerPrefs, a new
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -19,6 +22,8 @@ namespace SynoRo.Tests
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
 			BulletDefinitionManager.Definitions.Clear();
+			// The saved data a boot keeps when there is no save file to load.
+			typeof(PersistentData).GetField("data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Hashtable());
 		}
 
 		public virtual void Dispose()
@@ -27,17 +32,24 @@ namespace SynoRo.Tests
 
 		// Launches the game from its first scene, as the example does, and runs the first frame.
 		// StaticConstruct's static constructor runs once a process, so later boots run it again by hand.
-		protected static void Boot()
+		// wireScene adds the test's own inspector wiring to the first scene's objects.
+		protected static void Boot(Action wireScene = null)
 		{
 			Host.RegisterPrefabs();
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
 				if (s_staticConstructRan)
 				{
-					typeof(StaticConstruct).TypeInitializer.Invoke(null, null);
+					// Reflection's TypeInitializer.Invoke does not run an initialized type's constructor again, so it is called through IL.
+					DynamicMethod rerun = new DynamicMethod("RerunStaticConstruct", null, System.Type.EmptyTypes, typeof(StaticConstruct).Module, true);
+					ILGenerator il = rerun.GetILGenerator();
+					il.Emit(OpCodes.Call, typeof(StaticConstruct).TypeInitializer);
+					il.Emit(OpCodes.Ret);
+					rerun.Invoke(null, null);
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();
+				wireScene?.Invoke();
 			});
 			SceneManager.LoadSceneAsync(Host.FirstScene);
 			Player.Frame();

@@ -12,6 +12,10 @@ namespace SponsorPay
 		public bool InterstitialsAvailable = true;
 		public string BrandEngageResult = "CLOSE_FINISHED";
 		public string InterstitialCloseReason = "ReasonUserClosedAd";
+		// What the plugin was started with.
+		public string AppId;
+		public string UserId;
+		public string SecurityToken;
 
 		public event NativeExceptionHandler OnNativeExceptionReceived;
 		public event BrandEngageRequestResponseReceivedHandler OnBrandEngageRequestResponseReceived;
@@ -24,7 +28,7 @@ namespace SponsorPay
 
 		List<Action> m_answers = new List<Action>();
 
-		// The stand-in service keeps no log and needs no credentials.
+		// The stand-in service keeps no log.
 		public void EnableLogging(bool shouldEnableLogging)
 		{
 		}
@@ -35,6 +39,9 @@ namespace SponsorPay
 
 		public void Start(string appId, string userId, string securityToken)
 		{
+			AppId = appId;
+			UserId = userId;
+			SecurityToken = securityToken;
 		}
 
 		public void RequestBrandEngageOffers(string currencyName, bool queryVCS)

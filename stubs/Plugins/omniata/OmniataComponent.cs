@@ -11,11 +11,15 @@ namespace omniata
 	{
 		public static string ChannelFolder;
 
+		public string ApiKey;
+		public string UserId;
 		public readonly List<KeyValuePair<string, Dictionary<string, string>>> Tracked = new List<KeyValuePair<string, Dictionary<string, string>>>();
 
 		// The stand-in server takes any key and user.
 		public void Initialize(string apiKey, string userId)
 		{
+			ApiKey = apiKey;
+			UserId = userId;
 		}
 
 		public void Track(string eventType, Dictionary<string, string> parameters, API_Type type)

@@ -28,6 +28,12 @@ namespace UnityEngine
 			Application.s_internetReachability = reachability;
 		}
 
+		// Whether the player's sign-in to the device's game service succeeds (by default it does).
+		public static void SetSignInSucceeds(bool succeeds)
+		{
+			SocialPlatforms.LocalUser.s_signInSucceeds = succeeds;
+		}
+
 		public static IReadOnlyList<string> OpenedUrls
 		{
 			get { return Application.s_openedUrls; }

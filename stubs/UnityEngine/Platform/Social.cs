@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Social API and UnityEngine.SocialPlatforms (GameCenter included): sign-in succeeds at once (engine API used by src/; not the engine's code).
+// Stand-in for the Unity engine's Social API and UnityEngine.SocialPlatforms (GameCenter included): sign-in ends at once, and succeeds unless the host
+// says otherwise (engine API used by src/; not the engine's code).
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -30,10 +31,15 @@ namespace UnityEngine.SocialPlatforms
 	internal sealed class LocalUser : ILocalUser
 	{
 		internal static LocalUser Current = new LocalUser();
+		internal static bool s_signInSucceeds = true;
 
 		static LocalUser()
 		{
-			Player.OnReset += () => Current = new LocalUser();
+			Player.OnReset += () =>
+			{
+				Current = new LocalUser();
+				s_signInSucceeds = true;
+			};
 		}
 
 		public bool authenticated { get; private set; }
@@ -45,8 +51,8 @@ namespace UnityEngine.SocialPlatforms
 
 		public void Authenticate(Action<bool> callback)
 		{
-			authenticated = true;
-			callback(true);
+			authenticated = s_signInSucceeds;
+			callback(s_signInSucceeds);
 		}
 	}
 }

@@ -16,6 +16,7 @@ namespace UnityEngine
 		byte[] m_bytes = new byte[0];
 		string m_error;
 		volatile bool m_done;
+		Task m_sending;
 		bool m_bundleRead;
 		AssetBundle m_bundle;
 
@@ -53,7 +54,7 @@ namespace UnityEngine
 			}
 			else
 			{
-				Task.Run(() => Send(postData, headers));
+				m_sending = Task.Run(() => Send(postData, headers));
 			}
 		}
 
@@ -96,9 +97,17 @@ namespace UnityEngine
 			m_done = true;
 		}
 
+		// A frame lasts a frame's time for the request under way, as on the device, so an answer from this machine comes within a frame or two.
 		public override bool keepWaiting
 		{
-			get { return !m_done; }
+			get
+			{
+				if (!m_done)
+				{
+					m_sending.Wait(TimeSpan.FromSeconds(Time.FrameDelta));
+				}
+				return !m_done;
+			}
 		}
 
 		// Null while there is no error.
