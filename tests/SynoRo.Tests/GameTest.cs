@@ -18,12 +18,21 @@ namespace SynoRo.Tests
 
 		protected GameTest()
 		{
+			// A reset destroys without messages, so the last boot's UIEvents gets its OnDestroy here, which unbinds the static event hubs.
+			GameObject uiEvents = GameObject.Find("UIEvents");
+			if (uiEvents != null)
+			{
+				typeof(UIEvents).GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(uiEvents.GetComponent<UIEvents>(), null);
+			}
 			Player.Reset();
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
 			BulletDefinitionManager.Definitions.Clear();
 			// The saved data a boot keeps when there is no save file to load.
 			typeof(PersistentData).GetField("data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Hashtable());
+			// The message boxes' queue, which a dialog the last test left open would hold.
+			typeof(FENVEVEX.IMessageBox).GetField("currentWindow", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+			typeof(FENVEVEX.IMessageBox).GetField("totalWindows", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 		}
 
 		public virtual void Dispose()

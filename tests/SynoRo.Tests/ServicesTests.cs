@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using FENVEVEX;
 using GooglePlayGames;
 using omniata;
@@ -23,11 +24,15 @@ namespace SynoRo.Tests
 
 		public ServicesTests()
 		{
-			// Statics that outlive a boot: the ads' state and the coroutine locks of runs stopped mid-way.
+			// Statics that outlive a boot: the ads' state, the backends' count of calls under way, the coroutine locks of
+			// runs stopped mid-way, and the errors logged.
+			Log.ErrorList.Clear();
 			foreach (string field in new[] { "videoReady", "interstitialReady", "lastTimeAdShowed" })
 			{
 				typeof(HYAds).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, field == "lastTimeAdShowed" ? (object)0f : false);
 			}
+			typeof(HYBackEnd).GetField("waitingNum", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+			typeof(HYAmazonBackEnd).GetField("waitingNum", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 			((IDictionary)typeof(CoLock).GetField("locks", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		}
 
@@ -137,6 +142,105 @@ namespace SynoRo.Tests
 			Assert.False(HYAds.InterstitialReady);
 			Player.RunFrames(130);
 			Assert.True(HYAds.InterstitialReady);
+		}
+
+		[Fact]
+		public void BackendCallsPostTheirParametersAndReadTheAnswer()
+		{
+			BackendServer server = StartServers();
+			BootPastLicenceCheck();
+			Hashtable player = new Hashtable { { "UserId", "" }, { "DeviceId", "D1" } };
+
+			HYAsyncResult stored = new HYAsyncResult(), first = new HYAsyncResult(), mail = new HYAsyncResult();
+			Run(HYAmazonBackEnd.CallMethod("setfirstpurchase", new Hashtable(player) { { "FirstPurchase", "GOLD" } }, stored));
+			Run(HYAmazonBackEnd.CallMethod("getfirstpurchase", player, first));
+			Run(HYBackEnd.CallMethod("postMessageUser", new Hashtable { { "message", "Hello" } }, mail));
+
+			Request get = server.LastCall("getfirstpurchase"), post = server.LastCall("postMessageUser");
+			Assert.Equal(new[] { "POST", "/amazon/101/getfirstpurchase", "local-api-key", "application/json", "D1" }, new[] { get.HttpMethod, get.Path, get.Headers["x-api-key"], get.Headers["Content-Type"], (string)get.Parameters["DeviceId"] });
+			Assert.Equal("/backend/100/postMessageUser", post.Path);
+			Assert.False(post.Headers.ContainsKey("x-api-key"));
+			Assert.True(stored.Success && first.Success && mail.Success);
+			Assert.Equal(1, first.Status);
+			Assert.Equal("GOLD", first.GetString("FirstPurchase"));
+			Assert.Equal(get.Response, first.Text);
+		}
+
+		[Fact]
+		public void BackendCallsGoOneAtATimeInTheOrderTheyStarted()
+		{
+			BackendServer server = StartServers();
+			BootPastLicenceCheck();
+			int before = server.Received.Count;
+			Hashtable player = new Hashtable { { "DeviceId", "D1" } };
+			HYAsyncResult first = new HYAsyncResult(), second = new HYAsyncResult();
+
+			HYRoot.StartCo(HYAmazonBackEnd.CallMethod("getfirstpurchase", player, first));
+			HYRoot.StartCo(HYAmazonBackEnd.CallMethod("setfirstpurchase", new Hashtable(player) { { "FirstPurchase", "GOLD" } }, second));
+			Thread.Sleep(300);
+			Assert.Single(server.Received.Skip(before));
+			Assert.True(HYAmazonBackEnd.HasPendingOperations);
+
+			Assert.True(Await(() => !HYAmazonBackEnd.HasPendingOperations));
+			Assert.Equal(new[] { "getfirstpurchase", "setfirstpurchase" }, server.Received.Skip(before).Select(r => r.Method));
+			Assert.Equal(0, first.Status);
+			Assert.True(second.Success);
+		}
+
+		[Fact]
+		public void BackendErrorsComeBackInTheResultAndFreeTheQueue()
+		{
+			BackendServer server = StartServers();
+			BootPastLicenceCheck();
+			Hashtable player = new Hashtable { { "DeviceId", "D1" } };
+			HYAsyncResult refused = new HYAsyncResult(), missing = new HYAsyncResult(), down = new HYAsyncResult(), offline = new HYAsyncResult(), back = new HYAsyncResult();
+
+			Run(HYAmazonBackEnd.CallMethod("getpurchasevalidation", player, refused));
+			Run(HYBackEnd.CallMethod("nosuchmethod", player, missing));
+			server.Dispose();
+			Run(HYAmazonBackEnd.CallMethod("getfirstpurchase", player, down));
+			Player.SetInternetReachability(NetworkReachability.NotReachable);
+			Run(HYAmazonBackEnd.CallMethod("getfirstpurchase", player, offline));
+			Player.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+			m_server = new BackendServer(server.Port);
+			Run(HYAmazonBackEnd.CallMethod("getfirstpurchase", player, back));
+
+			Assert.Equal(new object[] { false, -1, "Purchase not valid" }, new object[] { refused.Success, refused.Status, refused.Error });
+			Assert.Equal(new object[] { false, -1, "404 Not Found" }, new object[] { missing.Success, missing.Status, missing.Error });
+			Assert.Equal(new object[] { false, -1, "Cannot connect to destination host" }, new object[] { down.Success, down.Status, down.Error });
+			Assert.Equal(new object[] { false, "NoNetwork", "NO Network" }, new object[] { offline.Success, offline.Error, offline.Text });
+			Assert.True(back.Success);
+			Assert.Contains("Backend Error: Purchase not valid", Log.ErrorList);
+		}
+
+		[Fact]
+		public void OnlineUpdateSendsTheDeltasAndTakesTheServersTotals()
+		{
+			BackendServer server = StartServers();
+			BootPastLicenceCheck();
+			SetGame("G0001");
+			PersistentData.AddCoins(50);
+			PersistentData.AddEnemyKilled();
+			PersistentData.UnlockItem("COAW1002");
+			PersistentData.CurrentLevel = 3;
+
+			Run(OnlineUpdate.UserUpdate());
+
+			Request update = server.LastCall("userupdate");
+			Assert.Equal("stand-in-player", (string)update.Parameters["UserId"]);
+			Assert.Equal("{\"G0001\":50}", update.Parameters["Coins"].ToJsonString());
+			Assert.Equal("[\"COAW1002\"]", update.Parameters["Items"].ToJsonString());
+			Assert.Equal(1, (int)update.Parameters["EnemiesKilled"]);
+			Assert.Equal(new object[] { 50, 1L, 3, true, 0 }, new object[] { PersistentData.Coins, PersistentData.EnemiesKilled, PersistentData.CurrentLevel, PersistentData.IsItemUnlocked("COAW1002"), ((Hashtable)PersistentData.GetOnlineData()["Coins"]).Count });
+
+			PersistentData.AddCoins(20);
+			Run(OnlineUpdate.UserUpdate());
+			Assert.Equal("{\"G0001\":20}", server.LastCall("userupdate").Parameters["Coins"].ToJsonString());
+			Assert.Equal(70, PersistentData.Coins);
+
+			Run(OnlineUpdate.SetFirstPurchase("gold_pack_1"));
+			Request purchase = server.LastCall("setfirstpurchase");
+			Assert.Equal(new[] { "stand-in-player", SystemInfo.deviceUniqueIdentifier, "GOLD" }, new[] { "UserId", "DeviceId", "FirstPurchase" }.Select(k => (string)purchase.Parameters[k]));
 		}
 
 		[Fact]
