@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Reflection.Emit;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -28,11 +27,14 @@ namespace SynoRo.Tests
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
 			BulletDefinitionManager.Definitions.Clear();
-			// The saved data a boot keeps when there is no save file to load.
-			typeof(PersistentData).GetField("data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Hashtable());
-			// The message boxes' queue, which a dialog the last test left open would hold.
-			typeof(FENVEVEX.IMessageBox).GetField("currentWindow", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-			typeof(FENVEVEX.IMessageBox).GetField("totalWindows", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+			SetStatic(typeof(PersistentData), "data", new Hashtable());
+			SetStatic(typeof(FENVEVEX.IMessageBox), "currentWindow", 0);
+			SetStatic(typeof(FENVEVEX.IMessageBox), "totalWindows", 0);
+		}
+
+		protected static void SetStatic(System.Type type, string name, object value)
+		{
+			type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 		}
 
 		public virtual void Dispose()
@@ -40,21 +42,16 @@ namespace SynoRo.Tests
 		}
 
 		// Launches the game from its first scene, as the example does, and runs the first frame.
-		// StaticConstruct's static constructor runs once a process, so later boots run it again by hand.
+		// StaticConstruct's static constructor runs once a process, so later boots run its code again by hand.
 		// wireScene adds the test's own inspector wiring to the first scene's objects.
-		protected static void Boot(Action wireScene = null)
+		protected static unsafe void Boot(Action wireScene = null)
 		{
 			Host.RegisterPrefabs();
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
 				if (s_staticConstructRan)
 				{
-					// Reflection's TypeInitializer.Invoke does not run an initialized type's constructor again, so it is called through IL.
-					DynamicMethod rerun = new DynamicMethod("RerunStaticConstruct", null, System.Type.EmptyTypes, typeof(StaticConstruct).Module, true);
-					ILGenerator il = rerun.GetILGenerator();
-					il.Emit(OpCodes.Call, typeof(StaticConstruct).TypeInitializer);
-					il.Emit(OpCodes.Ret);
-					rerun.Invoke(null, null);
+					((delegate*<void>)typeof(StaticConstruct).TypeInitializer.MethodHandle.GetFunctionPointer())();
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();

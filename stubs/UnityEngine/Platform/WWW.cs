@@ -16,7 +16,7 @@ namespace UnityEngine
 		byte[] m_bytes = new byte[0];
 		string m_error;
 		volatile bool m_done;
-		Task m_sending;
+		Task m_task;
 		bool m_bundleRead;
 		AssetBundle m_bundle;
 
@@ -54,7 +54,7 @@ namespace UnityEngine
 			}
 			else
 			{
-				m_sending = Task.Run(() => Send(postData, headers));
+				m_task = Task.Run(() => Send(postData, headers));
 			}
 		}
 
@@ -97,14 +97,14 @@ namespace UnityEngine
 			m_done = true;
 		}
 
-		// A frame lasts a frame's time for the request under way, as on the device, so an answer from this machine comes within a frame or two.
+		// The simulated clock runs far ahead of real time, so a frame that asks waits for the answer (up to 10 s).
 		public override bool keepWaiting
 		{
 			get
 			{
 				if (!m_done)
 				{
-					m_sending.Wait(TimeSpan.FromSeconds(Time.FrameDelta));
+					m_task.Wait(TimeSpan.FromSeconds(10));
 				}
 				return !m_done;
 			}
