@@ -49,6 +49,10 @@ namespace FENVEVEX
 			{
 				return false;
 			}
+			catch (System.UnauthorizedAccessException)
+			{
+				return false;
+			}
 		}
 
 		public static bool ReadExternalTextFile(string fullPath, out string text)

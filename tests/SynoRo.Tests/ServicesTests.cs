@@ -26,14 +26,13 @@ namespace SynoRo.Tests
 		{
 			// Statics that outlive a boot: the ads' state, the backends' count of calls under way, the coroutine locks of
 			// runs stopped mid-way, and the errors logged.
+			SetStatic(typeof(HYAds), "videoReady", false);
+			SetStatic(typeof(HYAds), "interstitialReady", false);
+			SetStatic(typeof(HYAds), "lastTimeAdShowed", 0f);
+			SetStatic(typeof(HYBackEnd), "waitingNum", 0);
+			SetStatic(typeof(HYAmazonBackEnd), "waitingNum", 0);
+			SetStatic(typeof(CoLock), "locks", new Dictionary<object, bool>());
 			Log.ErrorList.Clear();
-			foreach (string field in new[] { "videoReady", "interstitialReady", "lastTimeAdShowed" })
-			{
-				typeof(HYAds).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, field == "lastTimeAdShowed" ? (object)0f : false);
-			}
-			typeof(HYBackEnd).GetField("waitingNum", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-			typeof(HYAmazonBackEnd).GetField("waitingNum", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-			((IDictionary)typeof(CoLock).GetField("locks", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		}
 
 		public override void Dispose()
@@ -53,11 +52,12 @@ namespace SynoRo.Tests
 			return m_server;
 		}
 
-		// Boots and waits for the refused licence check's dialog, so that later dialogs are the newest.
-		static void BootPastLicenceCheck(Action wireScene = null)
+		// Boots a device whose save says the genuine check is done, as the tests of what lies behind it start.
+		static void BootBehindTheLicenceCheck(Action wireScene = null)
 		{
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "savegame"),
+				Json.jsonEncode(new Hashtable { { "DeviceID", SystemInfo.deviceUniqueIdentifier }, { "GenuineCheck", false } }));
 			Boot(wireScene);
-			Assert.True(Await(() => Player.Dialogs.Any(d => d.Title == "Update needed")));
 		}
 
 		static bool Await(Func<bool> cond)
@@ -148,7 +148,7 @@ namespace SynoRo.Tests
 		public void BackendCallsPostTheirParametersAndReadTheAnswer()
 		{
 			BackendServer server = StartServers();
-			BootPastLicenceCheck();
+			BootBehindTheLicenceCheck();
 			Hashtable player = new Hashtable { { "UserId", "" }, { "DeviceId", "D1" } };
 
 			HYAsyncResult stored = new HYAsyncResult(), first = new HYAsyncResult(), mail = new HYAsyncResult();
@@ -170,7 +170,7 @@ namespace SynoRo.Tests
 		public void BackendCallsGoOneAtATimeInTheOrderTheyStarted()
 		{
 			BackendServer server = StartServers();
-			BootPastLicenceCheck();
+			BootBehindTheLicenceCheck();
 			int before = server.Received.Count;
 			Hashtable player = new Hashtable { { "DeviceId", "D1" } };
 			HYAsyncResult first = new HYAsyncResult(), second = new HYAsyncResult();
@@ -191,7 +191,7 @@ namespace SynoRo.Tests
 		public void BackendErrorsComeBackInTheResultAndFreeTheQueue()
 		{
 			BackendServer server = StartServers();
-			BootPastLicenceCheck();
+			BootBehindTheLicenceCheck();
 			Hashtable player = new Hashtable { { "DeviceId", "D1" } };
 			HYAsyncResult refused = new HYAsyncResult(), missing = new HYAsyncResult(), down = new HYAsyncResult(), offline = new HYAsyncResult(), back = new HYAsyncResult();
 
@@ -217,7 +217,7 @@ namespace SynoRo.Tests
 		public void OnlineUpdateSendsTheDeltasAndTakesTheServersTotals()
 		{
 			BackendServer server = StartServers();
-			BootPastLicenceCheck();
+			BootBehindTheLicenceCheck();
 			SetGame("G0001");
 			PersistentData.AddCoins(50);
 			PersistentData.AddEnemyKilled();
@@ -241,6 +241,83 @@ namespace SynoRo.Tests
 			Run(OnlineUpdate.SetFirstPurchase("gold_pack_1"));
 			Request purchase = server.LastCall("setfirstpurchase");
 			Assert.Equal(new[] { "stand-in-player", SystemInfo.deviceUniqueIdentifier, "GOLD" }, new[] { "UserId", "DeviceId", "FirstPurchase" }.Select(k => (string)purchase.Parameters[k]));
+		}
+
+		[Fact]
+		public void OnlineUpdateKeepsTheDeltasWhenItFailsAndRunsOneAtATime()
+		{
+			Player.SetSignInSucceeds(false);
+			BackendServer server = StartServers();
+			BootBehindTheLicenceCheck();
+			SetGame("G0001");
+			PersistentData.AddCoins(50);
+			server.Dispose();
+
+			Run(OnlineUpdate.UserUpdate());
+			Assert.Equal(50, Convert.ToInt32(((Hashtable)PersistentData.GetOnlineData()["Coins"])["G0001"]));
+
+			m_server = new BackendServer(server.Port);
+			HYRoot.StartCo(OnlineUpdate.UserUpdate());
+			Run(OnlineUpdate.UserUpdate());
+			Assert.True(Await(() => ((Hashtable)PersistentData.GetOnlineData()["Coins"]).Count == 0));
+			Request update = m_server.Received.Single(r => r.Method == "userupdate");
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)update.Parameters["UserId"]);
+			Assert.Equal(50, PersistentData.Coins);
+
+			Run(OnlineUpdate.SetFirstPurchase("gold"));
+			Assert.Equal("", (string)m_server.LastCall("setfirstpurchase").Parameters["UserId"]);
+		}
+
+		[Fact]
+		public void SupportChatSendsTheMessageWithTheDeviceAndSaveData()
+		{
+			BackendServer server = StartServers();
+			BootBehindTheLicenceCheck();
+			SynoRoChat chat = new GameObject("Chat").AddComponent<SynoRoChat>();
+			int sent = 0;
+			chat.messageSent = new UnityEngine.Events.UnityEvent();
+			chat.messageSent.AddListener(() => sent++);
+			chat.Name = "Ann";
+			chat.Email = "ann@example.com";
+			chat.Message = "The game stops";
+
+			chat.SendMail();
+
+			Assert.True(Await(() => Player.Dialogs.Count > 0));
+			Assert.Equal(new[] { "Message sent", "Thank you! Your message reached our support team.", "OK" }, new[] { Player.Dialogs[0].Title, Player.Dialogs[0].Message, Player.Dialogs[0].Buttons[0] });
+			Assert.Equal(1, sent);
+			Request mail = server.LastCall("postMessageUser");
+			Assert.Equal(new[] { "Ann", "ann@example.com" }, new[] { (string)mail.Parameters["userName"], (string)mail.Parameters["email"] });
+			string message = (string)mail.Parameters["message"];
+			Assert.StartsWith("The game stops\n", message);
+			Assert.Contains("DeviceId: " + SystemInfo.deviceUniqueIdentifier + "\n", message);
+			Assert.Contains("IsGenuine: False\n", message);
+			Assert.Contains("SaveGame:" + PersistentData.GetSaveGame() + "\n", message);
+		}
+
+		[Fact]
+		public void SupportChatRefusesAnEmptyMessageAndTellsOfAFailedSend()
+		{
+			BackendServer server = StartServers();
+			BootBehindTheLicenceCheck();
+			SynoRoChat chat = new GameObject("Chat").AddComponent<SynoRoChat>();
+			int sent = 0;
+			chat.messageSent = new UnityEngine.Events.UnityEvent();
+			chat.messageSent.AddListener(() => sent++);
+
+			chat.SendMail();
+			chat.Message = "";
+			chat.SendMail();
+			Player.RunFrames(5);
+			server.Dispose();
+			chat.Message = "Hello";
+			chat.SendMail();
+
+			Assert.True(Await(() => Player.Dialogs.Count == 3));
+			Assert.Equal(new[] { "Please write a message first.", "Please write a message first.", "Your message could not be sent. Please try again later." }, Player.Dialogs.Select(d => d.Message));
+			Assert.Equal("Message not sent", Player.Dialogs[2].Title);
+			Assert.DoesNotContain(server.Received, r => r.Method == "postMessageUser");
+			Assert.Equal(0, sent);
 		}
 
 		[Fact]
@@ -273,6 +350,164 @@ namespace SynoRo.Tests
 				"om_revenue total=1.99,currency_code=EUR",
 				"om_load om_bundle_version=1.0",
 			}, events.Where(e => !e.StartsWith("om_gcm_enable")).ToArray());
+		}
+
+		// The rate prompt of a menu scene, at the player's current level; returns whether it shows.
+		static bool ShowRate(int level, bool completed)
+		{
+			PersistentData.CurrentLevel = level;
+			PersistentData.CurrentGameCompleted = completed;
+			int dialogs = Player.Dialogs.Count;
+			new GameObject("RateMessage").AddComponent<RateMessage>();
+			Player.RunFrames(2);
+			return Player.Dialogs.Count > dialogs;
+		}
+
+		[Fact]
+		public void RatePromptAfterLevelTenOpensTheStorePageOnYes()
+		{
+			BootBehindTheLicenceCheck();
+			SetGame("G0001");
+
+			Assert.True(ShowRate(10, false));
+			Assert.Equal(new[] { "Enjoying the game?", "Rate now", "No, thanks", "Later" }, Player.Dialogs[0].Buttons.Prepend(Player.Dialogs[0].Title));
+			Player.PressDialogButton(0);
+			Player.RunFrames(2);
+
+			Assert.Equal(new[] { "market://details?id=com.synoro.game" }, Player.OpenedUrls);
+			Assert.Equal(999, PersistentData.RateShownLevel);
+			Assert.False(ShowRate(24, true));
+		}
+
+		[Fact]
+		public void RatePromptLaterComesBackAtTheNextLevelNamedOrTheGamesEndAndNoEndsIt()
+		{
+			BootBehindTheLicenceCheck();
+			SetGame("G0001");
+
+			Assert.False(ShowRate(9, false));
+			Assert.True(ShowRate(10, false));
+			Player.PressDialogButton(2);
+			Player.RunFrames(2);
+			Assert.Equal(10, PersistentData.RateShownLevel);
+			Assert.False(ShowRate(10, false));
+			Assert.False(ShowRate(23, false));
+			Assert.True(ShowRate(12, true));
+			Player.PressDialogButton(2);
+			Player.RunFrames(2);
+			Assert.Equal(999, PersistentData.RateShownLevel);
+
+			PersistentData.RateShownLevel = 10;
+			Assert.True(ShowRate(24, false));
+			Player.PressDialogButton(1);
+			Player.RunFrames(2);
+			Assert.Equal(999, PersistentData.RateShownLevel);
+			Assert.Empty(Player.OpenedUrls);
+		}
+
+		[Fact]
+		public void ShareWritesTheScreenshotAndOpensTheShareSheetWithTheText()
+		{
+			BootBehindTheLicenceCheck();
+			UIActions actions = GameObject.Find("UIActions").GetComponent<UIActions>();
+
+			actions.ShareWithScreenShot("_SHARE_TEXT");
+			Player.RunFrames(2);
+
+			string path = Application.persistentDataPath + "/Screenshot.png";
+			Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(path).Take(4));
+			Assert.Equal(new[] { Localization.GetString("_SHARE_TEXT"), path }, new[] { Player.Shares[0].Text, Player.Shares[0].ImagePath });
+			Assert.NotEqual("_SHARE_TEXT", Player.Shares[0].Text);
+		}
+
+		[Fact]
+		public void ShareSendsTheTextAloneWhenTheScreenshotCannotBeWritten()
+		{
+			BootBehindTheLicenceCheck();
+			Directory.CreateDirectory(Application.persistentDataPath + "/Screenshot.png");
+
+			GameObject.Find("UIActions").GetComponent<UIActions>().ShareWithScreenShot("_SHARE_TEXT");
+			Player.RunFrames(2);
+
+			Assert.Empty(Errors());
+			Assert.Equal(new[] { Localization.GetString("_SHARE_TEXT"), null }, new[] { Player.Shares[0].Text, Player.Shares[0].ImagePath });
+		}
+
+		// Boots with the first scene's ranking widget wired to RankingConfigEv, as the inspector does.
+		static List<string> BootWithRankingWidget()
+		{
+			List<string> rankingConfig = new List<string>();
+			BootBehindTheLicenceCheck(() => Host.SerializedField<UIEvents.ConfigurationEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "configurationEvents").RankingConfigEv.AddListener(rankingConfig.Add));
+			return rankingConfig;
+		}
+
+		[Fact]
+		public void LeaderboardSignsInAtStartTakesTheScoreAndOpens()
+		{
+			List<string> rankingConfig = BootWithRankingWidget();
+
+			Assert.IsType<FENVEVEX.GooglePlayGames>(HYRoot.Ranking);
+			Assert.Equal(new[] { "ANDROID_ON" }, rankingConfig);
+			Assert.Equal("stand-in-player", SynoRoRoot.PlayerID);
+			PersistentData.AddEnemyKilled();
+			PersistentData.AddEnemyKilled();
+			HYRoot.Ranking.SendScore(PersistentData.EnemiesKilled);
+			GameObject.Find("UIActions").GetComponent<UIActions>().ShowLeaderboard();
+
+			Assert.Equal(new[] { new KeyValuePair<string, long>(FENVEVEX.GooglePlayGames.leaderboardId, 2) }, PlayGamesPlatform.Instance.ReportedScores);
+			Assert.Equal(new[] { FENVEVEX.GooglePlayGames.leaderboardId }, PlayGamesPlatform.Instance.ShownLeaderboards);
+		}
+
+		[Fact]
+		public void LeaderboardIsOffAndQuietWhenSignInFails()
+		{
+			Player.SetSignInSucceeds(false);
+			List<string> rankingConfig = BootWithRankingWidget();
+
+			HYRoot.Ranking.SendScore(5);
+			GameObject.Find("UIActions").GetComponent<UIActions>().ShowLeaderboard();
+
+			Assert.Equal(new[] { "ANDROID_OFF" }, rankingConfig);
+			Assert.False(HYRoot.Ranking.IsLoggedIn);
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier, SynoRoRoot.PlayerID);
+			Assert.Empty(PlayGamesPlatform.Instance.ReportedScores);
+			Assert.Empty(PlayGamesPlatform.Instance.ShownLeaderboards);
+		}
+
+		[Fact]
+		public void PushTokenGoesToAnalyticsAndLocalNotificationsEndOnResume()
+		{
+			Boot();
+			string token = HYRoot.PushNotification.Token;
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier + ":APA91b000000000000", token);
+			Assert.Contains(Tracked(), e => e.Key == "om_gcm_enable" && e.Value.Single().Equals(new KeyValuePair<string, string>("om_registration_id", token)));
+
+			HYRoot.PushNotification.CreateLocalNotification("Come back", 3600f);
+			HYRoot.PushNotification.CreateLocalNotification("Come back soon", 7200f);
+			Assert.Equal(new[] { 1, 2 }, Player.LocalNotifications.Select(n => n.Id));
+			Player.Pause(true);
+			Assert.Equal(2, Player.LocalNotifications.Count);
+			Player.Pause(false);
+			Assert.Empty(Player.LocalNotifications);
+			HYRoot.PushNotification.CreateLocalNotification("Come back", 3600f);
+			Assert.Equal(1, Player.LocalNotifications[0].Id);
+		}
+
+		[Fact]
+		public void AnalyticsOffTracksNothing()
+		{
+			StartServers("\"Analytics\": \"true\"", "\"Analytics\": \"false\"");
+			Boot();
+			SetGame("G0001");
+
+			OmniataEvents.TrackChapter("G0002");
+			OmniataEvents.TrackLevel("Win", 1, 50f);
+			Analytics.TrackRevenue(1.99m, "EUR");
+			Player.Pause(true);
+			Player.Pause(false);
+
+			Assert.NotNull(HYRoot.Instance.GetComponent<OmniataComponent>().ApiKey);
+			Assert.Empty(Tracked());
 		}
 	}
 }
