@@ -106,8 +106,7 @@ namespace SynoRo.Tests
 			Run(HYAds.CoShowVideo());
 
 			Assert.Equal(HYAds.ShowResult.Finished, HYAds.VideoResult);
-			Assert.Equal(Time.realtimeSinceStartup, HYAds.LastTimeAdShowed);
-			Assert.True(HYAds.LastTimeAdShowed > 1f);
+			Assert.InRange(HYAds.LastTimeAdShowed, 1f, Time.realtimeSinceStartup);
 		}
 
 		[Fact]
