@@ -158,14 +158,23 @@ namespace SynoRo.Tests
 			Asset<Outfit>("InOutfit");
 			m_objects["MainMixer"] = new AudioMixer("MainMixer", new[] { "Master/Gameplay", "Master/Music" }, new[] { "Gameplay", "Pause" });
 			Bundle(game, "main_android", "bundle_android", 6, objects: new[] { "InOutfit", "MainMixer" }, sprites: new[] { "menu_play" });
-			foreach (string theme in new[] { "theme.05", "theme.01" })
+			// A full game's themes are its worlds, on its channel; the lite games share the generic themes, with their backgrounds
+			// and intro cutscenes, on the shared channel.
+			bool full = id[0] == 'F';
+			for (int n = 1; n <= (full ? 6 : 8); n++)
 			{
-				foreach (string prefab in new[] { "bo01", "joke_" + theme, "screen_" + theme, "ra01_" + theme, "en01a" })
+				string theme = string.Format("theme.{0:D2}", n);
+				string[] prefabs = (full ? new[] { "enemies/bo01" } : Enumerable.Range(1, 6).Select(w => "enemies/bolite_w" + w)).Concat(new[] { "events/joke_" + theme, "events/screen_" + theme, "enemies/ra01_" + theme, "enemies/en01a" }).ToArray();
+				foreach (string prefab in prefabs)
 				{
-					Prefab(prefab);
+					Prefab(Path.GetFileName(prefab));
 				}
-				Bundle(game, theme + "_android", "bundle_android", 7, objects: new[] { "assets/enemies/bo01.prefab", "assets/events/joke_" + theme + ".prefab", "assets/events/screen_" + theme + ".prefab", "assets/enemies/ra01_" + theme + ".prefab", "assets/enemies/en01a.prefab" });
-				m_objects[theme] = m_objects["bo01"];
+				Bundle(full ? game : Shared, theme + "_android", full ? "bundle_android" : "bundle_lite_android", 7, objects: prefabs.Select(prefab => "assets/" + prefab + ".prefab").ToArray());
+				if (!full)
+				{
+					Bundle(Shared, string.Format("ui.{0:D2}_android", n), "bundle_lite_android", 7, sprites: new[] { "uibackground_left", "uibackground_right" });
+					Bundle(Shared, string.Format("cutscene.{0:D2}_android", n), "bundle_lite_android", 7, sprites: new[] { "cutscene" });
+				}
 			}
 			Media(game, "clip_intro", "session1", "clip.mp4", new byte[64]);
 		}
@@ -177,8 +186,8 @@ namespace SynoRo.Tests
 			File.WriteAllText(PersistentDataTests.SaveFile, Json.jsonEncode(values));
 		}
 
-		// Scenes as the game's would be built: each records its name; the menu and the HUD carry the images DynamicSprites
-		// reloads from the main bundle.
+		// Scenes as the game's would be built: each records its name and carries the UI actions; the menu and the HUD carry the
+		// images DynamicSprites reloads from the main bundle, the maps the buttons of levels 1 and 2, wired as in the inspector.
 		void Scenes(string id)
 		{
 			foreach (string scene in new[] { "MainMenu", "Hud", "Lite_ProgressMap", "CutScene_Intro", id + "_ProgressMap", id + "_Level00", id + "_Level01", id + "_Level02", id + "_CutIn01", id + "_CutOut01" })
@@ -186,6 +195,7 @@ namespace SynoRo.Tests
 				Player.RegisterScene(scene, () =>
 				{
 					m_seen.Add(scene);
+					new GameObject("UIActions").AddComponent<UIActions>();
 					if (scene == "MainMenu" || scene == "Hud")
 					{
 						Image image = new GameObject("Button").AddComponent<Image>();
@@ -194,8 +204,48 @@ namespace SynoRo.Tests
 						DynamicSprites sprites = new GameObject("DynamicSprites").AddComponent<DynamicSprites>();
 						typeof(DynamicSprites).GetField("dynamicImages", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(sprites, new[] { image });
 					}
+					for (int level = 1; scene.EndsWith("ProgressMap") && level <= 2; level++)
+					{
+						LevelButton button = new GameObject("Level" + level).AddComponent<LevelButton>();
+						button.buttonLevel = level;
+						foreach (string state in new[] { "Locked", "Unlocked", "CurrentLevel" })
+						{
+							button.GetComponent<ButtonStates>().States.Add(new ButtonStates.StateElement { name = state });
+							HYUIMacro.Macro macro = new HYUIMacro.Macro { name = state };
+							macro.actions.AddPersistentListener(button, "StartLevel");
+							button.GetComponent<HYUIMacro>().Macros.Add(macro);
+						}
+					}
 				});
 			}
+			Player.RegisterScene(Host.FirstScene, () =>
+			{
+				m_seen.Add(Host.FirstScene);
+				Host.BuildFirstScene();
+				WireCatalogueOnce();
+			});
+		}
+
+		// The catalogue is set up once: its end raises DiscoveryStart again, which the example's wiring answers with a new setup
+		// (the catalogue's part, issue 6).
+		void WireCatalogueOnce()
+		{
+			UIEvents.StartScreenEvents start = Host.SerializedField<UIEvents.StartScreenEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "startScreenEvents");
+			start.DiscoveryStartEv = new UnityEvent();
+			bool setUp = false;
+			start.DiscoveryStartEv.AddListener(() =>
+			{
+				if (!setUp)
+				{
+					setUp = true;
+					Actions.DiscoverySetUp();
+				}
+			});
+		}
+
+		static UIActions Actions
+		{
+			get { return GameObject.Find("UIActions").GetComponent<UIActions>(); }
 		}
 
 		static bool Await(Func<bool> cond, int frames = 1200)
@@ -208,32 +258,32 @@ namespace SynoRo.Tests
 			return SceneManager.GetSceneByName(scene).isLoaded;
 		}
 
+		bool Shown(string scene)
+		{
+			return Await(() => Loaded(scene) && m_seen.Last() == "hide");
+		}
+
 		static string SavedValue(string key)
 		{
 			Hashtable saved = (Hashtable)Json.jsonDecode(File.ReadAllText(PersistentDataTests.SaveFile));
 			return Json.jsonEncode(saved[key]);
 		}
 
-		// Boots behind the licence check and waits for the catalogue, from which a game is started. The catalogue is set up
-		// once: its end raises DiscoveryStart again, which the example's wiring would answer with a new setup (issue 6).
-		void BootToCatalogue(string id)
+		static string[] LevelAssets()
 		{
-			bool setUp = false;
-			Boot(() =>
-			{
-				UIEvents.StartScreenEvents start = Host.SerializedField<UIEvents.StartScreenEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "startScreenEvents");
-				start.DiscoveryStartEv = new UnityEvent();
-				start.DiscoveryStartEv.AddListener(() =>
-				{
-					if (!setUp)
-					{
-						setUp = true;
-						GameObject.Find("UIActions").GetComponent<UIActions>().DiscoverySetUp();
-					}
-				});
-			});
-			Scenes(id);
+			LevelSettingsData settings = SynoRoRoot.LevelSettings.settings;
+			return new[] { settings.m_bossPrefab, settings.m_jokePrefab, settings.m_screenPrefab, settings.m_railEnemy }.Select(o => o == null ? null : o.name).ToArray();
+		}
+
+		// Boots behind the licence check and waits for the catalogue, from which a game is started, and starts it.
+		void StartFromCatalogue(string id, string shownScene)
+		{
+			Boot(WireCatalogueOnce);
+			Scenes(id.ToUpper());
 			Assert.True(Await(() => DiscoveryScreen.DB.IsLoaded));
+			m_seen.Clear();
+			SynoRoRoot.StartGame(id);
+			Assert.True(Shown(shownScene));
 		}
 
 		[Fact]
@@ -241,11 +291,7 @@ namespace SynoRo.Tests
 		{
 			ServeGame("F0001", "Ann");
 			Saved(new Hashtable { { "MusicCfg", false } });
-			BootToCatalogue("F0001");
-			m_seen.Clear();
-
-			SynoRoRoot.StartGame("f0001");
-			Assert.True(Await(() => Loaded("F0001_Level00") && m_seen.Last() == "hide"));
+			StartFromCatalogue("f0001", "F0001_Level00");
 
 			Assert.Equal(new[] { "show", "Loading...", "Checking the connection...", "Downloading content...", "Downloading videos...", "Preparing the game...",
 				"Loading the garage...", "Loading vehicles...", "Loading weapons...", "Loading the map...", "MainMenu", "F0001_ProgressMap", "Almost there...", "Ready!",
@@ -255,14 +301,141 @@ namespace SynoRo.Tests
 			Assert.Equal(new[] { "true", "{\"F0001\":true}", "{\"F0001\":true}" }, new[] { "SharedBundle", "GameBundle", "MediaBundle" }.Select(SavedValue));
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "playclips", "f0001_android", "clip_intro", "clip.mp4")));
 			LevelSettingsData settings = SynoRoRoot.LevelSettings.settings;
-			Assert.Equal(new[] { m_objects["UVDW5_F0001"], ((GameObject)m_objects["UWDW5_F0001"]).GetComponent<WeaponController>(), m_objects["COAW1001"], m_objects["InOutfit"], m_objects["theme.05"] },
-				new UnityEngine.Object[] { settings.m_vehicleCustomization, settings.m_influencerWeaponPrefab, settings.m_driverOutfit, settings.m_influencerOutfit, settings.m_bossPrefab });
+			Assert.Equal(new[] { m_objects["UVDW5_F0001"], ((GameObject)m_objects["UWDW5_F0001"]).GetComponent<WeaponController>(), m_objects["COAW1001"], m_objects["InOutfit"] },
+				new UnityEngine.Object[] { settings.m_vehicleCustomization, settings.m_influencerWeaponPrefab, settings.m_driverOutfit, settings.m_influencerOutfit });
+			Assert.Equal(new[] { "bo01", "joke_theme.05", "screen_theme.05", "ra01_theme.05" }, LevelAssets());
 			Assert.True(PersistentData.IsItemUnlocked("COAW1001"));
 			float music;
 			Assert.Same(m_objects["MainMixer"], SynoRoRoot.AppSettings.m_audioMusicGroup.audioMixer);
 			Assert.True(SynoRoRoot.AppSettings.m_audioMusicGroup.audioMixer.GetFloat("MusicVolume", out music) && music == -80);
 			Assert.Equal("F0001_Level00", SceneManager.GetActiveScene().name);
 			Assert.Equal("1.4.7-7", SynoRoRoot.GetBundleVersionString());
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void ALiteGameTakesTheSharedLiteContentAndThemesOfItsOwn()
+		{
+			ServeGame("L0002", "Bob", "CutOut01");
+			Saved(new Hashtable { { "CurrentLevel", new Hashtable { { "L0002", 1.0 } } } });
+			StartFromCatalogue("l0002", "Lite_ProgressMap");
+
+			ArrayList themes = PersistentData.ThemesConfigDelta;
+			Assert.Equal(6, themes.Cast<double>().Distinct().Count(theme => theme >= 1 && theme <= 8 && theme != 4));
+			Assert.Equal(themes.Cast<object>(), PersistentData.ThemesPlayed.Cast<object>());
+			Assert.All(BackgroundsConfig.backgroundsSprites, sprites => Assert.Equal("uibackground_left uibackground_right", sprites.leftSprite.name + " " + sprites.rightSprite.name));
+			Assert.Equal(new[] { m_objects["UVAW5EXTRA"], m_objects["COAW1001"] }, new UnityEngine.Object[] { SynoRoRoot.LevelSettings.settings.m_vehicleCustomization, SynoRoRoot.LevelSettings.settings.m_driverOutfit });
+			Assert.Equal(new object[] { 5, (int)(double)themes[2], (int)(double)themes[4] }, new object[] { SynoRoRoot.GetWorldByLevel(25), SynoRoRoot.GetThemeByLevel(15), SynoRoRoot.GetThemeByLevel(0) });
+			m_seen.Clear();
+
+			Player.Click(GameObject.Find("Level1"));
+			Assert.True(Shown("CutScene_Intro"));
+			Actions.LoadNext();
+			Assert.True(Shown("L0002_Level01"));
+			Assert.Equal(new[] { "bolite_w1", "joke_theme.0" + themes[0], "screen_theme.0" + themes[0], "ra01_theme.0" + themes[0] }, LevelAssets());
+			Assert.Equal("Enemy_W1", SynoRoRoot.Loader.DecorateDefinitionName("Enemy"));
+			Actions.LoadNext();
+			Assert.True(Shown("L0002_CutOut01"));
+			Actions.LoadNext();
+			Assert.True(Shown("Lite_ProgressMap"));
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void ALevelButtonPlaysTheIntroTheLevelAndTheOutroAndBackToTheMenu()
+		{
+			ServeGame("F0001", "Ann", "CutIn01", "CutOut01");
+			Saved(new Hashtable { { "CurrentLevel", new Hashtable { { "F0001", 1.0 } } } });
+			StartFromCatalogue("f0001", "F0001_ProgressMap");
+			Assert.Equal("CurrentLevel", GameObject.Find("Level1").GetComponent<ButtonStates>().State);
+			m_seen.Clear();
+
+			Player.Click(GameObject.Find("Level1"));
+			Assert.True(Shown("F0001_CutIn01"));
+			Actions.LoadNext();
+			Assert.True(Shown("F0001_Level01"));
+			Assert.Equal(new[] { "bo01", "joke_theme.01", "screen_theme.01", "ra01_theme.01" }, LevelAssets());
+			Assert.Equal(new object[] { 1, "Enemy", "F0001_Level01" }, new object[] { SynoRoRoot.LastLevelPlayed, SynoRoRoot.Loader.DecorateDefinitionName("Enemy"), SceneManager.GetActiveScene().name });
+			Actions.LoadNext();
+			Assert.True(Shown("F0001_CutOut01"));
+			Actions.LoadNext();
+			Assert.True(Shown("F0001_ProgressMap"));
+
+			Assert.Equal(new[] { "show", "F0001_CutIn01", "hide", "show", "Hud", "F0001_Level01", "hide", "show", "F0001_CutOut01", "hide", "show", "MainMenu", "F0001_ProgressMap", "hide" }, m_seen);
+			Assert.Equal(-1, SynoRoRoot.Loader.ActiveLevel);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void ALevelReloadsAndResetsAndTheGameGoesBackToTheCatalogue()
+		{
+			ServeGame("F0001", "Ann");
+			Saved(new Hashtable { { "CurrentLevel", new Hashtable { { "F0001", 3.0 } } }, { "Vehicle", new Hashtable { { "F0001", "CVAW2001" } } } });
+			StartFromCatalogue("f0001", "F0001_ProgressMap");
+			Assert.Same(m_objects["CVAW2001"], SynoRoRoot.LevelSettings.settings.m_vehicleCustomization);
+			m_seen.Clear();
+
+			Actions.ReloadLevel();
+			Actions.StartLevel(2);
+			Assert.True(Shown("F0001_Level02"));
+			Actions.ReloadLevel();
+			Assert.True(Shown("F0001_Level02"));
+			Actions.ResetGame();
+			Assert.True(Shown("F0001_Level00"));
+			Assert.Equal(new[] { "show", "Hud", "F0001_Level02", "hide", "show", "Hud", "F0001_Level02", "hide", "show", "hide", "show", "Hud", "F0001_Level00", "hide" }, m_seen);
+			Assert.Equal(new object[] { 0, m_objects["UVDW5_F0001"], "UVDW5_F0001" }, new object[] { PersistentData.CurrentLevel, SynoRoRoot.LevelSettings.settings.m_vehicleCustomization, PersistentData.VehicleSelected });
+			m_seen.Clear();
+
+			Actions.LoadGameSelection();
+			Assert.True(Await(() => m_seen.Contains("hide") && DiscoveryScreen.DB.IsLoaded));
+			Assert.Equal(new[] { "show", "Splash", "hide" }, m_seen);
+			Assert.Equal(new object[] { "", SynoRoScreenOrientation.Portrait, null }, new object[] { SynoRoRoot.GameID, SynoRoRoot.ScreenOrientationManager.DesiredOrientation, SynoRoRoot.LevelSettings.settings.m_vehicleCustomization });
+			m_seen.Clear();
+			SynoRoRoot.StartGame("f0001");
+			Assert.True(Shown("F0001_Level00"));
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void AnAdShowsBetweenLevelsForAFreePlayerOnceTheCooldownIsOver()
+		{
+			ServeGame("F0001", "Ann");
+			Saved(new Hashtable { { "CurrentLevel", new Hashtable { { "F0001", 3.0 } } } });
+			StartFromCatalogue("f0001", "F0001_ProgressMap");
+			SponsorPay.SponsorPayPlugin fyber = SponsorPayPluginMonoBehaviour.PluginInstance;
+			fyber.OnBrandEngageResultReceived += result => m_seen.Add("video");
+			fyber.OnInterstitialStatusCloseReceived += reason => m_seen.Add("interstitial");
+			Func<string, bool> play = (ending) =>
+			{
+				m_seen.Clear();
+				Actions.StartLevel(2);
+				Assert.True(Shown("F0001_Level02"));
+				if (ending == "reload")
+				{
+					Actions.ReloadLevel();
+					return Shown("F0001_Level02") && m_seen.Contains("video") | m_seen.Contains("interstitial");
+				}
+				Actions.LoadNext();
+				Assert.True(Shown("F0001_ProgressMap"));
+				return m_seen.Contains("video") | m_seen.Contains("interstitial");
+			};
+
+			Assert.False(play("menu"));
+			Player.RunFrames(30 * 60);
+			fyber.OffersAvailable = false;
+			Assert.True(play("menu"));
+			Assert.Contains("video", m_seen);
+			Assert.Equal(new string[4], LevelAssets());
+			Assert.False(play("reload"));
+			Player.RunFrames(30 * 60);
+			Assert.True(play("reload"));
+			Assert.Contains("interstitial", m_seen);
+			Player.RunFrames(30 * 60);
+			Config.SetOverrideValues(new Hashtable { { "Global", new Hashtable { { "AddsEnabled", "false" } } } });
+			Assert.False(play("menu"));
+			Config.SetOverrideValues(new Hashtable());
+			PersistentData.IsPremium = true;
+			Assert.False(play("menu"));
 			Assert.Empty(Errors());
 		}
 	}
