@@ -21,7 +21,9 @@ namespace SynoRo.Tests
 {
 	public class LevelFlowTests : GameTest
 	{
-		const string Shared = "channel_brinetro_android";
+		// The content server's channels: the shared one, and the game's (by default its chapter's name with the platform suffix).
+		string m_shared = "channel_brinetro_android", m_game;
+		readonly List<Action> m_registered = new List<Action>();
 		readonly string m_server = Path.Combine(Path.GetTempPath(), "synoro-levels-" + Guid.NewGuid().ToString("N"));
 		// What the player saw: scenes built, spinner shown/hidden and loading texts, in order.
 		readonly List<string> m_seen = new List<string>();
@@ -31,15 +33,7 @@ namespace SynoRo.Tests
 
 		public LevelFlowTests()
 		{
-			PersistentDataTests.NewProcess();
-			foreach (System.Type type in new[] { typeof(DB), typeof(UIActions), typeof(HYAds), typeof(SynoRoRoot) })
-			{
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
-				{
-					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-				}
-				RuntimeHelpersRun(type);
-			}
+			NewProcess();
 			m_message.AddListener(m_seen.Add);
 			m_show.AddListener(() => m_seen.Add("show"));
 			m_hide.AddListener(() => m_seen.Add("hide"));
@@ -48,12 +42,37 @@ namespace SynoRo.Tests
 			UIEvents.SpinnerEvents.HideSpinner.AddListener(m_hide);
 		}
 
-		static unsafe void RuntimeHelpersRun(System.Type type)
+		// The statics a new process starts with, also those of the database, the spinner, the ads and the loaded game.
+		static unsafe void NewProcess()
 		{
-			if (type.TypeInitializer != null)
+			PersistentDataTests.NewProcess();
+			foreach (System.Type type in new[] { typeof(DB), typeof(UIActions), typeof(HYAds), typeof(SynoRoRoot) })
 			{
-				((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
+				{
+					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+				}
+				if (type.TypeInitializer != null)
+				{
+					((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
+				}
 			}
+		}
+
+		// The app is closed and started again on the same device without network, its files kept.
+		void RestartOffline(string id)
+		{
+			Player.Pause(true);
+			string kept = m_server + "-device";
+			Directory.Move(Application.persistentDataPath, kept);
+			Player.Reset();
+			Directory.Delete(Application.persistentDataPath);
+			Directory.Move(kept, Application.persistentDataPath);
+			NewProcess();
+			m_registered.ForEach(register => register());
+			Player.SetInternetReachability(NetworkReachability.NotReachable);
+			Boot(WireCatalogueOnce);
+			Scenes(id);
 		}
 
 		public override void Dispose()
@@ -83,17 +102,19 @@ namespace SynoRo.Tests
 			return path;
 		}
 
-		// A bundle media, named as its media, footed by the project's AddCrcToBundle (version 1.4, build 7) with its revision.
-		// texts: name=json pairs; objects: names of m_objects the server delivers with it; sprites and scenes by name.
+		// A bundle media, named as its media, footed by the project's AddCrcToBundle (version 1.4, build 7 unless the main bundle's
+		// 1.5, build 2) with its revision. texts: name=json pairs; objects: names of m_objects the server delivers with it.
 		void Bundle(string channel, string media, string groups, uint revision, string[] texts = null, string[] objects = null, string[] sprites = null, string[] scenes = null)
 		{
 			string path = Media(channel, media, groups, media);
 			Dictionary<string, byte[]> textAssets = (texts ?? new string[0]).ToDictionary(t => t.Substring(0, t.IndexOf('=')), t => Encoding.UTF8.GetBytes(t.Substring(t.IndexOf('=') + 1)));
 			Player.WriteAssetBundle(path, textAssets, sprites, objects, scenes);
-			AssetBundleHeader.AddCrcToBundle(path, 0xC0FFEE00u + revision, "1.4", 7, revision.ToString());
+			AssetBundleHeader.AddCrcToBundle(path, 0xC0FFEE00u + revision, media == "main_android" ? "1.5" : "1.4", media == "main_android" ? 2 : 7, revision.ToString());
 			foreach (string name in objects ?? new string[0])
 			{
-				Player.RegisterBundleObject(media, name, m_objects[Path.GetFileNameWithoutExtension(name)]);
+				UnityEngine.Object asset = m_objects[Path.GetFileNameWithoutExtension(name)];
+				m_registered.Add(() => Player.RegisterBundleObject(media, name, asset));
+				m_registered.Last()();
 			}
 		}
 
@@ -134,30 +155,31 @@ namespace SynoRo.Tests
 		// database, scenes, main and theme bundles and its first videos on its own channel.
 		void ServeGame(string id, string channelName, params string[] scenes)
 		{
-			string game = id.ToLower() + "_android", lower = id.ToLower();
+			string game = m_game ?? id.ToLower() + "_android", lower = id.ToLower();
 			Directory.CreateDirectory(Path.Combine(m_server, "channels"));
 			File.WriteAllText(Path.Combine(m_server, "channels", "3.json"), "{\"content\":[{\"Discovery\":{\"Featured\":[],\"Chapters\":[\"" + lower + "\"],\"ForceValidation\":false,\"CountryCode\":\"\",\"DownloadGroup\":\"default\"}}]}");
 			omniata.OmniataComponent.ChannelFolder = Path.Combine(m_server, "channels");
 			Player.SetPlayClipsContentFolder(Path.Combine(m_server, "playclips"));
-			Media(Shared, "discovery_metadata_" + lower, "default", "meta.json", Encoding.UTF8.GetBytes("{\"channelName\":\"" + channelName + "\",\"searchName\":\"" + id + "\",\"description\":\"\",\"gameTitle\":\"" + id + "\"}"));
+			Media(m_shared, "discovery_metadata_" + lower, "default", "meta.json", Encoding.UTF8.GetBytes("{\"channelName\":\"" + channelName + "\",\"searchName\":\"" + id + "\",\"description\":\"\",\"gameTitle\":\"" + id + "\"}"));
 
 			Asset<Outfit>("COAW1001");
 			Asset<VehicleCustomization>("CVAW2001");
-			Bundle(Shared, "commondb_android", "bundle_android", 3, new[] { "CommonDatabase={\"Database\":{\"Common\":" + Items(Item("CVAW2001", 2, 'B', 5), "", Item("COAW1001", 1, 'A', 1)) + "}}" },
+			Bundle(m_shared, "commondb_android", "bundle_android", 3, new[] { "CommonDatabase={\"Database\":{\"Common\":" + Items(Item("CVAW2001", 2, 'B', 5), "", Item("COAW1001", 1, 'A', 1)) + "}}" },
 				new[] { "COAW1001", "CVAW2001" }, new[] { "COAW1001T", "CVAW2001T" });
 			Asset<VehicleCustomization>("UVAW5EXTRA");
 			Prefab("UWAW5EXTRA", true);
-			Bundle(Shared, "litedb_android", "bundle_lite_android", 4, new[] { "OverrideConfig={\"Database\":" + Items(Item("UVAW5EXTRA", 5, 'A', 2), Item("UWAW5EXTRA", 5, 'A', 2), "") + "}" },
+			Bundle(m_shared, "litedb_android", "bundle_lite_android", 4, new[] { "OverrideConfig={\"Database\":" + Items(Item("UVAW5EXTRA", 5, 'A', 2), Item("UWAW5EXTRA", 5, 'A', 2), "") + "}" },
 				new[] { "UVAW5EXTRA", "UWAW5EXTRA" });
 
 			Asset<VehicleCustomization>("UVDW5_" + id);
+			Asset<VehicleCustomization>("UVAW1_" + id);
 			Prefab("UWDW5_" + id, true);
 			Bundle(game, "gamedb_android", "bundle_android", 2, new[] { "OverrideConfig={\"Database\":{\"Unique\":" + Items(Item("UVDW5_" + id, 5, 'A', 3) + "," + Item("UVAW1_" + id, 1, 'C', 0), Item("UWDW5_" + id, 5, 'A', 1), "") + "},"
-				+ "\"Global\":{\"AddsCooldown\":\"30\"}}" }, new[] { "UVDW5_" + id, "UWDW5_" + id });
+				+ "\"Global\":{\"AddsCooldown\":\"30\"}}" }, new[] { "UVDW5_" + id, "UVAW1_" + id, "UWDW5_" + id });
 			Bundle(game, "scenes2_android", "bundle_android", 5, scenes: scenes.Select(s => "Assets/Scenes/" + id + "_" + s + ".unity").ToArray());
 			Asset<Outfit>("InOutfit");
 			m_objects["MainMixer"] = new AudioMixer("MainMixer", new[] { "Master/Gameplay", "Master/Music" }, new[] { "Gameplay", "Pause" });
-			Bundle(game, "main_android", "bundle_android", 6, objects: new[] { "InOutfit", "MainMixer" }, sprites: new[] { "menu_play" });
+			Bundle(game, "main_android", "bundle_android", 8, objects: new[] { "InOutfit", "MainMixer" }, sprites: new[] { "menu_play" });
 			// A full game's themes are its worlds, on its channel; the lite games share the generic themes, with their backgrounds
 			// and intro cutscenes, on the shared channel.
 			bool full = id[0] == 'F';
@@ -169,11 +191,11 @@ namespace SynoRo.Tests
 				{
 					Prefab(Path.GetFileName(prefab));
 				}
-				Bundle(full ? game : Shared, theme + "_android", full ? "bundle_android" : "bundle_lite_android", 7, objects: prefabs.Select(prefab => "assets/" + prefab + ".prefab").ToArray());
+				Bundle(full ? game : m_shared, theme + "_android", full ? "bundle_android" : "bundle_lite_android", 7, objects: prefabs.Select(prefab => "assets/" + prefab + ".prefab").ToArray());
 				if (!full)
 				{
-					Bundle(Shared, string.Format("ui.{0:D2}_android", n), "bundle_lite_android", 7, sprites: new[] { "uibackground_left", "uibackground_right" });
-					Bundle(Shared, string.Format("cutscene.{0:D2}_android", n), "bundle_lite_android", 7, sprites: new[] { "cutscene" });
+					Bundle(m_shared, string.Format("ui.{0:D2}_android", n), "bundle_lite_android", 7, sprites: new[] { "uibackground_left", "uibackground_right" });
+					Bundle(m_shared, string.Format("cutscene.{0:D2}_android", n), "bundle_lite_android", 7, sprites: new[] { "cutscene" });
 				}
 			}
 			Media(game, "clip_intro", "session1", "clip.mp4", new byte[64]);
@@ -306,10 +328,91 @@ namespace SynoRo.Tests
 			Assert.Equal(new[] { "bo01", "joke_theme.05", "screen_theme.05", "ra01_theme.05" }, LevelAssets());
 			Assert.True(PersistentData.IsItemUnlocked("COAW1001"));
 			float music;
-			Assert.Same(m_objects["MainMixer"], SynoRoRoot.AppSettings.m_audioMusicGroup.audioMixer);
+			AudioMixer mixer = (AudioMixer)m_objects["MainMixer"];
+			Assert.Equal(new UnityEngine.Object[] { mixer, mixer, mixer.FindSnapshot("Gameplay"), mixer.FindSnapshot("Pause") }, new UnityEngine.Object[] { SynoRoRoot.AppSettings.m_audioMusicGroup.audioMixer,
+				SynoRoRoot.AppSettings.m_audioGameplayGroup.audioMixer, SynoRoRoot.AppSettings.m_audioGameplaySnapshot, SynoRoRoot.AppSettings.m_audioPausedSnapshot });
 			Assert.True(SynoRoRoot.AppSettings.m_audioMusicGroup.audioMixer.GetFloat("MusicVolume", out music) && music == -80);
 			Assert.Equal("F0001_Level00", SceneManager.GetActiveScene().name);
-			Assert.Equal("1.4.7-7", SynoRoRoot.GetBundleVersionString());
+			Assert.Equal("1.5.2-8", SynoRoRoot.GetBundleVersionString());
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void TheContentIsDownloadedOnceOnlineAndThenLoadsOffline()
+		{
+			ServeGame("F0001", "Ann");
+			Saved(new Hashtable());
+			Boot(WireCatalogueOnce);
+			Scenes("F0001");
+			Assert.True(Await(() => DiscoveryScreen.DB.IsLoaded));
+			Player.SetInternetReachability(NetworkReachability.NotReachable);
+			SynoRoRoot.StartGame("f0001");
+			Assert.True(Await(() => Player.Dialogs.Count > 0));
+			Assert.Equal("No connection", Player.Dialogs[0].Title);
+			Player.PressDialogButton(0);
+			Assert.True(Await(() => Player.Dialogs.Count > 0));
+			Player.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+			Player.PressDialogButton(0);
+			Assert.True(Shown("F0001_Level00"));
+
+			RestartOffline("F0001");
+			Assert.True(Await(() => DiscoveryScreen.DB.IsLoaded));
+			m_seen.Clear();
+			SynoRoRoot.StartGame("f0001");
+			Assert.True(Shown("F0001_Level00"));
+			Assert.Equal(new[] { "show", "Loading the garage..." }, m_seen.Take(2));
+			Assert.Empty(Player.Dialogs);
+			Assert.Same(m_objects["UVDW5_F0001"], SynoRoRoot.LevelSettings.settings.m_vehicleCustomization);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void TheItemDatabaseJoinsTheSharedAndTheGamesItems()
+		{
+			ServeGame("F0001", "Ann");
+			Saved(new Hashtable { { "CurrentLevel", new Hashtable { { "F0001", 3.0 } } } });
+			StartFromCatalogue("f0001", "F0001_ProgressMap");
+
+			Assert.Equal(new object[] { 2, 'A', "COAW1001T", null, 30, null }, new object[] { DB.GetItemFromVehicles("CVAW2001").world, DB.GetItemFromWeapons("UWDW5_F0001").rank,
+				DB.GetAssetSprite("COAW1001").name, DB.GetAssetSprite("UVDW5_F0001"), Config.GetInt("Global", "AddsCooldown"), Config.GetObject("Database", "Unique") });
+			Assert.Throws<KeyNotFoundException>(() => DB.GetItemFromOutfits("UOAW1"));
+			Assert.Equal(new[] { "UVAW1_F0001", "UVDW5_F0001", "CVAW2001" }, DB.VehiclesIndex.Select(item => item.ID));
+			Assert.Equal(new[] { "UVAW1_F0001|CVAW2001|||UVDW5_F0001||", "COAW1001||||||" }, new[] { DB.ShopVehicles, DB.ShopOutfits }.Select(shop => string.Join("|", Enumerable.Range(1, 6).Select(world => string.Join(",", shop[world].Select(item => item.ID)))) + "|"));
+			DB.Unlock("CVAW2001");
+			Assert.True(DB.IsUnlocked("CVAW2001") && !DB.IsUnlocked("UVAW1_F0001"));
+			Assert.Contains("CVAW2001", SavedValue("ItemsDelta"));
+
+			// A vehicle chosen while the database reloads waits for it, then comes from the new bundle.
+			HYRoot.StartCo(DB.LoadGameDB("F0001"));
+			SynoRoRoot.SelectVehicle("UVAW1_F0001");
+			Assert.False(DB.DBReady);
+			Assert.True(Await(() => PersistentData.VehicleSelected == "UVAW1_F0001"));
+			Assert.True(DB.DBReady);
+			Assert.Same(m_objects["UVAW1_F0001"], SynoRoRoot.LevelSettings.settings.m_vehicleCustomization);
+			Assert.Equal(new[] { m_objects["UVAW1_F0001"], null }, new[] { DB.GetAssetByID("UVAW1_F0001"), DB.GetAssetByID("UVDW5_F0001") });
+			Assert.Equal("1.5.2-8", SynoRoRoot.GetBundleVersionString());
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void TheDemoStartsOnItsDemoChannelWithoutActivation()
+		{
+			m_shared = m_game = "l0002_demo";
+			ServeGame("L0002", "Bob");
+			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Configuration"));
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "Configuration", "AppConfig" + Application.version), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", "AppConfig.json"))
+				.Replace("\"CheatsEnabled\": \"false\"", "\"CheatsEnabled\": \"true\"").Replace("\"IsDemo\": false", "\"IsDemo\": true").Replace("G0000", "L0002"));
+			Saved(new Hashtable());
+			Boot();
+			Scenes("L0002");
+			Player.RunFrames(5);
+			Assert.False(DiscoveryScreen.DB.IsLoaded);
+
+			Actions.LoadDemoGame();
+			Assert.True(Shown("L0002_Level00"));
+			Assert.Equal(new[] { "SESSION|uandco|1|l0002_demo" }, Player.PlayClipsEvents.Where(e => !e.StartsWith("INSTALL")));
+			Assert.Equal(new object[] { "L0002", "L0002", false }, new object[] { Config.GetString("Localization", "YoutuberName"), SynoRoRoot.GameID, SynoRoRoot.IsFullGame });
+			Assert.Same(m_objects["UVAW5EXTRA"], SynoRoRoot.LevelSettings.settings.m_vehicleCustomization);
 			Assert.Empty(Errors());
 		}
 
