@@ -2,6 +2,7 @@
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
 using System.Collections.Generic;
+using System.Reflection.Emit;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -26,21 +27,31 @@ namespace SynoRo.Tests
 		}
 
 		// Launches the game from its first scene, as the example does, and runs the first frame.
-		// StaticConstruct's static constructor runs once a process, so later boots run it again by hand.
 		protected static void Boot()
 		{
 			Host.RegisterPrefabs();
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
-				if (s_staticConstructRan)
-				{
-					typeof(StaticConstruct).TypeInitializer.Invoke(null, null);
-				}
-				s_staticConstructRan = true;
+				RunStaticConstruct();
 				Host.BuildFirstScene();
 			});
 			SceneManager.LoadSceneAsync(Host.FirstScene);
 			Player.Frame();
+		}
+
+		// StaticConstruct's static constructor runs once a process, so later starts run it again by hand, in
+		// the first scene's build (reflection's Invoke does not run a static constructor twice; a call from IL does).
+		protected static void RunStaticConstruct()
+		{
+			if (s_staticConstructRan)
+			{
+				DynamicMethod rerun = new DynamicMethod("RerunStaticConstruct", null, System.Type.EmptyTypes, typeof(StaticConstruct).Module, true);
+				ILGenerator il = rerun.GetILGenerator();
+				il.Emit(OpCodes.Call, typeof(StaticConstruct).TypeInitializer);
+				il.Emit(OpCodes.Ret);
+				rerun.Invoke(null, null);
+			}
+			s_staticConstructRan = true;
 		}
 
 		protected static List<string> Errors()

@@ -1,0 +1,392 @@
+// Playing a level: the level's objects are built as its scene would hold them (the Hud scene, then the
+// level scene, as SceneLoader.LoadLevel loads them), with a vehicle and camera prefab as the bundles
+// would give them; physics messages are sent as the engine would send them.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using FENVEVEX;
+using SynoRo.Example;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace SynoRo.Tests
+{
+	public class LevelTests : GameTest
+	{
+		readonly List<string> m_events = new List<string>();
+		UIActions m_actions;
+		Transform m_start;
+		readonly Sprite m_skin = NewSprite();
+		readonly AnimatorOverrideController m_outfitSkin = new AnimatorOverrideController();
+
+		public override void Dispose()
+		{
+			UserSettings.m_outOfFuelEnabled = UserSettings.m_flippedOverEnabled = UserSettings.m_instantDeathTriggersEnabled = UserSettings.m_vehicleDestroyedEnabled = true;
+			SynoRoRoot.LastLevelPlayed = 0;
+		}
+
+		static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+		}
+
+		static GameObject Child(GameObject parent, string name, params System.Type[] components)
+		{
+			GameObject go = new GameObject(name, components);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		static T Trigger<T>(string name, Vector3 position) where T : Component
+		{
+			GameObject go = new GameObject(name, typeof(BoxCollider2D));
+			go.GetComponent<BoxCollider2D>().isTrigger = true;
+			go.transform.position = position;
+			return go.AddComponent<T>();
+		}
+
+		static Sprite NewSprite()
+		{
+			return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+		}
+
+		static Seat NewSeat(GameObject vehicle, SeatRole role)
+		{
+			Seat seat = Child(vehicle, role + "Seat").AddComponent<Seat>();
+			GameObject passenger = Child(seat.gameObject, role.ToString(), typeof(Rigidbody2D));
+			PassengerController controller = passenger.AddComponent<PassengerController>();
+			controller.m_visualsRoot = Child(passenger, "Visuals", typeof(Animator));
+			if (role == SeatRole.Influencer)
+			{
+				GameObject arm = Child(passenger, "Arm", typeof(Animator));
+				ShooterController shooter = arm.AddComponent<ShooterController>();
+				shooter.m_targetCategory = ShooterController.TargetCategory.Enemies;
+				shooter.m_weaponSpawnPoint = Child(arm, "Hand").transform;
+				controller.m_aimingGameObject = arm;
+				controller.m_aimingJoint = arm.AddComponent<RotatingWeightAnimation>();
+			}
+			Set(seat, "m_seatRole", role);
+			Set(seat, "m_passenger", controller);
+			return seat;
+		}
+
+		// The vehicle as its prefab holds it: body part, two seats (driver, influencer with a shooter).
+		static VehicleController VehiclePrefab()
+		{
+			return Player.BuildPrefab(() =>
+			{
+				GameObject vehicle = new GameObject("Vehicle", typeof(Rigidbody2D), typeof(BoxCollider2D));
+				VehicleController controller = vehicle.AddComponent<VehicleController>();
+				controller.m_fuelCapacity = 3;
+				VehiclePhysics physics = vehicle.AddComponent<VehiclePhysics>();
+				physics.m_forwardPowerEfficiencyOverSpeed = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+				physics.m_backwardsPowerEfficiencyOverSpeed = physics.m_forwardPowerEfficiencyOverSpeed;
+				vehicle.AddComponent<VehicleInput>();
+				vehicle.AddComponent<VehicleAudio>();
+				VehicleDamage damage = vehicle.AddComponent<VehicleDamage>();
+				GameObject body = Child(vehicle, "Body", typeof(SpriteRenderer), typeof(Rigidbody2D));
+				body.GetComponent<SpriteRenderer>().sprite = NewSprite();
+				damage.m_lifeDeterminedByPart = body.AddComponent<DamageablePart>();
+				damage.m_lifeDeterminedByPart.m_life = 100;
+				damage.m_lifeDeterminedByPart.m_radius = 10;
+				damage.m_vehicle = controller;
+				controller.m_pointsOfInterest = new[] { Child(vehicle, "Front").transform, body.transform, Child(vehicle, "Back").transform, Child(vehicle, "Landing").transform };
+				Set(controller, "m_seats", new[] { NewSeat(vehicle, SeatRole.Driver), NewSeat(vehicle, SeatRole.Influencer) });
+				return vehicle;
+			}).GetComponent<VehicleController>();
+		}
+
+		static FollowCamera CameraPrefab(CameraSettings settings)
+		{
+			return Player.BuildPrefab(() =>
+			{
+				GameObject camera = new GameObject("GameplayCamera", typeof(Camera));
+				camera.transform.position = new Vector3(0, 0, -10);
+				FollowCamera follow = camera.AddComponent<FollowCamera>();
+				Set(follow, "m_settings", settings);
+				follow.m_aspectRatioCorrector = Child(camera, "AspectRatioCorrector").transform;
+				camera.AddComponent<SpotlightEffect>();
+				return camera;
+			}).GetComponent<FollowCamera>();
+		}
+
+		// The Hud scene: the UI event bridge, whose events the widgets would show (here: recorded), and the UI actions.
+		void BuildHud()
+		{
+			m_actions = new GameObject("UIActions").AddComponent<UIActions>();
+			UIEvents events = new GameObject("UIEvents").AddComponent<UIEvents>();
+			GameObject result = new GameObject("ResultScreen", typeof(RateMessage));
+			result.SetActive(false);
+			UIEvents.GameplayEvents gameplay = Host.SerializedField<UIEvents.GameplayEvents>(events, "gameplayEvents");
+			gameplay.LevelFinishedEv.AddPersistentListener(result, "SetActive", true);
+			gameplay.GameCompletedEv.AddPersistentListener(result, "SetActive", true);
+			gameplay.DemoFinishedEv.AddPersistentListener(result, "SetActive", true);
+			foreach (bool pause in new[] { true, false })
+			{
+				new GameObject(pause ? "Pause" : "Resume", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(m_actions, "PauseGame", pause);
+			}
+			foreach (string group in new[] { "gameplayEvents", "hudEvents" })
+			{
+				object hubs = Host.SerializedField<object>(events, group);
+				foreach (FieldInfo f in hubs.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+				{
+					string name = f.Name.Substring(0, f.Name.Length - 2);
+					switch (f.GetValue(hubs))
+					{
+						case UnityEvent e: e.AddListener(() => m_events.Add(name)); break;
+						case UnityEvent<string> e: e.AddListener(a => m_events.Add(name + " " + a)); break;
+						case UnityEvent<float> e: e.AddListener(a => m_events.Add(name + " " + a.ToString("0.##"))); break;
+						case UnityEvent<int> e: e.AddListener(a => m_events.Add(name + " " + a)); break;
+					}
+				}
+			}
+		}
+
+		// Starts behind the licence check and the catalogue: the Hud scene first (its UIEvents bring the Globals
+		// in), the game set up as StartGame does, then the level scene as SceneLoader.StartLevel and LoadLevel load
+		// it; scene builds the level's own objects. The save and the message box queue start empty.
+		GameController Play(int level, Action scene = null)
+		{
+			System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "savegame"), "{\"DeviceID\":\"" + SystemInfo.deviceUniqueIdentifier + "\"}");
+			foreach (string counter in new[] { "totalWindows", "currentWindow" })
+			{
+				typeof(IMessageBox).GetField(counter, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+			}
+			Host.RegisterPrefabs();
+			Player.RegisterScene("Hud", () =>
+			{
+				RunStaticConstruct();
+				BuildHud();
+			});
+			SceneManager.LoadSceneAsync("Hud");
+			Player.Frame();
+			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "F0001" });
+			SynoRoRoot.LastLevelPlayed = SynoRoRoot.Loader.ActiveLevel = level;
+			CameraSettings cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
+			cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { speed = 0, zoom = 1 }, new CameraSettings.ZoomNotch { speed = 20, zoom = 2 } };
+			SynoRoRoot.AppSettings.m_gameplayCameraPrefab = CameraPrefab(cameraSettings);
+			SynoRoRoot.AppSettings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 2, flippedOverMaxDuration = 1, flippedOverMaxSpeed = 0.5f };
+			SynoRoRoot.ScreenOrientationManager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
+			VehicleCustomization customization = ScriptableObject.CreateInstance<VehicleCustomization>();
+			customization.m_vehiclePrefab = VehiclePrefab();
+			customization.m_overrideVehicleSkin = customization.m_overrideVehiclePhysics = customization.m_overrideVehicleDamage = true;
+			customization.m_vehicleSkin = new VehicleSkin { partSprites = new List<VehicleSkin.StringAndSprite> { new VehicleSkin.StringAndSprite { name = "Body", sprite = m_skin } }, wheelSprites = new List<VehicleSkin.StringAndSprite>() };
+			customization.m_vehiclePhysicsOverride = new VehiclePhysicsOverride { maxSpeed = 30, neverExceedSpeed = 40, gravityScale = 1, goodLandingHaloParticles = new ParticleSystem[0] };
+			customization.m_vehicleDamageOverride.mainPartHealth = 50;
+			LevelSettingsData settings = SynoRoRoot.LevelSettings.settings;
+			settings.m_vehicleCustomization = customization;
+			settings.m_driverOutfit = ScriptableObject.CreateInstance<Outfit>();
+			settings.m_driverOutfit.m_skinPerDamageLevel = new[] { m_outfitSkin };
+			GunController gun = Player.BuildPrefab(() => new GameObject("Gun", typeof(GunController))).GetComponent<GunController>();
+			gun.m_weaponDefinitionName = "Gun";
+			gun.m_bulletDefinitionName = "Standard";
+			settings.m_influencerWeaponPrefab = gun;
+			SynoRoRoot.LevelSettings.settings = settings;
+			string levelScene = "F0001_Level" + level.ToString("D2");
+			Player.RegisterScene(levelScene, () =>
+			{
+				GameController game = new GameObject("GameController").AddComponent<GameController>();
+				m_start = new GameObject("Start").transform;
+				m_start.position = new Vector3(5, 2, 0);
+				game.m_startingPoint = m_start;
+				game.m_gravity = Vector2.zero;
+				game.m_levelMusic = new AudioClip("Music", 60);
+				game.m_levelAmbience = new AudioClip("Ambience", 60);
+				Trigger<FinishLineController>("FinishLine", new Vector3(105, 0, 0));
+				Trigger<CoinController>("Coin", new Vector3(20, 0, 0));
+				Trigger<FuelController>("Fuel", new Vector3(30, 0, 0));
+				Trigger<TurboController>("Turbo", new Vector3(40, 0, 0));
+				Trigger<Transform>("Death", new Vector3(80, 0, 0)).gameObject.tag = GameController.INSTANT_DEATH_TAG;
+				new GameObject("Ground", typeof(BoxCollider2D));
+				scene?.Invoke();
+			});
+			SceneManager.LoadSceneAsync(levelScene, LoadSceneMode.Additive);
+			Player.Frame();
+			return GameController.Instance;
+		}
+
+		static Collider2D Find(string name)
+		{
+			return GameObject.Find(name).GetComponent<Collider2D>();
+		}
+
+		static Dictionary<string, string> LevelAttempt()
+		{
+			List<KeyValuePair<string, Dictionary<string, string>>> tracked = HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked;
+			return tracked.FindLast(e => e.Key == "Level_Attempt").Value;
+		}
+
+		[Fact]
+		public void LevelStartsWithTheCustomizedVehicleAtTheStartPointArmedFollowedAndWithMusic()
+		{
+			GameController game = Play(3);
+
+			VehicleController vehicle = game.PlayerVehicleController;
+			Assert.Equal(new Vector2(5, 2), (Vector2)vehicle.transform.position);
+			Assert.Same(m_skin, vehicle.transform.Find("Body").GetComponent<SpriteRenderer>().sprite);
+			Assert.Equal(30, vehicle.VehiclePhysics.m_maxSpeed);
+			Assert.Equal(50, vehicle.VehicleDamage.Health);
+			Assert.Same(m_outfitSkin, vehicle.Seats[SeatRole.Driver].Passenger.m_visualsRoot.GetComponent<Animator>().runtimeAnimatorController);
+			Assert.NotNull(vehicle.Seats[SeatRole.Influencer].Passenger.ShooterController.m_weaponSpawnPoint.GetComponentInChildren<GunController>());
+			Assert.Same(vehicle, game.Camera.Target);
+			AudioSource[] sounds = game.GetComponentsInChildren<AudioSource>();
+			Assert.Equal(new[] { "Music", "Ambience" }, Array.ConvertAll(sounds, a => a.loop ? a.clip.name : null));
+			Assert.Contains("GameBegin", m_events);
+			Assert.Contains("CurrentLevel 3", m_events);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void FinishLineWinsOnceWithCoinsProgressScoreAndLevelFinishedSaved()
+		{
+			GameController game = Play(3);
+			PersistentData.CurrentLevel = 3;
+			VehicleController vehicle = game.PlayerVehicleController;
+			Player.RunFrames(125);
+			vehicle.gameObject.SendMessage("OnTriggerEnter2D", Find("Coin"));
+			vehicle.gameObject.SendMessage("OnTriggerEnter2D", Find("FinishLine"));
+			Player.Frame();
+
+			Assert.Equal(GameController.GameStatus.FinishLineCrossed, game.gameStatus);
+			Assert.Contains("LevelTime 0:02", m_events);
+			Assert.Contains("HealthChange 100%", m_events);
+			Assert.DoesNotContain("LevelFinished", m_events);
+			vehicle.VehicleDamage.TakeGlobalDamage(100, VehicleDamage.DamageSource.Environment);
+			Player.RunFrames(3);
+			Assert.Single(m_events.FindAll(e => e == "LevelFinished"));
+			Assert.DoesNotContain("GameOverOther", m_events);
+			Assert.Equal("Win", LevelAttempt()["result"]);
+			Assert.Equal("10", LevelAttempt()["match_coins"]);
+			PersistentData.LoadSaveGame();
+			Assert.Equal(4, PersistentData.CurrentLevel);
+			Assert.Equal(10, PersistentData.Coins);
+			Assert.Empty(Errors());
+		}
+
+		// Each loss, on its own level run: the branch's end event, its analytics result and the progress reached.
+		[Theory]
+		[InlineData("VehicleDestroyed", "GameOverOther")]
+		[InlineData("OutOfFuel", "GameOverFuel")]
+		[InlineData("FlippedOver", "GameOverOther")]
+		[InlineData("EnteredInstantDeathTrigger", "GameOverOther")]
+		public void EachLossEndsTheLevelWithItsEventAndProgress(string loss, string endEvent)
+		{
+			GameController game = Play(3);
+			VehicleController vehicle = game.PlayerVehicleController;
+			vehicle.transform.position = new Vector3(55, 2, 0);
+			Cause(loss, vehicle);
+			Assert.True(Player.RunUntil(() => m_events.Contains(endEvent), 400));
+
+			Assert.Equal(loss, game.gameStatus.ToString());
+			Assert.Contains("LevelProgress 50 %", m_events);
+			Assert.Equal(loss, LevelAttempt()["result"]);
+			Assert.Equal("50.00", LevelAttempt()["progress"]);
+			Assert.Empty(Errors());
+		}
+
+		static void Cause(string loss, VehicleController vehicle)
+		{
+			switch (loss)
+			{
+				case "VehicleDestroyed": vehicle.VehicleDamage.TakeGlobalDamage(100, VehicleDamage.DamageSource.Environment); break;
+				case "FlippedOver": vehicle.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(Find("Ground"), Vector2.zero)); break;
+				case "EnteredInstantDeathTrigger": vehicle.gameObject.SendMessage("OnTriggerEnter2D", Find("Death")); break;
+			}
+		}
+
+		[Fact]
+		public void CheatsSwitchTheLossesOffAndAnIgnoredDeathTriggerIsNotKept()
+		{
+			UserSettings.m_outOfFuelEnabled = UserSettings.m_flippedOverEnabled = UserSettings.m_instantDeathTriggersEnabled = UserSettings.m_vehicleDestroyedEnabled = false;
+			GameController game = Play(3);
+			VehicleController vehicle = game.PlayerVehicleController;
+			foreach (string loss in new[] { "VehicleDestroyed", "FlippedOver", "EnteredInstantDeathTrigger" })
+			{
+				Cause(loss, vehicle);
+			}
+			Player.RunFrames(400);
+			Assert.Equal(3, vehicle.RemainingFuel);
+			UserSettings.m_instantDeathTriggersEnabled = true;
+			Player.RunFrames(2);
+
+			Assert.Equal(GameController.GameStatus.Playing, game.gameStatus);
+			Assert.True(vehicle.IsWrecked);
+			Assert.Null(LevelAttempt());
+		}
+
+		// The win's end event by player and level: the freemium gate's upsell, the last level, a replay; the
+		// result screen that the event opens asks for a rating on its levels.
+		[Theory]
+		[InlineData(9, 9, false, "LevelFinished", 10, true)]
+		[InlineData(10, 10, false, "DemoFinished", 11, false)]
+		[InlineData(30, 30, true, "GameCompleted", 30, true)]
+		[InlineData(3, 5, false, "LevelFinished", 5, false)]
+		public void WinEventsFollowTheFreemiumGateAndTheRatePrompt(int level, int reached, bool premium, string endEvent, int saved, bool rate)
+		{
+			GameController game = Play(level);
+			PersistentData.CurrentLevel = reached;
+			PersistentData.IsPremium = premium;
+			game.PlayerVehicleController.gameObject.SendMessage("OnTriggerEnter2D", Find("FinishLine"));
+			Player.RunFrames(10);
+
+			Assert.Contains(endEvent, m_events);
+			PersistentData.LoadSaveGame();
+			Assert.Equal(saved, PersistentData.CurrentLevel);
+			Assert.Equal(level == 30, PersistentData.CurrentGameCompleted);
+			Assert.Equal(rate, Player.Dialogs.Count > 0 && Player.Dialogs[Player.Dialogs.Count - 1].Title == Localization.GetString("_RATE_TITLE"));
+		}
+
+		[Fact]
+		public void HudGetsFuelTurboHealthCoinsAndTheirCriticalFlags()
+		{
+			GameController game = Play(3);
+			SynoRoRoot.AppSettings.m_criticalTurboValue = 1;
+			VehicleController vehicle = game.PlayerVehicleController;
+			vehicle.gameObject.SendMessage("OnTriggerEnter2D", Find("Coin"));
+			Player.RunUntil(() => m_events.Contains("FuelCritical enable"), 200);
+			Assert.Contains("FuelChange 0.3", m_events);
+			Player.RunFrames(10);
+			vehicle.gameObject.SendMessage("OnTriggerEnter2D", Find("Fuel"));
+			Player.Frame();
+			vehicle.VehicleDamage.TakeGlobalDamage(12.1f, VehicleDamage.DamageSource.Environment);
+			vehicle.gameObject.SendMessage("OnTriggerEnter2D", Find("FinishLine"));
+			Player.RunFrames(2);
+
+			Assert.Single(m_events.FindAll(e => e == "FuelCritical enable"));
+			Assert.Single(m_events.FindAll(e => e == "FuelCritical disable"));
+			Assert.Single(m_events.FindAll(e => e == "TurboCritical enable"));
+			Assert.Contains("TurboChange 1", m_events);
+			Assert.Contains("GameCoinsChange 10", m_events);
+			Assert.Contains("HealthChange 76%", m_events);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void PauseButtonsFreezeTimeAndSwitchTheMixerUntilTheLevelIsLeft()
+		{
+			GameController game = Play(3);
+			AudioMixer mixer = SynoRoRoot.AppSettings.m_audioMusicGroup.audioMixer;
+			float fuel = game.PlayerVehicleController.RemainingFuel;
+			Player.Click(GameObject.Find("Pause"));
+			Player.RunFrames(60);
+
+			Assert.Equal(0, Time.timeScale);
+			Assert.Same(SynoRoRoot.AppSettings.m_audioPausedSnapshot, mixer.currentSnapshot);
+			Assert.False(game.PlayerVehicleController.VehicleInput.InputEnabled);
+			Assert.Equal(fuel, game.PlayerVehicleController.RemainingFuel);
+			Player.Click(GameObject.Find("Resume"));
+			Assert.Equal(1, Time.timeScale);
+			Assert.Same(SynoRoRoot.AppSettings.m_audioGameplaySnapshot, mixer.currentSnapshot);
+			Player.Click(GameObject.Find("Pause"));
+			SceneManager.LoadSceneAsync("MainMenu", LoadSceneMode.Single);
+			Player.Frame();
+			Assert.Equal(1, Time.timeScale);
+			Assert.Same(SynoRoRoot.AppSettings.m_audioGameplaySnapshot, mixer.currentSnapshot);
+			Assert.Empty(Errors());
+		}
+	}
+}
