@@ -388,5 +388,61 @@ namespace SynoRo.Tests
 			Assert.Same(SynoRoRoot.AppSettings.m_audioGameplaySnapshot, mixer.currentSnapshot);
 			Assert.Empty(Errors());
 		}
+	
+		static GameObject Prefab<T>(string name, Action<T> set) where T : Component
+		{
+			return Player.BuildPrefab(() =>
+			{
+				GameObject go = new GameObject(name, typeof(Animator), typeof(BoxCollider2D));
+				set(go.AddComponent<T>());
+				Child(go, "Sprite", typeof(SpriteRenderer));
+				return go;
+			});
+		}
+
+		// A trigger spawns an enemy and the level boss (who ends the level) and sets the drops; killed enemies drop them.
+		[Fact]
+		public void ActionTriggerSpawnsEnemiesAndTheBossWhoseDeathWinsTheLevel()
+		{
+			GameController game = Play(3, () =>
+			{
+				Set(SynoRoRoot.AppSettings, "m_items", new[] { Prefab<FuelController>("Drop", f => { }) });
+				SynoRoRoot.LevelSettings.settings.m_bossPrefab = Prefab<BossController>("Boss", b => b.m_healthDefinitionName = "Boss");
+				Set(Child(GameObject.Find("GameController"), "Items", typeof(ItemsFactory)).GetComponent<ItemsFactory>(), "m_SpriteItems", new[] { NewSprite() });
+				ActionTriggerController trigger = Trigger<ActionTriggerController>("Trigger", new Vector3(50, 0, 0));
+				trigger.m_prefabsToInstantiate = new[] { new ActionTriggerController.EnemiesSpawnSettings { prefab = Prefab<EnemyController>("Enemy", e => e.m_healthDefinitionName = "Enemy") } };
+				trigger.m_spawnLevelBoss = true;
+				trigger.m_builtInWeapon = -1;
+				trigger.m_itemsSettings = ScriptableObject.CreateInstance<DroppableItemsSettings>();
+				trigger.m_itemsSettings.itemsSettings = new[] { 1, 0 };
+				Trigger<ActionTriggerController>("Expel", new Vector3(60, 0, 0)).m_expelEnemies = true;
+			});
+			Collider2D vehicle = game.PlayerVehicleController.GetComponent<Collider2D>();
+			GameObject.Find("Trigger").SendMessage("OnTriggerEnter2D", vehicle);
+			Player.Frame();
+
+			EnemyController enemy = Assert.Single(game.Enemies);
+			BossController boss = game.BossController;
+			Assert.Equal(0, enemy.Path);
+			Assert.Contains("BossAppear", m_events);
+			boss.OnHitableTookHit(null, 500);
+			Assert.Contains("BossLifeChange 0.5", m_events);
+			GameObject.Find("Expel").SendMessage("OnTriggerEnter2D", vehicle);
+			Assert.Equal(EnemyController.ExitPath, enemy.Path);
+			Assert.True(boss.Animator.GetBool("Expel"));
+			enemy.OnHitableTookHit(null, 100);
+			enemy.Die();
+			Player.Frame();
+			Assert.Empty(game.Enemies);
+			Assert.NotNull(game.Camera.GetComponentInChildren<FuelController>());
+			boss.OnHitableTookHit(null, 500);
+			boss.Die();
+			Player.RunFrames(3);
+			Assert.Contains("BossDie", m_events);
+			Assert.Equal(GameController.GameStatus.BossKilled, game.gameStatus);
+			Assert.Contains("LevelFinished", m_events);
+			Assert.Equal(1, PersistentData.EnemiesKilled);
+			Assert.Empty(Errors());
+		}
 	}
 }
