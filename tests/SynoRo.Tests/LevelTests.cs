@@ -444,5 +444,45 @@ namespace SynoRo.Tests
 			Assert.Equal(1, PersistentData.EnemiesKilled);
 			Assert.Empty(Errors());
 		}
+	
+		[Fact]
+		public void TutorialShowsBillboardsInItsTriggersAndEndsAfterTheEncounterClipAtLevelOne()
+		{
+			GameController game = Play(0, () =>
+			{
+				TutorialController tutorial = new GameObject("Tutorial").AddComponent<TutorialController>();
+				tutorial.m_billboardContainer = new GameObject("Billboards");
+				Child(tutorial.m_billboardContainer, "Jump");
+				Child(Child(tutorial.m_billboardContainer, "TutorialFinished"), "End", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(tutorial, "EndTutorial");
+				tutorial.m_influencerImpostor = Child(tutorial.gameObject, "Impostor");
+				tutorial.m_influencerImpostor.transform.position = new Vector3(30, 5, -10);
+				tutorial.m_encounterPlayClipTag = "Encounter";
+				Trigger<TutorialTrigger>("JumpZone", Vector3.zero).m_billboardName = "Jump";
+			});
+			VehicleController vehicle = game.PlayerVehicleController;
+			Transform billboards = GameObject.Find("Billboards").transform;
+			Assert.Contains("TutorialBegin", m_events);
+			Assert.DoesNotContain("GameBegin", m_events);
+			Assert.False(vehicle.Seats[SeatRole.Influencer].Passenger.gameObject.activeSelf);
+			GameObject.Find("JumpZone").SendMessage("OnTriggerEnter2D", vehicle.GetComponent<Collider2D>());
+			Assert.True(billboards.Find("Jump").gameObject.activeSelf);
+			GameObject.Find("JumpZone").SendMessage("OnTriggerExit2D", vehicle.GetComponent<Collider2D>());
+			Assert.False(billboards.Find("Jump").gameObject.activeSelf);
+
+			vehicle.VehicleDamage.TakeGlobalDamage(100, VehicleDamage.DamageSource.Bullet);
+			GameObject end = billboards.GetComponentInChildren<Button>(true).gameObject;
+			Assert.True(Player.RunUntil(() => end.activeInHierarchy, 900));
+			Assert.True(vehicle.IsWrecked);
+			Assert.Equal(GameController.GameStatus.Playing, game.gameStatus);
+			Assert.Equal(new Vector2(30, 5), (Vector2)game.Camera.transform.position);
+			Assert.Single(Player.MoviesPlayed);
+			Assert.Empty(Errors());
+			Player.Click(end);
+			Player.Frame();
+			Assert.Equal(GameController.GameStatus.TutorialEnded, game.gameStatus);
+			PersistentData.LoadSaveGame();
+			Assert.Equal(1, PersistentData.CurrentLevel);
+			Assert.DoesNotContain(m_events, e => e.StartsWith("GameOver") || e == "LevelFinished");
+		}
 	}
 }
