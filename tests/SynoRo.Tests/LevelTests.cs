@@ -20,8 +20,8 @@ namespace SynoRo.Tests
 		readonly List<string> m_events = new List<string>();
 		UIActions m_actions;
 		Transform m_start;
-		readonly Sprite m_skin = NewSprite();
-		readonly AnimatorOverrideController m_outfitSkin = new AnimatorOverrideController();
+		Sprite m_skin;
+		AnimatorOverrideController m_outfitSkin;
 
 		public override void Dispose()
 		{
@@ -147,9 +147,8 @@ namespace SynoRo.Tests
 		}
 
 		// Starts behind the licence check and the catalogue: the Hud scene first (its UIEvents bring the Globals
-		// in), the game set up as StartGame does, then the level scene as SceneLoader.StartLevel and LoadLevel load
-		// it; scene builds the level's own objects. The save and the message box queue start empty.
-		GameController Play(int level, Action scene = null)
+		// in), then the game set up as StartGame does. The save and the message box queue start empty.
+		void Begin()
 		{
 			System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "savegame"), "{\"DeviceID\":\"" + SystemInfo.deviceUniqueIdentifier + "\"}");
 			foreach (string counter in new[] { "totalWindows", "currentWindow" })
@@ -163,14 +162,23 @@ namespace SynoRo.Tests
 				BuildHud();
 			});
 			SceneManager.LoadSceneAsync("Hud");
-			Player.Frame();
+			Player.RunFrames(2);
+			SynoRoRoot.ScreenOrientationManager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
+			Player.RunFrames(2);
 			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "F0001" });
+		}
+
+		// Loads the level scene as SceneLoader.StartLevel and LoadLevel do; scene builds the level's own objects.
+		GameController Play(int level, Action scene = null)
+		{
+			Begin();
 			SynoRoRoot.LastLevelPlayed = SynoRoRoot.Loader.ActiveLevel = level;
+			m_skin = NewSprite();
+			m_outfitSkin = new AnimatorOverrideController();
 			CameraSettings cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
 			cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { speed = 0, zoom = 1 }, new CameraSettings.ZoomNotch { speed = 20, zoom = 2 } };
 			SynoRoRoot.AppSettings.m_gameplayCameraPrefab = CameraPrefab(cameraSettings);
 			SynoRoRoot.AppSettings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 2, flippedOverMaxDuration = 1, flippedOverMaxSpeed = 0.5f };
-			SynoRoRoot.ScreenOrientationManager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
 			VehicleCustomization customization = ScriptableObject.CreateInstance<VehicleCustomization>();
 			customization.m_vehiclePrefab = VehiclePrefab();
 			customization.m_overrideVehicleSkin = customization.m_overrideVehiclePhysics = customization.m_overrideVehicleDamage = true;
@@ -483,6 +491,106 @@ namespace SynoRo.Tests
 			PersistentData.LoadSaveGame();
 			Assert.Equal(1, PersistentData.CurrentLevel);
 			Assert.DoesNotContain(m_events, e => e.StartsWith("GameOver") || e == "LevelFinished");
+		}
+	
+		[Fact]
+		public void PickupsAreTakenOnceAndOnlyThePlayerCollectsThemOrFinishes()
+		{
+			GameController game = Play(3);
+			VehicleController vehicle = game.PlayerVehicleController, other = UnityEngine.Object.Instantiate(SynoRoRoot.LevelSettings.settings.m_vehicleCustomization.m_vehiclePrefab);
+			float fuel = -1;
+			game.FuelCollected.AddListener(f => fuel = f);
+			game.TurboCollected.AddListener(() => fuel++);
+			other.gameObject.SendMessage("OnTriggerEnter2D", Find("Coin"));
+			other.gameObject.SendMessage("OnTriggerEnter2D", Find("FinishLine"));
+			Player.RunFrames(60);
+			Assert.False(Find("Coin").enabled);
+			Assert.True(Find("FinishLine").enabled);
+			foreach (string item in new[] { "Fuel", "Turbo", "FinishLine" })
+			{
+				vehicle.gameObject.SendMessage("OnTriggerEnter2D", Find(item));
+			}
+			Player.Frame();
+
+			Assert.Equal(0, game.NumCoinsCollected);
+			Assert.Equal(3, vehicle.RemainingFuel, 1);
+			Assert.Equal(3, fuel, 1);
+			Assert.True(GameObject.Find("Turbo").GetComponent<Animator>().GetBool("Collect"));
+			Assert.False(Find("Fuel").enabled || Find("FinishLine").enabled);
+			Assert.Equal(GameController.GameStatus.FinishLineCrossed, game.gameStatus);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void CameraLocksTheVehicleInItsFrameZoomsBySpeedAndTakesTheTriggersForcedY()
+		{
+			GameController game = Play(3, () =>
+			{
+				ActionTriggerController zone = Trigger<ActionTriggerController>("CameraZone", new Vector3(10, 10, 0));
+				zone.m_forcedCameraY = ActionTriggerController.ForcedCamera.Yes;
+				zone.m_forcedCameraYPosition = 2;
+				new GameObject("Overlay", typeof(CameraAnimatorConverter)).transform.position = new Vector3(0, 0, 5);
+			});
+			FollowCamera camera = game.Camera;
+			VehicleController vehicle = game.PlayerVehicleController;
+			Transform overlay = GameObject.Find("Overlay").transform;
+			camera.Settings.zoomHardness = 60;
+			vehicle.VehiclePhysics.RigidBody.velocity = new Vector2(10, 0);
+			Player.Frame();
+
+			Vector3 locked = camera.Camera.WorldToViewportPoint(vehicle.transform.position - new Vector3(vehicle.LocalBounds.extents.x, 0, 0));
+			Assert.Equal(new Vector2(0.2f, 0.5f), new Vector2((float)Math.Round(locked.x, 3), (float)Math.Round(locked.y, 3)));
+			Assert.Equal(1.5f, camera.Zoom, 3);
+			Assert.True(camera.IsInSafeframe(vehicle.transform.position));
+			Assert.Same(camera.m_aspectRatioCorrector, overlay.parent);
+			GameObject.Find("CameraZone").SendMessage("OnTriggerEnter2D", vehicle.GetComponent<Collider2D>());
+			Player.RunFrames(130);
+			Assert.Equal(12, camera.transform.position.y, 3);
+			Assert.Equal(camera.GetFrustumWidthForObject(overlay.position.z) / FollowCamera.screenWidthRef, overlay.localScale.x, 3);
+			Assert.Empty(Errors());
+		}
+
+		// The map's buttons by progress, behind the freemium gate for a free player; a press on the current level starts it.
+		[Theory]
+		[InlineData(false, "Locked Locked Locked", 11)]
+		[InlineData(true, "Unlocked CurrentLevel Locked", 12)]
+		public void MapButtonsShowProgressBehindTheFreemiumGateAndThePressedLevelStarts(bool premium, string states, int started)
+		{
+			Begin();
+			PersistentData.CurrentLevel = 12;
+			PersistentData.IsPremium = premium;
+			SynoRoRoot.LastLevelPlayed = 11;
+			List<LevelButton> buttons = new List<LevelButton>();
+			Player.RegisterScene("F0001_ProgressMap", () =>
+			{
+				ProgressMap map = new GameObject("Map").AddComponent<ProgressMap>();
+				map.content = Child(map.gameObject, "Content", typeof(RectTransform));
+				map.content.GetComponent<RectTransform>().sizeDelta = new Vector2(5000, 100);
+				map.content.transform.localPosition = new Vector3(2500, 0, 0);
+				for (int level = 11; level <= 13; level++)
+				{
+					LevelButton button = Child(map.content, "Level" + level).AddComponent<LevelButton>();
+					button.buttonLevel = level;
+					button.gameObject.tag = "Button_ProgressMap";
+					button.transform.localPosition = new Vector3(level * 100, 0, 0);
+					foreach (string state in new[] { "Locked", "Unlocked", "CurrentLevel" })
+					{
+						button.GetComponent<ButtonStates>().States.Add(new ButtonStates.StateElement { name = state });
+					}
+					HYUIMacro.Macro start = new HYUIMacro.Macro { name = "CurrentLevel" };
+					start.actions.AddPersistentListener(button, "StartLevel");
+					button.GetComponent<HYUIMacro>().Macros.Add(start);
+					buttons.Add(button);
+				}
+			});
+			SceneManager.LoadSceneAsync("F0001_ProgressMap", LoadSceneMode.Additive);
+			Player.Frame();
+
+			Assert.Equal(states, string.Join(" ", buttons.ConvertAll(b => b.GetComponent<ButtonStates>().State)));
+			Assert.Equal(-1200, GameObject.Find("Content").transform.localPosition.x, 3);
+			Player.Click(buttons[1].gameObject);
+			Assert.Equal(started, SynoRoRoot.LastLevelPlayed);
+			Assert.Empty(Errors());
 		}
 	}
 }
