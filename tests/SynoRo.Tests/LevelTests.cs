@@ -1,6 +1,5 @@
-// Playing a level: the level's objects are built as its scene would hold them (the Hud scene, then the
-// level scene, as SceneLoader.LoadLevel loads them), with a vehicle and camera prefab as the bundles
-// would give them; physics messages are sent as the engine would send them.
+// Playing a level: its objects are built as the Hud and level scenes would hold them, the vehicle, camera and
+// weapon as their prefabs would; the physics messages are sent as the engine would send them.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -18,8 +17,6 @@ namespace SynoRo.Tests
 	public class LevelTests : GameTest
 	{
 		readonly List<string> m_events = new List<string>();
-		UIActions m_actions;
-		Transform m_start;
 		Sprite m_skin;
 		AnimatorOverrideController m_outfitSkin;
 
@@ -82,9 +79,7 @@ namespace SynoRo.Tests
 				GameObject vehicle = new GameObject("Vehicle", typeof(Rigidbody2D), typeof(BoxCollider2D));
 				VehicleController controller = vehicle.AddComponent<VehicleController>();
 				controller.m_fuelCapacity = 3;
-				VehiclePhysics physics = vehicle.AddComponent<VehiclePhysics>();
-				physics.m_forwardPowerEfficiencyOverSpeed = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
-				physics.m_backwardsPowerEfficiencyOverSpeed = physics.m_forwardPowerEfficiencyOverSpeed;
+				vehicle.AddComponent<VehiclePhysics>();
 				vehicle.AddComponent<VehicleInput>();
 				vehicle.AddComponent<VehicleAudio>();
 				VehicleDamage damage = vehicle.AddComponent<VehicleDamage>();
@@ -92,7 +87,6 @@ namespace SynoRo.Tests
 				body.GetComponent<SpriteRenderer>().sprite = NewSprite();
 				damage.m_lifeDeterminedByPart = body.AddComponent<DamageablePart>();
 				damage.m_lifeDeterminedByPart.m_life = 100;
-				damage.m_lifeDeterminedByPart.m_radius = 10;
 				damage.m_vehicle = controller;
 				controller.m_pointsOfInterest = new[] { Child(vehicle, "Front").transform, body.transform, Child(vehicle, "Back").transform, Child(vehicle, "Landing").transform };
 				Set(controller, "m_seats", new[] { NewSeat(vehicle, SeatRole.Driver), NewSeat(vehicle, SeatRole.Influencer) });
@@ -117,17 +111,18 @@ namespace SynoRo.Tests
 		// The Hud scene: the UI event bridge, whose events the widgets would show (here: recorded), and the UI actions.
 		void BuildHud()
 		{
-			m_actions = new GameObject("UIActions").AddComponent<UIActions>();
+			UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
 			UIEvents events = new GameObject("UIEvents").AddComponent<UIEvents>();
 			GameObject result = new GameObject("ResultScreen", typeof(RateMessage));
 			result.SetActive(false);
 			UIEvents.GameplayEvents gameplay = Host.SerializedField<UIEvents.GameplayEvents>(events, "gameplayEvents");
-			gameplay.LevelFinishedEv.AddPersistentListener(result, "SetActive", true);
-			gameplay.GameCompletedEv.AddPersistentListener(result, "SetActive", true);
-			gameplay.DemoFinishedEv.AddPersistentListener(result, "SetActive", true);
+			foreach (UnityEvent end in new[] { gameplay.LevelFinishedEv, gameplay.GameCompletedEv, gameplay.DemoFinishedEv })
+			{
+				end.AddPersistentListener(result, "SetActive", true);
+			}
 			foreach (bool pause in new[] { true, false })
 			{
-				new GameObject(pause ? "Pause" : "Resume", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(m_actions, "PauseGame", pause);
+				new GameObject(pause ? "Pause" : "Resume", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(actions, "PauseGame", pause);
 			}
 			foreach (string group in new[] { "gameplayEvents", "hudEvents" })
 			{
@@ -198,9 +193,8 @@ namespace SynoRo.Tests
 			Player.RegisterScene(levelScene, () =>
 			{
 				GameController game = new GameObject("GameController").AddComponent<GameController>();
-				m_start = new GameObject("Start").transform;
-				m_start.position = new Vector3(5, 2, 0);
-				game.m_startingPoint = m_start;
+				game.m_startingPoint = new GameObject("Start").transform;
+				game.m_startingPoint.position = new Vector3(5, 2, 0);
 				game.m_gravity = Vector2.zero;
 				game.m_levelMusic = new AudioClip("Music", 60);
 				game.m_levelAmbience = new AudioClip("Ambience", 60);
@@ -224,8 +218,7 @@ namespace SynoRo.Tests
 
 		static Dictionary<string, string> LevelAttempt()
 		{
-			List<KeyValuePair<string, Dictionary<string, string>>> tracked = HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked;
-			return tracked.FindLast(e => e.Key == "Level_Attempt").Value;
+			return HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked.FindLast(e => e.Key == "Level_Attempt").Value;
 		}
 
 		[Fact]
@@ -249,7 +242,7 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void FinishLineWinsOnceWithCoinsProgressScoreAndLevelFinishedSaved()
+		public void FinishLineWinsOnceWithCoinsTimeAndLevelFinishedSaved()
 		{
 			GameController game = Play(3);
 			PersistentData.CurrentLevel = 3;
@@ -396,7 +389,7 @@ namespace SynoRo.Tests
 			Assert.Same(SynoRoRoot.AppSettings.m_audioGameplaySnapshot, mixer.currentSnapshot);
 			Assert.Empty(Errors());
 		}
-	
+
 		static GameObject Prefab<T>(string name, Action<T> set) where T : Component
 		{
 			return Player.BuildPrefab(() =>
@@ -424,6 +417,9 @@ namespace SynoRo.Tests
 				trigger.m_itemsSettings = ScriptableObject.CreateInstance<DroppableItemsSettings>();
 				trigger.m_itemsSettings.itemsSettings = new[] { 1, 0 };
 				Trigger<ActionTriggerController>("Expel", new Vector3(60, 0, 0)).m_expelEnemies = true;
+				SynoRoRoot.LevelSettings.settings.m_jokePrefab = SynoRoRoot.LevelSettings.settings.m_screenPrefab = Player.BuildPrefab(() => new GameObject("Joke"));
+				EventsTrigger events = new GameObject("Events").AddComponent<EventsTrigger>();
+				events.m_spawnJoke = events.m_spawnScreen = true;
 			});
 			Collider2D vehicle = game.PlayerVehicleController.GetComponent<Collider2D>();
 			GameObject.Find("Trigger").SendMessage("OnTriggerEnter2D", vehicle);
@@ -449,7 +445,8 @@ namespace SynoRo.Tests
 			Assert.Contains("BossDie", m_events);
 			Assert.Equal(GameController.GameStatus.BossKilled, game.gameStatus);
 			Assert.Contains("LevelFinished", m_events);
-			Assert.Equal(1, PersistentData.EnemiesKilled);
+			Assert.Equal(1, GooglePlayGames.PlayGamesPlatform.Instance.ReportedScores[0].Value);
+			Assert.Equal(2, GameObject.Find("Events").transform.childCount);
 			Assert.Empty(Errors());
 		}
 	
