@@ -1,12 +1,13 @@
 // Stand-in for Easy Movie Texture's MediaPlayerCtrl (a player that renders a video into a texture),
-// on the project's IMediaPlayerCtrl base. No video is decoded: a loaded clip shows a blank texture and
-// ends on the next frame.
+// on the project's IMediaPlayerCtrl base. No video is decoded: a loaded clip shows a blank texture, plays
+// through the next frame's updates and ends after them.
 using UnityEngine;
 
 public class MediaPlayerCtrl : IMediaPlayerCtrl
 {
 	MEDIAPLAYER_STATE m_state = MEDIAPLAYER_STATE.NOT_READY;
 	Texture2D m_videoTexture;
+	float m_loadTime;
 
 	public MEDIAPLAYER_STATE GetCurrentState()
 	{
@@ -30,11 +31,12 @@ public class MediaPlayerCtrl : IMediaPlayerCtrl
 			m_videoTexture = new Texture2D(16, 16, TextureFormat.RGBA32, false);
 		}
 		m_state = MEDIAPLAYER_STATE.PLAYING;
+		m_loadTime = Time.unscaledTime;
 	}
 
-	void Update()
+	void LateUpdate()
 	{
-		if (m_state == MEDIAPLAYER_STATE.PLAYING)
+		if (m_state == MEDIAPLAYER_STATE.PLAYING && Time.unscaledTime > m_loadTime)
 		{
 			m_state = MEDIAPLAYER_STATE.END;
 			RaiseOnEnd();
