@@ -62,7 +62,7 @@ namespace FENVEVEX {
 		
 		public override IEnumerator RestorePurchasesWithCallback(string callbackName) {
 			HYAsyncResult result = new HYAsyncResult();
-			yield return HYRoot.StartCo(GetFirstPurchase(result,callbackName));
+			yield return HYRoot.StartCo(GetFirstPurchase(result,"RestorePurchasesCallback"));
 			using(AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
 				activityContext = activityClass.GetStatic<AndroidJavaObject>("currentActivity");
 				using(AndroidJavaClass pluginClass = new AndroidJavaClass("com.BrinetroGames.Plugin.IAPAndroid")) {

@@ -1,12 +1,15 @@
 // Store purchases, the licence check, the device's dialogs and device information, through the Android classes
 // over the device stand-in. The store answers unpaid unless a test makes a product paid; the licence is always refused,
-// so tests of the store start behind the check (the game stays on its outdated-version dialog meanwhile).
+// so tests of the store start behind the check (the game stays on its outdated-version dialog meanwhile). The backend
+// stand-in runs on a free port, which a downloaded AppConfig names.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using FENVEVEX;
 using SynoRo.Example;
+using SynoRo.Servers;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +17,25 @@ namespace SynoRo.Tests
 {
 	public class StoreTests : GameTest
 	{
+		readonly BackendServer m_server = new BackendServer(0);
+
 		public StoreTests()
+		{
+			ResetStore();
+			string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", "AppConfig.json"));
+			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Configuration"));
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "Configuration", "AppConfig" + Application.version),
+				config.Replace(":" + BackendServer.DefaultPort + "/", ":" + m_server.Port + "/"));
+		}
+
+		public override void Dispose()
+		{
+			m_server.Dispose();
+			ResetStore();
+		}
+
+		// The store's state outlives a boot; the game keeps it for the whole process.
+		static void ResetStore()
 		{
 			foreach (string flag in new[] { "initializeComplete", "waitingCallback", "purchaseComplete", "hasAtLeastOnePurchase" })
 			{
@@ -50,7 +71,7 @@ namespace SynoRo.Tests
 			return Host.SerializedField<T>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), field);
 		}
 
-		static string[] DialogTitles()
+		static string[] DialogTexts()
 		{
 			return Player.Dialogs.Select(d => d.Title + ": " + d.Message).ToArray();
 		}
@@ -92,15 +113,15 @@ namespace SynoRo.Tests
 			Assert.True(Player.RunUntil(() => Player.Dialogs.Count > 1, 2000));
 
 			Assert.True(PersistentData.GamesRestored);
-			Assert.Equal("Purchase failed: The purchase could not be completed.", DialogTitles()[1]);
+			Assert.Equal("Purchase failed: The purchase could not be completed.", DialogTexts()[1]);
 			Assert.False(PersistentData.IsPremium);
 			Assert.False(PersistentData.IsGameUnlocked("F0001"));
 			Assert.DoesNotContain("Chapter_Purchase", Tracked());
 			Assert.Empty(Errors());
 		}
 
-		// A player who already restored buys on a store that answers paid: a forced validation that the backend
-		// refuses revokes it; without it every game unlocks and a VIP gets the coin gift in each.
+		// A player who already restored buys on a store that answers paid: the backend refuses the purchase's validation,
+		// which revokes it when validation is forced; without that every game unlocks and a VIP gets the coin gift in each.
 		[Fact]
 		public void PaidPurchaseIsRevokedByForcedValidationElseUnlocksEveryGameWithTheVipGift()
 		{
@@ -112,13 +133,18 @@ namespace SynoRo.Tests
 
 			Assert.True(Run(PurchasesManager.BuyPremium("F0001")));
 
+			Request validation = m_server.LastCall("getpurchasevalidation");
+			Hashtable sent = (Hashtable)Json.jsonDecode(validation.Body), playClips = (Hashtable)sent["PlayClipsData"];
+			Assert.Equal("unlock|1.99|USD|" + SystemInfo.deviceUniqueIdentifier + "|GameUnlock|USD", string.Join("|", sent["productId"], Convert.ToString(sent["price"], System.Globalization.CultureInfo.InvariantCulture), sent["currencyCode"], sent["DeviceId"], playClips["pn"], playClips["pc"]));
+			Assert.StartsWith("GPA.", (string)sent["orderId"]);
 			Assert.False(PersistentData.IsPremium);
-			Assert.Equal("Purchase failed: The purchase could not be completed.", DialogTitles().Last());
+			Assert.Equal("Purchase failed: The purchase could not be completed.", DialogTexts().Last());
 			Assert.Equal(new[] { "Chapter_Purchase" }, Tracked().Where(t => t != "om_gcm_enable"));
 
 			InfluencersDB.forceValidation = false;
 			Assert.True(Run(PurchasesManager.BuyPremium("F0001")));
 
+			Assert.Equal(2, m_server.Received.Count(r => r.Method == "getpurchasevalidation"));
 			Assert.True(PersistentData.IsPremium);
 			Assert.Equal(2, Player.Dialogs.Count);
 			Assert.True(PersistentData.IsGameUnlocked("F0001") && PersistentData.IsGameUnlocked("L0002"));
@@ -128,39 +154,41 @@ namespace SynoRo.Tests
 			Assert.Empty(Errors());
 		}
 
-		// The restore that comes before a buy finds the premium product already owned: the player becomes premium
-		// (not VIP), and nothing is bought.
+		// The restore before a buy asks the backend for the player's first purchase (made on any device): it counts as a
+		// restored purchase, so the player becomes premium, a VIP with the coin gift, and nothing is bought.
 		[Fact]
-		public void BuyingPremiumAlreadyOwnedRestoresItWithoutBuying()
+		public void BuyingPremiumFirstRestoresTheFirstPurchaseTheBackendKnows()
 		{
 			BootToLicenceDialog();
-			Player.SetStorePurchase("unlock");
+			Assert.True(Run(OnlineUpdate.SetFirstPurchase("vip_pack")));
 
 			Assert.True(Run(PurchasesManager.BuyPremium("F0001")));
 
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)m_server.LastCall("getfirstpurchase").Parameters["DeviceId"]);
 			Assert.True(PersistentData.GamesRestored);
 			Assert.True(PersistentData.IsPremium);
-			Assert.False(PersistentData.IsVip);
-			Assert.Equal(0, SavedCoins("F0001"));
+			Assert.True(PersistentData.IsVip);
+			Assert.Equal(30000, SavedCoins("F0001"));
+			Assert.Null(m_server.LastCall("getpurchasevalidation"));
 			Assert.DoesNotContain("Chapter_Purchase", Tracked());
 			Assert.Single(Player.Dialogs);
 			Assert.Empty(Errors());
 		}
 
 		[Fact]
-		public void RestoringWithoutNetworkSaysSoAndWithNetworkRestoresAVipPurchase()
+		public void RestoringWithoutNetworkSaysSoAndWithNetworkRestoresTheOwnedPremium()
 		{
 			BootToLicenceDialog();
 			int reloads = 0;
 			Events<UIEvents.DiscoveryEvents>("discoveryEvents").ReloadEv.AddListener(() => reloads++);
 			UIActions actions = GameObject.Find("UIActions").GetComponent<UIActions>();
-			Player.SetStorePurchase("vip_pack");
+			Player.SetStorePurchase("unlock");
 			Player.SetInternetReachability(NetworkReachability.NotReachable);
 
 			actions.RestorePurchases();
 			Player.RunFrames(5);
 
-			Assert.Equal("Purchase failed: No internet connection", DialogTitles().Last());
+			Assert.Equal("Purchase failed: No internet connection", DialogTexts().Last());
 			Assert.False(PersistentData.GamesRestored);
 			Assert.Equal(0, reloads);
 
@@ -168,11 +196,13 @@ namespace SynoRo.Tests
 			actions.RestorePurchases();
 			Assert.True(Player.RunUntil(() => reloads > 0, 2000));
 
-			Assert.Equal("Purchases restored: Your purchases were restored.", DialogTitles().Last());
+			Assert.Equal("Purchases restored: Your purchases were restored.", DialogTexts().Last());
+			Assert.NotNull(m_server.LastCall("getfirstpurchase"));
 			Assert.True(PersistentData.GamesRestored);
-			Assert.True(PersistentData.IsVip);
 			Assert.True(PersistentData.IsPremium);
-			Assert.Equal(30000, SavedCoins("L0002"));
+			Assert.False(PersistentData.IsVip);
+			Assert.True(PersistentData.IsGameUnlocked("L0002"));
+			Assert.Equal(0, SavedCoins("L0002"));
 			Assert.Empty(Errors());
 		}
 
@@ -233,7 +263,8 @@ namespace SynoRo.Tests
 		}
 
 		// Without network the check waits on the no-connection dialog, asking again after each press; once the device is
-		// online it checks the licence, which is refused.
+		// online the licence is refused, installer and signature fail, the safety check's attestation goes to the backend,
+		// which finds it not valid, and the outdated-version dialog stays.
 		[Fact]
 		public void LicenceCheckWaitsForTheNetworkThenIsRefused()
 		{
@@ -244,14 +275,22 @@ namespace SynoRo.Tests
 			Player.PressDialogButton(0);
 			Assert.True(Player.RunUntil(() => Player.Dialogs.Count > 0, 600));
 			Assert.Equal("No connection", Player.Dialogs.Single().Title);
+			Assert.Empty(m_server.Received);
 
 			Player.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
 			Player.PressDialogButton(0);
 			Assert.True(Player.RunUntil(() => Player.Dialogs.Count > 0, 600));
 
+			Request safety = m_server.LastCall("safetynetvalidator");
+			string[] jws = ((string)safety.Parameters["jws"]).Split('.');
+			Assert.Equal(3, jws.Length);
+			Assert.Contains("ctsProfileMatch", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(jws[1].Replace('-', '+').Replace('_', '/') + "==".Substring(0, (4 - jws[1].Length % 4) % 4))));
+			Assert.Equal("", (string)safety.Parameters["signature"]);
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)safety.Parameters["DeviceId"]);
 			Assert.Equal("Update needed", Player.Dialogs.Single().Title);
 			Assert.False(HYRoot.AppInfo.IsGenuine);
 			Assert.Empty(Player.OpenedUrls);
+			Assert.Empty(Errors());
 		}
 	}
 }
