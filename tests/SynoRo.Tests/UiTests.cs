@@ -1,0 +1,361 @@
+// The UI bridge and actions, the framework's widgets, the back key, the screen orientation and the small
+// services. Widgets are built in a scene of the test's own, with the fields the inspector would set.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
+using FENVEVEX;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace SynoRo.Tests
+{
+	public class UiTests : GameTest
+	{
+		static void LoadScene(Action build)
+		{
+			Player.RegisterScene("UiTest", build);
+			SceneManager.LoadSceneAsync("UiTest");
+			Player.Frame();
+		}
+
+		static Sprite NewSprite(string name)
+		{
+			Sprite sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+			sprite.name = name;
+			return sprite;
+		}
+
+		static ButtonStates.StateElement State(string name)
+		{
+			return new ButtonStates.StateElement { name = name, NormalSprite = NewSprite(name + "_n"), PressedSprite = NewSprite(name + "_p"), HighlightedSprite = NewSprite(name + "_h"), DisabledSprite = NewSprite(name + "_d") };
+		}
+
+		// A button with the states "Locked" and "Unlocked"; each state's macro opens its own URL through UIActions.
+		static ButtonStates StatesButton(string initialState)
+		{
+			UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
+			ButtonStates button = new GameObject("LevelButton").AddComponent<ButtonStates>();
+			button.initialState = initialState;
+			button.States.Add(State("Locked"));
+			button.States.Add(State("Unlocked"));
+			HYUIMacro macros = button.GetComponent<HYUIMacro>();
+			foreach (string name in new[] { "Locked", "Unlocked" })
+			{
+				HYUIMacro.Macro macro = new HYUIMacro.Macro { name = name };
+				macro.actions.AddPersistentListener(actions, "OpenUrl", "url:" + name);
+				macros.Macros.Add(macro);
+			}
+			return button;
+		}
+
+		[Fact]
+		public void ButtonStateShowsItsSpritesAndAClickRunsThatStatesMacro()
+		{
+			ButtonStates button = null;
+			LoadScene(() => button = StatesButton("Unlocked"));
+			Image image = button.GetComponent<Image>();
+
+			Assert.Equal("Unlocked_n", image.sprite.name);
+			Assert.Equal("Unlocked_p", button.GetComponent<Button>().spriteState.pressedSprite.name);
+			Player.Click(button.gameObject);
+			Assert.Equal(new[] { "url:Unlocked" }, Player.OpenedUrls);
+
+			button.State = "Locked";
+			Player.Click(button.gameObject);
+			Assert.Equal("Locked_n", image.sprite.name);
+			Assert.Equal("Locked_d", button.GetComponent<Button>().spriteState.disabledSprite.name);
+			Assert.Equal(new[] { "url:Unlocked", "url:Locked" }, Player.OpenedUrls);
+		}
+
+		[Fact]
+		public void ButtonStatesStartOnTheFirstStateKeepUnknownOnesAndInitOnce()
+		{
+			ButtonStates first = null;
+			ButtonStates early = null;
+			LoadScene(() =>
+			{
+				first = StatesButton(null);
+				early = StatesButton("Locked");
+				early.gameObject.SetActive(false);
+			});
+			Assert.Equal("Locked", first.State);
+			first.State = "Gone";
+			Assert.Equal("Locked", first.State);
+			Assert.Equal("Locked_n", first.GetComponent<Image>().sprite.name);
+
+			// Set before its Awake: it initialises then, and waking later adds no second click listener.
+			early.State = "Unlocked";
+			early.gameObject.SetActive(true);
+			Player.Click(early.gameObject);
+			Assert.Equal("Unlocked_n", early.GetComponent<Image>().sprite.name);
+			Assert.Equal(new[] { "url:Unlocked" }, Player.OpenedUrls);
+
+			// Every macro of that name runs; a name with no macro does nothing.
+			HYUIMacro macros = first.GetComponent<HYUIMacro>();
+			macros.Macros.Add(macros.Macros[0]);
+			macros.InvokeMacro("Locked");
+			macros.InvokeMacro("Hidden");
+			Assert.Equal(new[] { "url:Unlocked", "url:Locked", "url:Locked" }, Player.OpenedUrls);
+		}
+
+		// A horizontal pager of 5 pages 800 wide in an 800 wide viewport; the content's first page fills the viewport.
+		static ScrollSnapper Pager(bool inertia)
+		{
+			ScrollRect scroll = new GameObject("Pager").AddComponent<ScrollRect>();
+			((RectTransform)scroll.transform).sizeDelta = new Vector2(800, 600);
+			scroll.inertia = inertia;
+			scroll.vertical = false;
+			GameObject content = new GameObject("Content");
+			content.AddComponent<Image>();
+			content.transform.SetParent(scroll.transform, false);
+			content.transform.localPosition = new Vector3(-400, 0, 0);
+			scroll.content = (RectTransform)content.transform;
+			for (int i = 0; i < 5; i++)
+			{
+				new GameObject("Page" + i).AddComponent<Image>().transform.SetParent(content.transform, false);
+			}
+			ScrollSnapper snapper = scroll.gameObject.AddComponent<ScrollSnapper>();
+			snapper.screens = 5;
+			snapper.snapInV = false;
+			snapper.screenWidth = 800;
+			snapper.screenHeight = 600;
+			return snapper;
+		}
+
+		[Fact]
+		public void PagesSnapToTheNearestPageAfterADrag()
+		{
+			ScrollSnapper snapper = null;
+			LoadScene(() => snapper = Pager(false));
+			ScrollRect scroll = snapper.GetComponent<ScrollRect>();
+			Assert.Equal(new Vector2(4000, 600), scroll.content.sizeDelta);
+			Assert.Equal(new Vector3(2000, 0, 0), scroll.content.GetChild(2).localPosition);
+			Assert.True(scroll.content.GetChild(0).gameObject.activeSelf);
+			Assert.False(scroll.content.GetChild(1).gameObject.activeSelf);
+
+			snapper.OnDrag(null);
+			scroll.horizontalNormalizedPosition = 0.6f;
+			snapper.OnEndDrag(null);
+			Player.Frame();
+
+			Assert.Equal(0.5f, scroll.horizontalNormalizedPosition);
+		}
+
+		[Fact]
+		public void AFlickWithInertiaSnapsOnePageOnOnceItSlowsDown()
+		{
+			ScrollSnapper snapper = null;
+			LoadScene(() => snapper = Pager(true));
+			ScrollRect scroll = snapper.GetComponent<ScrollRect>();
+
+			// Flung towards the next pages: nothing happens until the scroll is slower than the threshold.
+			scroll.horizontalNormalizedPosition = 0.35f;
+			scroll.velocity = new Vector2(-2000, 0);
+			snapper.OnEndDrag(null);
+			Player.RunFrames(5);
+			Assert.Equal(0.35f, scroll.horizontalNormalizedPosition);
+
+			scroll.velocity = new Vector2(-500, 0);
+			Player.RunFrames(300);
+			Assert.Equal(0.5f, scroll.horizontalNormalizedPosition, 4);
+
+			// A new drag stops the snap where it is.
+			scroll.velocity = Vector2.zero;
+			scroll.horizontalNormalizedPosition = 0.8f;
+			snapper.OnEndDrag(null);
+			snapper.OnDrag(null);
+			Player.RunFrames(60);
+			Assert.Equal(0.8f, scroll.horizontalNormalizedPosition);
+		}
+
+		[Fact]
+		public void FillMovesUpTowardItsTargetOnly()
+		{
+			HYImageFillInterpolation fill = null;
+			LoadScene(() => fill = new GameObject("Bar").AddComponent<HYImageFillInterpolation>());
+			Image image = fill.GetComponent<Image>();
+			Assert.Equal(0f, image.fillAmount);
+
+			fill.Fill(0.8f);
+			Player.RunFrames(60);
+			Assert.InRange(image.fillAmount, 0.14f, 0.15f);
+			Player.RunFrames(3000);
+			Assert.InRange(image.fillAmount, 0.79f, 0.8001f);
+
+			fill.Fill(0.3f);
+			Player.RunFrames(60);
+			Assert.InRange(image.fillAmount, 0.79f, 0.8001f);
+		}
+
+		[Fact]
+		public void TypedTextIsKeptInConfigAndShownAgain()
+		{
+			Config.StaticInit();
+			HYInputField field = null;
+			LoadScene(() => (field = new GameObject("Name").AddComponent<HYInputField>()).key = "Nickname");
+			InputField input = field.GetComponent<InputField>();
+			Assert.Equal("", input.text);
+
+			input.text = "Rider";
+			input.onEndEdit.Invoke("Rider");
+			input.text = "";
+			field.gameObject.SetActive(false);
+			field.gameObject.SetActive(true);
+
+			Assert.Equal("Rider", Config.GetString("UserInput", "Nickname"));
+			Assert.Equal("Rider", input.text);
+		}
+
+		[Fact]
+		public void SyncMacroFiresOnItsNthSetAndTrackerFollowsOpenScreens()
+		{
+			HYUISyncMacro sync = null;
+			ScreenTracker shop = null;
+			LoadScene(() =>
+			{
+				UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
+				sync = new GameObject("Sync").AddComponent<HYUISyncMacro>();
+				sync.numTimes = 3;
+				sync.actions = new UnityEvent();
+				sync.actions.AddPersistentListener(actions, "OpenUrl", "all loaded");
+				shop = new GameObject("Shop").AddComponent<ScreenTracker>();
+				shop.ScreenName = "Shop";
+			});
+
+			sync.Set();
+			sync.Set();
+			Assert.Empty(Player.OpenedUrls);
+			sync.Set();
+			sync.Set();
+			Assert.Equal(new[] { "all loaded" }, Player.OpenedUrls);
+
+			Assert.True(ScreenTracker.IsScreenEnabled("Shop"));
+			shop.gameObject.SetActive(false);
+			Assert.False(ScreenTracker.IsScreenEnabled("Shop"));
+			shop.gameObject.SetActive(true);
+			Assert.True(ScreenTracker.IsScreenEnabled("Shop"));
+			UnityEngine.Object.Destroy(shop.gameObject);
+			Player.Frame();
+			Assert.False(ScreenTracker.IsScreenEnabled("Shop"));
+		}
+
+		static void PressBack()
+		{
+			Player.SetKey(KeyCode.Escape, true);
+			Player.Frame();
+			Player.SetKey(KeyCode.Escape, false);
+			Player.Frame();
+		}
+
+		[Fact]
+		public void BackKeyRunsTheActiveProxyOrSendsTheGameToTheBackground()
+		{
+			BackButtonProxy.numButtons = 0;
+			BackButtonProxy proxy = null;
+			LoadScene(() =>
+			{
+				UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
+				new GameObject("BackButtonManager").AddComponent<BackButtonManager>();
+				proxy = new GameObject("CloseShop").AddComponent<BackButtonProxy>();
+				proxy.GetComponent<Button>().onClick.AddPersistentListener(actions, "OpenUrl", "close shop");
+			});
+
+			PressBack();
+			Assert.Equal(new[] { "close shop" }, Player.OpenedUrls);
+			Assert.Equal(0, Player.TaskMovedToBackCount);
+
+			proxy.gameObject.SetActive(false);
+			PressBack();
+			Assert.Equal(1, Player.TaskMovedToBackCount);
+			Assert.Single(Player.OpenedUrls);
+		}
+
+		[Fact]
+		public void OrientationRequestTurnsTheScreenAndLocksAutoRotationToItsFamily()
+		{
+			ScreenOrientationManager manager = null;
+			LoadScene(() => manager = new GameObject("Globals").AddComponent<ScreenOrientationManager>());
+			Player.RunFrames(2);
+			Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+			Assert.True(Screen.autorotateToPortrait && Screen.autorotateToPortraitUpsideDown);
+			Assert.False(Screen.autorotateToLandscapeLeft || Screen.autorotateToLandscapeRight);
+			Player.SetDeviceOrientation(DeviceOrientation.LandscapeLeft);
+			Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+
+			Player.SetDeviceOrientation(DeviceOrientation.LandscapeRight);
+			manager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
+			Assert.Equal(ScreenOrientation.LandscapeRight, Screen.orientation);
+			Player.RunFrames(2);
+			Assert.False(Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown);
+			Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight);
+			Player.SetDeviceOrientation(DeviceOrientation.LandscapeLeft);
+			Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
+			Assert.Equal(1280, Screen.width);
+
+			// One switch at a time: a request made while a switch runs is kept but not applied.
+			Player.SetDeviceOrientation(DeviceOrientation.PortraitUpsideDown);
+			manager.DesiredOrientation = SynoRoScreenOrientation.Portrait;
+			manager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
+			Player.RunFrames(3);
+			Assert.Equal(ScreenOrientation.PortraitUpsideDown, Screen.orientation);
+			Assert.Equal(SynoRoScreenOrientation.Landscape, manager.DesiredOrientation);
+			Assert.False(Screen.autorotateToLandscapeLeft);
+		}
+
+		[Fact]
+		public void CoLockHasOneHolderAtATime()
+		{
+			object key = new object();
+			Assert.True(CoLock.GetLock(key));
+			Assert.False(CoLock.GetLock(key));
+			Assert.True(CoLock.IsLocked(key));
+			Assert.True(CoLock.GetLock("other"));
+			CoLock.ReleaseLock(key);
+			CoLock.ReleaseLock(key);
+			Assert.False(CoLock.IsLocked(key));
+			Assert.True(CoLock.GetLock(key));
+			CoLock.ReleaseLock(key);
+			CoLock.ReleaseLock("other");
+		}
+
+		[Fact]
+		public void ErrorsAreKeptInTheErrorListInThisShippingBuild()
+		{
+			Log.ErrorList.Clear();
+			Log.Error("Backend error {0} on {1}", -501, "getpurchasevalidation");
+			Log.Error("50% {0}");
+			Log.Error(BackEndErrCode.ServerBusy);
+			Log.Error("bad {1}", "x");
+
+			Assert.Equal("Backend error -501 on getpurchasevalidation", Log.ErrorList[0]);
+			Assert.Equal("50% {0}", Log.ErrorList[1]);
+			Assert.Equal("ServerBusy", Log.ErrorList[2]);
+			Assert.StartsWith("Exception raised in Log.Error: System.FormatException", Log.ErrorList[3]);
+			Assert.Equal(4, Log.ErrorList.Count);
+			Assert.DoesNotContain(Player.Logs, l => l.type == LogType.Error);
+			Log.ErrorList.Clear();
+		}
+
+		[Fact]
+		public void ByteReaderReadsLinesAndKeyValuePairs()
+		{
+			byte[] text = Encoding.UTF8.GetBytes("\r\n// comment=no\n_TITLE = Sin Rodeos \r\n_BODY=Line one\\nline two\r\n\r\nnoequals\n=novalue\n_URL=http://x/?a=b\n_TITLE=Again");
+			ByteReader lines = new ByteReader(Encoding.UTF8.GetBytes("first\r\n\r\nlast"));
+			Assert.Equal("first", lines.ReadLine());
+			Assert.Equal("last", lines.ReadLine());
+			Assert.Null(lines.ReadLine());
+
+			Dictionary<string, string> dict = new ByteReader(text).ReadDictionary();
+
+			Assert.Equal(3, dict.Count);
+			Assert.Equal("Again", dict["_TITLE"]);
+			Assert.Equal("Line one\nline two", dict["_BODY"]);
+			Assert.Equal("http://x/?a=b", dict["_URL"]);
+		}
+	}
+}
