@@ -14,8 +14,243 @@ using Xunit;
 
 namespace SynoRo.Tests
 {
+	// Stands for the widgets wired to the bridge's events in the inspector: notes what each event brought.
+	public class Recorder : MonoBehaviour
+	{
+		public static readonly List<string> Heard = new List<string>();
+		public string m_label;
+
+		public void Hear()
+		{
+			Heard.Add(m_label);
+		}
+
+		public void Hear(string value)
+		{
+			Heard.Add(m_label + "=" + value);
+		}
+
+		public void Hear(int value)
+		{
+			Heard.Add(m_label + "=" + value);
+		}
+
+		public void Hear(float value)
+		{
+			Heard.Add(m_label + "=" + value);
+		}
+	}
+
 	public class UiTests : GameTest
 	{
+		// Each static hub of the bridge with the serialized event of the same name on this bridge.
+		static List<(string name, object hub, UnityEventBase ev)> Pairs(UIEvents bridge)
+		{
+			List<(string, object, UnityEventBase)> pairs = new List<(string, object, UnityEventBase)>();
+			foreach (FieldInfo group in typeof(UIEvents).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+			{
+				object events = group.GetValue(bridge);
+				if (events == null || group.FieldType.DeclaringType != typeof(UIEvents))
+				{
+					continue;
+				}
+				foreach (FieldInfo hub in group.FieldType.GetFields(BindingFlags.Static | BindingFlags.Public))
+				{
+					pairs.Add((group.FieldType.Name + "." + hub.Name, hub.GetValue(null), (UnityEventBase)group.FieldType.GetField(hub.Name + "Ev").GetValue(events)));
+				}
+			}
+			return pairs;
+		}
+
+		// A scene whose bridge has a recorder on every event, wired before it wakes and starts.
+		static UIEvents WiredBridge()
+		{
+			UIEvents bridge = null;
+			LoadScene(() =>
+			{
+				bridge = new GameObject("UIEvents").AddComponent<UIEvents>();
+				foreach (var pair in Pairs(bridge))
+				{
+					Recorder recorder = new GameObject(pair.name).AddComponent<Recorder>();
+					recorder.m_label = pair.name.Substring(pair.name.IndexOf('.') + 1) + "Ev";
+					pair.ev.AddPersistentListener(recorder, "Hear");
+				}
+			});
+			return bridge;
+		}
+
+		// Raises the hub with a value of its argument type, and gives that value (null for none).
+		static object RaiseHub(object hub, string name)
+		{
+			MethodInfo invoke = hub.GetType().GetMethod("Invoke");
+			ParameterInfo[] parameters = invoke.GetParameters();
+			object[] args = new object[parameters.Length];
+			if (parameters.Length == 1)
+			{
+				System.Type type = parameters[0].ParameterType;
+				args[0] = type == typeof(string) ? name : type == typeof(int) ? (object)7 : 0.25f;
+			}
+			invoke.Invoke(hub, args);
+			return args.Length == 0 ? null : args[0];
+		}
+
+		static void ResetCounters()
+		{
+			foreach (string counter in new[] { "spinnerCounter", "inputBlockerCounter" })
+			{
+				typeof(UIActions).GetField(counter, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+			}
+			Recorder.Heard.Clear();
+		}
+
+		[Fact]
+		public void SpinnerShowsWhileAnyCallerNeedsItWithProgress()
+		{
+			Boot();
+			WiredBridge();
+			ResetCounters();
+
+			UIActions.ShowSpinner(true);
+			UIActions.ShowSpinner(true);
+			UIActions.SetSpinnerProgress(0.5f, "Loading");
+			UIActions.ShowSpinner(false);
+			Assert.Equal(new[] { "ShowSpinnerEv", "ProgressValueEv=0.5", "ProgressMessageEv=Loading" }, Recorder.Heard);
+			UIActions.ShowSpinner(false);
+			Assert.Equal("HideSpinnerEv", Recorder.Heard[3]);
+			UIActions.ShowSpinner(true);
+			Assert.Equal("ShowSpinnerEv", Recorder.Heard[4]);
+			Assert.Equal(5, Recorder.Heard.Count);
+		}
+
+		[Fact]
+		public void InputBlockerIsCountedLikeTheSpinner()
+		{
+			Boot();
+			WiredBridge();
+			ResetCounters();
+			UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
+
+			actions.BlockInput(true);
+			UIActions.ShowInputBlocker(true);
+			actions.BlockInput(false);
+			Assert.Equal(new[] { "BlockInputEv" }, Recorder.Heard);
+			UIActions.ShowInputBlocker(false);
+			actions.BlockInput(true);
+			Assert.Equal(new[] { "BlockInputEv", "UnblockInputEv", "BlockInputEv" }, Recorder.Heard);
+		}
+
+		// The HUD and menu scenes as far as the loader needs them: their DynamicSprites, with no images listed.
+		static void RegisterHudAndMenu()
+		{
+			foreach (string scene in new[] { "Hud", "MainMenu" })
+			{
+				Player.RegisterScene(scene, () => typeof(DynamicSprites).GetField("dynamicImages", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(new GameObject(scene).AddComponent<DynamicSprites>(), new Image[0]));
+			}
+		}
+
+		[Fact]
+		public void ScreenHandlersReachTheGameAndItsLoader()
+		{
+			Boot();
+			RegisterHudAndMenu();
+			UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
+			UnityEngine.Object.DontDestroyOnLoad(actions.gameObject);
+
+			actions.LoadDemoGame();
+			Assert.Equal(UserSettings.m_demoGameID, SynoRoRoot.GameID);
+			Assert.NotNull(SynoRoRoot.Loader);
+
+			actions.StartLevel(3);
+			Assert.Equal(3, SynoRoRoot.LastLevelPlayed);
+			Assert.Equal(3, SynoRoRoot.Loader.ActiveLevel);
+			Player.RunFrames(30);
+			Assert.Equal(SynoRoRoot.GameID + "_Level03", SceneManager.GetActiveScene().name);
+
+			GameObject hud = GameObject.Find("Hud");
+			actions.ReloadLevel();
+			Player.RunFrames(30);
+			Assert.True(hud == null);
+			Assert.NotNull(GameObject.Find("Hud"));
+			Assert.Equal(SynoRoRoot.GameID + "_Level03", SceneManager.GetActiveScene().name);
+
+			actions.LoadMenu();
+			Player.RunFrames(30);
+			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+			Assert.Equal(-1, SynoRoRoot.Loader.ActiveLevel);
+			hud = GameObject.Find("MainMenu");
+			actions.ReloadLevel();
+			Player.RunFrames(30);
+			Assert.True(hud != null);
+
+			actions.LoadGameSelection();
+			Assert.Equal("", SynoRoRoot.GameID);
+			Player.RunFrames(30);
+			Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+			Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+		}
+
+		[Fact]
+		public void ResetAndTheDemoCheatReachTheSavedProgress()
+		{
+			Boot();
+			UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
+			actions.LoadDemoGame();
+			PersistentData.CurrentLevel = 4;
+			SynoRoRoot.LastLevelPlayed = 4;
+
+			actions.CheatUnlockLevel();
+			Assert.Equal(4, PersistentData.CurrentLevel);
+			UserSettings.m_isDemo = true;
+			try
+			{
+				actions.CheatUnlockLevel();
+				actions.CheatUnlockLevel();
+			}
+			finally
+			{
+				UserSettings.m_isDemo = false;
+			}
+			Assert.Equal(5, PersistentData.CurrentLevel);
+
+			// Back to level 0 with the full game's default vehicle (the item database is not loaded here, so the reset stops there).
+			PersistentData.VehicleSelected = "UVAW1_F0001";
+			actions.ResetGame();
+			Assert.Equal(0, PersistentData.CurrentLevel);
+			Assert.Equal("UVDW5_" + SynoRoRoot.GameID, PersistentData.VehicleSelected);
+		}
+
+		// A load that stopped half way (no content here) keeps the item database's lock; the next test starts without it.
+		public override void Dispose()
+		{
+			CoLock.ReleaseLock("DBLOAD_LOCK");
+		}
+
+		[Fact]
+		public void EveryHubReachesItsSerializedEventUntilTheBridgeIsDestroyed()
+		{
+			Boot();
+			UIEvents bridge = WiredBridge();
+			List<(string name, object hub, UnityEventBase ev)> pairs = Pairs(bridge);
+			Assert.Equal(64, pairs.Count);
+
+			foreach (var pair in pairs)
+			{
+				Recorder.Heard.Clear();
+				object arg = RaiseHub(pair.hub, pair.name);
+				string ev = pair.name.Substring(pair.name.IndexOf('.') + 1) + "Ev";
+				Assert.Equal(new[] { arg == null ? ev : ev + "=" + arg }, Recorder.Heard);
+			}
+
+			UnityEngine.Object.Destroy(bridge.gameObject);
+			Player.Frame();
+			Recorder.Heard.Clear();
+			foreach (var pair in pairs)
+			{
+				RaiseHub(pair.hub, pair.name);
+			}
+			Assert.Empty(Recorder.Heard);
+		}
+
 		static void LoadScene(Action build)
 		{
 			Player.RegisterScene("UiTest", build);
