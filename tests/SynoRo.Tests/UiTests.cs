@@ -226,6 +226,50 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
+		public void BridgeStartSendsTheSavedSettingsVersionsPriceAndRanking()
+		{
+			typeof(SynoRoRoot).GetProperty("GameID").SetValue(null, null);
+			Boot();
+			Assert.True(SynoRoRoot.InitOk);
+			PersistentData.SoundFxCfg = true;
+			PersistentData.MusicCfg = false;
+			PersistentData.PreserveBattery = true;
+			PersistentData.PlayClipsEnabled = false;
+			Recorder.Heard.Clear();
+
+			WiredBridge();
+
+			Assert.Equal(new[]
+			{
+				"InitSoundEv=on", "InitMusicEv=off", "InitPreserveBatteryEv=on", "InitPlayClipsEnabledEv=off",
+				"RankingConfigEv=" + HYRoot.Ranking.RankingType,
+				"VersionStringEv=" + SynoRoRoot.GetGameVersionString(),
+				"BundleVersionStringEv=" + DB.dbVersion + "-" + DB.dbRevision,
+				"PremiumPriceStringEv=" + PurchasesManager.GetPremiumIAPPriceWithFormat()
+			}, Recorder.Heard);
+			Assert.StartsWith("ANDROID_", HYRoot.Ranking.RankingType);
+			Assert.StartsWith("1_0 - ", SynoRoRoot.GetGameVersionString());
+
+			// With a game chosen: its coins; with the item database ready: the equipped items; in a demo: the cheat first.
+			new GameObject("UIActions").AddComponent<UIActions>().LoadDemoGame();
+			PersistentData.AddCoins(250, SynoRoRoot.GameID);
+			PersistentData.VehicleSelected = "UVAW1_F0001";
+			UserSettings.m_isDemo = true;
+			DB.DBReady = true;
+			Recorder.Heard.Clear();
+			try
+			{
+				WiredBridge();
+			}
+			finally
+			{
+				UserSettings.m_isDemo = false;
+				DB.DBReady = false;
+			}
+			Assert.Equal(new[] { "TotalCoinsChangeEv=250", "EquipVehicleEv=UVAW1_F0001", "EquipWeaponEv=", "EquipOutfitEv=", "DemoCheatEv", "InitSoundEv=on" }, Recorder.Heard.GetRange(0, 6));
+		}
+
+		[Fact]
 		public void EveryHubReachesItsSerializedEventUntilTheBridgeIsDestroyed()
 		{
 			Boot();
