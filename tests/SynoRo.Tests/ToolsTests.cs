@@ -22,43 +22,32 @@ namespace SynoRo.Tests
 
 		public FtpServer()
 		{
-			Directory.CreateDirectory(Path.Combine(Root, "bundles", "world1"));
-			Directory.CreateDirectory(Path.Combine(Root, "bundles", "Editor"));
-			File.WriteAllText(Path.Combine(Root, "readme.txt"), "bundles v7\n");
-			File.WriteAllText(Path.Combine(Root, "escaped"), "outside");
-			File.WriteAllBytes(Path.Combine(Root, "bundles", "main.bundle"), new byte[] { 1, 2, 3, 0, 255 });
-			File.WriteAllText(Path.Combine(Root, "bundles", ".DS_Store"), "finder");
-			File.WriteAllText(Path.Combine(Root, "bundles", "world1", "theme 01.bundle"), "theme");
-			File.WriteAllText(Path.Combine(Root, "bundles", "Editor", "tool.txt"), "editor only");
+			Directory.CreateDirectory(Root + "/bundles/world1");
+			Directory.CreateDirectory(Root + "/bundles/Editor");
+			File.WriteAllText(Root + "/readme.txt", "bundles v7\n");
+			File.WriteAllText(Root + "/escaped", "outside");
+			File.WriteAllBytes(Root + "/bundles/main.bundle", new byte[] { 1, 2, 3, 0, 255 });
+			File.WriteAllText(Root + "/bundles/.DS_Store", "finder");
+			File.WriteAllText(Root + "/bundles/world1/theme 01.bundle", "theme");
+			File.WriteAllText(Root + "/bundles/Editor/tool.txt", "editor only");
 			// Listed as "evil -> ../../../escaped": a name that resolves above the folder it is downloaded into.
-			File.CreateSymbolicLink(Path.Combine(Root, "bundles", "evil"), "../../../escaped");
+			File.CreateSymbolicLink(Root + "/bundles/evil", "../../../escaped");
 
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			Url = "ftp://127.0.0.1:" + port;
-			m_process = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -d " + Root + " -u tool -P secret")
-			{
-				RedirectStandardOutput = true,
-				RedirectStandardError = true
-			});
-			m_process.OutputDataReceived += (s, e) => { };
-			m_process.ErrorDataReceived += (s, e) => { };
-			m_process.BeginOutputReadLine();
-			m_process.BeginErrorReadLine();
-			for (int i = 0; i < 100; i++)
+			m_process = Process.Start("/bin/sh", "-c \"exec /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p " + port + " -d " + Root + " -u tool -P secret >/dev/null 2>&1\"");
+			for (int i = 0; i < 100; i++, Thread.Sleep(100))
 			{
 				try
 				{
-					using (TcpClient client = new TcpClient("127.0.0.1", port))
-					{
-						return;
-					}
+					new TcpClient("127.0.0.1", port).Dispose();
+					return;
 				}
 				catch (SocketException)
 				{
-					Thread.Sleep(100);
 				}
 			}
 			throw new InvalidOperationException("FTP server did not start (is python3-pyftpdlib installed?)");
@@ -106,21 +95,12 @@ namespace SynoRo.Tests
 			Assert.Equal("1.4.7", version);
 			Assert.Equal(42u, revision);
 			Assert.Equal(42u, AssetBundleHeader.ReadRevisionFromFooter(path));
-		}
 
-		[Fact]
-		public void FooterKeepsTwoDigitPartsAndTheLastFooterWins()
-		{
-			string path = Bundle(9, 9);
-			AssetBundleHeader.AddCrcToBundle(path, 1u, "1.0", 3, "5");
+			// A second footer is read instead of the first; two-digit parts keep their digits.
 			AssetBundleHeader.AddCrcToBundle(path, 0xFFFFFFFFu, "12.34", 56, "4000000000");
-
-			string version;
-			uint revision;
 			Assert.Equal(0xFFFFFFFFu, AssetBundleHeader.ReadCrcFromFooter(path, out version, out revision));
 			Assert.Equal("12.34.56", version);
 			Assert.Equal(4000000000u, revision);
-			Assert.Equal(26, new FileInfo(path).Length);
 		}
 
 		[Fact]

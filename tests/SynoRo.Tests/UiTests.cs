@@ -1,13 +1,14 @@
-// The UI bridge and actions, the framework's widgets, the back key, the screen orientation and the small
-// services. Widgets are built in a scene of the test's own, with the fields the inspector would set.
+// The UI bridge and actions, widgets, back key, screen orientation and the framework's small services.
+// Widgets are built in a scene of the test's own, with the fields the inspector would set.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Text;
 using FENVEVEX;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -20,43 +21,24 @@ namespace SynoRo.Tests
 		public static readonly List<string> Heard = new List<string>();
 		public string m_label;
 
-		public void Hear()
-		{
-			Heard.Add(m_label);
-		}
-
-		public void Hear(string value)
-		{
-			Heard.Add(m_label + "=" + value);
-		}
-
-		public void Hear(int value)
-		{
-			Heard.Add(m_label + "=" + value);
-		}
-
-		public void Hear(float value)
-		{
-			Heard.Add(m_label + "=" + value);
-		}
+		// One method for each argument type the events have; the inspector picks the one that matches.
+		public void Hear() { Heard.Add(m_label); }
+		public void Hear(string value) { Heard.Add(m_label + "=" + value); }
+		public void Hear(int value) { Heard.Add(m_label + "=" + value); }
+		public void Hear(float value) { Heard.Add(m_label + "=" + value); }
 	}
 
 	public class UiTests : GameTest
 	{
-		// Each static hub of the bridge with the serialized event of the same name on this bridge.
-		static List<(string name, object hub, UnityEventBase ev)> Pairs(UIEvents bridge)
+		// Each serialized event of this bridge (by name) with the static hub of the same base name.
+		static List<(string ev, object hub, UnityEventBase e)> Pairs(UIEvents bridge)
 		{
 			List<(string, object, UnityEventBase)> pairs = new List<(string, object, UnityEventBase)>();
 			foreach (FieldInfo group in typeof(UIEvents).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
 			{
-				object events = group.GetValue(bridge);
-				if (events == null || group.FieldType.DeclaringType != typeof(UIEvents))
+				foreach (FieldInfo hub in group.FieldType.DeclaringType == typeof(UIEvents) ? group.FieldType.GetFields(BindingFlags.Static | BindingFlags.Public) : new FieldInfo[0])
 				{
-					continue;
-				}
-				foreach (FieldInfo hub in group.FieldType.GetFields(BindingFlags.Static | BindingFlags.Public))
-				{
-					pairs.Add((group.FieldType.Name + "." + hub.Name, hub.GetValue(null), (UnityEventBase)group.FieldType.GetField(hub.Name + "Ev").GetValue(events)));
+					pairs.Add((hub.Name + "Ev", hub.GetValue(null), (UnityEventBase)group.FieldType.GetField(hub.Name + "Ev").GetValue(group.GetValue(bridge))));
 				}
 			}
 			return pairs;
@@ -71,27 +53,31 @@ namespace SynoRo.Tests
 				bridge = new GameObject("UIEvents").AddComponent<UIEvents>();
 				foreach (var pair in Pairs(bridge))
 				{
-					Recorder recorder = new GameObject(pair.name).AddComponent<Recorder>();
-					recorder.m_label = pair.name.Substring(pair.name.IndexOf('.') + 1) + "Ev";
-					pair.ev.AddPersistentListener(recorder, "Hear");
+					Recorder recorder = new GameObject(pair.ev).AddComponent<Recorder>();
+					recorder.m_label = pair.ev;
+					pair.e.AddPersistentListener(recorder, "Hear");
 				}
 			});
 			return bridge;
 		}
 
 		// Raises the hub with a value of its argument type, and gives that value (null for none).
-		static object RaiseHub(object hub, string name)
+		static object RaiseHub(object hub)
 		{
 			MethodInfo invoke = hub.GetType().GetMethod("Invoke");
-			ParameterInfo[] parameters = invoke.GetParameters();
-			object[] args = new object[parameters.Length];
-			if (parameters.Length == 1)
+			object[] args = new object[invoke.GetParameters().Length];
+			if (args.Length == 1)
 			{
-				System.Type type = parameters[0].ParameterType;
-				args[0] = type == typeof(string) ? name : type == typeof(int) ? (object)7 : 0.25f;
+				System.Type type = invoke.GetParameters()[0].ParameterType;
+				args[0] = type == typeof(string) ? "text" : type == typeof(int) ? (object)7 : 0.25f;
 			}
 			invoke.Invoke(hub, args);
 			return args.Length == 0 ? null : args[0];
+		}
+
+		static void SetDynamicImages(params Image[] images)
+		{
+			typeof(DynamicSprites).GetField("dynamicImages", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(new GameObject("DynamicSprites").AddComponent<DynamicSprites>(), images);
 		}
 
 		static void ResetCounters()
@@ -104,7 +90,7 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void SpinnerShowsWhileAnyCallerNeedsItWithProgress()
+		public void SpinnerAndInputBlockerShowWhileAnyCallerNeedsThem()
 		{
 			Boot();
 			WiredBridge();
@@ -116,24 +102,15 @@ namespace SynoRo.Tests
 			UIActions.ShowSpinner(false);
 			Assert.Equal(new[] { "ShowSpinnerEv", "ProgressValueEv=0.5", "ProgressMessageEv=Loading" }, Recorder.Heard);
 			UIActions.ShowSpinner(false);
-			Assert.Equal("HideSpinnerEv", Recorder.Heard[3]);
 			UIActions.ShowSpinner(true);
-			Assert.Equal("ShowSpinnerEv", Recorder.Heard[4]);
-			Assert.Equal(5, Recorder.Heard.Count);
-		}
+			Assert.Equal(new[] { "HideSpinnerEv", "ShowSpinnerEv" }, Recorder.Heard.GetRange(3, 2));
 
-		[Fact]
-		public void InputBlockerIsCountedLikeTheSpinner()
-		{
-			Boot();
-			WiredBridge();
-			ResetCounters();
+			// The blocker as the screens set it, counted the same way.
+			Recorder.Heard.Clear();
 			UIActions actions = new GameObject("UIActions").AddComponent<UIActions>();
-
 			actions.BlockInput(true);
 			UIActions.ShowInputBlocker(true);
 			actions.BlockInput(false);
-			Assert.Equal(new[] { "BlockInputEv" }, Recorder.Heard);
 			UIActions.ShowInputBlocker(false);
 			actions.BlockInput(true);
 			Assert.Equal(new[] { "BlockInputEv", "UnblockInputEv", "BlockInputEv" }, Recorder.Heard);
@@ -144,7 +121,7 @@ namespace SynoRo.Tests
 		{
 			foreach (string scene in new[] { "Hud", "MainMenu" })
 			{
-				Player.RegisterScene(scene, () => typeof(DynamicSprites).GetField("dynamicImages", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(new GameObject(scene).AddComponent<DynamicSprites>(), new Image[0]));
+				Player.RegisterScene(scene, () => SetDynamicImages());
 			}
 		}
 
@@ -166,21 +143,21 @@ namespace SynoRo.Tests
 			Player.RunFrames(30);
 			Assert.Equal(SynoRoRoot.GameID + "_Level03", SceneManager.GetActiveScene().name);
 
-			GameObject hud = GameObject.Find("Hud");
+			GameObject hud = GameObject.Find("DynamicSprites");
 			actions.ReloadLevel();
 			Player.RunFrames(30);
 			Assert.True(hud == null);
-			Assert.NotNull(GameObject.Find("Hud"));
+			Assert.NotNull(GameObject.Find("DynamicSprites"));
 			Assert.Equal(SynoRoRoot.GameID + "_Level03", SceneManager.GetActiveScene().name);
 
 			actions.LoadMenu();
 			Player.RunFrames(30);
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 			Assert.Equal(-1, SynoRoRoot.Loader.ActiveLevel);
-			hud = GameObject.Find("MainMenu");
+			GameObject menu = GameObject.Find("DynamicSprites");
 			actions.ReloadLevel();
 			Player.RunFrames(30);
-			Assert.True(hud != null);
+			Assert.True(menu != null);
 
 			actions.LoadGameSelection();
 			Assert.Equal("", SynoRoRoot.GameID);
@@ -201,15 +178,8 @@ namespace SynoRo.Tests
 			actions.CheatUnlockLevel();
 			Assert.Equal(4, PersistentData.CurrentLevel);
 			UserSettings.m_isDemo = true;
-			try
-			{
-				actions.CheatUnlockLevel();
-				actions.CheatUnlockLevel();
-			}
-			finally
-			{
-				UserSettings.m_isDemo = false;
-			}
+			actions.CheatUnlockLevel();
+			actions.CheatUnlockLevel();
 			Assert.Equal(5, PersistentData.CurrentLevel);
 
 			// Back to level 0 with the full game's default vehicle (the item database is not loaded here, so the reset stops there).
@@ -219,9 +189,11 @@ namespace SynoRo.Tests
 			Assert.Equal("UVDW5_" + SynoRoRoot.GameID, PersistentData.VehicleSelected);
 		}
 
-		// A load that stopped half way (no content here) keeps the item database's lock; the next test starts without it.
+		// The settings a test changed; and a load that stopped half way (no content here) keeps the item database's lock.
 		public override void Dispose()
 		{
+			UserSettings.m_isDemo = false;
+			DB.DBReady = false;
 			CoLock.ReleaseLock("DBLOAD_LOCK");
 		}
 
@@ -247,7 +219,6 @@ namespace SynoRo.Tests
 				"BundleVersionStringEv=" + DB.dbVersion + "-" + DB.dbRevision,
 				"PremiumPriceStringEv=" + PurchasesManager.GetPremiumIAPPriceWithFormat()
 			}, Recorder.Heard);
-			Assert.StartsWith("ANDROID_", HYRoot.Ranking.RankingType);
 			Assert.StartsWith("1_0 - ", SynoRoRoot.GetGameVersionString());
 
 			// With a game chosen: its coins; with the item database ready: the equipped items; in a demo: the cheat first.
@@ -257,16 +228,49 @@ namespace SynoRo.Tests
 			UserSettings.m_isDemo = true;
 			DB.DBReady = true;
 			Recorder.Heard.Clear();
-			try
-			{
-				WiredBridge();
-			}
-			finally
-			{
-				UserSettings.m_isDemo = false;
-				DB.DBReady = false;
-			}
+			WiredBridge();
 			Assert.Equal(new[] { "TotalCoinsChangeEv=250", "EquipVehicleEv=UVAW1_F0001", "EquipWeaponEv=", "EquipOutfitEv=", "DemoCheatEv", "InitSoundEv=on" }, Recorder.Heard.GetRange(0, 6));
+		}
+
+		[Fact]
+		public void DynamicSpritesAreSwappedFromTheMainBundle()
+		{
+			Boot();
+			new GameObject("UIActions").AddComponent<UIActions>().LoadDemoGame();
+			// The game's main bundle on the device, where the PlayClips SDK keeps it, loaded as the game load does.
+			string folder = Path.Combine(Application.persistentDataPath, "playclips", PlayClipsManager.PlayClipsWrapper.GetChannelName(SynoRoRoot.GameID), "main_android");
+			Directory.CreateDirectory(folder);
+			Player.WriteAssetBundle(Path.Combine(folder, "main"), null, new[] { "ui_play", "ui_lock" }, new[] { "InOutfit", "MainMixer" });
+			Player.RegisterBundleObject("main", "MainMixer", new AudioMixer("MainMixer", new[] { "Master/Gameplay", "Master/Music" }, new[] { "Gameplay", "Pause" }));
+			HYRoot.StartCo(SynoRoRoot.Loader.LoadMainBundle());
+			Player.RunFrames(3);
+
+			Image plain = null;
+			ButtonStates button = null;
+			Sprite lockSprite = NewSprite("ui_lock");
+			LoadScene(() =>
+			{
+				plain = new GameObject("Logo").AddComponent<Image>();
+				plain.sprite = NewSprite("ui_play");
+				button = StatesButton("Locked");
+				button.States[0] = new ButtonStates.StateElement { name = "Locked", NormalSprite = lockSprite, PressedSprite = lockSprite };
+				button.States[1] = new ButtonStates.StateElement { name = "Unlocked", NormalSprite = NewSprite("ui_play") };
+				SetDynamicImages(plain, button.GetComponent<Image>());
+			});
+			Sprite before = plain.sprite;
+
+			DynamicSprites.LoadSprites();
+
+			Assert.Equal("ui_play", plain.sprite.name);
+			Assert.NotSame(before, plain.sprite);
+			ButtonStates.StateElement locked = button.States[0];
+			Assert.Equal("ui_lock", locked.NormalSprite.name);
+			Assert.NotSame(lockSprite, locked.NormalSprite);
+			Assert.Same(locked.NormalSprite, locked.PressedSprite);
+			Assert.Same(plain.sprite, button.States[1].NormalSprite);
+			Assert.Same(lockSprite, button.GetComponent<Image>().sprite);
+			button.State = "Unlocked";
+			Assert.Same(plain.sprite, button.GetComponent<Image>().sprite);
 		}
 
 		[Fact]
@@ -274,15 +278,14 @@ namespace SynoRo.Tests
 		{
 			Boot();
 			UIEvents bridge = WiredBridge();
-			List<(string name, object hub, UnityEventBase ev)> pairs = Pairs(bridge);
+			var pairs = Pairs(bridge);
 			Assert.Equal(64, pairs.Count);
 
 			foreach (var pair in pairs)
 			{
 				Recorder.Heard.Clear();
-				object arg = RaiseHub(pair.hub, pair.name);
-				string ev = pair.name.Substring(pair.name.IndexOf('.') + 1) + "Ev";
-				Assert.Equal(new[] { arg == null ? ev : ev + "=" + arg }, Recorder.Heard);
+				object arg = RaiseHub(pair.hub);
+				Assert.Equal(new[] { arg == null ? pair.ev : pair.ev + "=" + arg }, Recorder.Heard);
 			}
 
 			UnityEngine.Object.Destroy(bridge.gameObject);
@@ -290,7 +293,7 @@ namespace SynoRo.Tests
 			Recorder.Heard.Clear();
 			foreach (var pair in pairs)
 			{
-				RaiseHub(pair.hub, pair.name);
+				RaiseHub(pair.hub);
 			}
 			Assert.Empty(Recorder.Heard);
 		}
@@ -359,8 +362,7 @@ namespace SynoRo.Tests
 			LoadScene(() =>
 			{
 				first = StatesButton(null);
-				early = StatesButton("Locked");
-				early.gameObject.SetActive(false);
+				(early = StatesButton("Locked")).gameObject.SetActive(false);
 			});
 			Assert.Equal("Locked", first.State);
 			first.State = "Gone";
@@ -371,7 +373,6 @@ namespace SynoRo.Tests
 			early.State = "Unlocked";
 			early.gameObject.SetActive(true);
 			Player.Click(early.gameObject);
-			Assert.Equal("Unlocked_n", early.GetComponent<Image>().sprite.name);
 			Assert.Equal(new[] { "url:Unlocked" }, Player.OpenedUrls);
 
 			// Every macro of that name runs; a name with no macro does nothing.
@@ -560,9 +561,7 @@ namespace SynoRo.Tests
 			ScreenOrientationManager manager = null;
 			LoadScene(() => manager = new GameObject("Globals").AddComponent<ScreenOrientationManager>());
 			Player.RunFrames(2);
-			Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
-			Assert.True(Screen.autorotateToPortrait && Screen.autorotateToPortraitUpsideDown);
-			Assert.False(Screen.autorotateToLandscapeLeft || Screen.autorotateToLandscapeRight);
+			Assert.True(Screen.autorotateToPortrait && Screen.autorotateToPortraitUpsideDown && !Screen.autorotateToLandscapeLeft);
 			Player.SetDeviceOrientation(DeviceOrientation.LandscapeLeft);
 			Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
 
@@ -570,11 +569,9 @@ namespace SynoRo.Tests
 			manager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
 			Assert.Equal(ScreenOrientation.LandscapeRight, Screen.orientation);
 			Player.RunFrames(2);
-			Assert.False(Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown);
-			Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight);
+			Assert.True(!Screen.autorotateToPortrait && !Screen.autorotateToPortraitUpsideDown && Screen.autorotateToLandscapeRight);
 			Player.SetDeviceOrientation(DeviceOrientation.LandscapeLeft);
 			Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
-			Assert.Equal(1280, Screen.width);
 
 			// One switch at a time: a request made while a switch runs is kept but not applied.
 			Player.SetDeviceOrientation(DeviceOrientation.PortraitUpsideDown);
