@@ -1,6 +1,7 @@
 // The start: launches the game from its first scene, runs frames and prints the log and what the device shows.
 using System;
 using System.Collections.Generic;
+using SynoRo.Servers;
 using UnityEngine;
 
 namespace SynoRo.Example
@@ -11,6 +12,7 @@ namespace SynoRo.Example
 		{
 			int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
 			Player.Reset();
+			using BackendServer servers = new BackendServer();
 			Host.Launch();
 			HashSet<Player.Dialog> shown = new HashSet<Player.Dialog>();
 			for (int i = 0; i < frames; i++)
@@ -34,6 +36,10 @@ namespace SynoRo.Example
 			foreach (string url in Player.OpenedUrls)
 			{
 				Console.WriteLine("[device] opened " + url);
+			}
+			foreach (Request request in servers.Received)
+			{
+				Console.WriteLine("[server] " + request.HttpMethod + " " + request.Path + " " + request.Body + " -> " + request.HttpStatus + " " + request.Response);
 			}
 			return 0;
 		}
