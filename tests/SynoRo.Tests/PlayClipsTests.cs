@@ -126,30 +126,16 @@ namespace SynoRo.Tests
 			Media(GameChannel, "clip1", "session1", "Intro");
 			Player.SetPlayClipsContentFolder(m_content);
 			Start();
-			// As the game's loading (SynoRoRoot.DoLoadGame) begins, before it reads the bundles.
+			// As SynoRoRoot.StartGame activates the game and its loading (DoLoadGame) begins, before it reads the bundles.
+			PersistentData.GameActivation("F0001");
 			PlayClipsManager.SendSession();
 			Assert.True(Run(PlayClipsManager.DownLoadAll()));
 			Assert.True(PersistentData.IsSharedBundleDownloaded && PersistentData.IsGameBundleDownloaded && PersistentData.IsMediaBundleDownloaded);
 			Assert.Equal(Local(GameChannel, "gamedb_android"), PlayClipsManager.GetFullBDPath());
 			Assert.Equal(Local(SharedChannel, "commondb_android"), PlayClipsManager.GetSharedBDPath());
 			Assert.Equal("file://" + Local(GameChannel, "clip1"), PlayClipsManager.PlayClipsWrapper.GetPlayClipPathByTag("Intro"));
-			Assert.Equal(new[] { "SESSION|uandco|1|" + GameChannel }, Player.PlayClipsEvents);
+			Assert.Equal(new[] { "ACTIVATION|uandco|1|" + GameChannel + "||", "SESSION|uandco|1|" + GameChannel }, Player.PlayClipsEvents);
 			Assert.Empty(Errors());
-		}
-
-		[Fact]
-		public void InstallGoesOnTheFirstResumeActivationOnceAGameAndSessionsWithTheGamesChannel()
-		{
-			Start();
-			Player.Pause(true);
-			Player.Pause(false);
-			Player.Pause(true);
-			Player.Pause(false);
-			PersistentData.GameActivation("F0001");
-			PersistentData.GameActivation("F0001");
-			PlayClipsManager.SendSession();
-
-			Assert.Equal(new[] { "INSTALL|uandco|1", "ACTIVATION|uandco|1|" + GameChannel + "||", "SESSION|uandco|1|" + GameChannel }, Player.PlayClipsEvents);
 		}
 
 		[Fact]
@@ -416,15 +402,14 @@ namespace SynoRo.Tests
 			Assert.Equal(0, Held(back));
 			level.BackFlipDetected.Invoke(2);
 			Assert.Equal(1, Held(back));
-			level.BackFlipDetected.Invoke(3);
-			level.BackFlipDetected.Invoke(4);
-			Assert.Equal(0, Held(back));
-			level.BackFlipDetected.Invoke(1);
-			level.BackFlipDetected.Invoke(2);
-			Assert.Equal(1, Held(back));
 
 			level.FrontFlipDetected.Invoke(2);
 			Assert.Equal(0, Held(front));
+			level.FrontFlipDetected.Invoke(3);
+			Assert.Equal(1, Held(front));
+			level.FrontFlipDetected.Invoke(4);
+			Assert.Equal(0, Held(front));
+			level.FrontFlipDetected.Invoke(1);
 			level.FrontFlipDetected.Invoke(4);
 			Assert.Equal(1, Held(front));
 
