@@ -508,8 +508,6 @@ namespace SynoRo
                     {
                         m_currentProgressiveAccelerationFactor = Mathf.Lerp(0.0f, 1.0f, m_currentProgressiveAccelerationFactor + progressiveAccelerationFactor);
                         m_currentProgressiveBackwardsFactor = Mathf.Lerp(0.0f, 1.0f, m_currentProgressiveBackwardsFactor - progressiveBackwardsAccelerationFactor);
-                        ApplyEngineTorque(m_rearWheels, m_maxSpeed, rearTorque);
-                        ApplyEngineTorque(m_frontWheels, m_maxSpeed, frontTorque);
                     }
                     else
                     {

@@ -1,0 +1,240 @@
+// The vehicle part: a level whose game controller spawns the player vehicle through the level
+// settings' VehicleCustomization, the vehicle prefab built as the prefab asset holds it.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using FENVEVEX;
+using FENVEVEX.ParticlePhysics;
+using SynoRo.Example;
+using SynoRo.Gui;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace SynoRo.Tests
+{
+	public class VehicleTests : GameTest
+	{
+		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		const float Step = 0.02f;
+
+		VehicleController m_car;
+		VehiclePhysics m_vp;
+		WheelController m_front, m_rear;
+		Collider2D m_ground;
+		readonly List<string> m_events = new List<string>();
+
+		public override void Dispose()
+		{
+			UserSettings.m_playerTakesDamage = true;
+		}
+
+		static void Set(object target, string field, object value)
+		{
+			((target as System.Type) ?? target.GetType()).GetField(field, Any).SetValue(target is System.Type ? null : target, value);
+		}
+
+		static GameObject Child(GameObject parent, string name, float x, float y, params System.Type[] types)
+		{
+			GameObject go = new GameObject(name, types);
+			go.transform.SetParent(parent.transform, false);
+			go.transform.localPosition = new Vector3(x, y, 0f);
+			return go;
+		}
+
+		static Sprite NewSprite()
+		{
+			return Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+		}
+
+		static WheelController Wheel(GameObject car, string name, float x)
+		{
+			GameObject go = Child(car, name, x, -0.6f, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer), typeof(WheelController));
+			go.GetComponent<Rigidbody2D>().angularDrag = 0f;
+			foreach (WheelJoint2D joint in car.GetComponents<WheelJoint2D>())
+			{
+				if (joint.connectedBody == null)
+				{
+					joint.connectedBody = go.GetComponent<Rigidbody2D>();
+					break;
+				}
+			}
+			return go.GetComponent<WheelController>();
+		}
+
+		static ParticleSystem Particles(string name)
+		{
+			return Player.BuildPrefab(() => new GameObject(name, typeof(ParticleSystem))).GetComponent<ParticleSystem>();
+		}
+
+		// The vehicle prefab: body with its parts, two wheels on wheel joints, seats with a driver,
+		// points of interest, audio sources.
+		static GameObject BuildCar()
+		{
+			GameObject car = new GameObject("Car", typeof(Rigidbody2D), typeof(WheelJoint2D), typeof(WheelJoint2D), typeof(AudioSource),
+				typeof(VehiclePhysics), typeof(VehicleInput), typeof(VehicleController), typeof(VehicleDamage), typeof(VehicleAudio));
+			car.GetComponent<Rigidbody2D>().mass = 10f;
+			car.GetComponent<Rigidbody2D>().angularDrag = 0f;
+			GameObject body = Child(car, "Body", 0, 0, typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(DamageablePart), typeof(Hitable));
+			body.GetComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
+			body.GetComponent<SpriteRenderer>().sprite = NewSprite();
+			DamageablePart main = body.GetComponent<DamageablePart>();
+			main.m_life = 100f;
+			main.m_radius = 4f;
+			main.m_detachWhenDestroyed = false;
+			body.GetComponent<Hitable>().m_damageMultiplier = 0.5f;
+			GameObject bumper = Child(car, "Bumper", 2f, 0, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(DamageablePart));
+			bumper.GetComponent<DamageablePart>().m_life = 10f;
+			bumper.GetComponent<DamageablePart>().m_radius = 1f;
+
+			VehiclePhysics vp = car.GetComponent<VehiclePhysics>();
+			vp.m_frontWheelSetups = new[] { new VehiclePhysics.WheelSetup { wheelController = Wheel(car, "FrontWheel", 1.2f), suspensionAngle = 90f, suspensionDampingRatio = 0.7f } };
+			vp.m_rearWheelSetups = new[] { new VehiclePhysics.WheelSetup { wheelController = Wheel(car, "RearWheel", -1.2f), suspensionAngle = 90f, suspensionDampingRatio = 0.7f } };
+			vp.m_maxSpeed = 20f;
+			vp.m_engineTorque = -100f;
+			vp.m_engineTorqueFactorInReverse = 0.5f;
+			vp.m_forwardPowerEfficiencyOverSpeed = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(40f, 1f));
+			vp.m_backwardsPowerEfficiencyOverSpeed = vp.m_forwardPowerEfficiencyOverSpeed;
+			vp.m_powerDistribution = 0.3f;
+			vp.m_handbrakeTorque = 40f;
+			vp.m_progressiveAccelerationTime = Step;
+			vp.m_turboAcceleration = 10f;
+			vp.m_tiltControlSettings = new VehiclePhysics.TiltControl { torque = 50f, torqueWhenBothWheelsGrounded = 5f, maxAngularSpeed = 90f, activationDelay = 0.1f };
+			vp.m_goodLandingDetection.minRequiredMidAirTime = 0.5f;
+			vp.m_goodLandingDetection.downVelocityFactor = -2f;
+			vp.m_goodLandingDetection.comboLevels = new[] { new VehiclePhysics.GoodLandingDetection.ComboLevel { boost = 10f, haloParticles = Particles("Halo") } };
+			vp.m_skiddingEffects = new VehiclePhysics.SkiddingEffects { m_minRelativeSpeed = 1f, m_maxRelativeSpeed = 11f, particles = Particles("Skid") };
+			GameObject turbo = Player.BuildPrefab(() => new GameObject("TurboFx", typeof(ParticleSystem), typeof(PSActor)));
+			turbo.GetComponent<PSActor>().point = VehicleController.PointOfInterest.Back;
+			vp.m_turboParticles = turbo.GetComponent<PSActor>();
+
+			GameObject driver = Child(Child(car, "DriverSeat", 0, 0.8f, typeof(Seat)), "Driver", 0, 0, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(PassengerController));
+			PassengerController passenger = driver.GetComponent<PassengerController>();
+			passenger.m_visualsRoot = Child(driver, "Visuals", 0, 0, typeof(Animator));
+			passenger.m_ejection = new PassengerController.Ejection { impulse = new Vector2(0f, 5f) };
+			Set(driver.transform.parent.GetComponent<Seat>(), "m_passenger", passenger);
+			Seat gunner = Child(car, "GunnerSeat", -0.5f, 0.8f, typeof(Seat)).GetComponent<Seat>();
+			Set(gunner, "m_seatRole", SeatRole.Influencer);
+
+			VehicleController vc = car.GetComponent<VehicleController>();
+			Set(vc, "m_seats", new[] { driver.transform.parent.GetComponent<Seat>(), gunner });
+			vc.m_pointsOfInterest = new[] { Child(car, "Front", 1.5f, 0).transform, Child(car, "Center", 0, 0).transform, Child(car, "Back", -1.5f, 0).transform, Child(car, "Landing", 0, 1f).transform };
+			vc.m_fenderObject = body;
+			vc.m_wreckedFenderMaterial = new PhysicsMaterial2D();
+
+			VehicleDamage damage = car.GetComponent<VehicleDamage>();
+			damage.m_vehicle = vc;
+			damage.m_lifeDeterminedByPart = main;
+			damage.m_damageParticlesSpawnPoint = vc.m_pointsOfInterest[1];
+			damage.m_damageLevels = new[] { new VehicleDamage.DamageLevel { damagePercentage = 0.75f, particles = Particles("Smoke") }, new VehicleDamage.DamageLevel { damagePercentage = 0.25f, particles = Particles("Fire") } };
+
+			VehicleAudio audio = car.GetComponent<VehicleAudio>();
+			audio.m_engine.audioSource = car.GetComponent<AudioSource>();
+			audio.m_turbo.audioSource = Child(car, "TurboAudio", 0, 0, typeof(AudioSource)).GetComponent<AudioSource>();
+			audio.m_turbo.audioSource.clip = new AudioClip("turbo", 3f);
+			audio.m_turbo.audioSource.loop = true;
+			audio.m_turbo.turboEndSound = new AudioClip("turbo end", 0.5f);
+			audio.m_oneShotAudioSource = Child(car, "Sfx", 0, 0, typeof(AudioSource)).GetComponent<AudioSource>();
+			audio.m_goodLandingAudio = new AudioClip("landing", 1f);
+			audio.m_vehicleHitAudio = new AudioClip("hit", 0.2f);
+			audio.m_vehicleDestroyedAudio = new AudioClip("destroyed", 2f);
+			return car;
+		}
+
+		// Boots the game, gives the level settings the vehicle and builds the level scene: ground, the
+		// start point and the game controller, which spawns the vehicle in its Start.
+		void Level(Vector2 gravity, Action<VehicleCustomization> edit = null)
+		{
+			Boot();
+			Set(typeof(GameController), "m_uniqueInstance", null);
+			VehicleCustomization custom = ScriptableObject.CreateInstance<VehicleCustomization>();
+			custom.m_vehiclePrefab = Player.BuildPrefab(BuildCar).GetComponent<VehicleController>();
+			edit?.Invoke(custom);
+			SynoRoRoot.LevelSettings.settings.m_vehicleCustomization = custom;
+			SynoRoRoot.AppSettings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 3f, flippedOverMaxDuration = 3f, flippedOverMaxSpeed = 1f };
+			SynoRoRoot.AppSettings.m_gameplayCameraPrefab = Player.BuildPrefab(() =>
+			{
+				GameObject cam = new GameObject("Camera", typeof(Camera), typeof(FollowCamera));
+				cam.transform.position = new Vector3(0f, 0f, -10f);
+				FollowCamera follow = cam.GetComponent<FollowCamera>();
+				follow.m_aspectRatioCorrector = Child(cam, "Corrector", 0, 0).transform;
+				Set(follow, "m_settings", ScriptableObject.CreateInstance<CameraSettings>());
+				return cam;
+			}).GetComponent<FollowCamera>();
+			m_ground = new GameObject("Ground", typeof(BoxCollider2D)).GetComponent<Collider2D>();
+			GameController gc = new GameObject("GameController").AddComponent<GameController>();
+			gc.m_gravity = gravity;
+			gc.m_startingPoint = new GameObject("Start").transform;
+			gc.m_startingPoint.position = new Vector3(0f, 2f, 0f);
+			Player.Frame();
+			m_car = gc.PlayerVehicleController;
+			m_vp = m_car.VehiclePhysics;
+			m_front = m_vp.FrontWheels[0].wheelController;
+			m_rear = m_vp.RearWheels[0].wheelController;
+		}
+
+		// Runs frames until n more fixed steps have passed.
+		static void Steps(int n)
+		{
+			int target = Fixed() + n;
+			while (Fixed() < target)
+			{
+				Player.Frame();
+			}
+		}
+
+		static int Fixed()
+		{
+			return (int)Math.Floor(Time.time / Step + 1e-3);
+		}
+
+		// What the physics engine sends when a collider of this object meets ground at a point.
+		void Touch(Component c, bool enter = true, float x = 0f, float y = 0f)
+		{
+			c.gameObject.SendMessage(enter ? "OnCollisionEnter2D" : "OnCollisionExit2D", new Collision2D(m_ground, Vector2.zero, new ContactPoint2D(new Vector2(x, y), new Vector2(0f, 1f))));
+		}
+
+		static void Near(Vector2 expected, Vector2 actual, float within = 1e-3f)
+		{
+			Assert.True((expected - actual).magnitude < within, "expected (" + expected.x + ", " + expected.y + "), got (" + actual.x + ", " + actual.y + ")");
+		}
+
+		void Listen(UnityEngine.Events.UnityEvent<int> ev, string name)
+		{
+			ev.AddListener(v => m_events.Add(name + v));
+		}
+
+		[Fact]
+		public void ThrottleDrivesTheGroundedWheelsOnceAStepUpToTheirSpeedLimit()
+		{
+			Level(Vector2.zero);
+			Touch(m_front, true, 1.2f, 1.4f);
+			Touch(m_rear);
+			Player.SetButton("Accelerate", true);
+			Player.Frame();
+			Steps(2);
+
+			// The ramp reaches 1 after one step; the second step gives 30% of -100 to the front
+			// wheel and 70% to the rear one.
+			float perStep = -100f / 0.125f * Mathf.Rad2Deg * Step;
+			Assert.Equal(0.7f * perStep, m_rear.RigidBody.angularVelocity, 1);
+			Assert.Equal(0.3f * perStep, m_front.RigidBody.angularVelocity, 1);
+			// The next step sees the front tyre slip at 192.5 deg/s * 0.5 m = 1.68 m/s: skid particles
+			// at its contact, emitting at (1.68 - 1) / (11 - 1) of the prefab's rate.
+			Steps(1);
+			ParticleSystem skid = m_front.GetComponentInChildren<ParticleSystem>();
+			Near(new Vector2(1.2f, 1.4f), skid.transform.position);
+			Assert.Equal(0.3f * -perStep * Mathf.Deg2Rad * 0.5f - 1f, skid.emissionRate, 3);
+
+			// 20 m/s on a 0.5 m wheel is 2291.8 deg/s: no torque once the spin is past it.
+			Steps(9);
+			float limit = -20f / 0.5f * Mathf.Rad2Deg;
+			Assert.InRange(m_rear.RigidBody.angularVelocity, limit + 0.7f * perStep, limit);
+			float spin = m_rear.RigidBody.angularVelocity;
+			Touch(m_front, false);
+			Steps(1);
+			Assert.Equal(spin, m_rear.RigidBody.angularVelocity);
+			Assert.False(skid.emission.enabled);
+		}
+	}
+}
