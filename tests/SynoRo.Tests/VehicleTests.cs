@@ -236,5 +236,185 @@ namespace SynoRo.Tests
 			Assert.Equal(spin, m_rear.RigidBody.angularVelocity);
 			Assert.False(skid.emission.enabled);
 		}
+
+		// Holds or releases a button; the next Update hands it to the physics.
+		static void Button(string name, bool down)
+		{
+			Player.SetButton(name, down);
+			Player.Frame();
+		}
+
+		[Fact]
+		public void BrakeReversesOrHoldsTheWheelsAutoBrakeTiltAndFuel()
+		{
+			Level(Vector2.zero);
+			Rigidbody2D body = m_vp.RigidBody, rear = m_rear.RigidBody, front = m_front.RigidBody;
+			float perStep = 100f / 0.125f * Mathf.Rad2Deg * Step;
+			Touch(m_front);
+			Touch(m_rear);
+			Button("Brake", true);
+			Steps(2);
+			// Stopped: braking drives in reverse at half the torque, 70% of it on the rear wheel.
+			Assert.Equal(0.35f * perStep, rear.angularVelocity, 1);
+			// Moving forward: the handbrake (40) acts only against the forward (clockwise) spin.
+			body.velocity = new Vector2(5f, 0f);
+			rear.angularVelocity = -500f;
+			front.angularVelocity = 100f;
+			Steps(1);
+			Assert.Equal(-500f + 0.4f * perStep, rear.angularVelocity, 1);
+			Assert.Equal(100f, front.angularVelocity);
+
+			// Released: after 0.5 s without input the auto-brake (200) acts against forward spin.
+			Button("Brake", false);
+			rear.angularVelocity = -500f;
+			Steps(20);
+			Assert.Equal(-500f, rear.angularVelocity);
+			Steps(10);
+			Assert.Equal(-500f + 2f * perStep, rear.angularVelocity, 1);
+			Assert.Equal(100f, front.angularVelocity);
+
+			// In the air the wheels get no torque; the tilt (50) noses up, capped at 90 deg/s.
+			Touch(m_front, false);
+			Touch(m_rear, false);
+			Button("Accelerate", true);
+			body.angularVelocity = 0f;
+			Steps(40);
+			Assert.Equal(100f, front.angularVelocity);
+			Assert.InRange(body.angularVelocity, 90f, 90f + 50f / body.inertia * Mathf.Rad2Deg * Step);
+
+			// One unit of fuel a second; once empty, neither engine nor tilt act.
+			m_car.m_fuelCapacity = 0.1f;
+			m_car.RefillFuel();
+			Steps(4);
+			Assert.False(m_car.IsOutOfFuel);
+			Steps(1);
+			Assert.True(m_car.IsOutOfFuel);
+			Touch(m_front);
+			Touch(m_rear);
+			body.angularVelocity = 0f;
+			Steps(3);
+			Assert.Equal(100f, front.angularVelocity);
+			Assert.Equal(0f, body.angularVelocity);
+		}
+
+		[Fact]
+		public void TurboPushesWhileGroundedDrainsAndRechargesAfterItsDelay()
+		{
+			Level(Vector2.zero);
+			int emptyPresses = 0;
+			GameController.Instance.TurboUsedWhileOutOfTurbo.AddListener(() => emptyPresses++);
+			Button("Turbo", true);
+			Assert.False(m_vp.IsTurboActive);
+			Touch(m_rear);
+			Steps(1);
+			Assert.True(m_vp.IsTurboActive);
+			float speed = m_vp.WorldVelocity.x, charge = m_vp.RemainingTurbo;
+			Steps(10);
+			// 10 m/s2 along the vehicle for 10 steps; a full charge lasts 2 s.
+			Assert.Equal(speed + 2f, m_vp.WorldVelocity.x, 3);
+			Assert.Equal(charge - 0.1f, m_vp.RemainingTurbo, 3);
+			PSActor fx = m_car.GetPointOfInterest(VehicleController.PointOfInterest.Back).GetComponentInChildren<PSActor>();
+			Assert.NotNull(fx);
+
+			Steps(90);
+			Assert.False(m_vp.IsTurboActive);
+			Assert.Equal(0f, m_vp.RemainingTurbo);
+			Assert.False(fx.GetComponent<ParticleSystem>().emission.enabled);
+			Assert.Equal(0, emptyPresses);
+			Steps(3);
+			Assert.Equal(3, emptyPresses);
+
+			// Released, it fills in 5 s once 2 s have passed since it went off.
+			Button("Turbo", false);
+			Steps(90);
+			Assert.Equal(0f, m_vp.RemainingTurbo);
+			Steps(56);
+			Assert.InRange(m_vp.RemainingTurbo, 0.19f, 0.21f);
+		}
+
+		[Fact]
+		public void BothWheelsDownInTimeAfterALongJumpIsAGoodLandingWithItsBoost()
+		{
+			Level(Vector2.zero);
+			Listen(GameController.Instance.GoodLanding, "landing");
+			Steps(30);
+			m_vp.RigidBody.velocity = new Vector2(12f, -8f);
+			Touch(m_front, true, 1.2f, 0.9f);
+			Steps(1);
+			Touch(m_rear, true, -1.2f, 0.9f);
+			Steps(1);
+			// Along the line between the contacts, plus the boost 10, plus -2 across it.
+			Near(new Vector2(22f, -2f), m_vp.WorldVelocity);
+			Near(new Vector2(22f, -2f), m_front.RigidBody.velocity);
+			Assert.NotNull(m_car.GetPointOfInterest(VehicleController.PointOfInterest.GoodLanding).GetComponentInChildren<ParticleSystem>());
+			Assert.True(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+
+			// A bump shorter than 0.5 s, and a second wheel down after more than 0.8 s, earn nothing.
+			Touch(m_front, false);
+			Touch(m_rear, false);
+			Steps(20);
+			Touch(m_front);
+			Touch(m_rear);
+			Steps(1);
+			Touch(m_front, false);
+			Touch(m_rear, false);
+			Steps(30);
+			Touch(m_front);
+			Steps(45);
+			Touch(m_rear);
+			Steps(1);
+			Assert.Equal(new[] { "landing1" }, m_events);
+		}
+
+		[Fact]
+		public void BackAndFrontFlipsInTheAirAreCounted()
+		{
+			Level(Vector2.zero);
+			Listen(GameController.Instance.BackFlipDetected, "back");
+			Listen(GameController.Instance.FrontFlipDetected, "front");
+			m_vp.RigidBody.angularVelocity = 360f;
+			Steps(90);
+			Touch(m_rear);
+			m_vp.RigidBody.angularVelocity = 0f;
+			Steps(1);
+			Touch(m_rear, false);
+			m_vp.RigidBody.angularVelocity = -360f;
+			Steps(40);
+			Assert.Equal(new[] { "back1", "back2", "front1" }, m_events);
+		}
+
+		[Fact]
+		public void PhysicsOverrideAppliesAndResetPutsAStuckVehicleUpright()
+		{
+			Level(new Vector2(0f, -9.8f), c =>
+			{
+				c.m_overrideVehiclePhysics = true;
+				c.m_vehiclePhysicsOverride = new VehiclePhysicsOverride { gravityScale = 0f, maxSpeed = 5f, neverExceedSpeed = 30f, engineTorque = -200f,
+					turboParticles = c.m_vehiclePrefab.GetComponent<VehiclePhysics>().m_turboParticles, goodLandingHaloParticles = new ParticleSystem[0] };
+			});
+			Assert.Equal(0f, m_vp.RigidBody.gravityScale);
+			Touch(m_front);
+			Touch(m_rear);
+			m_vp.RigidBody.velocity = new Vector2(50f, 0f);
+			Button("Accelerate", true);
+			Steps(2);
+			Near(new Vector2(30f, 0f), m_vp.WorldVelocity);
+			// Torque 200 overshoots the 5 m/s limit (573 deg/s) in one step and then stops.
+			float spin = -1.4f * 916.7f;
+			Assert.Equal(spin, m_rear.RigidBody.angularVelocity, 0);
+			Steps(2);
+			Assert.Equal(spin, m_rear.RigidBody.angularVelocity, 0);
+
+			m_car.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+			Touch(m_car);
+			Touch(m_front, false);
+			Touch(m_rear, false);
+			Steps(1);
+			Assert.True(m_vp.FlippedOver);
+			Vector3 stuck = m_car.transform.position;
+			GameObject.Find("UIActions").GetComponent<UIActions>().ResetVehicle();
+			Near(stuck + new Vector3(0f, 3f, 0f), m_car.transform.position);
+			Assert.Equal(0f, m_car.transform.eulerAngles.z);
+		}
 	}
 }
