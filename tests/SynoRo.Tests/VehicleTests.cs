@@ -162,6 +162,7 @@ namespace SynoRo.Tests
 				return cam;
 			}).GetComponent<FollowCamera>();
 			m_ground = new GameObject("Ground", typeof(BoxCollider2D)).GetComponent<Collider2D>();
+			Player.SetLayerName(9, "Debris");
 			GameController gc = new GameObject("GameController").AddComponent<GameController>();
 			gc.m_gravity = gravity;
 			gc.m_startingPoint = new GameObject("Start").transform;
@@ -415,6 +416,172 @@ namespace SynoRo.Tests
 			GameObject.Find("UIActions").GetComponent<UIActions>().ResetVehicle();
 			Near(stuck + new Vector3(0f, 3f, 0f), m_car.transform.position);
 			Assert.Equal(0f, m_car.transform.eulerAngles.z);
+		}
+
+		static GameObject Pad(GameObject canvas, float x, float y, float w, float h)
+		{
+			GameObject pad = Child(canvas, "Pad", x, y, typeof(Image));
+			((RectTransform)pad.transform).sizeDelta = new Vector2(w, h);
+			return pad;
+		}
+
+		static Touch Finger(float x, TouchPhase phase)
+		{
+			return new Touch { position = new Vector2(x, 100f), phase = phase };
+		}
+
+		[Fact]
+		public void TouchesMouseAndButtonsOnTheVirtualControlsDriveTheVehicle()
+		{
+			Level(Vector2.zero);
+			GameObject canvas = new GameObject("Controls", typeof(GraphicRaycaster));
+			VirtualControls controls = canvas.AddComponent<VirtualControls>();
+			controls.m_brakeButton = Pad(canvas, 240f, 400f, 480f, 800f);
+			controls.m_acceleratorButton = Pad(canvas, 720f, 400f, 480f, 800f);
+			controls.m_turboButton = Pad(canvas, 900f, 100f, 100f, 100f);
+			UIEvents.InputEvents hud = Host.SerializedField<UIEvents.InputEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "inputEvents");
+			Listen(hud.AcceleratorChangeEv, "gas");
+			Listen(hud.BrakeChangeEv, "brake");
+			Listen(hud.TurboChangeEv, "turbo");
+
+			Player.SetTouches(Finger(700f, TouchPhase.Began), Finger(900f, TouchPhase.Stationary));
+			Player.Frame();
+			Assert.True(m_vp.Input.accelerating && m_vp.Input.turbo && !m_vp.Input.braking);
+			Player.SetTouches(Finger(100f, TouchPhase.Moved), Finger(700f, TouchPhase.Ended));
+			Player.Frame();
+			Assert.True(m_vp.Input.braking && !m_vp.Input.accelerating && !m_vp.Input.turbo);
+			Player.SetTouches();
+			Player.Frame();
+
+			// The mouse keeps the button it pressed until it is released.
+			Player.SetTouchSupported(false);
+			Player.SetMousePosition(new Vector3(700f, 100f, 0f));
+			Player.SetMouseButton(0, true);
+			Player.Frame();
+			Player.SetMousePosition(new Vector3(100f, 100f, 0f));
+			Player.Frame();
+			Assert.True(m_vp.Input.accelerating && !m_vp.Input.braking);
+			Player.SetMouseButton(0, false);
+			Player.Frame();
+			Assert.False(m_vp.Input.AnyInputPressed);
+			Assert.Equal(new[] { "gas1", "turbo1", "gas0", "brake1", "turbo0", "brake0", "gas1", "gas0" }, m_events);
+
+			// The input settings' buttons drive too, without UI events, unless the game is paused.
+			Button("Brake", true);
+			Assert.True(m_vp.Input.braking);
+			GameController.Instance.PauseGame(true);
+			Player.Frame();
+			Assert.False(m_vp.Input.AnyInputPressed);
+			Assert.Equal(8, m_events.Count);
+		}
+
+		[Fact]
+		public void TheLevelSpawnsTheSkinnedVehicleWithItsSeatsAndCountsItsCoins()
+		{
+			Sprite wide = Sprite.Create(new Texture2D(200, 100), new Rect(0, 0, 200, 100), new Vector2(0.5f, 0.5f));
+			Outfit outfit = ScriptableObject.CreateInstance<Outfit>();
+			outfit.m_skinPerDamageLevel = new[] { new AnimatorOverrideController(), new AnimatorOverrideController() };
+			Level(Vector2.zero, c =>
+			{
+				SynoRoRoot.LevelSettings.settings.m_driverOutfit = outfit;
+				c.m_overrideVehicleSkin = true;
+				List<VehicleSkin.StringAndSprite> skin = new List<VehicleSkin.StringAndSprite> { new VehicleSkin.StringAndSprite { name = "Body", sprite = wide }, new VehicleSkin.StringAndSprite { name = "FrontWheel", sprite = wide } };
+				c.m_vehicleSkin = new VehicleSkin { partSprites = skin, wheelSprites = skin,
+					pointOfInterestOffsets = new[] { new VehicleSkin.PointOfInterestOffset { pointOfInterest = VehicleController.PointOfInterest.Front, offset = new Vector2(0.5f, 0f) } } };
+			});
+			Assert.Same(wide, m_car.transform.Find("Body").GetComponent<SpriteRenderer>().sprite);
+			Assert.Same(wide, m_front.GetComponent<SpriteRenderer>().sprite);
+			Assert.Null(m_rear.GetComponent<SpriteRenderer>().sprite);
+			Near(new Vector2(2f, 2f), m_car.GetPointOfInterest(VehicleController.PointOfInterest.Front).position);
+			Near(new Vector2(2f, 1f), m_car.LocalBounds.size);
+			PassengerController driver = m_car.Seats[SeatRole.Driver].Passenger;
+			Assert.Same(outfit.m_skinPerDamageLevel[0], driver.m_visualsRoot.GetComponent<Animator>().runtimeAnimatorController);
+			Assert.Null(m_car.Seats[SeatRole.Influencer].Passenger);
+
+			UIEvents.HUDEvents hud = Host.SerializedField<UIEvents.HUDEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "hudEvents");
+			hud.GameCoinsChangeEv.AddListener(v => m_events.Add(v));
+			for (int i = 0; i < 2; i++)
+			{
+				Collider2D coin = new GameObject("Coin", typeof(Animator), typeof(BoxCollider2D), typeof(CoinController)).GetComponent<Collider2D>();
+				m_car.gameObject.SendMessage("OnTriggerEnter2D", coin);
+				Assert.False(coin.enabled);
+				Assert.True(coin.GetComponent<Animator>().GetBool("Collect"));
+			}
+			Assert.Equal(new[] { "10", "20" }, m_events);
+		}
+
+		Collider2D Obstacle(float damage)
+		{
+			GameObject go = new GameObject("Obstacle", typeof(BoxCollider2D), typeof(VehicleDamageDealer));
+			go.GetComponent<VehicleDamageDealer>().m_damageDealtAtMaxSpeed = damage;
+			Listen(GameController.Instance.VehicleTookDamage, "dmg");
+			return go.GetComponent<Collider2D>();
+		}
+
+		void Hit(Collider2D other, Vector2 velocity, Vector2 point, Vector2 normal)
+		{
+			m_vp.RigidBody.velocity = velocity;
+			m_car.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(other, Vector2.zero - velocity, new ContactPoint2D(point, normal)));
+		}
+
+		[Fact]
+		public void AnImpactOnADamageDealerDamagesThePartsNearItAndDetachesTheBrokenOnes()
+		{
+			Level(Vector2.zero);
+			Collider2D rock = Obstacle(50f);
+			DamageablePart bumper = m_car.transform.Find("Bumper").GetComponent<DamageablePart>();
+			Hit(rock, new Vector2(10f, 0f), new Vector2(1.5f, 2f), new Vector2(-1f, 0f));
+			// Half the dealer's 20 m/s head-on: 25, falling off to 15.625 at the body 1.5 m away and
+			// 12.5 at the bumper 0.5 m away, which breaks off with the vehicle's speed.
+			Assert.Equal(100f - 15.625f, m_car.VehicleDamage.Health, 3);
+			Assert.Null(bumper.transform.parent);
+			Assert.True(bumper.GetComponent<Rigidbody2D>().simulated);
+			Near(new Vector2(10f, 0f), bumper.GetComponent<Rigidbody2D>().velocity);
+			Assert.DoesNotContain(bumper, m_car.VehicleDamage.Parts);
+			Assert.Equal(new[] { "dmg0" }, m_events);
+		}
+
+		[Fact]
+		public void TerrainBottomHitsAndBulletsRaiseTheDamageLevelsUntilTheVehicleIsWrecked()
+		{
+			Outfit outfit = ScriptableObject.CreateInstance<Outfit>();
+			outfit.m_skinPerDamageLevel = new[] { new AnimatorOverrideController(), new AnimatorOverrideController(), new AnimatorOverrideController() };
+			Level(Vector2.zero, c => SynoRoRoot.LevelSettings.settings.m_driverOutfit = outfit);
+			SynoRoRoot.AppSettings.m_defaultTerrainVehicleDamageDealer = Obstacle(50f).GetComponent<VehicleDamageDealer>();
+			Collider2D hill = new GameObject("Hill", typeof(BoxCollider2D), typeof(Ferr.Ferr2DT_PathTerrain)).GetComponent<Collider2D>();
+			// Landing on the bottom (150 to 210 degrees from up) deals 20%: 5, 4.375 at the body.
+			Hit(hill, new Vector2(0f, -10f), new Vector2(0f, 1.5f), new Vector2(0f, 1f));
+			Assert.Equal(95.625f, m_car.VehicleDamage.Health, 3);
+
+			Hitable hitable = m_car.GetComponentInChildren<Hitable>();
+			Transform center = m_car.GetPointOfInterest(VehicleController.PointOfInterest.Center);
+			Animator driver = m_car.Seats[SeatRole.Driver].Passenger.m_visualsRoot.GetComponent<Animator>();
+			hitable.TakeHit(50f);
+			Assert.Equal(70.625f, m_car.VehicleDamage.Health, 3);
+			Assert.Equal("Smoke(Clone)", center.GetComponentInChildren<ParticleSystem>().name);
+			Assert.Same(outfit.m_skinPerDamageLevel[1], driver.runtimeAnimatorController);
+			Assert.True(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+			UserSettings.m_playerTakesDamage = false;
+			hitable.TakeHit(100f);
+			Assert.Equal(70.625f, m_car.VehicleDamage.Health, 3);
+			UserSettings.m_playerTakesDamage = true;
+			hitable.TakeHit(100f);
+			Player.Frame();
+			Assert.Equal("Fire(Clone)", center.GetComponentInChildren<ParticleSystem>().name);
+			Assert.Same(outfit.m_skinPerDamageLevel[2], driver.runtimeAnimatorController);
+
+			m_vp.RigidBody.velocity = new Vector2(4f, 0f);
+			hitable.TakeHit(100f);
+			hitable.TakeHit(100f);
+			Assert.True(m_car.VehicleDamage.IsDestroyed && m_car.IsWrecked && !m_car.VehicleInput.InputEnabled);
+			Rigidbody2D thrown = driver.GetComponentInParent<Rigidbody2D>();
+			Assert.Null(thrown.transform.parent);
+			Assert.False(thrown.isKinematic);
+			Near(new Vector2(4f, 5f), thrown.velocity);
+			Assert.Null(m_front.transform.parent);
+			Assert.Equal(9, m_rear.gameObject.layer);
+			Assert.Same(m_car.m_wreckedFenderMaterial, m_car.m_fenderObject.GetComponent<Collider2D>().sharedMaterial);
+			Assert.Equal(new[] { "dmg0", "dmg2", "dmg2", "dmg2", "dmg2" }, m_events);
 		}
 	}
 }
