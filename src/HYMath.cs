@@ -22,7 +22,7 @@ public static class HYMath
 		// normalized the values so that we get something like 350 to 370.
 		if(normalizedMax < normalizedMin)
 		{
-			if(normalizedAngle < normalizedMax)
+			if(normalizedAngle <= normalizedMax)
 			{
 				// Example: angle 5 becomes 365, inside 350..370.
 				normalizedAngle += 360.0f;

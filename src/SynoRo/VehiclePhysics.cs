@@ -527,6 +527,7 @@ namespace SynoRo
             }
 
             m_currentProgressiveAccelerationFactor = Mathf.Lerp(0.0f, 1.0f, m_currentProgressiveAccelerationFactor - progressiveAccelerationFactor);
+            m_currentProgressiveBackwardsFactor = Mathf.Lerp(0.0f, 1.0f, m_currentProgressiveBackwardsFactor - progressiveBackwardsAccelerationFactor);
         }
 
         private void ProcessAutoBrake()

@@ -583,5 +583,136 @@ namespace SynoRo.Tests
 			Assert.Same(m_car.m_wreckedFenderMaterial, m_car.m_fenderObject.GetComponent<Collider2D>().sharedMaterial);
 			Assert.Equal(new[] { "dmg0", "dmg2", "dmg2", "dmg2", "dmg2" }, m_events);
 		}
+
+		[Fact]
+		public void EnginePitchFollowsTheThrottleAndTheTurboSoundsStartAndEnd()
+		{
+			Level(Vector2.zero);
+			AudioSource engine = m_car.GetComponent<AudioSource>();
+			Touch(m_rear);
+			Button("Brake", true);
+			Steps(1);
+			Assert.Equal(2f, engine.pitch);
+			Button("Brake", false);
+			Steps(1);
+			Assert.Equal(1f, engine.pitch);
+			Button("Turbo", true);
+			Steps(1);
+			Assert.True(m_car.VehicleAudio.m_turbo.audioSource.isPlaying);
+			Assert.Equal(2f, engine.pitch);
+			Assert.False(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+			Button("Turbo", false);
+			Steps(1);
+			Assert.True(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+		}
+
+		[Fact]
+		public void ARagdollArmHangsKeepingItsLengthsAndAngleAndTheFlagLeansWithinItsLimit()
+		{
+			Level(new Vector2(0f, -10f), c =>
+			{
+				GameObject arm = Child(c.m_vehiclePrefab.GetComponentInChildren<PassengerController>().m_visualsRoot, "Arm", 0, 0, typeof(PPObject), typeof(RagdollController));
+				arm.GetComponent<PPObject>().m_damping = 0.9f;
+				PPParticle[] p = new PPParticle[3];
+				for (int i = 0; i < 3; i++)
+				{
+					p[i] = Child(arm, "P" + i, i == 0 ? 0f : 0.5f, i == 2 ? -0.5f : 0f, typeof(PPParticle)).GetComponent<PPParticle>();
+				}
+				Set(p[0], "m_isFixed", true);
+				GameObject joints = Child(arm, "Joints", 0, 0, typeof(PPDistanceConstraint), typeof(PPDistanceConstraint), typeof(PPAngleConstraint), typeof(CharacterPart));
+				PPDistanceConstraint[] d = joints.GetComponents<PPDistanceConstraint>();
+				d[0].m_particleA = d[1].m_particleA = p[1];
+				d[0].m_particleB = p[0];
+				d[1].m_particleB = p[2];
+				PPAngleConstraint a = joints.GetComponent<PPAngleConstraint>();
+				a.m_referenceParticle = p[0];
+				a.m_pivotParticle = p[1];
+				a.m_constrainedParticle = p[2];
+				a.m_stiffness = 1f;
+				Set(joints.GetComponent<CharacterPart>(), "jointParticle", p[0]);
+				Set(joints.GetComponent<CharacterPart>(), "endParticle", p[1]);
+				arm.GetComponent<RagdollController>().m_setups = new[] { new RagdollSetup { particleSetups = new List<RagdollParticleSetup>(), angleConstraintSetups = new List<RagdollAngleConstraintSetup>() } };
+				RotatingWeightAnimation flag = Child(c.m_vehiclePrefab.gameObject, "Flag", 0, 1f, typeof(RotatingWeightAnimation)).GetComponent<RotatingWeightAnimation>();
+				flag.m_enableAngleLimits = true;
+				flag.m_enableOrientationCorrection = false;
+			});
+			PPParticle[] q = m_car.GetComponentsInChildren<PPParticle>();
+			m_vp.RigidBody.gravityScale = 0f;
+			m_vp.RigidBody.velocity = Vector2.zero;
+			Vector3 shoulder = q[0].Position;
+			Steps(50);
+			// The upper arm hangs from the fixed shoulder; the forearm stays square to it.
+			Assert.True(q[1].Position.y < shoulder.y - 0.3f);
+			Assert.Equal(0.5f, (q[1].Position - shoulder).magnitude, 2);
+			Assert.Equal(0.5f, (q[2].Position - q[1].Position).magnitude, 2);
+			Assert.Equal(90f, Vector3.Angle(shoulder - q[1].Position, q[2].Position - q[1].Position), 0);
+			Transform upperArm = m_car.GetComponentInChildren<CharacterPart>().transform;
+			Near(shoulder, upperArm.position);
+			Near((q[1].Position - shoulder).normalized, upperArm.TransformDirection(new Vector3(0f, 1f, 0f)));
+
+			RagdollController ragdoll = m_car.GetComponentInChildren<RagdollController>();
+			ragdoll.RecordSetup(0);
+			q[0].IsFixed = false;
+			Steps(5);
+			Assert.True(q[0].Position.y < shoulder.y);
+			ragdoll.ApplySetup(0);
+			Assert.True(q[0].IsFixed);
+
+			// The flag on the roof leans back when the vehicle lurches forward, up to its 30 degrees.
+			m_vp.RigidBody.velocity = new Vector2(10f, 0f);
+			Steps(25);
+			Assert.Equal(30f, m_car.transform.Find("Flag").localEulerAngles.z, 2);
+		}
+
+		[Fact]
+		public void APropBreaksOnceOnAHardHitAndABiomboDrivesTheVehicleThroughUnlessTheGameEnded()
+		{
+			Level(Vector2.zero);
+			int kills = 0;
+			GameController.Instance.ObstacleKilled.AddListener(() => kills++);
+			PropController crate = new GameObject("Crate", typeof(Animator), typeof(AudioSource), typeof(BoxCollider2D), typeof(PropController), typeof(PropDamage)).GetComponent<PropController>();
+			crate.m_playerCollisionSounds = new[] { new AudioClip("bump", 1f) };
+			crate.GetComponent<PropDamage>().m_breakVelocityPlayer = 5f;
+			Collider2D body = m_car.transform.Find("Body").GetComponent<Collider2D>();
+			m_ground = crate.GetComponent<Collider2D>();
+			Touch(m_front);
+			Assert.False(m_front.Grounded);
+			Set(crate, "m_isGround", true);
+			Touch(m_front);
+			Assert.True(m_front.Grounded);
+			foreach (Collider2D other in new[] { body, Obstacle(1f), body })
+			{
+				crate.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(other, new Vector2(3f, 0f), new ContactPoint2D(Vector2.zero, new Vector2(1f, 0f))));
+				Assert.True(crate.GetComponent<AudioSource>().isPlaying);
+			}
+			Assert.Equal(1, kills);
+			Assert.True(crate.GetComponent<Animator>().enabled && crate.GetComponent<Animator>().GetBool("Break"));
+			crate.Die();
+			Player.Frame();
+			Assert.True(crate == null);
+
+			GameObject screen = Player.BuildPrefab(() => new GameObject("Biombo", typeof(Animator), typeof(BoxCollider2D), typeof(BiomboController)));
+			screen.GetComponent<BiomboController>().resolutions = new[] { new BiomboController.OverrideAniController() };
+			screen.GetComponent<BiomboController>().m_vehicleVelocity = new Vector2(8f, 0f);
+			for (int pass = 0; pass < 2; pass++)
+			{
+				GameObject biombo = UnityEngine.Object.Instantiate(screen);
+				biombo.SendMessage("OnTriggerEnter2D", body);
+				Assert.True(m_car.CinematicModeEnabled && m_vp.RigidBody.isKinematic && !m_car.VehicleInput.InputEnabled);
+				Near(new Vector2(8f, 0f), m_vp.WorldVelocity);
+				float fuel = m_car.RemainingFuel;
+				Steps(5);
+				Assert.Equal(fuel, m_car.RemainingFuel);
+				if (pass == 1)
+				{
+					m_car.gameObject.SendMessage("OnTriggerEnter2D", new GameObject("Finish", typeof(BoxCollider2D), typeof(FinishLineController)).GetComponent<Collider2D>());
+					Player.Frame();
+				}
+				biombo.SendMessage("OnTriggerExit2D", body);
+				Assert.False(m_car.CinematicModeEnabled || m_vp.RigidBody.isKinematic || biombo.GetComponent<BoxCollider2D>().enabled);
+				Assert.True(biombo.GetComponent<Animator>().GetBool("Enter") && biombo.GetComponent<Animator>().GetBool("Leave"));
+				Assert.Equal(pass == 0, m_car.VehicleInput.InputEnabled);
+			}
+		}
 	}
 }
