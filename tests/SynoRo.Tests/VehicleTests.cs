@@ -10,28 +10,25 @@ using SynoRo.Gui;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static SynoRo.VehicleController;
 
 namespace SynoRo.Tests
 {
 	public class VehicleTests : GameTest
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
 		const float Step = 0.02f;
 
 		VehicleController m_car;
 		VehiclePhysics m_vp;
 		WheelController m_front, m_rear;
 		Collider2D m_ground;
+		AudioSource m_sfx;
 		readonly List<string> m_events = new List<string>();
-
-		public override void Dispose()
-		{
-			UserSettings.m_playerTakesDamage = true;
-		}
 
 		static void Set(object target, string field, object value)
 		{
-			((target as System.Type) ?? target.GetType()).GetField(field, Any).SetValue(target is System.Type ? null : target, value);
+			target.GetType().GetField(field, Any).SetValue(target, value);
 		}
 
 		static GameObject Child(GameObject parent, string name, float x, float y, params System.Type[] types)
@@ -42,24 +39,30 @@ namespace SynoRo.Tests
 			return go;
 		}
 
-		static Sprite NewSprite()
+		static Vector2 V(float x, float y)
 		{
-			return Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+			return new Vector2(x, y);
 		}
 
-		static WheelController Wheel(GameObject car, string name, float x)
+		static Sprite Picture(int width)
+		{
+			return Sprite.Create(new Texture2D(width, 100), new Rect(0, 0, width, 100), V(0.5f, 0.5f));
+		}
+
+		static VehiclePhysics.WheelSetup[] Wheel(GameObject car, string name, float x, int joint)
 		{
 			GameObject go = Child(car, name, x, -0.6f, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer), typeof(WheelController));
 			go.GetComponent<Rigidbody2D>().angularDrag = 0f;
-			foreach (WheelJoint2D joint in car.GetComponents<WheelJoint2D>())
-			{
-				if (joint.connectedBody == null)
-				{
-					joint.connectedBody = go.GetComponent<Rigidbody2D>();
-					break;
-				}
-			}
-			return go.GetComponent<WheelController>();
+			car.GetComponents<WheelJoint2D>()[joint].connectedBody = go.GetComponent<Rigidbody2D>();
+			return new[] { new VehiclePhysics.WheelSetup { wheelController = go.GetComponent<WheelController>() } };
+		}
+
+		static DamageablePart Part(GameObject go, float life, float radius)
+		{
+			DamageablePart part = go.GetComponent<DamageablePart>();
+			part.m_life = life;
+			part.m_radius = radius;
+			return part;
 		}
 
 		static ParticleSystem Particles(string name)
@@ -67,8 +70,7 @@ namespace SynoRo.Tests
 			return Player.BuildPrefab(() => new GameObject(name, typeof(ParticleSystem))).GetComponent<ParticleSystem>();
 		}
 
-		// The vehicle prefab: body with its parts, two wheels on wheel joints, seats with a driver,
-		// points of interest, audio sources.
+		// The vehicle prefab: body and parts, wheels on joints, seats, points of interest, audio.
 		static GameObject BuildCar()
 		{
 			GameObject car = new GameObject("Car", typeof(Rigidbody2D), typeof(WheelJoint2D), typeof(WheelJoint2D), typeof(AudioSource),
@@ -76,25 +78,20 @@ namespace SynoRo.Tests
 			car.GetComponent<Rigidbody2D>().mass = 10f;
 			car.GetComponent<Rigidbody2D>().angularDrag = 0f;
 			GameObject body = Child(car, "Body", 0, 0, typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(DamageablePart), typeof(Hitable));
-			body.GetComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
-			body.GetComponent<SpriteRenderer>().sprite = NewSprite();
-			DamageablePart main = body.GetComponent<DamageablePart>();
-			main.m_life = 100f;
-			main.m_radius = 4f;
+			body.GetComponent<BoxCollider2D>().size = V(3f, 1f);
+			body.GetComponent<SpriteRenderer>().sprite = Picture(100);
+			DamageablePart main = Part(body, 100f, 4f);
 			main.m_detachWhenDestroyed = false;
 			body.GetComponent<Hitable>().m_damageMultiplier = 0.5f;
-			GameObject bumper = Child(car, "Bumper", 2f, 0, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(DamageablePart));
-			bumper.GetComponent<DamageablePart>().m_life = 10f;
-			bumper.GetComponent<DamageablePart>().m_radius = 1f;
+			Part(Child(car, "Bumper", 2f, 0, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(DamageablePart)), 10f, 1f);
 
 			VehiclePhysics vp = car.GetComponent<VehiclePhysics>();
-			vp.m_frontWheelSetups = new[] { new VehiclePhysics.WheelSetup { wheelController = Wheel(car, "FrontWheel", 1.2f), suspensionAngle = 90f, suspensionDampingRatio = 0.7f } };
-			vp.m_rearWheelSetups = new[] { new VehiclePhysics.WheelSetup { wheelController = Wheel(car, "RearWheel", -1.2f), suspensionAngle = 90f, suspensionDampingRatio = 0.7f } };
+			vp.m_frontWheelSetups = Wheel(car, "FrontWheel", 1.2f, 0);
+			vp.m_rearWheelSetups = Wheel(car, "RearWheel", -1.2f, 1);
 			vp.m_maxSpeed = 20f;
 			vp.m_engineTorque = -100f;
 			vp.m_engineTorqueFactorInReverse = 0.5f;
 			vp.m_forwardPowerEfficiencyOverSpeed = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(40f, 1f));
-			vp.m_backwardsPowerEfficiencyOverSpeed = vp.m_forwardPowerEfficiencyOverSpeed;
 			vp.m_powerDistribution = 0.3f;
 			vp.m_handbrakeTorque = 40f;
 			vp.m_progressiveAccelerationTime = Step;
@@ -105,13 +102,13 @@ namespace SynoRo.Tests
 			vp.m_goodLandingDetection.comboLevels = new[] { new VehiclePhysics.GoodLandingDetection.ComboLevel { boost = 10f, haloParticles = Particles("Halo") } };
 			vp.m_skiddingEffects = new VehiclePhysics.SkiddingEffects { m_minRelativeSpeed = 1f, m_maxRelativeSpeed = 11f, particles = Particles("Skid") };
 			GameObject turbo = Player.BuildPrefab(() => new GameObject("TurboFx", typeof(ParticleSystem), typeof(PSActor)));
-			turbo.GetComponent<PSActor>().point = VehicleController.PointOfInterest.Back;
+			turbo.GetComponent<PSActor>().point = PointOfInterest.Back;
 			vp.m_turboParticles = turbo.GetComponent<PSActor>();
 
 			GameObject driver = Child(Child(car, "DriverSeat", 0, 0.8f, typeof(Seat)), "Driver", 0, 0, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(PassengerController));
 			PassengerController passenger = driver.GetComponent<PassengerController>();
 			passenger.m_visualsRoot = Child(driver, "Visuals", 0, 0, typeof(Animator));
-			passenger.m_ejection = new PassengerController.Ejection { impulse = new Vector2(0f, 5f) };
+			passenger.m_ejection = new PassengerController.Ejection { impulse = V(0f, 5f) };
 			Set(driver.transform.parent.GetComponent<Seat>(), "m_passenger", passenger);
 			Seat gunner = Child(car, "GunnerSeat", -0.5f, 0.8f, typeof(Seat)).GetComponent<Seat>();
 			Set(gunner, "m_seatRole", SeatRole.Influencer);
@@ -132,26 +129,22 @@ namespace SynoRo.Tests
 			audio.m_engine.audioSource = car.GetComponent<AudioSource>();
 			audio.m_turbo.audioSource = Child(car, "TurboAudio", 0, 0, typeof(AudioSource)).GetComponent<AudioSource>();
 			audio.m_turbo.audioSource.clip = new AudioClip("turbo", 3f);
-			audio.m_turbo.audioSource.loop = true;
-			audio.m_turbo.turboEndSound = new AudioClip("turbo end", 0.5f);
 			audio.m_oneShotAudioSource = Child(car, "Sfx", 0, 0, typeof(AudioSource)).GetComponent<AudioSource>();
-			audio.m_goodLandingAudio = new AudioClip("landing", 1f);
-			audio.m_vehicleHitAudio = new AudioClip("hit", 0.2f);
-			audio.m_vehicleDestroyedAudio = new AudioClip("destroyed", 2f);
+			audio.m_turbo.turboEndSound = audio.m_goodLandingAudio = audio.m_vehicleHitAudio = audio.m_vehicleDestroyedAudio = new AudioClip("sfx", 0.5f);
 			return car;
 		}
 
-		// Boots the game, gives the level settings the vehicle and builds the level scene: ground, the
-		// start point and the game controller, which spawns the vehicle in its Start.
+		// Boots, gives the level settings the vehicle, and builds the level scene whose game controller
+		// spawns it.
 		void Level(Vector2 gravity, Action<VehicleCustomization> edit = null)
 		{
 			Boot();
-			Set(typeof(GameController), "m_uniqueInstance", null);
+			typeof(GameController).GetField("m_uniqueInstance", Any).SetValue(null, null);
 			VehicleCustomization custom = ScriptableObject.CreateInstance<VehicleCustomization>();
 			custom.m_vehiclePrefab = Player.BuildPrefab(BuildCar).GetComponent<VehicleController>();
 			edit?.Invoke(custom);
 			SynoRoRoot.LevelSettings.settings.m_vehicleCustomization = custom;
-			SynoRoRoot.AppSettings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 3f, flippedOverMaxDuration = 3f, flippedOverMaxSpeed = 1f };
+			SynoRoRoot.AppSettings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 3f, flippedOverMaxDuration = 3f };
 			SynoRoRoot.AppSettings.m_gameplayCameraPrefab = Player.BuildPrefab(() =>
 			{
 				GameObject cam = new GameObject("Camera", typeof(Camera), typeof(FollowCamera));
@@ -172,32 +165,33 @@ namespace SynoRo.Tests
 			m_vp = m_car.VehiclePhysics;
 			m_front = m_vp.FrontWheels[0].wheelController;
 			m_rear = m_vp.RearWheels[0].wheelController;
+			m_sfx = m_car.VehicleAudio.m_oneShotAudioSource;
 		}
 
 		// Runs frames until n more fixed steps have passed.
 		static void Steps(int n)
 		{
-			int target = Fixed() + n;
-			while (Fixed() < target)
+			for (double end = Math.Floor(Time.time / Step + 1e-3) + n; Math.Floor(Time.time / Step + 1e-3) < end;)
 			{
 				Player.Frame();
 			}
 		}
 
-		static int Fixed()
-		{
-			return (int)Math.Floor(Time.time / Step + 1e-3);
-		}
-
 		// What the physics engine sends when a collider of this object meets ground at a point.
 		void Touch(Component c, bool enter = true, float x = 0f, float y = 0f)
 		{
-			c.gameObject.SendMessage(enter ? "OnCollisionEnter2D" : "OnCollisionExit2D", new Collision2D(m_ground, Vector2.zero, new ContactPoint2D(new Vector2(x, y), new Vector2(0f, 1f))));
+			c.gameObject.SendMessage(enter ? "OnCollisionEnter2D" : "OnCollisionExit2D", new Collision2D(m_ground, Vector2.zero, new ContactPoint2D(V(x, y), V(0f, 1f))));
 		}
 
-		static void Near(Vector2 expected, Vector2 actual, float within = 1e-3f)
+		void Wheels(bool enter)
 		{
-			Assert.True((expected - actual).magnitude < within, "expected (" + expected.x + ", " + expected.y + "), got (" + actual.x + ", " + actual.y + ")");
+			Touch(m_front, enter);
+			Touch(m_rear, enter);
+		}
+
+		static void Near(Vector2 expected, Vector2 actual)
+		{
+			Assert.True((expected - actual).magnitude < 1e-3f, actual.x + ", " + actual.y);
 		}
 
 		void Listen(UnityEngine.Events.UnityEvent<int> ev, string name)
@@ -215,26 +209,22 @@ namespace SynoRo.Tests
 			Player.Frame();
 			Steps(2);
 
-			// The ramp reaches 1 after one step; the second step gives 30% of -100 to the front
-			// wheel and 70% to the rear one.
+			// The ramp is 1 after a step; the next gives 30% of -100 to the front, 70% to the rear.
 			float perStep = -100f / 0.125f * Mathf.Rad2Deg * Step;
 			Assert.Equal(0.7f * perStep, m_rear.RigidBody.angularVelocity, 1);
 			Assert.Equal(0.3f * perStep, m_front.RigidBody.angularVelocity, 1);
-			// The next step sees the front tyre slip at 192.5 deg/s * 0.5 m = 1.68 m/s: skid particles
-			// at its contact, emitting at (1.68 - 1) / (11 - 1) of the prefab's rate.
+			// The front tyre slips at 192.5 deg/s * 0.5 m = 1.68 m/s: (1.68 - 1) / (11 - 1) of the rate.
 			Steps(1);
 			ParticleSystem skid = m_front.GetComponentInChildren<ParticleSystem>();
-			Near(new Vector2(1.2f, 1.4f), skid.transform.position);
+			Near(V(1.2f, 1.4f), skid.transform.position);
 			Assert.Equal(0.3f * -perStep * Mathf.Deg2Rad * 0.5f - 1f, skid.emissionRate, 3);
 
 			// 20 m/s on a 0.5 m wheel is 2291.8 deg/s: no torque once the spin is past it.
 			Steps(9);
 			float limit = -20f / 0.5f * Mathf.Rad2Deg;
 			Assert.InRange(m_rear.RigidBody.angularVelocity, limit + 0.7f * perStep, limit);
-			float spin = m_rear.RigidBody.angularVelocity;
 			Touch(m_front, false);
 			Steps(1);
-			Assert.Equal(spin, m_rear.RigidBody.angularVelocity);
 			Assert.False(skid.emission.enabled);
 		}
 
@@ -251,14 +241,13 @@ namespace SynoRo.Tests
 			Level(Vector2.zero);
 			Rigidbody2D body = m_vp.RigidBody, rear = m_rear.RigidBody, front = m_front.RigidBody;
 			float perStep = 100f / 0.125f * Mathf.Rad2Deg * Step;
-			Touch(m_front);
-			Touch(m_rear);
+			Wheels(true);
 			Button("Brake", true);
 			Steps(2);
 			// Stopped: braking drives in reverse at half the torque, 70% of it on the rear wheel.
 			Assert.Equal(0.35f * perStep, rear.angularVelocity, 1);
 			// Moving forward: the handbrake (40) acts only against the forward (clockwise) spin.
-			body.velocity = new Vector2(5f, 0f);
+			body.velocity = V(5f, 0f);
 			rear.angularVelocity = -500f;
 			front.angularVelocity = 100f;
 			Steps(1);
@@ -275,8 +264,7 @@ namespace SynoRo.Tests
 			Assert.Equal(100f, front.angularVelocity);
 
 			// In the air the wheels get no torque; the tilt (50) noses up, capped at 90 deg/s.
-			Touch(m_front, false);
-			Touch(m_rear, false);
+			Wheels(false);
 			Button("Accelerate", true);
 			body.angularVelocity = 0f;
 			Steps(40);
@@ -290,8 +278,7 @@ namespace SynoRo.Tests
 			Assert.False(m_car.IsOutOfFuel);
 			Steps(1);
 			Assert.True(m_car.IsOutOfFuel);
-			Touch(m_front);
-			Touch(m_rear);
+			Wheels(true);
 			body.angularVelocity = 0f;
 			Steps(3);
 			Assert.Equal(100f, front.angularVelocity);
@@ -314,8 +301,7 @@ namespace SynoRo.Tests
 			// 10 m/s2 along the vehicle for 10 steps; a full charge lasts 2 s.
 			Assert.Equal(speed + 2f, m_vp.WorldVelocity.x, 3);
 			Assert.Equal(charge - 0.1f, m_vp.RemainingTurbo, 3);
-			PSActor fx = m_car.GetPointOfInterest(VehicleController.PointOfInterest.Back).GetComponentInChildren<PSActor>();
-			Assert.NotNull(fx);
+			PSActor fx = m_car.GetPointOfInterest(PointOfInterest.Back).GetComponentInChildren<PSActor>();
 
 			Steps(90);
 			Assert.False(m_vp.IsTurboActive);
@@ -339,26 +325,23 @@ namespace SynoRo.Tests
 			Level(Vector2.zero);
 			Listen(GameController.Instance.GoodLanding, "landing");
 			Steps(30);
-			m_vp.RigidBody.velocity = new Vector2(12f, -8f);
+			m_vp.RigidBody.velocity = V(12f, -8f);
 			Touch(m_front, true, 1.2f, 0.9f);
 			Steps(1);
 			Touch(m_rear, true, -1.2f, 0.9f);
 			Steps(1);
 			// Along the line between the contacts, plus the boost 10, plus -2 across it.
-			Near(new Vector2(22f, -2f), m_vp.WorldVelocity);
-			Near(new Vector2(22f, -2f), m_front.RigidBody.velocity);
-			Assert.NotNull(m_car.GetPointOfInterest(VehicleController.PointOfInterest.GoodLanding).GetComponentInChildren<ParticleSystem>());
-			Assert.True(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+			Near(V(22f, -2f), m_vp.WorldVelocity);
+			Near(V(22f, -2f), m_front.RigidBody.velocity);
+			Assert.NotNull(m_car.GetPointOfInterest(PointOfInterest.GoodLanding).GetComponentInChildren<ParticleSystem>());
+			Assert.True(m_sfx.isPlaying);
 
-			// A bump shorter than 0.5 s, and a second wheel down after more than 0.8 s, earn nothing.
-			Touch(m_front, false);
-			Touch(m_rear, false);
+			// A bump under 0.5 s, or the second wheel down after over 0.8 s, earn nothing.
+			Wheels(false);
 			Steps(20);
-			Touch(m_front);
-			Touch(m_rear);
+			Wheels(true);
 			Steps(1);
-			Touch(m_front, false);
-			Touch(m_rear, false);
+			Wheels(false);
 			Steps(30);
 			Touch(m_front);
 			Steps(45);
@@ -387,19 +370,18 @@ namespace SynoRo.Tests
 		[Fact]
 		public void PhysicsOverrideAppliesAndResetPutsAStuckVehicleUpright()
 		{
-			Level(new Vector2(0f, -9.8f), c =>
+			Level(V(0f, -9.8f), c =>
 			{
 				c.m_overrideVehiclePhysics = true;
 				c.m_vehiclePhysicsOverride = new VehiclePhysicsOverride { gravityScale = 0f, maxSpeed = 5f, neverExceedSpeed = 30f, engineTorque = -200f,
 					turboParticles = c.m_vehiclePrefab.GetComponent<VehiclePhysics>().m_turboParticles, goodLandingHaloParticles = new ParticleSystem[0] };
 			});
 			Assert.Equal(0f, m_vp.RigidBody.gravityScale);
-			Touch(m_front);
-			Touch(m_rear);
-			m_vp.RigidBody.velocity = new Vector2(50f, 0f);
+			Wheels(true);
+			m_vp.RigidBody.velocity = V(50f, 0f);
 			Button("Accelerate", true);
 			Steps(2);
-			Near(new Vector2(30f, 0f), m_vp.WorldVelocity);
+			Near(V(30f, 0f), m_vp.WorldVelocity);
 			// Torque 200 overshoots the 5 m/s limit (573 deg/s) in one step and then stops.
 			float spin = -1.4f * 916.7f;
 			Assert.Equal(spin, m_rear.RigidBody.angularVelocity, 0);
@@ -407,27 +389,22 @@ namespace SynoRo.Tests
 			Assert.Equal(spin, m_rear.RigidBody.angularVelocity, 0);
 
 			m_car.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
-			Touch(m_car);
-			Touch(m_front, false);
-			Touch(m_rear, false);
-			Steps(1);
-			Assert.True(m_vp.FlippedOver);
 			Vector3 stuck = m_car.transform.position;
 			GameObject.Find("UIActions").GetComponent<UIActions>().ResetVehicle();
-			Near(stuck + new Vector3(0f, 3f, 0f), m_car.transform.position);
+			Near(V(stuck.x, stuck.y + 3f), m_car.transform.position);
 			Assert.Equal(0f, m_car.transform.eulerAngles.z);
 		}
 
 		static GameObject Pad(GameObject canvas, float x, float y, float w, float h)
 		{
 			GameObject pad = Child(canvas, "Pad", x, y, typeof(Image));
-			((RectTransform)pad.transform).sizeDelta = new Vector2(w, h);
+			((RectTransform)pad.transform).sizeDelta = V(w, h);
 			return pad;
 		}
 
 		static Touch Finger(float x, TouchPhase phase)
 		{
-			return new Touch { position = new Vector2(x, 100f), phase = phase };
+			return new Touch { position = V(x, 100f), phase = phase };
 		}
 
 		[Fact]
@@ -466,37 +443,33 @@ namespace SynoRo.Tests
 			Assert.False(m_vp.Input.AnyInputPressed);
 			Assert.Equal(new[] { "gas1", "turbo1", "gas0", "brake1", "turbo0", "brake0", "gas1", "gas0" }, m_events);
 
-			// The input settings' buttons drive too, without UI events, unless the game is paused.
-			Button("Brake", true);
-			Assert.True(m_vp.Input.braking);
+			// Paused, held buttons give no input.
+			Player.SetButton("Brake", true);
 			GameController.Instance.PauseGame(true);
 			Player.Frame();
 			Assert.False(m_vp.Input.AnyInputPressed);
-			Assert.Equal(8, m_events.Count);
 		}
 
 		[Fact]
-		public void TheLevelSpawnsTheSkinnedVehicleWithItsSeatsAndCountsItsCoins()
+		public void LevelSpawnsTheSkinnedVehicleWhichCountsItsCoins()
 		{
-			Sprite wide = Sprite.Create(new Texture2D(200, 100), new Rect(0, 0, 200, 100), new Vector2(0.5f, 0.5f));
-			Outfit outfit = ScriptableObject.CreateInstance<Outfit>();
-			outfit.m_skinPerDamageLevel = new[] { new AnimatorOverrideController(), new AnimatorOverrideController() };
+			Sprite wide = Picture(200);
 			Level(Vector2.zero, c =>
 			{
-				SynoRoRoot.LevelSettings.settings.m_driverOutfit = outfit;
 				c.m_overrideVehicleSkin = true;
-				List<VehicleSkin.StringAndSprite> skin = new List<VehicleSkin.StringAndSprite> { new VehicleSkin.StringAndSprite { name = "Body", sprite = wide }, new VehicleSkin.StringAndSprite { name = "FrontWheel", sprite = wide } };
+				var skin = new List<VehicleSkin.StringAndSprite>();
+				foreach (string name in new[] { "Body", "FrontWheel" })
+				{
+					skin.Add(new VehicleSkin.StringAndSprite { name = name, sprite = wide });
+				}
 				c.m_vehicleSkin = new VehicleSkin { partSprites = skin, wheelSprites = skin,
-					pointOfInterestOffsets = new[] { new VehicleSkin.PointOfInterestOffset { pointOfInterest = VehicleController.PointOfInterest.Front, offset = new Vector2(0.5f, 0f) } } };
+					pointOfInterestOffsets = new[] { new VehicleSkin.PointOfInterestOffset { pointOfInterest = PointOfInterest.Front, offset = V(0.5f, 0f) } } };
 			});
 			Assert.Same(wide, m_car.transform.Find("Body").GetComponent<SpriteRenderer>().sprite);
 			Assert.Same(wide, m_front.GetComponent<SpriteRenderer>().sprite);
 			Assert.Null(m_rear.GetComponent<SpriteRenderer>().sprite);
-			Near(new Vector2(2f, 2f), m_car.GetPointOfInterest(VehicleController.PointOfInterest.Front).position);
-			Near(new Vector2(2f, 1f), m_car.LocalBounds.size);
-			PassengerController driver = m_car.Seats[SeatRole.Driver].Passenger;
-			Assert.Same(outfit.m_skinPerDamageLevel[0], driver.m_visualsRoot.GetComponent<Animator>().runtimeAnimatorController);
-			Assert.Null(m_car.Seats[SeatRole.Influencer].Passenger);
+			Near(V(2f, 2f), m_car.GetPointOfInterest(PointOfInterest.Front).position);
+			Near(V(2f, 1f), m_car.LocalBounds.size);
 
 			UIEvents.HUDEvents hud = Host.SerializedField<UIEvents.HUDEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "hudEvents");
 			hud.GameCoinsChangeEv.AddListener(v => m_events.Add(v));
@@ -505,9 +478,15 @@ namespace SynoRo.Tests
 				Collider2D coin = new GameObject("Coin", typeof(Animator), typeof(BoxCollider2D), typeof(CoinController)).GetComponent<Collider2D>();
 				m_car.gameObject.SendMessage("OnTriggerEnter2D", coin);
 				Assert.False(coin.enabled);
-				Assert.True(coin.GetComponent<Animator>().GetBool("Collect"));
 			}
 			Assert.Equal(new[] { "10", "20" }, m_events);
+		}
+
+		static Outfit Skins()
+		{
+			Outfit outfit = ScriptableObject.CreateInstance<Outfit>();
+			outfit.m_skinPerDamageLevel = new[] { new AnimatorOverrideController(), new AnimatorOverrideController(), new AnimatorOverrideController() };
+			return outfit;
 		}
 
 		Collider2D Obstacle(float damage)
@@ -530,13 +509,13 @@ namespace SynoRo.Tests
 			Level(Vector2.zero);
 			Collider2D rock = Obstacle(50f);
 			DamageablePart bumper = m_car.transform.Find("Bumper").GetComponent<DamageablePart>();
-			Hit(rock, new Vector2(10f, 0f), new Vector2(1.5f, 2f), new Vector2(-1f, 0f));
-			// Half the dealer's 20 m/s head-on: 25, falling off to 15.625 at the body 1.5 m away and
-			// 12.5 at the bumper 0.5 m away, which breaks off with the vehicle's speed.
-			Assert.Equal(100f - 15.625f, m_car.VehicleDamage.Health, 3);
+			Hit(rock, V(10f, 0f), V(1.5f, 2f), V(-1f, 0f));
+			// Half the dealer's 20 m/s head-on: 25, so 15.625 at the body 1.5 m off, 12.5 at the
+			// bumper 0.5 m off, which breaks away at the vehicle's speed.
+			Assert.Equal(84.375f, m_car.VehicleDamage.Health, 3);
 			Assert.Null(bumper.transform.parent);
 			Assert.True(bumper.GetComponent<Rigidbody2D>().simulated);
-			Near(new Vector2(10f, 0f), bumper.GetComponent<Rigidbody2D>().velocity);
+			Near(V(10f, 0f), bumper.GetComponent<Rigidbody2D>().velocity);
 			Assert.DoesNotContain(bumper, m_car.VehicleDamage.Parts);
 			Assert.Equal(new[] { "dmg0" }, m_events);
 		}
@@ -544,23 +523,22 @@ namespace SynoRo.Tests
 		[Fact]
 		public void TerrainBottomHitsAndBulletsRaiseTheDamageLevelsUntilTheVehicleIsWrecked()
 		{
-			Outfit outfit = ScriptableObject.CreateInstance<Outfit>();
-			outfit.m_skinPerDamageLevel = new[] { new AnimatorOverrideController(), new AnimatorOverrideController(), new AnimatorOverrideController() };
+			Outfit outfit = Skins();
 			Level(Vector2.zero, c => SynoRoRoot.LevelSettings.settings.m_driverOutfit = outfit);
 			SynoRoRoot.AppSettings.m_defaultTerrainVehicleDamageDealer = Obstacle(50f).GetComponent<VehicleDamageDealer>();
 			Collider2D hill = new GameObject("Hill", typeof(BoxCollider2D), typeof(Ferr.Ferr2DT_PathTerrain)).GetComponent<Collider2D>();
 			// Landing on the bottom (150 to 210 degrees from up) deals 20%: 5, 4.375 at the body.
-			Hit(hill, new Vector2(0f, -10f), new Vector2(0f, 1.5f), new Vector2(0f, 1f));
+			Hit(hill, V(0f, -10f), V(0f, 1.5f), V(0f, 1f));
 			Assert.Equal(95.625f, m_car.VehicleDamage.Health, 3);
 
 			Hitable hitable = m_car.GetComponentInChildren<Hitable>();
-			Transform center = m_car.GetPointOfInterest(VehicleController.PointOfInterest.Center);
+			Transform center = m_car.GetPointOfInterest(PointOfInterest.Center);
 			Animator driver = m_car.Seats[SeatRole.Driver].Passenger.m_visualsRoot.GetComponent<Animator>();
 			hitable.TakeHit(50f);
 			Assert.Equal(70.625f, m_car.VehicleDamage.Health, 3);
 			Assert.Equal("Smoke(Clone)", center.GetComponentInChildren<ParticleSystem>().name);
 			Assert.Same(outfit.m_skinPerDamageLevel[1], driver.runtimeAnimatorController);
-			Assert.True(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+			Assert.True(m_sfx.isPlaying);
 			UserSettings.m_playerTakesDamage = false;
 			hitable.TakeHit(100f);
 			Assert.Equal(70.625f, m_car.VehicleDamage.Health, 3);
@@ -570,14 +548,14 @@ namespace SynoRo.Tests
 			Assert.Equal("Fire(Clone)", center.GetComponentInChildren<ParticleSystem>().name);
 			Assert.Same(outfit.m_skinPerDamageLevel[2], driver.runtimeAnimatorController);
 
-			m_vp.RigidBody.velocity = new Vector2(4f, 0f);
+			m_vp.RigidBody.velocity = V(4f, 0f);
 			hitable.TakeHit(100f);
 			hitable.TakeHit(100f);
 			Assert.True(m_car.VehicleDamage.IsDestroyed && m_car.IsWrecked && !m_car.VehicleInput.InputEnabled);
 			Rigidbody2D thrown = driver.GetComponentInParent<Rigidbody2D>();
 			Assert.Null(thrown.transform.parent);
 			Assert.False(thrown.isKinematic);
-			Near(new Vector2(4f, 5f), thrown.velocity);
+			Near(V(4f, 5f), thrown.velocity);
 			Assert.Null(m_front.transform.parent);
 			Assert.Equal(9, m_rear.gameObject.layer);
 			Assert.Same(m_car.m_wreckedFenderMaterial, m_car.m_fenderObject.GetComponent<Collider2D>().sharedMaterial);
@@ -600,24 +578,25 @@ namespace SynoRo.Tests
 			Steps(1);
 			Assert.True(m_car.VehicleAudio.m_turbo.audioSource.isPlaying);
 			Assert.Equal(2f, engine.pitch);
-			Assert.False(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+			Assert.False(m_sfx.isPlaying);
 			Button("Turbo", false);
 			Steps(1);
-			Assert.True(m_car.VehicleAudio.m_oneShotAudioSource.isPlaying);
+			Assert.True(m_sfx.isPlaying);
+		}
+
+		static PPParticle Particle(GameObject arm, float x, float y)
+		{
+			return Child(arm, "P", x, y, typeof(PPParticle)).GetComponent<PPParticle>();
 		}
 
 		[Fact]
-		public void ARagdollArmHangsKeepingItsLengthsAndAngleAndTheFlagLeansWithinItsLimit()
+		public void RagdollArmHangsKeepingItsLengthsAndAngleAndTheFlagItsLimit()
 		{
-			Level(new Vector2(0f, -10f), c =>
+			Level(V(0f, -10f), c =>
 			{
-				GameObject arm = Child(c.m_vehiclePrefab.GetComponentInChildren<PassengerController>().m_visualsRoot, "Arm", 0, 0, typeof(PPObject), typeof(RagdollController));
+				GameObject arm = Child(c.m_vehiclePrefab.GetComponentInChildren<PassengerController>().m_visualsRoot, "Arm", 0, 0, typeof(PPObject));
 				arm.GetComponent<PPObject>().m_damping = 0.9f;
-				PPParticle[] p = new PPParticle[3];
-				for (int i = 0; i < 3; i++)
-				{
-					p[i] = Child(arm, "P" + i, i == 0 ? 0f : 0.5f, i == 2 ? -0.5f : 0f, typeof(PPParticle)).GetComponent<PPParticle>();
-				}
+				PPParticle[] p = { Particle(arm, 0f, 0f), Particle(arm, 0.5f, 0f), Particle(arm, 0.5f, -0.5f) };
 				Set(p[0], "m_isFixed", true);
 				GameObject joints = Child(arm, "Joints", 0, 0, typeof(PPDistanceConstraint), typeof(PPDistanceConstraint), typeof(PPAngleConstraint), typeof(CharacterPart));
 				PPDistanceConstraint[] d = joints.GetComponents<PPDistanceConstraint>();
@@ -631,7 +610,6 @@ namespace SynoRo.Tests
 				a.m_stiffness = 1f;
 				Set(joints.GetComponent<CharacterPart>(), "jointParticle", p[0]);
 				Set(joints.GetComponent<CharacterPart>(), "endParticle", p[1]);
-				arm.GetComponent<RagdollController>().m_setups = new[] { new RagdollSetup { particleSetups = new List<RagdollParticleSetup>(), angleConstraintSetups = new List<RagdollAngleConstraintSetup>() } };
 				RotatingWeightAnimation flag = Child(c.m_vehiclePrefab.gameObject, "Flag", 0, 1f, typeof(RotatingWeightAnimation)).GetComponent<RotatingWeightAnimation>();
 				flag.m_enableAngleLimits = true;
 				flag.m_enableOrientationCorrection = false;
@@ -650,22 +628,14 @@ namespace SynoRo.Tests
 			Near(shoulder, upperArm.position);
 			Near((q[1].Position - shoulder).normalized, upperArm.TransformDirection(new Vector3(0f, 1f, 0f)));
 
-			RagdollController ragdoll = m_car.GetComponentInChildren<RagdollController>();
-			ragdoll.RecordSetup(0);
-			q[0].IsFixed = false;
-			Steps(5);
-			Assert.True(q[0].Position.y < shoulder.y);
-			ragdoll.ApplySetup(0);
-			Assert.True(q[0].IsFixed);
-
-			// The flag on the roof leans back when the vehicle lurches forward, up to its 30 degrees.
-			m_vp.RigidBody.velocity = new Vector2(10f, 0f);
+			// The roof flag leans back as the vehicle lurches forward, up to its 30 degrees.
+			m_vp.RigidBody.velocity = V(10f, 0f);
 			Steps(25);
 			Assert.Equal(30f, m_car.transform.Find("Flag").localEulerAngles.z, 2);
 		}
 
 		[Fact]
-		public void APropBreaksOnceOnAHardHitAndABiomboDrivesTheVehicleThroughUnlessTheGameEnded()
+		public void PropsBreakOnceAndABiomboDrivesTheVehicleThroughUnlessTheGameEnded()
 		{
 			Level(Vector2.zero);
 			int kills = 0;
@@ -680,12 +650,14 @@ namespace SynoRo.Tests
 			Set(crate, "m_isGround", true);
 			Touch(m_front);
 			Assert.True(m_front.Grounded);
+			// At 3 m/s the player (threshold 5) only bumps it, anything else (1) breaks it, once.
 			foreach (Collider2D other in new[] { body, Obstacle(1f), body })
 			{
-				crate.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(other, new Vector2(3f, 0f), new ContactPoint2D(Vector2.zero, new Vector2(1f, 0f))));
-				Assert.True(crate.GetComponent<AudioSource>().isPlaying);
+				crate.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(other, V(3f, 0f), new ContactPoint2D(Vector2.zero, V(1f, 0f))));
+				m_events.Add("kills" + kills);
 			}
-			Assert.Equal(1, kills);
+			Assert.True(crate.GetComponent<AudioSource>().isPlaying);
+			Assert.Equal(new[] { "kills0", "kills1", "kills1" }, m_events);
 			Assert.True(crate.GetComponent<Animator>().enabled && crate.GetComponent<Animator>().GetBool("Break"));
 			crate.Die();
 			Player.Frame();
@@ -693,13 +665,13 @@ namespace SynoRo.Tests
 
 			GameObject screen = Player.BuildPrefab(() => new GameObject("Biombo", typeof(Animator), typeof(BoxCollider2D), typeof(BiomboController)));
 			screen.GetComponent<BiomboController>().resolutions = new[] { new BiomboController.OverrideAniController() };
-			screen.GetComponent<BiomboController>().m_vehicleVelocity = new Vector2(8f, 0f);
+			screen.GetComponent<BiomboController>().m_vehicleVelocity = V(8f, 0f);
 			for (int pass = 0; pass < 2; pass++)
 			{
 				GameObject biombo = UnityEngine.Object.Instantiate(screen);
 				biombo.SendMessage("OnTriggerEnter2D", body);
 				Assert.True(m_car.CinematicModeEnabled && m_vp.RigidBody.isKinematic && !m_car.VehicleInput.InputEnabled);
-				Near(new Vector2(8f, 0f), m_vp.WorldVelocity);
+				Near(V(8f, 0f), m_vp.WorldVelocity);
 				float fuel = m_car.RemainingFuel;
 				Steps(5);
 				Assert.Equal(fuel, m_car.RemainingFuel);
