@@ -1,5 +1,4 @@
-// The vehicle part: a level whose game controller spawns the player vehicle through the level
-// settings' VehicleCustomization, the vehicle prefab built as the prefab asset holds it.
+// The vehicle: a level whose game controller spawns the vehicle prefab, built as the asset holds it.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -16,7 +15,7 @@ namespace SynoRo.Tests
 {
 	public class VehicleTests : GameTest
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
+		const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic;
 		const float Step = 0.02f;
 
 		VehicleController m_car;
@@ -25,6 +24,11 @@ namespace SynoRo.Tests
 		Collider2D m_ground;
 		AudioSource m_sfx;
 		readonly List<string> m_events = new List<string>();
+
+		public override void Dispose()
+		{
+			Assert.Empty(Errors());
+		}
 
 		static void Set(object target, string field, object value)
 		{
@@ -139,7 +143,8 @@ namespace SynoRo.Tests
 		void Level(Vector2 gravity, Action<VehicleCustomization> edit = null)
 		{
 			Boot();
-			typeof(GameController).GetField("m_uniqueInstance", Any).SetValue(null, null);
+			typeof(SynoRoRoot).GetProperty("GameID").SetValue(null, "F0001");
+			SetStatic(typeof(GameController), "m_uniqueInstance", null);
 			VehicleCustomization custom = ScriptableObject.CreateInstance<VehicleCustomization>();
 			custom.m_vehiclePrefab = Player.BuildPrefab(BuildCar).GetComponent<VehicleController>();
 			edit?.Invoke(custom);
