@@ -222,14 +222,13 @@ namespace SynoRo.Tests
 			File.WriteAllText(SaveFile, Json.jsonEncode(new Hashtable { { "DeviceID", SystemInfo.deviceUniqueIdentifier }, { "Session", 3 },
 				{ "SessionDT", DateTime.UtcNow.AddHours(-2).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture) } }));
 			Boot();
+			Assert.Equal(4, PersistentData.Session);
 			HYRoot.PushNotification.CreateLocalNotification("Come back", 3600f);
 
-			Player.Pause(false);
-			Assert.Equal(4, PersistentData.Session);
-			Assert.Empty(Player.LocalNotifications);
 			Player.Pause(true);
 			Player.Pause(false);
 			Assert.Equal(4, PersistentData.Session);
+			Assert.Empty(Player.LocalNotifications);
 
 			Assert.Single(Player.PlayClipsEvents, e => e.StartsWith("INSTALL|"));
 			Assert.Equal(2, HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked.FindAll(e => e.Key == "om_load").Count);

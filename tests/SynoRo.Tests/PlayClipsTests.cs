@@ -134,7 +134,7 @@ namespace SynoRo.Tests
 			Assert.Equal(Local(GameChannel, "gamedb_android"), PlayClipsManager.GetFullBDPath());
 			Assert.Equal(Local(SharedChannel, "commondb_android"), PlayClipsManager.GetSharedBDPath());
 			Assert.Equal("file://" + Local(GameChannel, "clip1"), PlayClipsManager.PlayClipsWrapper.GetPlayClipPathByTag("Intro"));
-			Assert.Equal(new[] { "ACTIVATION|uandco|1|" + GameChannel + "||", "SESSION|uandco|1|" + GameChannel }, Player.PlayClipsEvents);
+			Assert.Equal(new[] { "INSTALL|uandco|1", "ACTIVATION|uandco|1|" + GameChannel + "||", "SESSION|uandco|1|" + GameChannel }, Player.PlayClipsEvents);
 			Assert.Empty(Errors());
 		}
 

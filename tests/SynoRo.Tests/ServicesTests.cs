@@ -341,6 +341,7 @@ namespace SynoRo.Tests
 			string[] events = Tracked().Select(e => e.Key + " " + string.Join(",", e.Value.Select(p => p.Key + "=" + p.Value))).ToArray();
 			Assert.Equal(new[]
 			{
+				"om_load om_bundle_version=1.0",
 				"Chapter_Purchase chapterId=G0002",
 				"Chapter_Activation chapterId=G0003",
 				"Level_Attempt chapterId=G0001,level=3,match_coins=12,progress=45.68,result=Win",

@@ -139,7 +139,7 @@ namespace SynoRo.Tests
 			Assert.StartsWith("GPA.", (string)sent["orderId"]);
 			Assert.False(PersistentData.IsPremium);
 			Assert.Equal("Purchase failed: The purchase could not be completed.", DialogTexts().Last());
-			Assert.Equal(new[] { "Chapter_Purchase" }, Tracked().Where(t => t != "om_gcm_enable"));
+			Assert.Equal(new[] { "Chapter_Purchase" }, Tracked().Where(t => t != "om_gcm_enable" && t != "om_load"));
 
 			InfluencersDB.forceValidation = false;
 			Assert.True(Run(PurchasesManager.BuyPremium("F0001")));

@@ -277,6 +277,11 @@ namespace UnityEngine
 				if (mb != null)
 				{
 					Messages.Call(mb, Messages.For(mb.GetType()).Awake);
+					// Scripts get OnApplicationPause(false) while they initialize, just after Awake.
+					if (!c.m_Destroyed)
+					{
+						Messages.Call(mb, Messages.For(mb.GetType()).OnApplicationPause, false);
+					}
 				}
 				live = go.IsLive && !c.m_Dying && !c.m_Destroyed;
 			}
