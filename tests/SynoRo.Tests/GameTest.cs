@@ -25,11 +25,13 @@ namespace SynoRo.Tests
 		{
 		}
 
-		// Launches the game from its first scene, as the example does, and runs the first frame.
+		// Launches the game from its first scene, as the example does, and runs the first frame;
+		// globals sets what a test's Globals prefab holds beyond the example's.
 		// StaticConstruct's static constructor runs once a process, so later boots run it again by hand.
-		protected static void Boot()
+		protected static void Boot(Action<GameObject> globals = null)
 		{
 			Host.RegisterPrefabs();
+			globals?.Invoke((GameObject)Resources.Load("Globals", typeof(GameObject)));
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
 				if (s_staticConstructRan)

@@ -1,0 +1,321 @@
+// Combat: definitions, shooters and guns, bullets and laser, enemies and bosses, animation events, effects.
+// A level is built as its scene and prefabs would hold it: a GameController with a visual layer and an
+// items factory, the player vehicle with an influencer who shoots, and the gameplay camera.
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using FENVEVEX;
+using SynoRo;
+using UnityEngine;
+using Xunit;
+
+namespace SynoRo.Tests
+{
+	public class CombatTests : GameTest
+	{
+		const int PlayerBullets = 8, EnemyBullets = 9, VehicleLayer = 10, EnemyLayer = 11;
+
+		GameController m_game;
+
+		public override void Dispose()
+		{
+			UserSettings.m_enemiesTakeDamage = true;
+		}
+
+		// Sets a private serialized field as the inspector does.
+		static void Set(object target, string name, object value)
+		{
+			target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+		}
+
+		static T Add<T>(string name, Transform parent, int layer = 0) where T : Component
+		{
+			GameObject go = new GameObject(name);
+			go.layer = layer;
+			if (parent != null)
+			{
+				go.transform.SetParent(parent, false);
+			}
+			return go.AddComponent<T>();
+		}
+
+		static JSonObject Json(string text)
+		{
+			return new JSonObject((Hashtable)FENVEVEX.Json.jsonDecode(text));
+		}
+
+		// A bullet definition from its config entry, added beside those the config gave.
+		static BulletDefinition AddBullet(string json)
+		{
+			BulletDefinition definition = ScriptableObject.CreateInstance<BulletDefinition>();
+			definition.InitializeFromJSon(Json(json));
+			BulletDefinitionManager.Definitions[definition.name] = definition;
+			return definition;
+		}
+
+		// The game's boot with bullet layers and the gameplay camera in Globals, a full game chosen, and the level scene.
+		void StartLevel(WeaponController influencerWeapon = null, string gameID = "F0001")
+		{
+			Physics2D.IgnoreLayerCollision(PlayerBullets, PlayerBullets);
+			Physics2D.IgnoreLayerCollision(PlayerBullets, EnemyBullets);
+			Physics2D.IgnoreLayerCollision(EnemyBullets, EnemyBullets);
+			Physics2D.IgnoreLayerCollision(PlayerBullets, VehicleLayer);
+			Physics2D.IgnoreLayerCollision(EnemyBullets, EnemyLayer);
+			FollowCamera cameraPrefab = Player.BuildPrefab(() =>
+			{
+				FollowCamera camera = Add<Camera>("GameplayCamera", null).gameObject.AddComponent<FollowCamera>();
+				camera.gameObject.tag = "MainCamera";
+				camera.transform.position = new Vector3(0f, 0f, -10f);
+				camera.m_aspectRatioCorrector = new GameObject("AspectRatioCorrector").transform;
+				camera.m_aspectRatioCorrector.SetParent(camera.transform, false);
+				CameraSettings cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
+				cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { zoom = 1f } };
+				Set(camera, "m_settings", cameraSettings);
+				camera.gameObject.AddComponent<SpotlightEffect>();
+				return camera.gameObject;
+			}).GetComponent<FollowCamera>();
+			Boot(globals =>
+			{
+				AppSettings settings = globals.GetComponent<AppSettings>();
+				settings.m_playerBulletsLayer = PlayerBullets;
+				settings.m_enemyBulletsLayer = EnemyBullets;
+				settings.m_gameplayCameraPrefab = cameraPrefab;
+				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 5f, flippedOverMaxDuration = 5f, flippedOverMaxSpeed = 1f };
+			});
+			if (HealthDefinitionManager.Definitions.Count == 0) { HealthDefinitionManager.StaticInit(); WeaponDefinitionManager.StaticInit(); BulletDefinitionManager.StaticInit(); } // TEMP until the PlayClips stand-in lands
+			Player.Frame();
+			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { gameID });
+			SynoRoRoot.ScreenOrientationManager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
+
+			VehicleCustomization customization = ScriptableObject.CreateInstance<VehicleCustomization>();
+			customization.m_vehiclePrefab = Player.BuildPrefab(BuildVehicle).GetComponent<VehicleController>();
+			SynoRoRoot.LevelSettings.settings.m_vehicleCustomization = customization;
+			SynoRoRoot.LevelSettings.settings.m_influencerWeaponPrefab = influencerWeapon;
+
+			Player.RegisterScene("Level", () =>
+			{
+				GameObject go = new GameObject("GameController");
+				m_game = go.AddComponent<GameController>();
+				m_game.m_startingPoint = new GameObject("StartingPoint").transform;
+				Set(m_game, "m_defaultVisualLayer", Add<VisualLayer>("DefaultVisualLayer", null));
+				Add<ItemsFactory>("ItemsFactory", go.transform);
+			});
+			UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Level");
+			Player.Frame();
+		}
+
+		static GameObject BuildVehicle()
+		{
+			GameObject go = new GameObject("Vehicle");
+			go.layer = VehicleLayer;
+			go.AddComponent<Rigidbody2D>().gravityScale = 0f;
+			go.AddComponent<VehiclePhysics>();
+			go.AddComponent<VehicleInput>();
+			go.AddComponent<VehicleDamage>();
+			go.AddComponent<VehicleAudio>();
+			Hitable body = Add<Hitable>("Body", go.transform, VehicleLayer);
+			body.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
+
+			PassengerController influencer = Add<PassengerController>("Influencer", go.transform, VehicleLayer);
+			influencer.gameObject.AddComponent<Rigidbody2D>();
+			influencer.m_visualsRoot = Add<Animator>("Visuals", influencer.transform).gameObject;
+			influencer.m_aimingJoint = Add<RotatingWeightAnimation>("Shoulder", influencer.transform);
+			influencer.m_aimingGameObject = Add<Animator>("Aiming", influencer.m_aimingJoint.transform).gameObject;
+			ShooterController shooter = influencer.m_aimingGameObject.AddComponent<ShooterController>();
+			shooter.m_targetCategory = ShooterController.TargetCategory.Enemies;
+			shooter.m_builtInWeapons = new ShooterController.BuiltInWeaponData[0];
+			shooter.m_weaponSpawnPoint = shooter.transform;
+
+			Seat driver = Add<Seat>("DriverSeat", go.transform);
+			Set(driver, "m_seatRole", SeatRole.Driver);
+			Seat influencerSeat = Add<Seat>("InfluencerSeat", go.transform);
+			Set(influencerSeat, "m_seatRole", SeatRole.Influencer);
+			Set(influencerSeat, "m_passenger", influencer);
+
+			VehicleController vehicle = go.AddComponent<VehicleController>();
+			vehicle.m_fuelCapacity = 1000f;
+			Set(vehicle, "m_seats", new[] { driver, influencerSeat });
+			go.GetComponent<VehiclePhysics>().m_frontWheelSetups = new VehiclePhysics.WheelSetup[0];
+			go.GetComponent<VehiclePhysics>().m_rearWheelSetups = new VehiclePhysics.WheelSetup[0];
+			return go;
+		}
+
+		// A gun firing bullets of the given definition and controller from its muzzle, as its prefab holds it.
+		static GunController GunPrefab<TBullet>(string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
+		{
+			return Player.BuildPrefab(() =>
+			{
+				GunController gun = Add<GunController>("Gun", null);
+				gun.m_weaponDefinitionName = weapon;
+				gun.m_bulletDefinitionName = bullet;
+				gun.m_bulletSpawn = new GameObject("Muzzle").transform;
+				gun.m_bulletSpawn.SetParent(gun.transform, false);
+				GameObject go = new GameObject("Bullet", typeof(Animator), typeof(CircleCollider2D));
+				go.GetComponent<CircleCollider2D>().radius = 0.1f;
+				gun.m_bulletPrefab = go.AddComponent<TBullet>();
+				return gun.gameObject;
+			}).GetComponent<GunController>();
+		}
+
+		// An enemy as its prefab holds it, placed where its path animation puts it.
+		static EnemyController SpawnEnemy(Vector3 position, string health = "Enemy")
+		{
+			EnemyController enemy = UnityEngine.Object.Instantiate(Player.BuildPrefab(() =>
+			{
+				EnemyController prefab = new GameObject("Enemy", typeof(Animator)).AddComponent<EnemyController>();
+				prefab.m_healthDefinitionName = health;
+				Add<Hitable>("Body", prefab.transform, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
+				return prefab.gameObject;
+			}).GetComponent<EnemyController>());
+			enemy.transform.position = position;
+			return enemy;
+		}
+
+		// The physics engine reports a collider entering the shooter's range trigger.
+		static void Enter(ShooterController shooter, Component target)
+		{
+			shooter.gameObject.SendMessage("OnTriggerEnter2D", target.GetComponentInChildren<Collider2D>());
+		}
+
+		ShooterController InfluencerShooter
+		{
+			get { return m_game.PlayerVehicleController.Seats[SeatRole.Influencer].Passenger.ShooterController; }
+		}
+
+		[Fact]
+		public void InfluencerShootsTheNearestEnemyInRangeUntilItDies()
+		{
+			StartLevel(GunPrefab<LinearMotionBulletController>());
+			ShooterController shooter = InfluencerShooter;
+			GunController gun = shooter.GetComponentInChildren<GunController>();
+			EnemyController far = SpawnEnemy(new Vector3(12f, 0f, 0f)), near = SpawnEnemy(new Vector3(8f, 2f, 0f));
+			float angle = -1f;
+			shooter.AimAngleChangedEvent.AddListener(a => angle = a);
+			int shots = 0, kills = 0;
+			gun.WeaponFiredEvent.AddListener(() => shots++);
+			m_game.EnemyKilled.AddListener(() => kills++);
+			Enter(shooter, far);
+			Enter(shooter, near);
+
+			Player.Frame();
+			Assert.Equal(284.04f, angle, 2);
+			Assert.Same(near.GetComponentInChildren<Hitable>().gameObject, gun.Target);
+			Assert.Equal(1, shots);
+			BulletController bullet = UnityEngine.Object.FindObjectsOfType<BulletController>()[0];
+			Assert.Equal(PlayerBullets, bullet.gameObject.layer);
+			Assert.True(Player.RunUntil(() => near.GetComponent<Animator>().GetBool("Hit"), 60));
+			Assert.True(Player.RunUntil(() => kills == 1, 600));
+			Assert.Equal(10, shots);
+			foreach (var e in Player.Logs) Console.WriteLine(e);
+		}
+		static WeaponDefinition AddWeapon(string json)
+		{
+			WeaponDefinition definition = ScriptableObject.CreateInstance<WeaponDefinition>();
+			definition.InitializeFromJSon(Json(json));
+			WeaponDefinitionManager.Definitions[definition.name] = definition;
+			return definition;
+		}
+
+		class Near : System.Collections.Generic.IEqualityComparer<float>
+		{
+			public bool Equals(float a, float b) { return Math.Abs(a - b) < 0.1f; }
+			public int GetHashCode(float a) { return 0; }
+		}
+
+		static float Angle(BulletController bullet)
+		{
+			return (float)Math.Atan2(bullet.WorldDirection.y, bullet.WorldDirection.x) * Mathf.Rad2Deg;
+		}
+
+		[Fact]
+		public void ShooterTargetsVulnerableTargetsInTheSafeframeAndTellsWhenItGainsOrLosesOne()
+		{
+			StartLevel(GunPrefab<LinearMotionBulletController>());
+			ShooterController shooter = InfluencerShooter;
+			WeaponController gun = shooter.GetComponentInChildren<WeaponController>();
+			EnemyController shielded = SpawnEnemy(new Vector3(5f, 0f, 0f)), offscreen = SpawnEnemy(new Vector3(30f, 0f, 0f)), enemy = SpawnEnemy(new Vector3(10f, 0f, 0f));
+			shielded.GetComponentInChildren<Hitable>().m_damageMultiplier = 0f;
+			System.Collections.Generic.List<bool> acquired = new System.Collections.Generic.List<bool>();
+			shooter.TargetAcquiredEvent.AddListener(acquired.Add);
+			Enter(shooter, shielded);
+			Enter(shooter, offscreen);
+			Player.RunFrames(2);
+			Assert.False(gun.IsTriggerPulled);
+			Assert.False(shooter.HasNearbyTargets && acquired.Count > 0);
+
+			Enter(shooter, enemy);
+			Player.RunFrames(3);
+			Assert.True(gun.IsTriggerPulled);
+			shooter.m_shootingEnabled = false;
+			shooter.IgnoreTargets = true;
+			Player.Frame();
+			Assert.Null(gun.Target);
+			shooter.IgnoreTargets = false;
+			Player.Frame();
+			Assert.False(gun.IsTriggerPulled);
+			Assert.NotNull(gun.Target);
+			shooter.gameObject.SendMessage("OnTriggerExit2D", enemy.GetComponentInChildren<Collider2D>());
+			Player.Frame();
+			Assert.Null(gun.Target);
+			Assert.Equal(new[] { true, false, true, false }, acquired);
+		}
+
+		[Fact]
+		public void GunAimsAsItsShooterSaysAndShootsAsItsWeaponDefinitionSays()
+		{
+			AddWeapon("{\"ID\":\"Triple\",\"RandomAngle\":false,\"BulletsDispersionAngle\":10,\"BulletsPerShot\":\"ThreeBullets\",\"DelayBetweenShots\":0.25}");
+			AddWeapon("{\"ID\":\"Spread\",\"RandomAngle\":true,\"BulletsDispersionAngle\":20,\"BulletsPerShot\":\"OneBullet\",\"DelayBetweenShots\":1}");
+			StartLevel(GunPrefab<LinearMotionBulletController>("Triple"));
+			ShooterController shooter = InfluencerShooter;
+			EnemyController enemy = SpawnEnemy(new Vector3(8f, 2f, 0f));
+			int shots = 0;
+			shooter.GetComponentInChildren<WeaponController>().WeaponFiredEvent.AddListener(() => shots++);
+			Enter(shooter, enemy);
+			Player.Frame();
+			BulletController[] bullets = UnityEngine.Object.FindObjectsOfType<BulletController>();
+			Assert.Equal(3, bullets.Length);
+			float aim = (float)Math.Atan2(2f, 8f) * Mathf.Rad2Deg;
+			Assert.Equal(new[] { aim - 10f, aim, aim + 10f }, bullets.Select(Angle).OrderBy(a => a), new Near());
+			Player.RunFrames(59);
+			Assert.Equal(4, shots);
+
+			shooter.m_aimEnabled = false;
+			shooter.ChangeWeapon(GunPrefab<LinearMotionBulletController>("Spread"));
+			foreach (BulletController b in UnityEngine.Object.FindObjectsOfType<BulletController>()) UnityEngine.Object.Destroy(b.gameObject);
+			Player.RunFrames(2);
+			float angle = Angle(UnityEngine.Object.FindObjectsOfType<BulletController>()[0]);
+			Assert.InRange(angle, -10f, 10f);
+			Assert.NotEqual(0f, angle);
+		}
+
+		[Theory, InlineData(true), InlineData(false)]
+		public void PredictedAimHitsATargetThatTheCurrentAimMisses(bool predict)
+		{
+			{
+				StartLevel();
+				InfluencerShooter.predictTargetPos = predict;
+				InfluencerShooter.ChangeWeapon(GunPrefab<LinearMotionBulletController>());
+				EnemyController enemy = SpawnEnemy(new Vector3(8f, 0f, 0f));
+				Func<bool> moveUntilHit = () =>
+				{
+					enemy.transform.position += new Vector3(0f, 4f * Time.deltaTime, 0f);
+					return enemy.GetComponent<Animator>().GetBool("Hit");
+				};
+				Player.RunUntil(moveUntilHit, 5);
+				Enter(InfluencerShooter, enemy);
+				bool hit = Player.RunUntil(moveUntilHit, 60);
+				Assert.Equal(predict, hit);
+			}
+		}
+
+		[Fact]
+		public void Smoke()
+		{
+			StartLevel();
+			Player.RunFrames(10);
+			foreach (var e in Player.Logs) Console.WriteLine(e);
+			Console.WriteLine(m_game.gameStatus + " " + m_game.Camera.transform.position.x+ " " + m_game.Camera.transform.position.y + " " + Screen.width + "x" + Screen.height);
+		}
+	}
+}
