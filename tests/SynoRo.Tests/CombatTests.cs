@@ -40,17 +40,12 @@ namespace SynoRo.Tests
 			return go.AddComponent<T>();
 		}
 
-		static JSonObject Json(string text)
+		// A definition from its config entry (' for "), added beside those the config gave.
+		static T Define<T>(System.Collections.Generic.Dictionary<string, T> definitions, string json) where T : ScriptableObject
 		{
-			return new JSonObject((Hashtable)FENVEVEX.Json.jsonDecode(text));
-		}
-
-		// A bullet definition from its config entry, added beside those the config gave.
-		static BulletDefinition AddBullet(string json)
-		{
-			BulletDefinition definition = ScriptableObject.CreateInstance<BulletDefinition>();
-			definition.InitializeFromJSon(Json(json));
-			BulletDefinitionManager.Definitions[definition.name] = definition;
+			T definition = ScriptableObject.CreateInstance<T>();
+			typeof(T).GetMethod("InitializeFromJSon").Invoke(definition, new object[] { new JSonObject((Hashtable)FENVEVEX.Json.jsonDecode(json.Replace('\'', '"'))) });
+			definitions[definition.name] = definition;
 			return definition;
 		}
 
@@ -83,7 +78,7 @@ namespace SynoRo.Tests
 				settings.m_gameplayCameraPrefab = cameraPrefab;
 				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 5f, flippedOverMaxDuration = 5f, flippedOverMaxSpeed = 1f };
 			});
-			if (HealthDefinitionManager.Definitions.Count == 0) { HealthDefinitionManager.StaticInit(); WeaponDefinitionManager.StaticInit(); BulletDefinitionManager.StaticInit(); } // TEMP until the PlayClips stand-in lands
+			if (!HealthDefinitionManager.Definitions.ContainsKey("Enemy")) { HealthDefinitionManager.StaticInit(); WeaponDefinitionManager.StaticInit(); BulletDefinitionManager.StaticInit(); } // TEMP until the PlayClips stand-in lands
 			Player.Frame();
 			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { gameID });
 			SynoRoRoot.ScreenOrientationManager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
@@ -141,31 +136,33 @@ namespace SynoRo.Tests
 			return go;
 		}
 
-		// A gun firing bullets of the given definition and controller from its muzzle, as its prefab holds it.
+		// A gun firing bullets of the given definitions and controller from its muzzle, as its prefab holds it.
+		static GunController Gun<TBullet>(Transform parent, string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
+		{
+			GunController gun = Add<GunController>("Gun", parent);
+			gun.m_weaponDefinitionName = weapon;
+			gun.m_bulletDefinitionName = bullet;
+			gun.m_bulletSpawn = Add<Transform>("Muzzle", gun.transform);
+			GameObject go = Player.BuildPrefab(() => new GameObject("Bullet", typeof(Animator), typeof(CircleCollider2D)));
+			go.GetComponent<CircleCollider2D>().radius = 0.1f;
+			gun.m_bulletPrefab = go.AddComponent<TBullet>();
+			return gun;
+		}
+
 		static GunController GunPrefab<TBullet>(string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
 		{
-			return Player.BuildPrefab(() =>
-			{
-				GunController gun = Add<GunController>("Gun", null);
-				gun.m_weaponDefinitionName = weapon;
-				gun.m_bulletDefinitionName = bullet;
-				gun.m_bulletSpawn = new GameObject("Muzzle").transform;
-				gun.m_bulletSpawn.SetParent(gun.transform, false);
-				GameObject go = new GameObject("Bullet", typeof(Animator), typeof(CircleCollider2D));
-				go.GetComponent<CircleCollider2D>().radius = 0.1f;
-				gun.m_bulletPrefab = go.AddComponent<TBullet>();
-				return gun.gameObject;
-			}).GetComponent<GunController>();
+			return Player.BuildPrefab(() => Gun<TBullet>(null, weapon, bullet).gameObject).GetComponent<GunController>();
 		}
 
 		// An enemy as its prefab holds it, placed where its path animation puts it.
-		static EnemyController SpawnEnemy(Vector3 position, string health = "Enemy")
+		static EnemyController SpawnEnemy(Vector3 position, string health = "Enemy", Action<EnemyController> build = null)
 		{
 			EnemyController enemy = UnityEngine.Object.Instantiate(Player.BuildPrefab(() =>
 			{
 				EnemyController prefab = new GameObject("Enemy", typeof(Animator)).AddComponent<EnemyController>();
 				prefab.m_healthDefinitionName = health;
 				Add<Hitable>("Body", prefab.transform, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
+				build?.Invoke(prefab);
 				return prefab.gameObject;
 			}).GetComponent<EnemyController>());
 			enemy.transform.position = position;
@@ -209,14 +206,6 @@ namespace SynoRo.Tests
 			Assert.Equal(10, shots);
 			foreach (var e in Player.Logs) Console.WriteLine(e);
 		}
-		static WeaponDefinition AddWeapon(string json)
-		{
-			WeaponDefinition definition = ScriptableObject.CreateInstance<WeaponDefinition>();
-			definition.InitializeFromJSon(Json(json));
-			WeaponDefinitionManager.Definitions[definition.name] = definition;
-			return definition;
-		}
-
 		class Near : System.Collections.Generic.IEqualityComparer<float>
 		{
 			public bool Equals(float a, float b) { return Math.Abs(a - b) < 0.1f; }
@@ -264,8 +253,8 @@ namespace SynoRo.Tests
 		[Fact]
 		public void GunAimsAsItsShooterSaysAndShootsAsItsWeaponDefinitionSays()
 		{
-			AddWeapon("{\"ID\":\"Triple\",\"RandomAngle\":false,\"BulletsDispersionAngle\":10,\"BulletsPerShot\":\"ThreeBullets\",\"DelayBetweenShots\":0.25}");
-			AddWeapon("{\"ID\":\"Spread\",\"RandomAngle\":true,\"BulletsDispersionAngle\":20,\"BulletsPerShot\":\"OneBullet\",\"DelayBetweenShots\":1}");
+			Define(WeaponDefinitionManager.Definitions, "{'ID':'Triple','RandomAngle':false,'BulletsDispersionAngle':10,'BulletsPerShot':'ThreeBullets','DelayBetweenShots':0.25}");
+			Define(WeaponDefinitionManager.Definitions, "{'ID':'Spread','RandomAngle':true,'BulletsDispersionAngle':20,'BulletsPerShot':'OneBullet','DelayBetweenShots':1}");
 			StartLevel(GunPrefab<LinearMotionBulletController>("Triple"));
 			ShooterController shooter = InfluencerShooter;
 			EnemyController enemy = SpawnEnemy(new Vector3(8f, 2f, 0f));
@@ -307,6 +296,158 @@ namespace SynoRo.Tests
 				bool hit = Player.RunUntil(moveUntilHit, 60);
 				Assert.Equal(predict, hit);
 			}
+		}
+
+		[Fact]
+		public void EnemyTurretShootsThePlayerVehicleThroughOtherEnemies()
+		{
+			StartLevel(GunPrefab<LinearMotionBulletController>());
+			EnemyController other = SpawnEnemy(new Vector3(5f, 0f, 0f));
+			EnemyController turret = SpawnEnemy(new Vector3(10f, 0f, 0f), build: enemy =>
+			{
+				ShooterController shooter = Add<ShooterController>("Turret", enemy.transform);
+				shooter.m_targetCategory = ShooterController.TargetCategory.Player;
+				shooter.m_animator = enemy.GetComponent<Animator>();
+				shooter.m_animatorFireParameter = "Fire";
+				shooter.m_defaultBuiltInWeapon = 0;
+				shooter.m_builtInWeapons = new[] { new ShooterController.BuiltInWeaponData { weaponController = Gun<LinearMotionBulletController>(shooter.transform) } };
+			});
+			int bulletHits = 0;
+			m_game.VehicleTookDamage.AddListener(source => bulletHits += source == (int)VehicleDamage.DamageSource.Bullet ? 1 : 0);
+
+			Assert.True(Player.RunUntil(() => bulletHits > 0, 60));
+			Assert.True(turret.GetComponent<Animator>().GetBool("Fire"));
+			Assert.False(other.GetComponent<Animator>().GetBool("Hit"));
+			Assert.Equal(EnemyBullets, UnityEngine.Object.FindObjectsOfType<BulletController>()[0].gameObject.layer);
+		}
+
+		[Fact]
+		public void ShootersChangeWeaponsAndEnemyGunsUseTheLiteWorldsDefinitions()
+		{
+			Define(HealthDefinitionManager.Definitions, "{'ID':'Enemy_W2','Health':50}");
+			WeaponDefinition enemyWeapon = Define(WeaponDefinitionManager.Definitions, "{'ID':'Gun_W2','RandomAngle':false,'BulletsDispersionAngle':0,'BulletsPerShot':'OneBullet','DelayBetweenShots':2}");
+			Define(BulletDefinitionManager.Definitions, "{'ID':'Standard_W2','BulletType':'LinearMotionBullet','MaxRange':20,'DamageDealt':1,'BlockedByShieldsOnly':false,'InitialPauseDuration':0,'EnableExplosion':'Never','ExplosionRadius':0,'ExplosionDamage':0,'Speed':5}");
+			StartLevel(GunPrefab<LinearMotionBulletController>(), "A0001");
+			SynoRoRoot.Loader.ActiveLevel = 7;
+			ShooterController shooter = null;
+			GunController[] guns = new GunController[2];
+			SpawnEnemy(new Vector3(10f, 0f, 0f), "Enemy", enemy =>
+			{
+				shooter = Add<ShooterController>("Turret", enemy.transform);
+				shooter.m_targetCategory = ShooterController.TargetCategory.Player;
+				shooter.m_defaultBuiltInWeapon = 0;
+				guns[0] = Gun<LinearMotionBulletController>(shooter.transform);
+				guns[1] = Gun<LinearMotionBulletController>(shooter.transform);
+				shooter.m_builtInWeapons = guns.Select(g => new ShooterController.BuiltInWeaponData { weaponController = g }).ToArray();
+			});
+			shooter = UnityEngine.Object.FindObjectsOfType<ShooterController>().Single(x => x.m_targetCategory == ShooterController.TargetCategory.Player);
+			guns = shooter.GetComponentsInChildren<GunController>(true);
+			Player.Frame();
+			Assert.Same(WeaponDefinitionManager.FindDefinition("Gun"), InfluencerShooter.GetComponentInChildren<WeaponController>().WeaponDefinition);
+			Assert.Same(enemyWeapon, guns[0].WeaponDefinition);
+			Assert.True(guns[0].gameObject.activeSelf && !guns[1].gameObject.activeSelf);
+
+			shooter.ChangeBuiltInWeapon(1);
+			Assert.True(!guns[0].gameObject.activeSelf && guns[1].gameObject.activeSelf);
+			Player.Frame();
+			Assert.True(guns[1].IsTriggerPulled);
+			Assert.Equal(AimType.PredictedTargetPosition, guns[1].AimType);
+
+			WeaponController first = InfluencerShooter.GetComponentInChildren<WeaponController>();
+			InfluencerShooter.ChangeWeapon(GunPrefab<HomingBulletController>());
+			Player.Frame();
+			Assert.True(first == null);
+			WeaponController second = InfluencerShooter.GetComponentInChildren<WeaponController>();
+			Assert.Equal(PlayerBullets, second.BulletsLayer);
+			InfluencerShooter.ChangeWeapon(null);
+			Player.Frame();
+			Assert.True(second == null);
+		}
+
+		// A level whose influencer fires bullets 'B' of the given type with the given controller at the first of
+		// the enemies placed (health 15): the others are only in the way.
+		EnemyController[] Shoot<TBullet>(string type, string settings, params Vector3[] enemies) where TBullet : BulletController
+		{
+			Define(HealthDefinitionManager.Definitions, "{'ID':'Weak','Health':15}");
+			Define(BulletDefinitionManager.Definitions, "{'ID':'B','BulletType':'" + type + "','MaxRange':20,'DamageDealt':10,'BlockedByShieldsOnly':false,'InitialPauseDuration':0,'EnableExplosion':'Never','ExplosionRadius':0,'ExplosionDamage':0,'Speed':15,'Duration':1,'Gravity':-9.8,'AngularSpeed':0,'Length':20," + settings + "}");
+			StartLevel(GunPrefab<TBullet>("Gun", "B"));
+			EnemyController[] placed = enemies.Select(p => SpawnEnemy(p, "Weak")).ToArray();
+			Enter(InfluencerShooter, placed[0]);
+			return placed;
+		}
+
+		static bool Dead(EnemyController enemy)
+		{
+			return enemy.GetComponent<Animator>().GetBool("Dead");
+		}
+
+		static bool Hit(Component thing)
+		{
+			return thing.GetComponent<Animator>().GetBool("Hit");
+		}
+
+		static void Shield(EnemyController enemy)
+		{
+			enemy.GetComponentInChildren<Hitable>().m_damageMultiplier = 0f;
+		}
+
+		[Fact]
+		public void ExplosionsDamageWhatTheySeeInRange()
+		{
+			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'EnableExplosion':'OnHit','ExplosionRadius':3,'ExplosionDamage':15", new Vector3(8f, 0f, 0f), new Vector3(8.5f, 2f, 0f), new Vector3(9.5f, 0f, 0f), new Vector3(10.5f, 0f, 0f));
+			Shield(e[2]);
+			Assert.True(Player.RunUntil(() => Dead(e[0]), 60));
+			Assert.True(Dead(e[1]));
+			Assert.False(Hit(e[3]) || Dead(e[3]));
+		}
+
+		[Fact]
+		public void ExplosionsAtTheEndOfTheRangeWhenAlwaysOn()
+		{
+			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'MaxRange':3,'EnableExplosion':'Always','ExplosionRadius':2.5,'ExplosionDamage':20", new Vector3(12f, 0f, 0f), new Vector3(3f, 2f, 0f));
+			Assert.True(Player.RunUntil(() => Dead(e[1]), 30));
+			Assert.True(UnityEngine.Object.FindObjectsOfType<BulletController>()[0].GetComponent<Animator>().GetBool("Disappear"));
+			Assert.False(Hit(e[0]));
+		}
+
+		[Fact]
+		public void PiercingBulletsDamageEachTargetOnceUntilAShieldStopsThem()
+		{
+			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'BlockedByShieldsOnly':true", new Vector3(7f, 0f, 0f), new Vector3(9f, 0f, 0f), new Vector3(11f, 0f, 0f), new Vector3(13f, 0f, 0f));
+			Shield(e[2]);
+			BulletController bullet = null;
+			Assert.True(Player.RunUntil(() => (bullet = UnityEngine.Object.FindObjectsOfType<BulletController>().FirstOrDefault()) != null && Hit(bullet), 60));
+			Assert.True(Hit(e[0]) && Hit(e[1]) && !Dead(e[0]) && !Dead(e[1]) && !Hit(e[3]));
+			Assert.InRange(bullet.transform.position.x, 10f, 10.5f);
+		}
+
+		[Fact]
+		public void ParabolicBulletsArcOntoTheTargetInTheirDuration()
+		{
+			EnemyController[] e = Shoot<ParabolicMotionBulletController>("ParabollicMotionBullet", "'Duration':1", new Vector3(8f, 0f, 0f));
+			float top = 0f;
+			Assert.False(Player.RunUntil(() => { top = Math.Max(top, UnityEngine.Object.FindObjectsOfType<BulletController>()[0].transform.position.y); return Hit(e[0]); }, 50));
+			Assert.True(Player.RunUntil(() => Hit(e[0]), 20));
+			Assert.InRange(top, 1f, 1.5f);
+		}
+
+		[Fact]
+		public void HomingBulletsTurnTowardsTheirTarget()
+		{
+			EnemyController[] e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':180", new Vector3(3f, 4f, 0f));
+			InfluencerShooter.m_aimEnabled = false;
+			InfluencerShooter.ChangeWeapon(GunPrefab<HomingBulletController>("Gun", "B"));
+			Assert.True(Player.RunUntil(() => Hit(e[0]), 60));
+		}
+
+		[Fact]
+		public void LaserDamagesAlongTheBeamUpToAShield()
+		{
+			EnemyController[] e = Shoot<LaserBeamController>("LaserBeam", "'DamageDealt':20", new Vector3(8f, 0f, 0f), new Vector3(10f, 0f, 0f), new Vector3(12f, 0f, 0f), new Vector3(14f, 0f, 0f));
+			Shield(e[2]);
+			Player.Frame();
+			LaserBeamController beam = UnityEngine.Object.FindObjectsOfType<LaserBeamController>()[0];
+			Assert.True(Hit(beam) && Dead(e[0]) && Dead(e[1]) && !Hit(e[3]));
 		}
 
 		[Fact]
