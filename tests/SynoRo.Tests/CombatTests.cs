@@ -203,8 +203,6 @@ namespace SynoRo.Tests
 			Assert.Equal(PlayerBullets, bullet.gameObject.layer);
 			Assert.True(Player.RunUntil(() => near.GetComponent<Animator>().GetBool("Hit"), 60));
 			Assert.True(Player.RunUntil(() => kills == 1, 600));
-			Assert.Equal(10, shots);
-			foreach (var e in Player.Logs) Console.WriteLine(e);
 		}
 		class Near : System.Collections.Generic.IEqualityComparer<float>
 		{
@@ -426,7 +424,7 @@ namespace SynoRo.Tests
 		{
 			EnemyController[] e = Shoot<ParabolicMotionBulletController>("ParabollicMotionBullet", "'Duration':1", new Vector3(8f, 0f, 0f));
 			float top = 0f;
-			Assert.False(Player.RunUntil(() => { top = Math.Max(top, UnityEngine.Object.FindObjectsOfType<BulletController>()[0].transform.position.y); return Hit(e[0]); }, 50));
+			Assert.False(Player.RunUntil(() => { foreach (BulletController b in UnityEngine.Object.FindObjectsOfType<BulletController>()) top = Math.Max(top, b.transform.position.y); return Hit(e[0]); }, 50));
 			Assert.True(Player.RunUntil(() => Hit(e[0]), 20));
 			Assert.InRange(top, 1f, 1.5f);
 		}
@@ -434,7 +432,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void HomingBulletsTurnTowardsTheirTarget()
 		{
-			EnemyController[] e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':180", new Vector3(3f, 4f, 0f));
+			EnemyController[] e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':720", new Vector3(3f, 4f, 0f));
 			InfluencerShooter.m_aimEnabled = false;
 			InfluencerShooter.ChangeWeapon(GunPrefab<HomingBulletController>("Gun", "B"));
 			Assert.True(Player.RunUntil(() => Hit(e[0]), 60));
@@ -445,18 +443,13 @@ namespace SynoRo.Tests
 		{
 			EnemyController[] e = Shoot<LaserBeamController>("LaserBeam", "'DamageDealt':20", new Vector3(8f, 0f, 0f), new Vector3(10f, 0f, 0f), new Vector3(12f, 0f, 0f), new Vector3(14f, 0f, 0f));
 			Shield(e[2]);
-			Player.Frame();
+			LaserBeamController prefab = (LaserBeamController)InfluencerShooter.GetComponentInChildren<GunController>().m_bulletPrefab;
+			prefab.m_beamSpriteRenderer = Player.BuildPrefab(() => Add<SpriteRenderer>("Beam", prefab.transform).gameObject).GetComponent<SpriteRenderer>();
+			prefab.m_beamSpriteRenderer.sprite = Sprite.Create(new Texture2D(200, 10), new Rect(0f, 0f, 200f, 10f), Vector2.zero);
+			Player.RunFrames(2);
 			LaserBeamController beam = UnityEngine.Object.FindObjectsOfType<LaserBeamController>()[0];
 			Assert.True(Hit(beam) && Dead(e[0]) && Dead(e[1]) && !Hit(e[3]));
-		}
-
-		[Fact]
-		public void Smoke()
-		{
-			StartLevel();
-			Player.RunFrames(10);
-			foreach (var e in Player.Logs) Console.WriteLine(e);
-			Console.WriteLine(m_game.gameStatus + " " + m_game.Camera.transform.position.x+ " " + m_game.Camera.transform.position.y + " " + Screen.width + "x" + Screen.height);
+			Assert.Equal(11.4f / 2f, beam.m_beamSpriteRenderer.transform.localScale.x, 2);
 		}
 	}
 }

@@ -2,6 +2,7 @@
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
 using System.Collections.Generic;
+using System.Reflection.Emit;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -36,7 +37,12 @@ namespace SynoRo.Tests
 			{
 				if (s_staticConstructRan)
 				{
-					typeof(StaticConstruct).TypeInitializer.Invoke(null, null);
+					// Reflection's TypeInitializer.Invoke no longer reruns a type initializer that has run: call it from IL.
+					DynamicMethod rerun = new DynamicMethod("RerunStaticConstruct", null, System.Type.EmptyTypes, typeof(StaticConstruct).Module, true);
+					ILGenerator il = rerun.GetILGenerator();
+					il.Emit(OpCodes.Call, typeof(StaticConstruct).TypeInitializer);
+					il.Emit(OpCodes.Ret);
+					rerun.Invoke(null, null);
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();
