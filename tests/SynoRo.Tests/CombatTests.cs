@@ -78,7 +78,6 @@ namespace SynoRo.Tests
 				settings.m_gameplayCameraPrefab = cameraPrefab;
 				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 5f, flippedOverMaxDuration = 5f, flippedOverMaxSpeed = 1f };
 			});
-			if (!HealthDefinitionManager.Definitions.ContainsKey("Enemy")) { HealthDefinitionManager.StaticInit(); WeaponDefinitionManager.StaticInit(); BulletDefinitionManager.StaticInit(); } // TEMP until the PlayClips stand-in lands
 			Player.Frame();
 			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { gameID });
 			SynoRoRoot.ScreenOrientationManager.DesiredOrientation = SynoRoScreenOrientation.Landscape;

@@ -1,8 +1,9 @@
 // Test base: each test starts on a fresh engine stand-in (objects, clock, PlayerPrefs, a new
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
+using System.Collections;
 using System.Collections.Generic;
-using System.Reflection.Emit;
+using System.Reflection;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -20,6 +21,14 @@ namespace SynoRo.Tests
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
 			BulletDefinitionManager.Definitions.Clear();
+			SetStatic(typeof(PersistentData), "data", new Hashtable());
+			SetStatic(typeof(FENVEVEX.IMessageBox), "currentWindow", 0);
+			SetStatic(typeof(FENVEVEX.IMessageBox), "totalWindows", 0);
+		}
+
+		protected static void SetStatic(System.Type type, string name, object value)
+		{
+			type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 		}
 
 		public virtual void Dispose()
@@ -28,8 +37,8 @@ namespace SynoRo.Tests
 
 		// Launches the game from its first scene, as the example does, and runs the first frame;
 		// globals sets what a test's Globals prefab holds beyond the example's.
-		// StaticConstruct's static constructor runs once a process, so later boots run it again by hand.
-		protected static void Boot(Action<GameObject> globals = null)
+		// StaticConstruct's static constructor runs once a process, so later boots run its code again by hand.
+		protected static unsafe void Boot(Action<GameObject> globals = null)
 		{
 			Host.RegisterPrefabs();
 			globals?.Invoke((GameObject)Resources.Load("Globals", typeof(GameObject)));
@@ -37,12 +46,7 @@ namespace SynoRo.Tests
 			{
 				if (s_staticConstructRan)
 				{
-					// Reflection's TypeInitializer.Invoke no longer reruns a type initializer that has run: call it from IL.
-					DynamicMethod rerun = new DynamicMethod("RerunStaticConstruct", null, System.Type.EmptyTypes, typeof(StaticConstruct).Module, true);
-					ILGenerator il = rerun.GetILGenerator();
-					il.Emit(OpCodes.Call, typeof(StaticConstruct).TypeInitializer);
-					il.Emit(OpCodes.Ret);
-					rerun.Invoke(null, null);
+					((delegate*<void>)typeof(StaticConstruct).TypeInitializer.MethodHandle.GetFunctionPointer())();
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();
