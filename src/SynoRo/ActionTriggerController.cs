@@ -162,7 +162,7 @@ namespace SynoRo
 				GameObject boss = InstantiatePrefab(settings);
 				m_instantiatedPrefabs[ne - 1] = boss;
 				// Registers the boss and makes this trigger the end-of-level marker.
-				GameController.Instance.ConfigureBoss(boss.GetComponentInChildren<BossController>());
+				GameController.Instance.ConfigureBoss(boss.GetComponentInChildren<BossController>(true));
 				GameController.Instance.EndOfLevelMarker = this.gameObject;
 			}
 

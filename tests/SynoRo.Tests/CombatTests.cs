@@ -50,7 +50,7 @@ namespace SynoRo.Tests
 		}
 
 		// The game's boot with bullet layers and the gameplay camera in Globals, a full game chosen, and the level scene.
-		void StartLevel(WeaponController influencerWeapon = null, string gameID = "F0001")
+		void StartLevel(WeaponController influencerWeapon = null, string gameID = "F0001", Action level = null)
 		{
 			Physics2D.IgnoreLayerCollision(PlayerBullets, PlayerBullets);
 			Physics2D.IgnoreLayerCollision(PlayerBullets, EnemyBullets);
@@ -77,6 +77,7 @@ namespace SynoRo.Tests
 				settings.m_enemyBulletsLayer = EnemyBullets;
 				settings.m_gameplayCameraPrefab = cameraPrefab;
 				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 5f, flippedOverMaxDuration = 5f, flippedOverMaxSpeed = 1f };
+				Set(settings, "m_items", new[] { Player.BuildPrefab(() => Add<SpriteRenderer>("Sprite", new GameObject("Coin", typeof(Animator), typeof(CoinController)).transform).transform.parent.gameObject) });
 			});
 			Player.Frame();
 			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { gameID });
@@ -93,7 +94,8 @@ namespace SynoRo.Tests
 				m_game = go.AddComponent<GameController>();
 				m_game.m_startingPoint = new GameObject("StartingPoint").transform;
 				Set(m_game, "m_defaultVisualLayer", Add<VisualLayer>("DefaultVisualLayer", null));
-				Add<ItemsFactory>("ItemsFactory", go.transform);
+				Set(Add<ItemsFactory>("ItemsFactory", go.transform), "m_SpriteItems", new Sprite[1]);
+				level?.Invoke();
 			});
 			UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Level");
 			Player.Frame();
@@ -110,6 +112,8 @@ namespace SynoRo.Tests
 			go.AddComponent<VehicleAudio>();
 			Hitable body = Add<Hitable>("Body", go.transform, VehicleLayer);
 			body.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
+			go.GetComponent<VehicleDamage>().m_lifeDeterminedByPart = body.gameObject.AddComponent<DamageablePart>();
+			go.GetComponent<VehicleDamage>().m_lifeDeterminedByPart.m_life = 100f;
 
 			PassengerController influencer = Add<PassengerController>("Influencer", go.transform, VehicleLayer);
 			influencer.gameObject.AddComponent<Rigidbody2D>();
@@ -153,17 +157,23 @@ namespace SynoRo.Tests
 			return Player.BuildPrefab(() => Gun<TBullet>(null, weapon, bullet).gameObject).GetComponent<GunController>();
 		}
 
-		// An enemy as its prefab holds it, placed where its path animation puts it.
-		static EnemyController SpawnEnemy(Vector3 position, string health = "Enemy", Action<EnemyController> build = null)
+		// An enemy as its prefab holds it.
+		static GameObject EnemyPrefab(string health = "Enemy", Action<EnemyController> build = null)
 		{
-			EnemyController enemy = UnityEngine.Object.Instantiate(Player.BuildPrefab(() =>
+			return Player.BuildPrefab(() =>
 			{
 				EnemyController prefab = new GameObject("Enemy", typeof(Animator)).AddComponent<EnemyController>();
 				prefab.m_healthDefinitionName = health;
 				Add<Hitable>("Body", prefab.transform, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
 				build?.Invoke(prefab);
 				return prefab.gameObject;
-			}).GetComponent<EnemyController>());
+			});
+		}
+
+		// An enemy placed where its path animation puts it.
+		static EnemyController SpawnEnemy(Vector3 position, string health = "Enemy", Action<EnemyController> build = null)
+		{
+			EnemyController enemy = UnityEngine.Object.Instantiate(EnemyPrefab(health, build)).GetComponent<EnemyController>();
 			enemy.transform.position = position;
 			return enemy;
 		}
@@ -202,6 +212,7 @@ namespace SynoRo.Tests
 			Assert.Equal(PlayerBullets, bullet.gameObject.layer);
 			Assert.True(Player.RunUntil(() => near.GetComponent<Animator>().GetBool("Hit"), 60));
 			Assert.True(Player.RunUntil(() => kills == 1, 600));
+			Assert.Empty(Errors());
 		}
 		class Near : System.Collections.Generic.IEqualityComparer<float>
 		{
@@ -449,6 +460,111 @@ namespace SynoRo.Tests
 			LaserBeamController beam = UnityEngine.Object.FindObjectsOfType<LaserBeamController>()[0];
 			Assert.True(Hit(beam) && Dead(e[0]) && Dead(e[1]) && !Hit(e[3]));
 			Assert.Equal(11.4f / 2f, beam.m_beamSpriteRenderer.transform.localScale.x, 2);
+		}
+
+		// An action trigger of the level, as the scene holds it, that the player vehicle enters once the level runs.
+		ActionTriggerController Trigger(Action<ActionTriggerController> build)
+		{
+			ActionTriggerController trigger = Add<ActionTriggerController>("Trigger", null);
+			trigger.m_prefabsToInstantiate = new ActionTriggerController.EnemiesSpawnSettings[0];
+			trigger.m_gameObjectsToEnabled = new GameObject[0];
+			build(trigger);
+			return trigger;
+		}
+
+		void EnterTrigger(ActionTriggerController trigger)
+		{
+			trigger.gameObject.SendMessage("OnTriggerEnter2D", m_game.PlayerVehicleController.GetComponentInChildren<Collider2D>());
+			Player.Frame();
+		}
+
+		[Fact]
+		public void TriggeredEnemiesDieOnceAndOnlyKilledOnesDropACoin()
+		{
+			ActionTriggerController trigger = null;
+			StartLevel(level: () => trigger = Trigger(t =>
+			{
+				GameObject prefab = EnemyPrefab();
+				t.m_prefabsToInstantiate = new[] { new ActionTriggerController.EnemiesSpawnSettings { prefab = prefab }, new ActionTriggerController.EnemiesSpawnSettings { prefab = prefab } };
+				t.m_itemsSettings = ScriptableObject.CreateInstance<DroppableItemsSettings>();
+				t.m_itemsSettings.itemsSettings = new[] { 1, 0 };
+			}));
+			int appeared = 0, kills = 0;
+			m_game.EnemyAppeared.AddListener(n => appeared = n);
+			m_game.EnemyKilled.AddListener(() => kills++);
+			long killed = PersistentData.EnemiesKilled;
+			EnterTrigger(trigger);
+			Assert.Equal(2, appeared);
+			EnemyController[] enemies = m_game.Enemies.ToArray();
+			Hitable body = enemies[0].GetComponentInChildren<Hitable>();
+
+			UserSettings.m_enemiesTakeDamage = false;
+			body.TakeHit(1000f);
+			Assert.True(Hit(enemies[0]) && !Dead(enemies[0]));
+			UserSettings.m_enemiesTakeDamage = true;
+			body.TakeHit(60f);
+			Assert.False(Dead(enemies[0]));
+			body.TakeHit(40f);
+			body.TakeHit(40f);
+			Assert.True(Dead(enemies[0]));
+			Assert.Equal(1, kills);
+			Assert.Equal(killed + 1, PersistentData.EnemiesKilled);
+
+			enemies[0].gameObject.SendMessage("Die", null);
+			enemies[1].gameObject.SendMessage("Die", null);
+			Player.Frame();
+			Assert.Empty(m_game.Enemies);
+			Assert.Single(m_game.Camera.GetComponentsInChildren<CoinController>());
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void BossReportsItsLifeAndDamageLevelsAndEndsTheLevelWhenKilled()
+		{
+			Define(HealthDefinitionManager.Definitions, "{'ID':'Weak','Health':15}");
+			ActionTriggerController trigger = null;
+			StartLevel(level: () =>
+			{
+				SynoRoRoot.LevelSettings.settings.m_bossPrefab = Player.BuildPrefab(() =>
+				{
+					BossController boss = new GameObject("Boss").AddComponent<BossController>();
+					boss.m_healthDefinitionName = "Boss";
+					boss.m_damageLevelTransitions = new[] { new BossController.DamageLevelTransition { healthPercentage = 0.75f, animationParameter = "Damaged" }, new BossController.DamageLevelTransition { healthPercentage = 0.5f, animationParameter = "Wrecked" } };
+					Add<Hitable>("Core", Add<Animator>("Body", boss.transform).transform, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
+					BossMinionController minion = Add<BossMinionController>("Minion", boss.transform);
+					minion.m_healthDefinitionName = "Weak";
+					Add<Hitable>("Core", Add<Animator>("Body", minion.transform).transform, EnemyLayer);
+					return boss.gameObject;
+				});
+				trigger = Trigger(t => t.m_spawnLevelBoss = true);
+			});
+			BossController boss = m_game.BossController;
+			bool appeared = false;
+			m_game.BossAppeared.AddListener(() => appeared = true);
+			System.Collections.Generic.List<float> life = new System.Collections.Generic.List<float>();
+			FloatEvent lifeBar = new FloatEvent();
+			lifeBar.AddListener(life.Add);
+			UIEvents.GameplayEvents.BossLifeChange.AddListener(lifeBar);
+			Assert.False(boss.gameObject.activeSelf);
+			EnterTrigger(trigger);
+			Assert.True(appeared);
+
+			Hitable core = boss.Animator.GetComponentInChildren<Hitable>();
+			BossMinionController minion = boss.GetComponentInChildren<BossMinionController>();
+			core.TakeHit(300f);
+			Assert.True(boss.Animator.GetBool("Damaged") && !boss.Animator.GetBool("Wrecked"));
+			minion.GetComponentInChildren<Hitable>().TakeHit(20f);
+			Assert.True(minion.GetComponentInChildren<Animator>().GetBool("Dead"));
+			core.TakeHit(300f);
+			Assert.True(boss.Animator.GetBool("Wrecked") && !boss.Animator.GetBool("Dead"));
+			core.TakeHit(400f);
+			Assert.True(boss.Animator.GetBool("Dead"));
+			Assert.Equal(new[] { 0.7f, 0.4f, 0f }, life);
+
+			boss.gameObject.SendMessage("Die", null);
+			Player.Frame();
+			Assert.Equal(GameController.GameStatus.BossKilled, m_game.gameStatus);
+			Assert.Empty(Errors());
 		}
 	}
 }
