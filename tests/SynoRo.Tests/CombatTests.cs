@@ -566,5 +566,69 @@ namespace SynoRo.Tests
 			Assert.Equal(GameController.GameStatus.BossKilled, m_game.gameStatus);
 			Assert.Empty(Errors());
 		}
+
+		[Fact]
+		public void AnimationEventsSpawnPlayAndSwitchAsTheClipsCallThem()
+		{
+			StartLevel(GunPrefab<LinearMotionBulletController>());
+			GameObject minion = EnemyPrefab();
+			AudioClip clip = new AudioClip("Roar", 2f);
+			GameObject sparks = Player.BuildPrefab(() => new GameObject("Sparks", typeof(ParticleSystem), typeof(PSActor)));
+			ShooterController[] turrets = new ShooterController[1];
+			EnemyController boss = SpawnEnemy(new Vector3(10f, 0f, 0f), "Enemy", enemy =>
+			{
+				ActorAnimationEvents events = enemy.gameObject.AddComponent<ActorAnimationEvents>();
+				events.spawnPrefab = minion;
+				events.spawnPoint = Add<Transform>("SpawnPoint", enemy.transform);
+				events.spawnPoint.localPosition = new Vector3(-2f, 1f, 0f);
+				ShooterController turret = Add<ShooterController>("Turret", enemy.transform);
+				turret.m_builtInWeapons = new[] { new ShooterController.BuiltInWeaponData { weaponController = Gun<LinearMotionBulletController>(turret.transform) } };
+				events.m_shooterControllers = new[] { turret };
+				events.m_audioSources = new[] { enemy.gameObject.AddComponent<AudioSource>() };
+				events.m_audioSources[0].clip = clip;
+			});
+			Player.Frame();
+			ShooterController shooter = boss.GetComponentInChildren<ShooterController>(true);
+			Action<string, object> animationEvent = (name, arg) => boss.gameObject.SendMessage(name, arg);
+
+			animationEvent("SpawnPrefab", 2);
+			EnemyController spawned = m_game.DefaultVisualLayer.GetComponentInChildren<EnemyController>();
+			Assert.Equal(2, spawned.Path);
+
+			animationEvent("PlaySound", clip);
+			AudioSource sound = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == clip && a.GetComponent<SoundActor>() != null);
+			Player.Frame();
+			Assert.True(sound.isPlaying && sound.clip == clip);
+			Assert.Same(SynoRoRoot.AppSettings.m_audioGameplayGroup, sound.outputAudioMixerGroup);
+			animationEvent("PlaySoundFromAudioSource", 0);
+			Assert.True(boss.GetComponent<AudioSource>().isPlaying);
+
+			animationEvent("PlayParticleSystem", sparks);
+			PSActor particles = boss.GetComponentInChildren<PSActor>();
+			Assert.Same(particles, boss.GetComponent<ActorAnimationEvents>().LoopedPS);
+			Player.Frame();
+			animationEvent("StopParticlesLoop", null);
+			Assert.True(Player.RunUntil(() => particles == null, 5));
+
+			animationEvent("ChangeBuiltInWeapon", 0);
+			Assert.True(shooter.GetComponentInChildren<GunController>() != null);
+			animationEvent("DisableShooting", null);
+			Assert.False(shooter.m_shootingEnabled);
+			animationEvent("Player_IgnoreTargets", null);
+			Assert.True(InfluencerShooter.IgnoreTargets);
+
+			m_game.SpotlightEffect.enabled = false;
+			animationEvent("EnableSpotlight", null);
+			animationEvent("SetSpotlightDarknessIntensity_Immediate", 0.2f);
+			Assert.True(m_game.SpotlightEffect.enabled);
+			Assert.Equal(0.2f, m_game.SpotlightEffect.m_darknessIntensity);
+			animationEvent("SetSpotlightDarknessIntensity_Smooth", 0.8f);
+			Player.RunFrames(30);
+			Assert.Equal(0.5f, m_game.SpotlightEffect.m_darknessIntensity, 2);
+			Player.RunFrames(60);
+			Assert.Equal(0.8f, m_game.SpotlightEffect.m_darknessIntensity, 2);
+			Assert.True(Player.RunUntil(() => sound == null, 60));
+			Assert.Empty(Errors());
+		}
 	}
 }
