@@ -1,14 +1,15 @@
-// Combat: definitions, shooters and guns, bullets and laser, enemies and bosses, animation events, effects.
-// A level is built as its scene and prefabs would hold it: a GameController with a visual layer and an
-// items factory, the player vehicle with an influencer who shoots, and the gameplay camera.
+// Combat: definitions, shooting, bullets and laser, enemies and bosses, animation events, effects and draw order.
+// A level is built as its scene and prefabs hold it: a GameController with a visual layer and an items factory,
+// the player vehicle whose influencer shoots, and the gameplay camera. The test plays physics and animation.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using FENVEVEX;
-using SynoRo;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace SynoRo.Tests
 {
@@ -23,78 +24,79 @@ namespace SynoRo.Tests
 			UserSettings.m_enemiesTakeDamage = true;
 		}
 
-		// Sets a private serialized field as the inspector does.
+		// Sets a field as the inspector does.
 		static void Set(object target, string name, object value)
 		{
 			target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 		}
 
-		static T Add<T>(string name, Transform parent, int layer = 0) where T : Component
+		static T Add<T>(string name, Component parent = null, int layer = 0) where T : Component
 		{
 			GameObject go = new GameObject(name);
 			go.layer = layer;
-			if (parent != null)
-			{
-				go.transform.SetParent(parent, false);
-			}
+			go.transform.SetParent(parent?.transform, false);
 			return go.AddComponent<T>();
 		}
 
-		// A definition from its config entry (' for "), added beside those the config gave.
-		static T Define<T>(System.Collections.Generic.Dictionary<string, T> definitions, string json) where T : ScriptableObject
+		static T[] All<T>() where T : Object
 		{
-			T definition = ScriptableObject.CreateInstance<T>();
-			typeof(T).GetMethod("InitializeFromJSon").Invoke(definition, new object[] { new JSonObject((Hashtable)FENVEVEX.Json.jsonDecode(json.Replace('\'', '"'))) });
-			definitions[definition.name] = definition;
-			return definition;
+			return Object.FindObjectsOfType<T>();
 		}
 
-		// The game's boot with bullet layers and the gameplay camera in Globals, a full game chosen, and the level scene.
+		static Vector3 V(float x, float y)
+		{
+			return new Vector3(x, y);
+		}
+
+		// A definition from its config entry (' for "), beside those the config gave.
+		static T Define<T>(Dictionary<string, T> definitions, string json) where T : ScriptableObject
+		{
+			T definition = ScriptableObject.CreateInstance<T>();
+			typeof(T).GetMethod("InitializeFromJSon").Invoke(definition, new object[] { new JSonObject((Hashtable)Json.jsonDecode(json.Replace('\'', '"'))) });
+			return definitions[definition.name] = definition;
+		}
+
+		// The game chosen in the menu, as SynoRoRoot.StartGame sets it up.
+		static void Choose(string gameID)
+		{
+			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { gameID });
+		}
+
+		// Boots with bullet layers, the gameplay camera and a coin in Globals, then loads the level scene.
 		void StartLevel(WeaponController influencerWeapon = null, string gameID = "F0001", Action level = null)
 		{
-			Physics2D.IgnoreLayerCollision(PlayerBullets, PlayerBullets);
-			Physics2D.IgnoreLayerCollision(PlayerBullets, EnemyBullets);
-			Physics2D.IgnoreLayerCollision(EnemyBullets, EnemyBullets);
-			Physics2D.IgnoreLayerCollision(PlayerBullets, VehicleLayer);
-			Physics2D.IgnoreLayerCollision(EnemyBullets, EnemyLayer);
-			FollowCamera cameraPrefab = Player.BuildPrefab(() =>
+			foreach (int[] pair in new[] { new[] { 8, 8 }, new[] { 8, 9 }, new[] { 9, 9 }, new[] { PlayerBullets, VehicleLayer }, new[] { EnemyBullets, EnemyLayer } })
 			{
-				FollowCamera camera = Add<Camera>("GameplayCamera", null).gameObject.AddComponent<FollowCamera>();
-				camera.gameObject.tag = "MainCamera";
-				camera.transform.position = new Vector3(0f, 0f, -10f);
-				camera.m_aspectRatioCorrector = new GameObject("AspectRatioCorrector").transform;
-				camera.m_aspectRatioCorrector.SetParent(camera.transform, false);
-				CameraSettings cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
-				cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { zoom = 1f } };
-				Set(camera, "m_settings", cameraSettings);
-				camera.gameObject.AddComponent<SpotlightEffect>();
-				return camera.gameObject;
-			}).GetComponent<FollowCamera>();
+				Physics2D.IgnoreLayerCollision(pair[0], pair[1]);
+			}
+			GameObject camera = Player.BuildPrefab(() => new GameObject("GameplayCamera", typeof(Camera), typeof(FollowCamera), typeof(SpotlightEffect)));
+			camera.tag = "MainCamera";
+			camera.transform.position = new Vector3(0f, 0f, -10f);
+			camera.GetComponent<FollowCamera>().m_aspectRatioCorrector = Player.BuildPrefab(() => Add<Transform>("Corrector", camera.transform).gameObject).transform;
+			CameraSettings cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
+			cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { zoom = 1f } };
+			Set(camera.GetComponent<FollowCamera>(), "m_settings", cameraSettings);
 			Boot(globals =>
 			{
 				AppSettings settings = globals.GetComponent<AppSettings>();
 				settings.m_playerBulletsLayer = PlayerBullets;
 				settings.m_enemyBulletsLayer = EnemyBullets;
-				settings.m_gameplayCameraPrefab = cameraPrefab;
+				settings.m_gameplayCameraPrefab = camera.GetComponent<FollowCamera>();
 				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 5f, flippedOverMaxDuration = 5f, flippedOverMaxSpeed = 1f };
-				Set(settings, "m_items", new[] { Player.BuildPrefab(() => Add<SpriteRenderer>("Sprite", new GameObject("Coin", typeof(Animator), typeof(CoinController)).transform).transform.parent.gameObject) });
+				Set(settings, "m_items", new[] { Player.BuildPrefab(() => Add<SpriteRenderer>("Sprite", Add<CoinController>("Coin")).transform.parent.gameObject) });
 			});
 			Player.Frame();
-			typeof(SynoRoRoot).GetMethod("SetupGame", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { gameID });
+			Choose(gameID);
 			SynoRoRoot.ScreenOrientationManager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
-
-			VehicleCustomization customization = ScriptableObject.CreateInstance<VehicleCustomization>();
-			customization.m_vehiclePrefab = Player.BuildPrefab(BuildVehicle).GetComponent<VehicleController>();
-			SynoRoRoot.LevelSettings.settings.m_vehicleCustomization = customization;
+			SynoRoRoot.LevelSettings.settings.m_vehicleCustomization = ScriptableObject.CreateInstance<VehicleCustomization>();
+			SynoRoRoot.LevelSettings.settings.m_vehicleCustomization.m_vehiclePrefab = Player.BuildPrefab(BuildVehicle).GetComponent<VehicleController>();
 			SynoRoRoot.LevelSettings.settings.m_influencerWeaponPrefab = influencerWeapon;
-
 			Player.RegisterScene("Level", () =>
 			{
-				GameObject go = new GameObject("GameController");
-				m_game = go.AddComponent<GameController>();
-				m_game.m_startingPoint = new GameObject("StartingPoint").transform;
-				Set(m_game, "m_defaultVisualLayer", Add<VisualLayer>("DefaultVisualLayer", null));
-				Set(Add<ItemsFactory>("ItemsFactory", go.transform), "m_SpriteItems", new Sprite[1]);
+				m_game = Add<GameController>("GameController");
+				m_game.m_startingPoint = Add<Transform>("StartingPoint");
+				Set(m_game, "m_defaultVisualLayer", Add<VisualLayer>("DefaultVisualLayer"));
+				Set(Add<ItemsFactory>("ItemsFactory", m_game), "m_SpriteItems", new Sprite[1]);
 				level?.Invoke();
 			});
 			UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Level");
@@ -103,52 +105,45 @@ namespace SynoRo.Tests
 
 		static GameObject BuildVehicle()
 		{
-			GameObject go = new GameObject("Vehicle");
-			go.layer = VehicleLayer;
-			go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-			go.AddComponent<VehiclePhysics>();
-			go.AddComponent<VehicleInput>();
-			go.AddComponent<VehicleDamage>();
-			go.AddComponent<VehicleAudio>();
-			Hitable body = Add<Hitable>("Body", go.transform, VehicleLayer);
+			VehicleController vehicle = new GameObject("Vehicle", typeof(VehiclePhysics), typeof(VehicleInput), typeof(VehicleDamage), typeof(VehicleAudio), typeof(FluidEffector)).AddComponent<VehicleController>();
+			vehicle.gameObject.layer = VehicleLayer;
+			vehicle.GetComponent<Rigidbody2D>().gravityScale = 0f;
+			vehicle.GetComponent<FluidEffector>().m_submergedParticlesSpawnPoint = vehicle.transform;
+			Hitable body = Add<Hitable>("Body", vehicle, VehicleLayer);
 			body.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
-			go.GetComponent<VehicleDamage>().m_lifeDeterminedByPart = body.gameObject.AddComponent<DamageablePart>();
-			go.GetComponent<VehicleDamage>().m_lifeDeterminedByPart.m_life = 100f;
+			body.gameObject.AddComponent<CircleCollider2D>();
+			DamageablePart part = vehicle.GetComponent<VehicleDamage>().m_lifeDeterminedByPart = body.gameObject.AddComponent<DamageablePart>();
+			part.m_life = 100f;
+			part.m_radius = 5f;
+			vehicle.m_fuelCapacity = 1000f;
 
-			PassengerController influencer = Add<PassengerController>("Influencer", go.transform, VehicleLayer);
+			PassengerController influencer = Add<PassengerController>("Influencer", vehicle, VehicleLayer);
 			influencer.gameObject.AddComponent<Rigidbody2D>();
-			influencer.m_visualsRoot = Add<Animator>("Visuals", influencer.transform).gameObject;
-			influencer.m_aimingJoint = Add<RotatingWeightAnimation>("Shoulder", influencer.transform);
-			influencer.m_aimingGameObject = Add<Animator>("Aiming", influencer.m_aimingJoint.transform).gameObject;
-			ShooterController shooter = influencer.m_aimingGameObject.AddComponent<ShooterController>();
+			influencer.m_visualsRoot = Add<Animator>("Visuals", influencer).gameObject;
+			influencer.m_aimingJoint = Add<RotatingWeightAnimation>("Shoulder", influencer);
+			ShooterController shooter = Add<ShooterController>("Aiming", influencer.m_aimingJoint);
+			influencer.m_aimingGameObject = shooter.gameObject;
+			shooter.gameObject.AddComponent<Animator>();
 			shooter.m_targetCategory = ShooterController.TargetCategory.Enemies;
-			shooter.m_builtInWeapons = new ShooterController.BuiltInWeaponData[0];
 			shooter.m_weaponSpawnPoint = shooter.transform;
 
-			Seat driver = Add<Seat>("DriverSeat", go.transform);
+			Seat driver = Add<Seat>("DriverSeat", vehicle), seat = Add<Seat>("InfluencerSeat", vehicle);
 			Set(driver, "m_seatRole", SeatRole.Driver);
-			Seat influencerSeat = Add<Seat>("InfluencerSeat", go.transform);
-			Set(influencerSeat, "m_seatRole", SeatRole.Influencer);
-			Set(influencerSeat, "m_passenger", influencer);
-
-			VehicleController vehicle = go.AddComponent<VehicleController>();
-			vehicle.m_fuelCapacity = 1000f;
-			Set(vehicle, "m_seats", new[] { driver, influencerSeat });
-			go.GetComponent<VehiclePhysics>().m_frontWheelSetups = new VehiclePhysics.WheelSetup[0];
-			go.GetComponent<VehiclePhysics>().m_rearWheelSetups = new VehiclePhysics.WheelSetup[0];
-			return go;
+			Set(seat, "m_seatRole", SeatRole.Influencer);
+			Set(seat, "m_passenger", influencer);
+			Set(vehicle, "m_seats", new[] { driver, seat });
+			return vehicle.gameObject;
 		}
 
 		// A gun firing bullets of the given definitions and controller from its muzzle, as its prefab holds it.
-		static GunController Gun<TBullet>(Transform parent, string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
+		static GunController Gun<TBullet>(Component parent, string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
 		{
 			GunController gun = Add<GunController>("Gun", parent);
 			gun.m_weaponDefinitionName = weapon;
 			gun.m_bulletDefinitionName = bullet;
-			gun.m_bulletSpawn = Add<Transform>("Muzzle", gun.transform);
-			GameObject go = Player.BuildPrefab(() => new GameObject("Bullet", typeof(Animator), typeof(CircleCollider2D)));
-			go.GetComponent<CircleCollider2D>().radius = 0.1f;
-			gun.m_bulletPrefab = go.AddComponent<TBullet>();
+			gun.m_bulletSpawn = Add<Transform>("Muzzle", gun);
+			gun.m_bulletPrefab = Player.BuildPrefab(() => new GameObject("Bullet", typeof(Animator), typeof(CircleCollider2D), typeof(TBullet))).GetComponent<TBullet>();
+			gun.m_bulletPrefab.GetComponent<CircleCollider2D>().radius = 0.1f;
 			return gun;
 		}
 
@@ -157,67 +152,50 @@ namespace SynoRo.Tests
 			return Player.BuildPrefab(() => Gun<TBullet>(null, weapon, bullet).gameObject).GetComponent<GunController>();
 		}
 
-		// An enemy as its prefab holds it.
 		static GameObject EnemyPrefab(string health = "Enemy", Action<EnemyController> build = null)
 		{
 			return Player.BuildPrefab(() =>
 			{
 				EnemyController prefab = new GameObject("Enemy", typeof(Animator)).AddComponent<EnemyController>();
 				prefab.m_healthDefinitionName = health;
-				Add<Hitable>("Body", prefab.transform, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
+				Add<Hitable>("Body", prefab, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
 				build?.Invoke(prefab);
 				return prefab.gameObject;
 			});
 		}
 
-		// An enemy placed where its path animation puts it.
+		// An enemy where its path animation puts it.
 		static EnemyController SpawnEnemy(Vector3 position, string health = "Enemy", Action<EnemyController> build = null)
 		{
-			EnemyController enemy = UnityEngine.Object.Instantiate(EnemyPrefab(health, build)).GetComponent<EnemyController>();
+			EnemyController enemy = Object.Instantiate(EnemyPrefab(health, build)).GetComponent<EnemyController>();
 			enemy.transform.position = position;
 			return enemy;
 		}
 
-		// The physics engine reports a collider entering the shooter's range trigger.
-		static void Enter(ShooterController shooter, Component target)
+		// A turret enemy aiming at the player with built-in guns.
+		static ShooterController Turret(EnemyController enemy, int guns)
 		{
-			shooter.gameObject.SendMessage("OnTriggerEnter2D", target.GetComponentInChildren<Collider2D>());
+			ShooterController shooter = Add<ShooterController>("Turret", enemy);
+			shooter.m_targetCategory = ShooterController.TargetCategory.Player;
+			shooter.m_defaultBuiltInWeapon = 0;
+			shooter.m_builtInWeapons = Enumerable.Range(0, guns).Select(i => new ShooterController.BuiltInWeaponData { weaponController = Gun<LinearMotionBulletController>(shooter) }).ToArray();
+			return shooter;
 		}
 
-		ShooterController InfluencerShooter
+		// The physics engine reports a collider entering or leaving a trigger.
+		static void Enter(Component trigger, Component other, string message = "OnTriggerEnter2D")
+		{
+			trigger.gameObject.SendMessage(message, other.GetComponentInChildren<Collider2D>());
+		}
+
+		ShooterController Influencer
 		{
 			get { return m_game.PlayerVehicleController.Seats[SeatRole.Influencer].Passenger.ShooterController; }
 		}
 
-		[Fact]
-		public void InfluencerShootsTheNearestEnemyInRangeUntilItDies()
+		static bool Is(Component animated, string trigger)
 		{
-			StartLevel(GunPrefab<LinearMotionBulletController>());
-			ShooterController shooter = InfluencerShooter;
-			GunController gun = shooter.GetComponentInChildren<GunController>();
-			EnemyController far = SpawnEnemy(new Vector3(12f, 0f, 0f)), near = SpawnEnemy(new Vector3(8f, 2f, 0f));
-			float angle = -1f;
-			shooter.AimAngleChangedEvent.AddListener(a => angle = a);
-			int shots = 0, kills = 0;
-			gun.WeaponFiredEvent.AddListener(() => shots++);
-			m_game.EnemyKilled.AddListener(() => kills++);
-			Enter(shooter, far);
-			Enter(shooter, near);
-
-			Player.Frame();
-			Assert.Equal(284.04f, angle, 2);
-			Assert.Same(near.GetComponentInChildren<Hitable>().gameObject, gun.Target);
-			Assert.Equal(1, shots);
-			BulletController bullet = UnityEngine.Object.FindObjectsOfType<BulletController>()[0];
-			Assert.Equal(PlayerBullets, bullet.gameObject.layer);
-			Assert.True(Player.RunUntil(() => near.GetComponent<Animator>().GetBool("Hit"), 60));
-			Assert.True(Player.RunUntil(() => kills == 1, 600));
-			Assert.Empty(Errors());
-		}
-		class Near : System.Collections.Generic.IEqualityComparer<float>
-		{
-			public bool Equals(float a, float b) { return Math.Abs(a - b) < 0.1f; }
-			public int GetHashCode(float a) { return 0; }
+			return animated.GetComponentInChildren<Animator>().GetBool(trigger);
 		}
 
 		static float Angle(BulletController bullet)
@@ -226,33 +204,69 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
+		public void DefinitionsComeFromTheConfigAndLiteGamesFindThemByWorld()
+		{
+			Boot();
+			WeaponDefinition.Gun gun = WeaponDefinitionManager.FindDefinition("Gun").m_gun;
+			Assert.Equal((false, 5f, BulletsPerShot.OneBullet, 0.5f), (gun.randomAngle, gun.bulletsDispersionAngle, gun.bulletsPerShot, gun.delayBetweenShots));
+			BulletDefinition bullet = BulletDefinitionManager.FindDefinition("Standard");
+			Assert.Equal((BulletDefinition.Type.LinearMotionBullet, 15f, 10f, 20f), (bullet.bulletType, bullet.Speed, bullet.standardBullet.damageDealt, bullet.standardBullet.maxRange));
+			Assert.Equal(100f, HealthDefinitionManager.FindDefinition("Enemy").Health);
+			Choose("F0001");
+			Assert.Equal("Enemy", SynoRoRoot.Loader.DecorateDefinitionName("Enemy"));
+			Choose("A0001");
+			SynoRoRoot.Loader.ActiveLevel = 0;
+			Assert.Equal("Enemy_W5", SynoRoRoot.Loader.DecorateDefinitionName("Enemy"));
+			SynoRoRoot.Loader.ActiveLevel = 12;
+			Assert.Throws<KeyNotFoundException>(() => HealthDefinitionManager.FindDefinition(SynoRoRoot.Loader.DecorateDefinitionName("Enemy")));
+			Assert.Equal(1000f, Define(HealthDefinitionManager.Definitions, "{'ID':'Enemy_W3','Health':1000}").Health);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void InfluencerShootsTheNearestEnemyInRangeUntilItDies()
+		{
+			StartLevel(GunPrefab<LinearMotionBulletController>());
+			EnemyController far = SpawnEnemy(V(12, 0)), near = SpawnEnemy(V(8, 2));
+			float angle = -1f;
+			Influencer.AimAngleChangedEvent.AddListener(a => angle = a);
+			int kills = 0;
+			m_game.EnemyKilled.AddListener(() => kills++);
+			Enter(Influencer, far);
+			Enter(Influencer, near);
+			Player.Frame();
+			Assert.Equal(284.04f, angle, 2);
+			Assert.Same(near.GetComponentInChildren<Hitable>().gameObject, Influencer.GetComponentInChildren<GunController>().Target);
+			Assert.Equal(PlayerBullets, All<BulletController>().Single().gameObject.layer);
+			Assert.True(Player.RunUntil(() => kills == 1, 600));
+			Assert.False(Is(far, "Hit"));
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
 		public void ShooterTargetsVulnerableTargetsInTheSafeframeAndTellsWhenItGainsOrLosesOne()
 		{
 			StartLevel(GunPrefab<LinearMotionBulletController>());
-			ShooterController shooter = InfluencerShooter;
-			WeaponController gun = shooter.GetComponentInChildren<WeaponController>();
-			EnemyController shielded = SpawnEnemy(new Vector3(5f, 0f, 0f)), offscreen = SpawnEnemy(new Vector3(30f, 0f, 0f)), enemy = SpawnEnemy(new Vector3(10f, 0f, 0f));
+			WeaponController gun = Influencer.GetComponentInChildren<WeaponController>();
+			EnemyController shielded = SpawnEnemy(V(5, 0)), offscreen = SpawnEnemy(V(30, 0)), enemy = SpawnEnemy(V(10, 0));
 			shielded.GetComponentInChildren<Hitable>().m_damageMultiplier = 0f;
-			System.Collections.Generic.List<bool> acquired = new System.Collections.Generic.List<bool>();
-			shooter.TargetAcquiredEvent.AddListener(acquired.Add);
-			Enter(shooter, shielded);
-			Enter(shooter, offscreen);
+			List<bool> acquired = new List<bool>();
+			Influencer.TargetAcquiredEvent.AddListener(acquired.Add);
+			Enter(Influencer, shielded);
+			Enter(Influencer, offscreen);
 			Player.RunFrames(2);
 			Assert.False(gun.IsTriggerPulled);
-			Assert.False(shooter.HasNearbyTargets && acquired.Count > 0);
-
-			Enter(shooter, enemy);
+			Enter(Influencer, enemy);
 			Player.RunFrames(3);
 			Assert.True(gun.IsTriggerPulled);
-			shooter.m_shootingEnabled = false;
-			shooter.IgnoreTargets = true;
+			Influencer.m_shootingEnabled = false;
+			Influencer.IgnoreTargets = true;
 			Player.Frame();
 			Assert.Null(gun.Target);
-			shooter.IgnoreTargets = false;
+			Influencer.IgnoreTargets = false;
 			Player.Frame();
-			Assert.False(gun.IsTriggerPulled);
-			Assert.NotNull(gun.Target);
-			shooter.gameObject.SendMessage("OnTriggerExit2D", enemy.GetComponentInChildren<Collider2D>());
+			Assert.True(!gun.IsTriggerPulled && gun.Target != null);
+			Enter(Influencer, enemy, "OnTriggerExit2D");
 			Player.Frame();
 			Assert.Null(gun.Target);
 			Assert.Equal(new[] { true, false, true, false }, acquired);
@@ -264,69 +278,61 @@ namespace SynoRo.Tests
 			Define(WeaponDefinitionManager.Definitions, "{'ID':'Triple','RandomAngle':false,'BulletsDispersionAngle':10,'BulletsPerShot':'ThreeBullets','DelayBetweenShots':0.25}");
 			Define(WeaponDefinitionManager.Definitions, "{'ID':'Spread','RandomAngle':true,'BulletsDispersionAngle':20,'BulletsPerShot':'OneBullet','DelayBetweenShots':1}");
 			StartLevel(GunPrefab<LinearMotionBulletController>("Triple"));
-			ShooterController shooter = InfluencerShooter;
-			EnemyController enemy = SpawnEnemy(new Vector3(8f, 2f, 0f));
 			int shots = 0;
-			shooter.GetComponentInChildren<WeaponController>().WeaponFiredEvent.AddListener(() => shots++);
-			Enter(shooter, enemy);
+			Influencer.GetComponentInChildren<WeaponController>().WeaponFiredEvent.AddListener(() => shots++);
+			Enter(Influencer, SpawnEnemy(V(8, 2)));
 			Player.Frame();
-			BulletController[] bullets = UnityEngine.Object.FindObjectsOfType<BulletController>();
-			Assert.Equal(3, bullets.Length);
-			float aim = (float)Math.Atan2(2f, 8f) * Mathf.Rad2Deg;
-			Assert.Equal(new[] { aim - 10f, aim, aim + 10f }, bullets.Select(Angle).OrderBy(a => a), new Near());
+			float[] angles = All<BulletController>().Select(Angle).OrderBy(a => a).ToArray();
+			Assert.Equal(3, angles.Length);
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Equal(14.04f + 10f * (i - 1), angles[i], 1);
+			}
 			Player.RunFrames(59);
 			Assert.Equal(4, shots);
 
-			shooter.m_aimEnabled = false;
-			shooter.ChangeWeapon(GunPrefab<LinearMotionBulletController>("Spread"));
-			foreach (BulletController b in UnityEngine.Object.FindObjectsOfType<BulletController>()) UnityEngine.Object.Destroy(b.gameObject);
+			Influencer.m_aimEnabled = false;
+			Influencer.ChangeWeapon(GunPrefab<LinearMotionBulletController>("Spread"));
+			Array.ForEach(All<BulletController>(), b => Object.Destroy(b.gameObject));
 			Player.RunFrames(2);
-			float angle = Angle(UnityEngine.Object.FindObjectsOfType<BulletController>()[0]);
-			Assert.InRange(angle, -10f, 10f);
-			Assert.NotEqual(0f, angle);
+			float angle = Angle(All<BulletController>().Single());
+			Assert.True(angle != 0f && Math.Abs(angle) <= 10f);
 		}
 
 		[Theory, InlineData(true), InlineData(false)]
 		public void PredictedAimHitsATargetThatTheCurrentAimMisses(bool predict)
 		{
+			StartLevel();
+			Influencer.predictTargetPos = predict;
+			Influencer.ChangeWeapon(GunPrefab<LinearMotionBulletController>());
+			EnemyController enemy = SpawnEnemy(V(8, 0));
+			Func<bool> moveUntilHit = () =>
 			{
-				StartLevel();
-				InfluencerShooter.predictTargetPos = predict;
-				InfluencerShooter.ChangeWeapon(GunPrefab<LinearMotionBulletController>());
-				EnemyController enemy = SpawnEnemy(new Vector3(8f, 0f, 0f));
-				Func<bool> moveUntilHit = () =>
-				{
-					enemy.transform.position += new Vector3(0f, 4f * Time.deltaTime, 0f);
-					return enemy.GetComponent<Animator>().GetBool("Hit");
-				};
-				Player.RunUntil(moveUntilHit, 5);
-				Enter(InfluencerShooter, enemy);
-				bool hit = Player.RunUntil(moveUntilHit, 60);
-				Assert.Equal(predict, hit);
-			}
+				enemy.transform.position += V(0f, 4f * Time.deltaTime);
+				return Is(enemy, "Hit");
+			};
+			Player.RunUntil(moveUntilHit, 5);
+			Enter(Influencer, enemy);
+			Assert.Equal(predict, Player.RunUntil(moveUntilHit, 60));
 		}
 
 		[Fact]
 		public void EnemyTurretShootsThePlayerVehicleThroughOtherEnemies()
 		{
-			StartLevel(GunPrefab<LinearMotionBulletController>());
-			EnemyController other = SpawnEnemy(new Vector3(5f, 0f, 0f));
-			EnemyController turret = SpawnEnemy(new Vector3(10f, 0f, 0f), build: enemy =>
+			StartLevel();
+			EnemyController other = SpawnEnemy(V(5, 0));
+			EnemyController turret = SpawnEnemy(V(10, 0), build: enemy =>
 			{
-				ShooterController shooter = Add<ShooterController>("Turret", enemy.transform);
-				shooter.m_targetCategory = ShooterController.TargetCategory.Player;
+				ShooterController shooter = Turret(enemy, 1);
 				shooter.m_animator = enemy.GetComponent<Animator>();
 				shooter.m_animatorFireParameter = "Fire";
-				shooter.m_defaultBuiltInWeapon = 0;
-				shooter.m_builtInWeapons = new[] { new ShooterController.BuiltInWeaponData { weaponController = Gun<LinearMotionBulletController>(shooter.transform) } };
 			});
 			int bulletHits = 0;
 			m_game.VehicleTookDamage.AddListener(source => bulletHits += source == (int)VehicleDamage.DamageSource.Bullet ? 1 : 0);
-
 			Assert.True(Player.RunUntil(() => bulletHits > 0, 60));
-			Assert.True(turret.GetComponent<Animator>().GetBool("Fire"));
-			Assert.False(other.GetComponent<Animator>().GetBool("Hit"));
-			Assert.Equal(EnemyBullets, UnityEngine.Object.FindObjectsOfType<BulletController>()[0].gameObject.layer);
+			Assert.True(Is(turret, "Fire") && !Is(other, "Hit"));
+			Assert.Equal(EnemyBullets, All<BulletController>()[0].gameObject.layer);
+			Assert.Equal(90f, m_game.PlayerVehicleController.VehicleDamage.Health);
 		}
 
 		[Fact]
@@ -337,61 +343,36 @@ namespace SynoRo.Tests
 			Define(BulletDefinitionManager.Definitions, "{'ID':'Standard_W2','BulletType':'LinearMotionBullet','MaxRange':20,'DamageDealt':1,'BlockedByShieldsOnly':false,'InitialPauseDuration':0,'EnableExplosion':'Never','ExplosionRadius':0,'ExplosionDamage':0,'Speed':5}");
 			StartLevel(GunPrefab<LinearMotionBulletController>(), "A0001");
 			SynoRoRoot.Loader.ActiveLevel = 7;
-			ShooterController shooter = null;
-			GunController[] guns = new GunController[2];
-			SpawnEnemy(new Vector3(10f, 0f, 0f), "Enemy", enemy =>
-			{
-				shooter = Add<ShooterController>("Turret", enemy.transform);
-				shooter.m_targetCategory = ShooterController.TargetCategory.Player;
-				shooter.m_defaultBuiltInWeapon = 0;
-				guns[0] = Gun<LinearMotionBulletController>(shooter.transform);
-				guns[1] = Gun<LinearMotionBulletController>(shooter.transform);
-				shooter.m_builtInWeapons = guns.Select(g => new ShooterController.BuiltInWeaponData { weaponController = g }).ToArray();
-			});
-			shooter = UnityEngine.Object.FindObjectsOfType<ShooterController>().Single(x => x.m_targetCategory == ShooterController.TargetCategory.Player);
-			guns = shooter.GetComponentsInChildren<GunController>(true);
+			ShooterController shooter = SpawnEnemy(V(10, 0), "Enemy", enemy => Turret(enemy, 2)).GetComponentInChildren<ShooterController>();
+			GunController[] guns = shooter.GetComponentsInChildren<GunController>(true);
 			Player.Frame();
-			Assert.Same(WeaponDefinitionManager.FindDefinition("Gun"), InfluencerShooter.GetComponentInChildren<WeaponController>().WeaponDefinition);
+			Assert.Same(WeaponDefinitionManager.FindDefinition("Gun"), Influencer.GetComponentInChildren<WeaponController>().WeaponDefinition);
 			Assert.Same(enemyWeapon, guns[0].WeaponDefinition);
 			Assert.True(guns[0].gameObject.activeSelf && !guns[1].gameObject.activeSelf);
-
 			shooter.ChangeBuiltInWeapon(1);
 			Assert.True(!guns[0].gameObject.activeSelf && guns[1].gameObject.activeSelf);
 			Player.Frame();
-			Assert.True(guns[1].IsTriggerPulled);
-			Assert.Equal(AimType.PredictedTargetPosition, guns[1].AimType);
+			Assert.True(guns[1].IsTriggerPulled && guns[1].AimType == AimType.PredictedTargetPosition);
 
-			WeaponController first = InfluencerShooter.GetComponentInChildren<WeaponController>();
-			InfluencerShooter.ChangeWeapon(GunPrefab<HomingBulletController>());
+			WeaponController first = Influencer.GetComponentInChildren<WeaponController>();
+			Influencer.ChangeWeapon(GunPrefab<HomingBulletController>());
 			Player.Frame();
-			Assert.True(first == null);
-			WeaponController second = InfluencerShooter.GetComponentInChildren<WeaponController>();
-			Assert.Equal(PlayerBullets, second.BulletsLayer);
-			InfluencerShooter.ChangeWeapon(null);
+			WeaponController second = Influencer.GetComponentInChildren<WeaponController>();
+			Assert.True(first == null && second.BulletsLayer == PlayerBullets);
+			Influencer.ChangeWeapon(null);
 			Player.Frame();
 			Assert.True(second == null);
 		}
 
-		// A level whose influencer fires bullets 'B' of the given type with the given controller at the first of
-		// the enemies placed (health 15): the others are only in the way.
+		// The influencer fires bullets 'B' of the type at the first enemy placed (health 15); the others are in the way.
 		EnemyController[] Shoot<TBullet>(string type, string settings, params Vector3[] enemies) where TBullet : BulletController
 		{
 			Define(HealthDefinitionManager.Definitions, "{'ID':'Weak','Health':15}");
 			Define(BulletDefinitionManager.Definitions, "{'ID':'B','BulletType':'" + type + "','MaxRange':20,'DamageDealt':10,'BlockedByShieldsOnly':false,'InitialPauseDuration':0,'EnableExplosion':'Never','ExplosionRadius':0,'ExplosionDamage':0,'Speed':15,'Duration':1,'Gravity':-9.8,'AngularSpeed':0,'Length':20," + settings + "}");
 			StartLevel(GunPrefab<TBullet>("Gun", "B"));
 			EnemyController[] placed = enemies.Select(p => SpawnEnemy(p, "Weak")).ToArray();
-			Enter(InfluencerShooter, placed[0]);
+			Enter(Influencer, placed[0]);
 			return placed;
-		}
-
-		static bool Dead(EnemyController enemy)
-		{
-			return enemy.GetComponent<Animator>().GetBool("Dead");
-		}
-
-		static bool Hit(Component thing)
-		{
-			return thing.GetComponent<Animator>().GetBool("Hit");
 		}
 
 		static void Shield(EnemyController enemy)
@@ -402,80 +383,72 @@ namespace SynoRo.Tests
 		[Fact]
 		public void ExplosionsDamageWhatTheySeeInRange()
 		{
-			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'EnableExplosion':'OnHit','ExplosionRadius':3,'ExplosionDamage':15", new Vector3(8f, 0f, 0f), new Vector3(8.5f, 2f, 0f), new Vector3(9.5f, 0f, 0f), new Vector3(10.5f, 0f, 0f));
+			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'EnableExplosion':'OnHit','ExplosionRadius':3,'ExplosionDamage':15", V(8, 0), V(8.5f, 2), V(9.5f, 0), V(10.5f, 0));
 			Shield(e[2]);
-			Assert.True(Player.RunUntil(() => Dead(e[0]), 60));
-			Assert.True(Dead(e[1]));
-			Assert.False(Hit(e[3]) || Dead(e[3]));
+			Assert.True(Player.RunUntil(() => Is(e[0], "Dead"), 60));
+			Assert.True(Is(e[1], "Dead") && !Is(e[3], "Hit"));
 		}
 
 		[Fact]
 		public void ExplosionsAtTheEndOfTheRangeWhenAlwaysOn()
 		{
-			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'MaxRange':3,'EnableExplosion':'Always','ExplosionRadius':2.5,'ExplosionDamage':20", new Vector3(12f, 0f, 0f), new Vector3(3f, 2f, 0f));
-			Assert.True(Player.RunUntil(() => Dead(e[1]), 30));
-			Assert.True(UnityEngine.Object.FindObjectsOfType<BulletController>()[0].GetComponent<Animator>().GetBool("Disappear"));
-			Assert.False(Hit(e[0]));
+			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'MaxRange':3,'EnableExplosion':'Always','ExplosionRadius':2.5,'ExplosionDamage':20", V(12, 0), V(3, 2));
+			Assert.True(Player.RunUntil(() => Is(e[1], "Dead"), 30));
+			Assert.True(Is(All<BulletController>()[0], "Disappear") && !Is(e[0], "Hit"));
 		}
 
 		[Fact]
 		public void PiercingBulletsDamageEachTargetOnceUntilAShieldStopsThem()
 		{
-			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'BlockedByShieldsOnly':true", new Vector3(7f, 0f, 0f), new Vector3(9f, 0f, 0f), new Vector3(11f, 0f, 0f), new Vector3(13f, 0f, 0f));
+			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'BlockedByShieldsOnly':true", V(7, 0), V(9, 0), V(11, 0), V(13, 0));
 			Shield(e[2]);
 			BulletController bullet = null;
-			Assert.True(Player.RunUntil(() => (bullet = UnityEngine.Object.FindObjectsOfType<BulletController>().FirstOrDefault()) != null && Hit(bullet), 60));
-			Assert.True(Hit(e[0]) && Hit(e[1]) && !Dead(e[0]) && !Dead(e[1]) && !Hit(e[3]));
+			Assert.True(Player.RunUntil(() => (bullet = All<BulletController>().FirstOrDefault()) != null && Is(bullet, "Hit"), 60));
+			Assert.True(Is(e[0], "Hit") && Is(e[1], "Hit") && !Is(e[0], "Dead") && !Is(e[1], "Dead") && !Is(e[3], "Hit"));
 			Assert.InRange(bullet.transform.position.x, 10f, 10.5f);
 		}
 
 		[Fact]
 		public void ParabolicBulletsArcOntoTheTargetInTheirDuration()
 		{
-			EnemyController[] e = Shoot<ParabolicMotionBulletController>("ParabollicMotionBullet", "'Duration':1", new Vector3(8f, 0f, 0f));
+			EnemyController[] e = Shoot<ParabolicMotionBulletController>("ParabollicMotionBullet", "'Duration':1", V(8, 0));
 			float top = 0f;
-			Assert.False(Player.RunUntil(() => { foreach (BulletController b in UnityEngine.Object.FindObjectsOfType<BulletController>()) top = Math.Max(top, b.transform.position.y); return Hit(e[0]); }, 50));
-			Assert.True(Player.RunUntil(() => Hit(e[0]), 20));
+			Assert.False(Player.RunUntil(() => { Array.ForEach(All<BulletController>(), b => top = Math.Max(top, b.transform.position.y)); return Is(e[0], "Hit"); }, 50));
+			Assert.True(Player.RunUntil(() => Is(e[0], "Hit"), 20));
 			Assert.InRange(top, 1f, 1.5f);
 		}
 
 		[Fact]
 		public void HomingBulletsTurnTowardsTheirTarget()
 		{
-			EnemyController[] e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':720", new Vector3(3f, 4f, 0f));
-			InfluencerShooter.m_aimEnabled = false;
-			InfluencerShooter.ChangeWeapon(GunPrefab<HomingBulletController>("Gun", "B"));
-			Assert.True(Player.RunUntil(() => Hit(e[0]), 60));
+			EnemyController[] e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':720", V(3, 4));
+			Influencer.m_aimEnabled = false;
+			Influencer.ChangeWeapon(GunPrefab<HomingBulletController>("Gun", "B"));
+			Assert.True(Player.RunUntil(() => Is(e[0], "Hit"), 60));
 		}
 
 		[Fact]
 		public void LaserDamagesAlongTheBeamUpToAShield()
 		{
-			EnemyController[] e = Shoot<LaserBeamController>("LaserBeam", "'DamageDealt':20", new Vector3(8f, 0f, 0f), new Vector3(10f, 0f, 0f), new Vector3(12f, 0f, 0f), new Vector3(14f, 0f, 0f));
+			EnemyController[] e = Shoot<LaserBeamController>("LaserBeam", "'DamageDealt':20", V(8, 0), V(10, 0), V(12, 0), V(14, 0));
 			Shield(e[2]);
-			LaserBeamController prefab = (LaserBeamController)InfluencerShooter.GetComponentInChildren<GunController>().m_bulletPrefab;
-			prefab.m_beamSpriteRenderer = Player.BuildPrefab(() => Add<SpriteRenderer>("Beam", prefab.transform).gameObject).GetComponent<SpriteRenderer>();
+			LaserBeamController prefab = (LaserBeamController)Influencer.GetComponentInChildren<GunController>().m_bulletPrefab;
+			prefab.m_beamSpriteRenderer = Player.BuildPrefab(() => Add<SpriteRenderer>("Beam", prefab).gameObject).GetComponent<SpriteRenderer>();
 			prefab.m_beamSpriteRenderer.sprite = Sprite.Create(new Texture2D(200, 10), new Rect(0f, 0f, 200f, 10f), Vector2.zero);
 			Player.RunFrames(2);
-			LaserBeamController beam = UnityEngine.Object.FindObjectsOfType<LaserBeamController>()[0];
-			Assert.True(Hit(beam) && Dead(e[0]) && Dead(e[1]) && !Hit(e[3]));
+			LaserBeamController beam = All<LaserBeamController>()[0];
+			Assert.True(Is(beam, "Hit") && Is(e[0], "Dead") && Is(e[1], "Dead") && !Is(e[3], "Hit"));
 			Assert.Equal(11.4f / 2f, beam.m_beamSpriteRenderer.transform.localScale.x, 2);
 		}
 
-		// An action trigger of the level, as the scene holds it, that the player vehicle enters once the level runs.
-		ActionTriggerController Trigger(Action<ActionTriggerController> build)
+		// An action trigger of the level scene, with its spawns set by build.
+		static ActionTriggerController Trigger(Action<ActionTriggerController> build)
 		{
-			ActionTriggerController trigger = Add<ActionTriggerController>("Trigger", null);
+			ActionTriggerController trigger = Add<ActionTriggerController>("Trigger");
 			trigger.m_prefabsToInstantiate = new ActionTriggerController.EnemiesSpawnSettings[0];
 			trigger.m_gameObjectsToEnabled = new GameObject[0];
 			build(trigger);
 			return trigger;
-		}
-
-		void EnterTrigger(ActionTriggerController trigger)
-		{
-			trigger.gameObject.SendMessage("OnTriggerEnter2D", m_game.PlayerVehicleController.GetComponentInChildren<Collider2D>());
-			Player.Frame();
 		}
 
 		[Fact]
@@ -484,8 +457,8 @@ namespace SynoRo.Tests
 			ActionTriggerController trigger = null;
 			StartLevel(level: () => trigger = Trigger(t =>
 			{
-				GameObject prefab = EnemyPrefab();
-				t.m_prefabsToInstantiate = new[] { new ActionTriggerController.EnemiesSpawnSettings { prefab = prefab }, new ActionTriggerController.EnemiesSpawnSettings { prefab = prefab } };
+				ActionTriggerController.EnemiesSpawnSettings spawn = new ActionTriggerController.EnemiesSpawnSettings { prefab = EnemyPrefab() };
+				t.m_prefabsToInstantiate = new[] { spawn, spawn };
 				t.m_itemsSettings = ScriptableObject.CreateInstance<DroppableItemsSettings>();
 				t.m_itemsSettings.itemsSettings = new[] { 1, 0 };
 			}));
@@ -493,25 +466,22 @@ namespace SynoRo.Tests
 			m_game.EnemyAppeared.AddListener(n => appeared = n);
 			m_game.EnemyKilled.AddListener(() => kills++);
 			long killed = PersistentData.EnemiesKilled;
-			EnterTrigger(trigger);
+			Enter(trigger, m_game.PlayerVehicleController);
+			Player.Frame();
 			Assert.Equal(2, appeared);
 			EnemyController[] enemies = m_game.Enemies.ToArray();
 			Hitable body = enemies[0].GetComponentInChildren<Hitable>();
-
 			UserSettings.m_enemiesTakeDamage = false;
 			body.TakeHit(1000f);
-			Assert.True(Hit(enemies[0]) && !Dead(enemies[0]));
+			Assert.True(Is(enemies[0], "Hit") && !Is(enemies[0], "Dead"));
 			UserSettings.m_enemiesTakeDamage = true;
 			body.TakeHit(60f);
-			Assert.False(Dead(enemies[0]));
+			Assert.False(Is(enemies[0], "Dead"));
 			body.TakeHit(40f);
 			body.TakeHit(40f);
-			Assert.True(Dead(enemies[0]));
-			Assert.Equal(1, kills);
-			Assert.Equal(killed + 1, PersistentData.EnemiesKilled);
+			Assert.True(Is(enemies[0], "Dead") && kills == 1 && PersistentData.EnemiesKilled == killed + 1);
 
-			enemies[0].gameObject.SendMessage("Die", null);
-			enemies[1].gameObject.SendMessage("Die", null);
+			Array.ForEach(enemies, enemy => enemy.gameObject.SendMessage("Die", null));
 			Player.Frame();
 			Assert.Empty(m_game.Enemies);
 			Assert.Single(m_game.Camera.GetComponentsInChildren<CoinController>());
@@ -527,40 +497,40 @@ namespace SynoRo.Tests
 			{
 				SynoRoRoot.LevelSettings.settings.m_bossPrefab = Player.BuildPrefab(() =>
 				{
-					BossController boss = new GameObject("Boss").AddComponent<BossController>();
-					boss.m_healthDefinitionName = "Boss";
-					boss.m_damageLevelTransitions = new[] { new BossController.DamageLevelTransition { healthPercentage = 0.75f, animationParameter = "Damaged" }, new BossController.DamageLevelTransition { healthPercentage = 0.5f, animationParameter = "Wrecked" } };
-					Add<Hitable>("Core", Add<Animator>("Body", boss.transform).transform, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
-					BossMinionController minion = Add<BossMinionController>("Minion", boss.transform);
+					BossController prefab = Add<BossController>("Boss");
+					prefab.m_healthDefinitionName = "Boss";
+					prefab.m_damageLevelTransitions = new[] { new BossController.DamageLevelTransition { healthPercentage = 0.75f, animationParameter = "Damaged" }, new BossController.DamageLevelTransition { healthPercentage = 0.5f, animationParameter = "Wrecked" } };
+					Add<Hitable>("Core", Add<Animator>("Body", prefab), EnemyLayer);
+					BossMinionController minion = Add<BossMinionController>("Minion", prefab);
 					minion.m_healthDefinitionName = "Weak";
-					Add<Hitable>("Core", Add<Animator>("Body", minion.transform).transform, EnemyLayer);
-					return boss.gameObject;
+					Add<Hitable>("Core", Add<Animator>("Body", minion), EnemyLayer);
+					return prefab.gameObject;
 				});
 				trigger = Trigger(t => t.m_spawnLevelBoss = true);
 			});
 			BossController boss = m_game.BossController;
 			bool appeared = false;
 			m_game.BossAppeared.AddListener(() => appeared = true);
-			System.Collections.Generic.List<float> life = new System.Collections.Generic.List<float>();
+			List<float> life = new List<float>();
 			FloatEvent lifeBar = new FloatEvent();
 			lifeBar.AddListener(life.Add);
 			UIEvents.GameplayEvents.BossLifeChange.AddListener(lifeBar);
 			Assert.False(boss.gameObject.activeSelf);
-			EnterTrigger(trigger);
+			Enter(trigger, m_game.PlayerVehicleController);
+			Player.Frame();
 			Assert.True(appeared);
 
 			Hitable core = boss.Animator.GetComponentInChildren<Hitable>();
 			BossMinionController minion = boss.GetComponentInChildren<BossMinionController>();
 			core.TakeHit(300f);
-			Assert.True(boss.Animator.GetBool("Damaged") && !boss.Animator.GetBool("Wrecked"));
+			Assert.True(Is(boss.Animator, "Damaged") && !Is(boss.Animator, "Wrecked"));
 			minion.GetComponentInChildren<Hitable>().TakeHit(20f);
-			Assert.True(minion.GetComponentInChildren<Animator>().GetBool("Dead"));
+			Assert.True(Is(minion, "Dead"));
 			core.TakeHit(300f);
-			Assert.True(boss.Animator.GetBool("Wrecked") && !boss.Animator.GetBool("Dead"));
+			Assert.True(Is(boss.Animator, "Wrecked") && !Is(boss.Animator, "Dead"));
 			core.TakeHit(400f);
-			Assert.True(boss.Animator.GetBool("Dead"));
+			Assert.True(Is(boss.Animator, "Dead"));
 			Assert.Equal(new[] { 0.7f, 0.4f, 0f }, life);
-
 			boss.gameObject.SendMessage("Die", null);
 			Player.Frame();
 			Assert.Equal(GameController.GameStatus.BossKilled, m_game.gameStatus);
@@ -571,38 +541,28 @@ namespace SynoRo.Tests
 		public void AnimationEventsSpawnPlayAndSwitchAsTheClipsCallThem()
 		{
 			StartLevel(GunPrefab<LinearMotionBulletController>());
-			GameObject minion = EnemyPrefab();
+			GameObject minion = EnemyPrefab(), sparks = Player.BuildPrefab(() => new GameObject("Sparks", typeof(PSActor)));
 			AudioClip clip = new AudioClip("Roar", 2f);
-			GameObject sparks = Player.BuildPrefab(() => new GameObject("Sparks", typeof(ParticleSystem), typeof(PSActor)));
-			ShooterController[] turrets = new ShooterController[1];
-			EnemyController boss = SpawnEnemy(new Vector3(10f, 0f, 0f), "Enemy", enemy =>
+			EnemyController boss = SpawnEnemy(V(10, 0), "Enemy", enemy =>
 			{
 				ActorAnimationEvents events = enemy.gameObject.AddComponent<ActorAnimationEvents>();
 				events.spawnPrefab = minion;
-				events.spawnPoint = Add<Transform>("SpawnPoint", enemy.transform);
-				events.spawnPoint.localPosition = new Vector3(-2f, 1f, 0f);
-				ShooterController turret = Add<ShooterController>("Turret", enemy.transform);
-				turret.m_builtInWeapons = new[] { new ShooterController.BuiltInWeaponData { weaponController = Gun<LinearMotionBulletController>(turret.transform) } };
-				events.m_shooterControllers = new[] { turret };
+				events.m_shooterControllers = new[] { Turret(enemy, 1) };
 				events.m_audioSources = new[] { enemy.gameObject.AddComponent<AudioSource>() };
 				events.m_audioSources[0].clip = clip;
 			});
 			Player.Frame();
-			ShooterController shooter = boss.GetComponentInChildren<ShooterController>(true);
+			ShooterController shooter = boss.GetComponentInChildren<ShooterController>();
 			Action<string, object> animationEvent = (name, arg) => boss.gameObject.SendMessage(name, arg);
 
 			animationEvent("SpawnPrefab", 2);
-			EnemyController spawned = m_game.DefaultVisualLayer.GetComponentInChildren<EnemyController>();
-			Assert.Equal(2, spawned.Path);
-
+			Assert.Equal(2, m_game.DefaultVisualLayer.GetComponentInChildren<EnemyController>().Path);
 			animationEvent("PlaySound", clip);
-			AudioSource sound = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == clip && a.GetComponent<SoundActor>() != null);
+			AudioSource sound = All<SoundActor>().Select(a => a.GetComponent<AudioSource>()).Single(a => a.clip == clip);
 			Player.Frame();
-			Assert.True(sound.isPlaying && sound.clip == clip);
-			Assert.Same(SynoRoRoot.AppSettings.m_audioGameplayGroup, sound.outputAudioMixerGroup);
+			Assert.True(sound.isPlaying && sound.outputAudioMixerGroup == SynoRoRoot.AppSettings.m_audioGameplayGroup);
 			animationEvent("PlaySoundFromAudioSource", 0);
 			Assert.True(boss.GetComponent<AudioSource>().isPlaying);
-
 			animationEvent("PlayParticleSystem", sparks);
 			PSActor particles = boss.GetComponentInChildren<PSActor>();
 			Assert.Same(particles, boss.GetComponent<ActorAnimationEvents>().LoopedPS);
@@ -610,18 +570,15 @@ namespace SynoRo.Tests
 			animationEvent("StopParticlesLoop", null);
 			Assert.True(Player.RunUntil(() => particles == null, 5));
 
-			animationEvent("ChangeBuiltInWeapon", 0);
-			Assert.True(shooter.GetComponentInChildren<GunController>() != null);
+			animationEvent("ChangeBuiltInWeapon", -1);
+			Assert.Null(shooter.GetComponentInChildren<GunController>());
 			animationEvent("DisableShooting", null);
-			Assert.False(shooter.m_shootingEnabled);
 			animationEvent("Player_IgnoreTargets", null);
-			Assert.True(InfluencerShooter.IgnoreTargets);
-
+			Assert.True(!shooter.m_shootingEnabled && Influencer.IgnoreTargets);
 			m_game.SpotlightEffect.enabled = false;
 			animationEvent("EnableSpotlight", null);
 			animationEvent("SetSpotlightDarknessIntensity_Immediate", 0.2f);
-			Assert.True(m_game.SpotlightEffect.enabled);
-			Assert.Equal(0.2f, m_game.SpotlightEffect.m_darknessIntensity);
+			Assert.True(m_game.SpotlightEffect.enabled && m_game.SpotlightEffect.m_darknessIntensity == 0.2f);
 			animationEvent("SetSpotlightDarknessIntensity_Smooth", 0.8f);
 			Player.RunFrames(30);
 			Assert.Equal(0.5f, m_game.SpotlightEffect.m_darknessIntensity, 2);
