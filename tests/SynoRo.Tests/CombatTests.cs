@@ -1,6 +1,5 @@
 // Combat: definitions, shooting, bullets and laser, enemies and bosses, animation events, effects and draw order.
-// A level is built as its scene and prefabs hold it: a GameController with a visual layer and an items factory,
-// the player vehicle whose influencer shoots, and the gameplay camera. The test plays physics and animation.
+// A level is built as its scene and prefabs hold it; the test plays physics (trigger messages) and animation (events).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,7 +31,7 @@ namespace SynoRo.Tests
 
 		static T Add<T>(string name, Component parent = null, int layer = 0) where T : Component
 		{
-			GameObject go = new GameObject(name);
+			var go = new GameObject(name);
 			go.layer = layer;
 			go.transform.SetParent(parent?.transform, false);
 			return go.AddComponent<T>();
@@ -51,9 +50,14 @@ namespace SynoRo.Tests
 		// A definition from its config entry (' for "), beside those the config gave.
 		static T Define<T>(Dictionary<string, T> definitions, string json) where T : ScriptableObject
 		{
-			T definition = ScriptableObject.CreateInstance<T>();
+			var definition = ScriptableObject.CreateInstance<T>();
 			typeof(T).GetMethod("InitializeFromJSon").Invoke(definition, new object[] { new JSonObject((Hashtable)Json.jsonDecode(json.Replace('\'', '"'))) });
 			return definitions[definition.name] = definition;
+		}
+
+		static void Bullet(string id, string type, string settings)
+		{
+			Define(BulletDefinitionManager.Definitions, "{'ID':'" + id + "','BulletType':'" + type + "','MaxRange':20,'DamageDealt':10,'BlockedByShieldsOnly':false,'InitialPauseDuration':0,'EnableExplosion':'Never','ExplosionRadius':0,'ExplosionDamage':0,'Speed':15,'Duration':1,'Gravity':-9.8,'AngularSpeed':0,'Length':20," + settings + "}");
 		}
 
 		// The game chosen in the menu, as SynoRoRoot.StartGame sets it up.
@@ -65,7 +69,7 @@ namespace SynoRo.Tests
 		// Boots with bullet layers, the gameplay camera and a coin in Globals, then loads the level scene.
 		void StartLevel(WeaponController influencerWeapon = null, string gameID = "F0001", Action level = null)
 		{
-			foreach (int[] pair in new[] { new[] { 8, 8 }, new[] { 8, 9 }, new[] { 9, 9 }, new[] { PlayerBullets, VehicleLayer }, new[] { EnemyBullets, EnemyLayer } })
+			foreach (int[] pair in new[] { new[] { 8, 8 }, new[] { 8, 9 }, new[] { 9, 9 }, new[] { 8, 10 }, new[] { 9, 11 } })
 			{
 				Physics2D.IgnoreLayerCollision(pair[0], pair[1]);
 			}
@@ -73,12 +77,12 @@ namespace SynoRo.Tests
 			camera.tag = "MainCamera";
 			camera.transform.position = new Vector3(0f, 0f, -10f);
 			camera.GetComponent<FollowCamera>().m_aspectRatioCorrector = Player.BuildPrefab(() => Add<Transform>("Corrector", camera.transform).gameObject).transform;
-			CameraSettings cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
+			var cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
 			cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { zoom = 1f } };
 			Set(camera.GetComponent<FollowCamera>(), "m_settings", cameraSettings);
 			Boot(globals =>
 			{
-				AppSettings settings = globals.GetComponent<AppSettings>();
+				var settings = globals.GetComponent<AppSettings>();
 				settings.m_playerBulletsLayer = PlayerBullets;
 				settings.m_enemyBulletsLayer = EnemyBullets;
 				settings.m_gameplayCameraPrefab = camera.GetComponent<FollowCamera>();
@@ -103,25 +107,26 @@ namespace SynoRo.Tests
 			Player.Frame();
 		}
 
+		// The player vehicle: a damageable body with two colliders, and an influencer whose shooter targets enemies.
 		static GameObject BuildVehicle()
 		{
-			VehicleController vehicle = new GameObject("Vehicle", typeof(VehiclePhysics), typeof(VehicleInput), typeof(VehicleDamage), typeof(VehicleAudio), typeof(FluidEffector)).AddComponent<VehicleController>();
+			var vehicle = new GameObject("Vehicle", typeof(VehiclePhysics), typeof(VehicleInput), typeof(VehicleDamage), typeof(VehicleAudio), typeof(FluidEffector)).AddComponent<VehicleController>();
 			vehicle.gameObject.layer = VehicleLayer;
 			vehicle.GetComponent<Rigidbody2D>().gravityScale = 0f;
 			vehicle.GetComponent<FluidEffector>().m_submergedParticlesSpawnPoint = vehicle.transform;
-			Hitable body = Add<Hitable>("Body", vehicle, VehicleLayer);
+			vehicle.m_fuelCapacity = 1000f;
+			var body = Add<Hitable>("Body", vehicle, VehicleLayer);
 			body.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(3f, 1f);
 			body.gameObject.AddComponent<CircleCollider2D>();
-			DamageablePart part = vehicle.GetComponent<VehicleDamage>().m_lifeDeterminedByPart = body.gameObject.AddComponent<DamageablePart>();
+			var part = vehicle.GetComponent<VehicleDamage>().m_lifeDeterminedByPart = body.gameObject.AddComponent<DamageablePart>();
 			part.m_life = 100f;
 			part.m_radius = 5f;
-			vehicle.m_fuelCapacity = 1000f;
 
-			PassengerController influencer = Add<PassengerController>("Influencer", vehicle, VehicleLayer);
+			var influencer = Add<PassengerController>("Influencer", vehicle, VehicleLayer);
 			influencer.gameObject.AddComponent<Rigidbody2D>();
 			influencer.m_visualsRoot = Add<Animator>("Visuals", influencer).gameObject;
 			influencer.m_aimingJoint = Add<RotatingWeightAnimation>("Shoulder", influencer);
-			ShooterController shooter = Add<ShooterController>("Aiming", influencer.m_aimingJoint);
+			var shooter = Add<ShooterController>("Aiming", influencer.m_aimingJoint);
 			influencer.m_aimingGameObject = shooter.gameObject;
 			shooter.gameObject.AddComponent<Animator>();
 			shooter.m_targetCategory = ShooterController.TargetCategory.Enemies;
@@ -138,7 +143,7 @@ namespace SynoRo.Tests
 		// A gun firing bullets of the given definitions and controller from its muzzle, as its prefab holds it.
 		static GunController Gun<TBullet>(Component parent, string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
 		{
-			GunController gun = Add<GunController>("Gun", parent);
+			var gun = Add<GunController>("Gun", parent);
 			gun.m_weaponDefinitionName = weapon;
 			gun.m_bulletDefinitionName = bullet;
 			gun.m_bulletSpawn = Add<Transform>("Muzzle", gun);
@@ -156,7 +161,7 @@ namespace SynoRo.Tests
 		{
 			return Player.BuildPrefab(() =>
 			{
-				EnemyController prefab = new GameObject("Enemy", typeof(Animator)).AddComponent<EnemyController>();
+				var prefab = new GameObject("Enemy", typeof(Animator)).AddComponent<EnemyController>();
 				prefab.m_healthDefinitionName = health;
 				Add<Hitable>("Body", prefab, EnemyLayer).gameObject.AddComponent<BoxCollider2D>();
 				build?.Invoke(prefab);
@@ -165,18 +170,17 @@ namespace SynoRo.Tests
 		}
 
 		// An enemy where its path animation puts it.
-		static EnemyController SpawnEnemy(Vector3 position, string health = "Enemy", Action<EnemyController> build = null)
+		static EnemyController Enemy(Vector3 position, string health = "Enemy", Action<EnemyController> build = null)
 		{
-			EnemyController enemy = Object.Instantiate(EnemyPrefab(health, build)).GetComponent<EnemyController>();
+			var enemy = Object.Instantiate(EnemyPrefab(health, build)).GetComponent<EnemyController>();
 			enemy.transform.position = position;
 			return enemy;
 		}
 
-		// A turret enemy aiming at the player with built-in guns.
+		// A turret aiming at the player with built-in guns, the first one by default.
 		static ShooterController Turret(EnemyController enemy, int guns)
 		{
-			ShooterController shooter = Add<ShooterController>("Turret", enemy);
-			shooter.m_targetCategory = ShooterController.TargetCategory.Player;
+			var shooter = Add<ShooterController>("Turret", enemy);
 			shooter.m_defaultBuiltInWeapon = 0;
 			shooter.m_builtInWeapons = Enumerable.Range(0, guns).Select(i => new ShooterController.BuiltInWeaponData { weaponController = Gun<LinearMotionBulletController>(shooter) }).ToArray();
 			return shooter;
@@ -204,12 +208,12 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void DefinitionsComeFromTheConfigAndLiteGamesFindThemByWorld()
+		public void DefinitionsComeFromConfigByLiteWorld()
 		{
 			Boot();
-			WeaponDefinition.Gun gun = WeaponDefinitionManager.FindDefinition("Gun").m_gun;
+			var gun = WeaponDefinitionManager.FindDefinition("Gun").m_gun;
 			Assert.Equal((false, 5f, BulletsPerShot.OneBullet, 0.5f), (gun.randomAngle, gun.bulletsDispersionAngle, gun.bulletsPerShot, gun.delayBetweenShots));
-			BulletDefinition bullet = BulletDefinitionManager.FindDefinition("Standard");
+			var bullet = BulletDefinitionManager.FindDefinition("Standard");
 			Assert.Equal((BulletDefinition.Type.LinearMotionBullet, 15f, 10f, 20f), (bullet.bulletType, bullet.Speed, bullet.standardBullet.damageDealt, bullet.standardBullet.maxRange));
 			Assert.Equal(100f, HealthDefinitionManager.FindDefinition("Enemy").Health);
 			Choose("F0001");
@@ -219,15 +223,14 @@ namespace SynoRo.Tests
 			Assert.Equal("Enemy_W5", SynoRoRoot.Loader.DecorateDefinitionName("Enemy"));
 			SynoRoRoot.Loader.ActiveLevel = 12;
 			Assert.Throws<KeyNotFoundException>(() => HealthDefinitionManager.FindDefinition(SynoRoRoot.Loader.DecorateDefinitionName("Enemy")));
-			Assert.Equal(1000f, Define(HealthDefinitionManager.Definitions, "{'ID':'Enemy_W3','Health':1000}").Health);
 			Assert.Empty(Errors());
 		}
 
 		[Fact]
-		public void InfluencerShootsTheNearestEnemyInRangeUntilItDies()
+		public void InfluencerShootsNearestEnemyUntilItDies()
 		{
 			StartLevel(GunPrefab<LinearMotionBulletController>());
-			EnemyController far = SpawnEnemy(V(12, 0)), near = SpawnEnemy(V(8, 2));
+			EnemyController far = Enemy(V(12, 0)), near = Enemy(V(8, 2));
 			float angle = -1f;
 			Influencer.AimAngleChangedEvent.AddListener(a => angle = a);
 			int kills = 0;
@@ -244,13 +247,13 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void ShooterTargetsVulnerableTargetsInTheSafeframeAndTellsWhenItGainsOrLosesOne()
+		public void ShooterTargetsVulnerableTargetsOnScreen()
 		{
 			StartLevel(GunPrefab<LinearMotionBulletController>());
-			WeaponController gun = Influencer.GetComponentInChildren<WeaponController>();
-			EnemyController shielded = SpawnEnemy(V(5, 0)), offscreen = SpawnEnemy(V(30, 0)), enemy = SpawnEnemy(V(10, 0));
+			var gun = Influencer.GetComponentInChildren<WeaponController>();
+			EnemyController shielded = Enemy(V(5, 0)), offscreen = Enemy(V(30, 0)), enemy = Enemy(V(10, 0));
 			shielded.GetComponentInChildren<Hitable>().m_damageMultiplier = 0f;
-			List<bool> acquired = new List<bool>();
+			var acquired = new List<bool>();
 			Influencer.TargetAcquiredEvent.AddListener(acquired.Add);
 			Enter(Influencer, shielded);
 			Enter(Influencer, offscreen);
@@ -273,14 +276,14 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void GunAimsAsItsShooterSaysAndShootsAsItsWeaponDefinitionSays()
+		public void GunShootsAsItsWeaponDefinitionSays()
 		{
 			Define(WeaponDefinitionManager.Definitions, "{'ID':'Triple','RandomAngle':false,'BulletsDispersionAngle':10,'BulletsPerShot':'ThreeBullets','DelayBetweenShots':0.25}");
 			Define(WeaponDefinitionManager.Definitions, "{'ID':'Spread','RandomAngle':true,'BulletsDispersionAngle':20,'BulletsPerShot':'OneBullet','DelayBetweenShots':1}");
 			StartLevel(GunPrefab<LinearMotionBulletController>("Triple"));
 			int shots = 0;
 			Influencer.GetComponentInChildren<WeaponController>().WeaponFiredEvent.AddListener(() => shots++);
-			Enter(Influencer, SpawnEnemy(V(8, 2)));
+			Enter(Influencer, Enemy(V(8, 2)));
 			Player.Frame();
 			float[] angles = All<BulletController>().Select(Angle).OrderBy(a => a).ToArray();
 			Assert.Equal(3, angles.Length);
@@ -300,12 +303,12 @@ namespace SynoRo.Tests
 		}
 
 		[Theory, InlineData(true), InlineData(false)]
-		public void PredictedAimHitsATargetThatTheCurrentAimMisses(bool predict)
+		public void OnlyPredictedAimHitsAMovingTarget(bool predict)
 		{
 			StartLevel();
 			Influencer.predictTargetPos = predict;
 			Influencer.ChangeWeapon(GunPrefab<LinearMotionBulletController>());
-			EnemyController enemy = SpawnEnemy(V(8, 0));
+			var enemy = Enemy(V(8, 0));
 			Func<bool> moveUntilHit = () =>
 			{
 				enemy.transform.position += V(0f, 4f * Time.deltaTime);
@@ -317,13 +320,12 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void EnemyTurretShootsThePlayerVehicleThroughOtherEnemies()
+		public void EnemyBulletsPassEnemiesAndHitThePlayer()
 		{
 			StartLevel();
-			EnemyController other = SpawnEnemy(V(5, 0));
-			EnemyController turret = SpawnEnemy(V(10, 0), build: enemy =>
+			EnemyController other = Enemy(V(5, 0)), turret = Enemy(V(10, 0), build: enemy =>
 			{
-				ShooterController shooter = Turret(enemy, 1);
+				var shooter = Turret(enemy, 1);
 				shooter.m_animator = enemy.GetComponent<Animator>();
 				shooter.m_animatorFireParameter = "Fire";
 			});
@@ -336,15 +338,15 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void ShootersChangeWeaponsAndEnemyGunsUseTheLiteWorldsDefinitions()
+		public void ShootersChangeWeapons()
 		{
 			Define(HealthDefinitionManager.Definitions, "{'ID':'Enemy_W2','Health':50}");
-			WeaponDefinition enemyWeapon = Define(WeaponDefinitionManager.Definitions, "{'ID':'Gun_W2','RandomAngle':false,'BulletsDispersionAngle':0,'BulletsPerShot':'OneBullet','DelayBetweenShots':2}");
-			Define(BulletDefinitionManager.Definitions, "{'ID':'Standard_W2','BulletType':'LinearMotionBullet','MaxRange':20,'DamageDealt':1,'BlockedByShieldsOnly':false,'InitialPauseDuration':0,'EnableExplosion':'Never','ExplosionRadius':0,'ExplosionDamage':0,'Speed':5}");
+			var enemyWeapon = Define(WeaponDefinitionManager.Definitions, "{'ID':'Gun_W2','RandomAngle':false,'BulletsDispersionAngle':0,'BulletsPerShot':'OneBullet','DelayBetweenShots':2}");
+			Bullet("Standard_W2", "LinearMotionBullet", "'Speed':5");
 			StartLevel(GunPrefab<LinearMotionBulletController>(), "A0001");
 			SynoRoRoot.Loader.ActiveLevel = 7;
-			ShooterController shooter = SpawnEnemy(V(10, 0), "Enemy", enemy => Turret(enemy, 2)).GetComponentInChildren<ShooterController>();
-			GunController[] guns = shooter.GetComponentsInChildren<GunController>(true);
+			var shooter = Enemy(V(10, 0), "Enemy", enemy => Turret(enemy, 2)).GetComponentInChildren<ShooterController>();
+			var guns = shooter.GetComponentsInChildren<GunController>(true);
 			Player.Frame();
 			Assert.Same(WeaponDefinitionManager.FindDefinition("Gun"), Influencer.GetComponentInChildren<WeaponController>().WeaponDefinition);
 			Assert.Same(enemyWeapon, guns[0].WeaponDefinition);
@@ -354,10 +356,10 @@ namespace SynoRo.Tests
 			Player.Frame();
 			Assert.True(guns[1].IsTriggerPulled && guns[1].AimType == AimType.PredictedTargetPosition);
 
-			WeaponController first = Influencer.GetComponentInChildren<WeaponController>();
+			var first = Influencer.GetComponentInChildren<WeaponController>();
 			Influencer.ChangeWeapon(GunPrefab<HomingBulletController>());
 			Player.Frame();
-			WeaponController second = Influencer.GetComponentInChildren<WeaponController>();
+			var second = Influencer.GetComponentInChildren<WeaponController>();
 			Assert.True(first == null && second.BulletsLayer == PlayerBullets);
 			Influencer.ChangeWeapon(null);
 			Player.Frame();
@@ -368,9 +370,9 @@ namespace SynoRo.Tests
 		EnemyController[] Shoot<TBullet>(string type, string settings, params Vector3[] enemies) where TBullet : BulletController
 		{
 			Define(HealthDefinitionManager.Definitions, "{'ID':'Weak','Health':15}");
-			Define(BulletDefinitionManager.Definitions, "{'ID':'B','BulletType':'" + type + "','MaxRange':20,'DamageDealt':10,'BlockedByShieldsOnly':false,'InitialPauseDuration':0,'EnableExplosion':'Never','ExplosionRadius':0,'ExplosionDamage':0,'Speed':15,'Duration':1,'Gravity':-9.8,'AngularSpeed':0,'Length':20," + settings + "}");
+			Bullet("B", type, settings);
 			StartLevel(GunPrefab<TBullet>("Gun", "B"));
-			EnemyController[] placed = enemies.Select(p => SpawnEnemy(p, "Weak")).ToArray();
+			var placed = enemies.Select(p => Enemy(p, "Weak")).ToArray();
 			Enter(Influencer, placed[0]);
 			return placed;
 		}
@@ -381,26 +383,26 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void ExplosionsDamageWhatTheySeeInRange()
+		public void ExplosionsHitWhatTheySee()
 		{
-			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'EnableExplosion':'OnHit','ExplosionRadius':3,'ExplosionDamage':15", V(8, 0), V(8.5f, 2), V(9.5f, 0), V(10.5f, 0));
+			var e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'EnableExplosion':'OnHit','ExplosionRadius':3,'ExplosionDamage':15", V(8, 0), V(8.5f, 2), V(9.5f, 0), V(10.5f, 0));
 			Shield(e[2]);
 			Assert.True(Player.RunUntil(() => Is(e[0], "Dead"), 60));
 			Assert.True(Is(e[1], "Dead") && !Is(e[3], "Hit"));
 		}
 
 		[Fact]
-		public void ExplosionsAtTheEndOfTheRangeWhenAlwaysOn()
+		public void AlwaysExplodingBulletsExplodeAtTheirRange()
 		{
-			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'MaxRange':3,'EnableExplosion':'Always','ExplosionRadius':2.5,'ExplosionDamage':20", V(12, 0), V(3, 2));
+			var e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'MaxRange':3,'EnableExplosion':'Always','ExplosionRadius':2.5,'ExplosionDamage':20", V(12, 0), V(3, 2));
 			Assert.True(Player.RunUntil(() => Is(e[1], "Dead"), 30));
 			Assert.True(Is(All<BulletController>()[0], "Disappear") && !Is(e[0], "Hit"));
 		}
 
 		[Fact]
-		public void PiercingBulletsDamageEachTargetOnceUntilAShieldStopsThem()
+		public void PiercingBulletsStopAtShields()
 		{
-			EnemyController[] e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'BlockedByShieldsOnly':true", V(7, 0), V(9, 0), V(11, 0), V(13, 0));
+			var e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'BlockedByShieldsOnly':true", V(7, 0), V(9, 0), V(11, 0), V(13, 0));
 			Shield(e[2]);
 			BulletController bullet = null;
 			Assert.True(Player.RunUntil(() => (bullet = All<BulletController>().FirstOrDefault()) != null && Is(bullet, "Hit"), 60));
@@ -409,9 +411,9 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void ParabolicBulletsArcOntoTheTargetInTheirDuration()
+		public void ParabolicBulletsArcOntoTarget()
 		{
-			EnemyController[] e = Shoot<ParabolicMotionBulletController>("ParabollicMotionBullet", "'Duration':1", V(8, 0));
+			var e = Shoot<ParabolicMotionBulletController>("ParabollicMotionBullet", "'Duration':1", V(8, 0));
 			float top = 0f;
 			Assert.False(Player.RunUntil(() => { Array.ForEach(All<BulletController>(), b => top = Math.Max(top, b.transform.position.y)); return Is(e[0], "Hit"); }, 50));
 			Assert.True(Player.RunUntil(() => Is(e[0], "Hit"), 20));
@@ -419,32 +421,32 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void HomingBulletsTurnTowardsTheirTarget()
+		public void HomingBulletsTurnToTarget()
 		{
-			EnemyController[] e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':720", V(3, 4));
+			var e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':720", V(3, 4));
 			Influencer.m_aimEnabled = false;
 			Influencer.ChangeWeapon(GunPrefab<HomingBulletController>("Gun", "B"));
 			Assert.True(Player.RunUntil(() => Is(e[0], "Hit"), 60));
 		}
 
 		[Fact]
-		public void LaserDamagesAlongTheBeamUpToAShield()
+		public void LaserHitsAlongBeamUpToShield()
 		{
-			EnemyController[] e = Shoot<LaserBeamController>("LaserBeam", "'DamageDealt':20", V(8, 0), V(10, 0), V(12, 0), V(14, 0));
+			var e = Shoot<LaserBeamController>("LaserBeam", "'DamageDealt':20", V(8, 0), V(10, 0), V(12, 0), V(14, 0));
 			Shield(e[2]);
-			LaserBeamController prefab = (LaserBeamController)Influencer.GetComponentInChildren<GunController>().m_bulletPrefab;
+			var prefab = (LaserBeamController)Influencer.GetComponentInChildren<GunController>().m_bulletPrefab;
 			prefab.m_beamSpriteRenderer = Player.BuildPrefab(() => Add<SpriteRenderer>("Beam", prefab).gameObject).GetComponent<SpriteRenderer>();
 			prefab.m_beamSpriteRenderer.sprite = Sprite.Create(new Texture2D(200, 10), new Rect(0f, 0f, 200f, 10f), Vector2.zero);
 			Player.RunFrames(2);
-			LaserBeamController beam = All<LaserBeamController>()[0];
+			var beam = All<LaserBeamController>()[0];
 			Assert.True(Is(beam, "Hit") && Is(e[0], "Dead") && Is(e[1], "Dead") && !Is(e[3], "Hit"));
 			Assert.Equal(11.4f / 2f, beam.m_beamSpriteRenderer.transform.localScale.x, 2);
 		}
 
-		// An action trigger of the level scene, with its spawns set by build.
+		// An action trigger of the level scene; the player vehicle enters it.
 		static ActionTriggerController Trigger(Action<ActionTriggerController> build)
 		{
-			ActionTriggerController trigger = Add<ActionTriggerController>("Trigger");
+			var trigger = Add<ActionTriggerController>("Trigger");
 			trigger.m_prefabsToInstantiate = new ActionTriggerController.EnemiesSpawnSettings[0];
 			trigger.m_gameObjectsToEnabled = new GameObject[0];
 			build(trigger);
@@ -452,12 +454,12 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void TriggeredEnemiesDieOnceAndOnlyKilledOnesDropACoin()
+		public void TriggeredEnemiesDieOnceAndDropCoins()
 		{
 			ActionTriggerController trigger = null;
 			StartLevel(level: () => trigger = Trigger(t =>
 			{
-				ActionTriggerController.EnemiesSpawnSettings spawn = new ActionTriggerController.EnemiesSpawnSettings { prefab = EnemyPrefab() };
+				var spawn = new ActionTriggerController.EnemiesSpawnSettings { prefab = EnemyPrefab() };
 				t.m_prefabsToInstantiate = new[] { spawn, spawn };
 				t.m_itemsSettings = ScriptableObject.CreateInstance<DroppableItemsSettings>();
 				t.m_itemsSettings.itemsSettings = new[] { 1, 0 };
@@ -469,8 +471,8 @@ namespace SynoRo.Tests
 			Enter(trigger, m_game.PlayerVehicleController);
 			Player.Frame();
 			Assert.Equal(2, appeared);
-			EnemyController[] enemies = m_game.Enemies.ToArray();
-			Hitable body = enemies[0].GetComponentInChildren<Hitable>();
+			var enemies = m_game.Enemies.ToArray();
+			var body = enemies[0].GetComponentInChildren<Hitable>();
 			UserSettings.m_enemiesTakeDamage = false;
 			body.TakeHit(1000f);
 			Assert.True(Is(enemies[0], "Hit") && !Is(enemies[0], "Dead"));
@@ -489,7 +491,7 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void BossReportsItsLifeAndDamageLevelsAndEndsTheLevelWhenKilled()
+		public void BossReportsLifeAndEndsLevel()
 		{
 			Define(HealthDefinitionManager.Definitions, "{'ID':'Weak','Health':15}");
 			ActionTriggerController trigger = null;
@@ -497,22 +499,22 @@ namespace SynoRo.Tests
 			{
 				SynoRoRoot.LevelSettings.settings.m_bossPrefab = Player.BuildPrefab(() =>
 				{
-					BossController prefab = Add<BossController>("Boss");
+					var prefab = Add<BossController>("Boss");
 					prefab.m_healthDefinitionName = "Boss";
-					prefab.m_damageLevelTransitions = new[] { new BossController.DamageLevelTransition { healthPercentage = 0.75f, animationParameter = "Damaged" }, new BossController.DamageLevelTransition { healthPercentage = 0.5f, animationParameter = "Wrecked" } };
+					prefab.m_damageLevelTransitions = new[] { 0.75f, 0.5f }.Select(h => new BossController.DamageLevelTransition { healthPercentage = h, animationParameter = "Below" + h }).ToArray();
 					Add<Hitable>("Core", Add<Animator>("Body", prefab), EnemyLayer);
-					BossMinionController minion = Add<BossMinionController>("Minion", prefab);
+					var minion = Add<BossMinionController>("Minion", prefab);
 					minion.m_healthDefinitionName = "Weak";
 					Add<Hitable>("Core", Add<Animator>("Body", minion), EnemyLayer);
 					return prefab.gameObject;
 				});
 				trigger = Trigger(t => t.m_spawnLevelBoss = true);
 			});
-			BossController boss = m_game.BossController;
+			var boss = m_game.BossController;
 			bool appeared = false;
 			m_game.BossAppeared.AddListener(() => appeared = true);
-			List<float> life = new List<float>();
-			FloatEvent lifeBar = new FloatEvent();
+			var life = new List<float>();
+			var lifeBar = new FloatEvent();
 			lifeBar.AddListener(life.Add);
 			UIEvents.GameplayEvents.BossLifeChange.AddListener(lifeBar);
 			Assert.False(boss.gameObject.activeSelf);
@@ -520,14 +522,14 @@ namespace SynoRo.Tests
 			Player.Frame();
 			Assert.True(appeared);
 
-			Hitable core = boss.Animator.GetComponentInChildren<Hitable>();
-			BossMinionController minion = boss.GetComponentInChildren<BossMinionController>();
+			var core = boss.Animator.GetComponentInChildren<Hitable>();
+			var minion = boss.GetComponentInChildren<BossMinionController>();
 			core.TakeHit(300f);
-			Assert.True(Is(boss.Animator, "Damaged") && !Is(boss.Animator, "Wrecked"));
+			Assert.True(Is(boss.Animator, "Below0.75") && !Is(boss.Animator, "Below0.5"));
 			minion.GetComponentInChildren<Hitable>().TakeHit(20f);
 			Assert.True(Is(minion, "Dead"));
 			core.TakeHit(300f);
-			Assert.True(Is(boss.Animator, "Wrecked") && !Is(boss.Animator, "Dead"));
+			Assert.True(Is(boss.Animator, "Below0.5") && !Is(boss.Animator, "Dead"));
 			core.TakeHit(400f);
 			Assert.True(Is(boss.Animator, "Dead"));
 			Assert.Equal(new[] { 0.7f, 0.4f, 0f }, life);
@@ -538,54 +540,169 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void AnimationEventsSpawnPlayAndSwitchAsTheClipsCallThem()
+		public void AnimationEventsSpawnPlayAndSwitch()
 		{
 			StartLevel(GunPrefab<LinearMotionBulletController>());
 			GameObject minion = EnemyPrefab(), sparks = Player.BuildPrefab(() => new GameObject("Sparks", typeof(PSActor)));
-			AudioClip clip = new AudioClip("Roar", 2f);
-			EnemyController boss = SpawnEnemy(V(10, 0), "Enemy", enemy =>
+			var clip = new AudioClip("Roar", 2f);
+			var boss = Enemy(V(10, 0), "Enemy", enemy =>
 			{
-				ActorAnimationEvents events = enemy.gameObject.AddComponent<ActorAnimationEvents>();
+				var events = enemy.gameObject.AddComponent<ActorAnimationEvents>();
 				events.spawnPrefab = minion;
 				events.m_shooterControllers = new[] { Turret(enemy, 1) };
 				events.m_audioSources = new[] { enemy.gameObject.AddComponent<AudioSource>() };
 				events.m_audioSources[0].clip = clip;
 			});
 			Player.Frame();
-			ShooterController shooter = boss.GetComponentInChildren<ShooterController>();
+			var shooter = boss.GetComponentInChildren<ShooterController>();
+			var spotlight = m_game.SpotlightEffect;
 			Action<string, object> animationEvent = (name, arg) => boss.gameObject.SendMessage(name, arg);
 
 			animationEvent("SpawnPrefab", 2);
 			Assert.Equal(2, m_game.DefaultVisualLayer.GetComponentInChildren<EnemyController>().Path);
 			animationEvent("PlaySound", clip);
-			AudioSource sound = All<SoundActor>().Select(a => a.GetComponent<AudioSource>()).Single(a => a.clip == clip);
+			var sound = All<SoundActor>().Select(a => a.GetComponent<AudioSource>()).Single(a => a.clip == clip);
 			Player.Frame();
 			Assert.True(sound.isPlaying && sound.outputAudioMixerGroup == SynoRoRoot.AppSettings.m_audioGameplayGroup);
 			animationEvent("PlaySoundFromAudioSource", 0);
 			Assert.True(boss.GetComponent<AudioSource>().isPlaying);
 			animationEvent("PlayParticleSystem", sparks);
-			PSActor particles = boss.GetComponentInChildren<PSActor>();
+			var particles = boss.GetComponentInChildren<PSActor>();
 			Assert.Same(particles, boss.GetComponent<ActorAnimationEvents>().LoopedPS);
 			Player.Frame();
 			animationEvent("StopParticlesLoop", null);
 			Assert.True(Player.RunUntil(() => particles == null, 5));
 
 			animationEvent("ChangeBuiltInWeapon", -1);
-			Assert.Null(shooter.GetComponentInChildren<GunController>());
 			animationEvent("DisableShooting", null);
 			animationEvent("Player_IgnoreTargets", null);
-			Assert.True(!shooter.m_shootingEnabled && Influencer.IgnoreTargets);
-			m_game.SpotlightEffect.enabled = false;
+			Assert.True(shooter.GetComponentInChildren<GunController>() == null && !shooter.m_shootingEnabled && Influencer.IgnoreTargets);
+			spotlight.enabled = false;
 			animationEvent("EnableSpotlight", null);
 			animationEvent("SetSpotlightDarknessIntensity_Immediate", 0.2f);
-			Assert.True(m_game.SpotlightEffect.enabled && m_game.SpotlightEffect.m_darknessIntensity == 0.2f);
+			Assert.True(spotlight.enabled && spotlight.m_darknessIntensity == 0.2f);
 			animationEvent("SetSpotlightDarknessIntensity_Smooth", 0.8f);
 			Player.RunFrames(30);
-			Assert.Equal(0.5f, m_game.SpotlightEffect.m_darknessIntensity, 2);
+			Assert.Equal(0.5f, spotlight.m_darknessIntensity, 2);
 			Player.RunFrames(60);
-			Assert.Equal(0.8f, m_game.SpotlightEffect.m_darknessIntensity, 2);
+			Assert.Equal(0.8f, spotlight.m_darknessIntensity, 2);
 			Assert.True(Player.RunUntil(() => sound == null, 60));
 			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void AimFollowsAngleWithinLimits()
+		{
+			var shooter = Player.BuildPrefab(() => Add<ShooterController>("Shooter").gameObject).GetComponent<ShooterController>();
+			var barrel = Object.Instantiate(Player.BuildPrefab(() =>
+			{
+				var prefab = Add<AimAnimator>("Barrel");
+				prefab.m_shooterController = shooter;
+				prefab.m_angleOffset = prefab.m_minAngleLimit = 10f;
+				prefab.m_maxAngleLimit = 170f;
+				prefab.m_enableAngleLimits = prefab.m_resetOrientationWhenNoTarget = true;
+				return prefab.gameObject;
+			})).transform;
+			Player.Frame();
+			foreach (float[] aim in new[] { new[] { 90f, 100f }, new[] { 200f, 170f }, new[] { 300f, 10f } })
+			{
+				shooter.AimAngleChangedEvent.Invoke(aim[0]);
+				Assert.Equal(aim[1], barrel.localEulerAngles.z, 1);
+			}
+			shooter.TargetAcquiredEvent.Invoke(false);
+			Assert.Equal(0f, barrel.localEulerAngles.z);
+
+			var arm = Add<Animator>("Arm");
+			arm.SetFloat("Aim", 90f);
+			var pose = ScriptableObject.CreateInstance<AimingAnimation>();
+			pose.OnStateEnter(arm, default(AnimatorStateInfo), 0);
+			pose.OnStateUpdate(arm, default(AnimatorStateInfo), 0);
+			Assert.Equal(0.25f, arm.GetCurrentAnimatorStateInfo(0).normalizedTime);
+		}
+
+		[Fact]
+		public void FluidPoolSlowsAndHurtsVehicle()
+		{
+			FluidPool pool = null;
+			StartLevel(level: () =>
+			{
+				pool = Add<FluidPool>("Pool");
+				pool.m_drag = 5f;
+				pool.m_angularDrag = 2f;
+				pool.m_damagePerSecond = 10f;
+				pool.m_particlesWhenSubmerged = Player.BuildPrefab(() => new GameObject("Bubbles", typeof(ParticleSystem))).GetComponent<ParticleSystem>();
+				Add<AudioSource>("Splash", pool).clip = new AudioClip("Splash", 1f);
+			});
+			var vehicle = m_game.PlayerVehicleController;
+			var body = vehicle.GetComponent<Rigidbody2D>();
+			var colliders = vehicle.GetComponentsInChildren<Collider2D>();
+			int hurts = 0;
+			m_game.VehicleTookDamage.AddListener(source => hurts += source == (int)VehicleDamage.DamageSource.Pool ? 1 : 0);
+			Array.ForEach(colliders, collider => Enter(pool, collider));
+			Assert.True(body.drag == 5f && body.angularDrag == 2f && pool.GetComponentInChildren<AudioSource>().isPlaying);
+			Assert.Single(vehicle.GetComponentsInChildren<ParticleSystem>());
+			Player.RunFrames(30);
+			Assert.Equal(25, hurts);
+			Assert.Equal(95f, vehicle.VehicleDamage.Health, 2);
+			Enter(pool, colliders[0], "OnTriggerExit2D");
+			Assert.Equal(5f, body.drag);
+			Enter(pool, colliders[1], "OnTriggerExit2D");
+			Player.Frame();
+			Assert.True(body.drag == 0f && body.angularDrag == 0.05f);
+			Assert.Empty(vehicle.GetComponentsInChildren<ParticleSystem>());
+		}
+
+		[Fact]
+		public void ActorsLastWhileTheyPlay()
+		{
+			Boot();
+			var burst = Player.BuildPrefab(() => new GameObject("Burst", typeof(PSActor))).GetComponent<ParticleSystem>();
+			burst.loop = false;
+			burst.duration = 1f;
+			burst.startLifetime = 0.5f;
+			burst.particleCount = 3;
+			burst = Object.Instantiate(burst);
+			var music = AudioUtils.PlayLoopingSound(new AudioClip("Music", 1f), SynoRoRoot.AppSettings.m_audioMusicGroup);
+			Player.RunFrames(150);
+			Assert.True(burst != null && music.GetComponent<AudioSource>().isPlaying);
+			burst.particleCount = 0;
+			Assert.True(Player.RunUntil(() => burst == null, 61));
+			music.GetComponent<SoundActor>().StopSound();
+			Player.Frame();
+			Assert.True(music == null);
+		}
+
+		[Fact]
+		public void OrdersInLayerDoNotOverlap()
+		{
+			var layer = Add<VisualLayer>("Layer");
+			Set(layer, "m_orderInLayerBegin", 100);
+			Set(layer, "m_orderInLayerEnd", 104);
+			Func<int[]> place = () =>
+			{
+				var go = Add<Transform>("Sprites", layer).gameObject;
+				SpriteRenderer[] sprites = { Add<SpriteRenderer>("A", go.transform), Add<SpriteRenderer>("B", go.transform) };
+				sprites[1].sortingOrder = 1;
+				sprites[0].gameObject.SetActive(false);
+				go.AddComponent<DynamicOrderInLayer>();
+				Player.Frame();
+				return sprites.Select(r => r.sortingOrder).ToArray();
+			};
+			Assert.Equal(new[] { 100, 101 }, place());
+			Assert.Equal(new[] { 102, 103 }, place());
+			Assert.Equal(new[] { 100, 101 }, place());
+			var bullet = Player.BuildPrefab(() =>
+			{
+				var prefab = Add<AutoOrderInLayer>("Bullet");
+				Set(prefab, "section", 2);
+				Add<SpriteRenderer>("A", prefab);
+				Add<SpriteRenderer>("B", prefab).sortingOrder = 1;
+				return prefab.gameObject;
+			});
+			var first = Object.Instantiate(bullet).GetComponentsInChildren<SpriteRenderer>().Select(r => r.sortingOrder).ToArray();
+			int second = Object.Instantiate(bullet).GetComponentInChildren<SpriteRenderer>().sortingOrder;
+			Assert.InRange(first[0], 3000, 9998);
+			Assert.Equal(new[] { first[0] + 1, first[0] + 2 }, new[] { first[1], second });
 		}
 	}
 }
