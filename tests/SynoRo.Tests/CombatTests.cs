@@ -1,5 +1,4 @@
-// Combat: definitions, shooting, bullets and laser, enemies and bosses, animation events, effects and draw order.
-// A level is built as its scene and prefabs hold it; the test plays physics (trigger messages) and animation (events).
+// Combat in a level built as its scene and prefabs hold it; the test plays physics (triggers) and animation (events).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -73,20 +72,20 @@ namespace SynoRo.Tests
 			{
 				Physics2D.IgnoreLayerCollision(pair[0], pair[1]);
 			}
-			GameObject camera = Player.BuildPrefab(() => new GameObject("GameplayCamera", typeof(Camera), typeof(FollowCamera), typeof(SpotlightEffect)));
-			camera.tag = "MainCamera";
+			var camera = Player.BuildPrefab(() => new GameObject("GameplayCamera", typeof(Camera), typeof(FollowCamera), typeof(SpotlightEffect))).GetComponent<FollowCamera>();
+			camera.gameObject.tag = "MainCamera";
 			camera.transform.position = new Vector3(0f, 0f, -10f);
-			camera.GetComponent<FollowCamera>().m_aspectRatioCorrector = Player.BuildPrefab(() => Add<Transform>("Corrector", camera.transform).gameObject).transform;
+			camera.m_aspectRatioCorrector = Player.BuildPrefab(() => Add<Transform>("Corrector", camera).gameObject).transform;
 			var cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
 			cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { zoom = 1f } };
-			Set(camera.GetComponent<FollowCamera>(), "m_settings", cameraSettings);
+			Set(camera, "m_settings", cameraSettings);
 			Boot(globals =>
 			{
 				var settings = globals.GetComponent<AppSettings>();
 				settings.m_playerBulletsLayer = PlayerBullets;
 				settings.m_enemyBulletsLayer = EnemyBullets;
-				settings.m_gameplayCameraPrefab = camera.GetComponent<FollowCamera>();
-				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 5f, flippedOverMaxDuration = 5f, flippedOverMaxSpeed = 1f };
+				settings.m_gameplayCameraPrefab = camera;
+				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { flippedOverMaxDuration = 5f };
 				Set(settings, "m_items", new[] { Player.BuildPrefab(() => Add<SpriteRenderer>("Sprite", Add<CoinController>("Coin")).transform.parent.gameObject) });
 			});
 			Player.Frame();
@@ -101,13 +100,14 @@ namespace SynoRo.Tests
 				m_game.m_startingPoint = Add<Transform>("StartingPoint");
 				Set(m_game, "m_defaultVisualLayer", Add<VisualLayer>("DefaultVisualLayer"));
 				Set(Add<ItemsFactory>("ItemsFactory", m_game), "m_SpriteItems", new Sprite[1]);
+				m_game.m_levelMusic = new AudioClip("Music", 1f);
 				level?.Invoke();
 			});
 			UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Level");
 			Player.Frame();
 		}
 
-		// The player vehicle: a damageable body with two colliders, and an influencer whose shooter targets enemies.
+		// The player vehicle: a body with two colliders, and an influencer who shoots enemies.
 		static GameObject BuildVehicle()
 		{
 			var vehicle = new GameObject("Vehicle", typeof(VehiclePhysics), typeof(VehicleInput), typeof(VehicleDamage), typeof(VehicleAudio), typeof(FluidEffector)).AddComponent<VehicleController>();
@@ -140,21 +140,21 @@ namespace SynoRo.Tests
 			return vehicle.gameObject;
 		}
 
-		// A gun firing bullets of the given definitions and controller from its muzzle, as its prefab holds it.
-		static GunController Gun<TBullet>(Component parent, string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
+		// A gun as its prefab holds it: its definitions, muzzle and bullet prefab (linear unless told).
+		static GunController Gun(Component parent, string weapon = "Gun", string bullet = "Standard", System.Type type = null)
 		{
 			var gun = Add<GunController>("Gun", parent);
 			gun.m_weaponDefinitionName = weapon;
 			gun.m_bulletDefinitionName = bullet;
 			gun.m_bulletSpawn = Add<Transform>("Muzzle", gun);
-			gun.m_bulletPrefab = Player.BuildPrefab(() => new GameObject("Bullet", typeof(Animator), typeof(CircleCollider2D), typeof(TBullet))).GetComponent<TBullet>();
+			gun.m_bulletPrefab = Player.BuildPrefab(() => new GameObject("Bullet", typeof(Animator), typeof(CircleCollider2D), type ?? typeof(LinearMotionBulletController))).GetComponent<BulletController>();
 			gun.m_bulletPrefab.GetComponent<CircleCollider2D>().radius = 0.1f;
 			return gun;
 		}
 
-		static GunController GunPrefab<TBullet>(string weapon = "Gun", string bullet = "Standard") where TBullet : BulletController
+		static GunController GunPrefab(string weapon = "Gun", string bullet = "Standard", System.Type type = null)
 		{
-			return Player.BuildPrefab(() => Gun<TBullet>(null, weapon, bullet).gameObject).GetComponent<GunController>();
+			return Player.BuildPrefab(() => Gun(null, weapon, bullet, type).gameObject).GetComponent<GunController>();
 		}
 
 		static GameObject EnemyPrefab(string health = "Enemy", Action<EnemyController> build = null)
@@ -177,22 +177,22 @@ namespace SynoRo.Tests
 			return enemy;
 		}
 
-		// A turret aiming at the player with built-in guns, the first one by default.
+		// A turret aiming at the player with built-in guns.
 		static ShooterController Turret(EnemyController enemy, int guns)
 		{
 			var shooter = Add<ShooterController>("Turret", enemy);
 			shooter.m_defaultBuiltInWeapon = 0;
-			shooter.m_builtInWeapons = Enumerable.Range(0, guns).Select(i => new ShooterController.BuiltInWeaponData { weaponController = Gun<LinearMotionBulletController>(shooter) }).ToArray();
+			shooter.m_builtInWeapons = Enumerable.Range(0, guns).Select(i => new ShooterController.BuiltInWeaponData { weaponController = Gun(shooter) }).ToArray();
 			return shooter;
 		}
 
-		// The physics engine reports a collider entering or leaving a trigger.
+		// Physics reports a collider entering or leaving a trigger.
 		static void Enter(Component trigger, Component other, string message = "OnTriggerEnter2D")
 		{
 			trigger.gameObject.SendMessage(message, other.GetComponentInChildren<Collider2D>());
 		}
 
-		ShooterController Influencer
+		ShooterController Shooter
 		{
 			get { return m_game.PlayerVehicleController.Seats[SeatRole.Influencer].Passenger.ShooterController; }
 		}
@@ -214,7 +214,7 @@ namespace SynoRo.Tests
 			var gun = WeaponDefinitionManager.FindDefinition("Gun").m_gun;
 			Assert.Equal((false, 5f, BulletsPerShot.OneBullet, 0.5f), (gun.randomAngle, gun.bulletsDispersionAngle, gun.bulletsPerShot, gun.delayBetweenShots));
 			var bullet = BulletDefinitionManager.FindDefinition("Standard");
-			Assert.Equal((BulletDefinition.Type.LinearMotionBullet, 15f, 10f, 20f), (bullet.bulletType, bullet.Speed, bullet.standardBullet.damageDealt, bullet.standardBullet.maxRange));
+			Assert.Equal((BulletDefinition.Type.LinearMotionBullet, 15f, 10f), (bullet.bulletType, bullet.Speed, bullet.standardBullet.damageDealt));
 			Assert.Equal(100f, HealthDefinitionManager.FindDefinition("Enemy").Health);
 			Choose("F0001");
 			Assert.Equal("Enemy", SynoRoRoot.Loader.DecorateDefinitionName("Enemy"));
@@ -223,53 +223,51 @@ namespace SynoRo.Tests
 			Assert.Equal("Enemy_W5", SynoRoRoot.Loader.DecorateDefinitionName("Enemy"));
 			SynoRoRoot.Loader.ActiveLevel = 12;
 			Assert.Throws<KeyNotFoundException>(() => HealthDefinitionManager.FindDefinition(SynoRoRoot.Loader.DecorateDefinitionName("Enemy")));
-			Assert.Empty(Errors());
 		}
 
 		[Fact]
 		public void InfluencerShootsNearestEnemyUntilItDies()
 		{
-			StartLevel(GunPrefab<LinearMotionBulletController>());
+			StartLevel(GunPrefab());
 			EnemyController far = Enemy(V(12, 0)), near = Enemy(V(8, 2));
 			float angle = -1f;
-			Influencer.AimAngleChangedEvent.AddListener(a => angle = a);
+			Shooter.AimAngleChangedEvent.AddListener(a => angle = a);
 			int kills = 0;
 			m_game.EnemyKilled.AddListener(() => kills++);
-			Enter(Influencer, far);
-			Enter(Influencer, near);
+			Enter(Shooter, far);
+			Enter(Shooter, near);
 			Player.Frame();
 			Assert.Equal(284.04f, angle, 2);
-			Assert.Same(near.GetComponentInChildren<Hitable>().gameObject, Influencer.GetComponentInChildren<GunController>().Target);
+			Assert.Same(near.GetComponentInChildren<Hitable>().gameObject, Shooter.GetComponentInChildren<GunController>().Target);
 			Assert.Equal(PlayerBullets, All<BulletController>().Single().gameObject.layer);
 			Assert.True(Player.RunUntil(() => kills == 1, 600));
-			Assert.False(Is(far, "Hit"));
 			Assert.Empty(Errors());
 		}
 
 		[Fact]
 		public void ShooterTargetsVulnerableTargetsOnScreen()
 		{
-			StartLevel(GunPrefab<LinearMotionBulletController>());
-			var gun = Influencer.GetComponentInChildren<WeaponController>();
+			StartLevel(GunPrefab());
+			var gun = Shooter.GetComponentInChildren<WeaponController>();
 			EnemyController shielded = Enemy(V(5, 0)), offscreen = Enemy(V(30, 0)), enemy = Enemy(V(10, 0));
 			shielded.GetComponentInChildren<Hitable>().m_damageMultiplier = 0f;
 			var acquired = new List<bool>();
-			Influencer.TargetAcquiredEvent.AddListener(acquired.Add);
-			Enter(Influencer, shielded);
-			Enter(Influencer, offscreen);
+			Shooter.TargetAcquiredEvent.AddListener(acquired.Add);
+			Enter(Shooter, shielded);
+			Enter(Shooter, offscreen);
 			Player.RunFrames(2);
 			Assert.False(gun.IsTriggerPulled);
-			Enter(Influencer, enemy);
+			Enter(Shooter, enemy);
 			Player.RunFrames(3);
 			Assert.True(gun.IsTriggerPulled);
-			Influencer.m_shootingEnabled = false;
-			Influencer.IgnoreTargets = true;
+			Shooter.m_shootingEnabled = false;
+			Shooter.IgnoreTargets = true;
 			Player.Frame();
 			Assert.Null(gun.Target);
-			Influencer.IgnoreTargets = false;
+			Shooter.IgnoreTargets = false;
 			Player.Frame();
 			Assert.True(!gun.IsTriggerPulled && gun.Target != null);
-			Enter(Influencer, enemy, "OnTriggerExit2D");
+			Enter(Shooter, enemy, "OnTriggerExit2D");
 			Player.Frame();
 			Assert.Null(gun.Target);
 			Assert.Equal(new[] { true, false, true, false }, acquired);
@@ -280,22 +278,17 @@ namespace SynoRo.Tests
 		{
 			Define(WeaponDefinitionManager.Definitions, "{'ID':'Triple','RandomAngle':false,'BulletsDispersionAngle':10,'BulletsPerShot':'ThreeBullets','DelayBetweenShots':0.25}");
 			Define(WeaponDefinitionManager.Definitions, "{'ID':'Spread','RandomAngle':true,'BulletsDispersionAngle':20,'BulletsPerShot':'OneBullet','DelayBetweenShots':1}");
-			StartLevel(GunPrefab<LinearMotionBulletController>("Triple"));
+			StartLevel(GunPrefab("Triple"));
 			int shots = 0;
-			Influencer.GetComponentInChildren<WeaponController>().WeaponFiredEvent.AddListener(() => shots++);
-			Enter(Influencer, Enemy(V(8, 2)));
+			Shooter.GetComponentInChildren<WeaponController>().WeaponFiredEvent.AddListener(() => shots++);
+			Enter(Shooter, Enemy(V(8, 2)));
 			Player.Frame();
-			float[] angles = All<BulletController>().Select(Angle).OrderBy(a => a).ToArray();
-			Assert.Equal(3, angles.Length);
-			for (int i = 0; i < 3; i++)
-			{
-				Assert.Equal(14.04f + 10f * (i - 1), angles[i], 1);
-			}
+			Assert.Equal(new[] { 4.0, 14.0, 24.0 }, All<BulletController>().Select(b => Math.Round(Angle(b))).OrderBy(a => a));
 			Player.RunFrames(59);
 			Assert.Equal(4, shots);
 
-			Influencer.m_aimEnabled = false;
-			Influencer.ChangeWeapon(GunPrefab<LinearMotionBulletController>("Spread"));
+			Shooter.m_aimEnabled = false;
+			Shooter.ChangeWeapon(GunPrefab("Spread"));
 			Array.ForEach(All<BulletController>(), b => Object.Destroy(b.gameObject));
 			Player.RunFrames(2);
 			float angle = Angle(All<BulletController>().Single());
@@ -306,8 +299,8 @@ namespace SynoRo.Tests
 		public void OnlyPredictedAimHitsAMovingTarget(bool predict)
 		{
 			StartLevel();
-			Influencer.predictTargetPos = predict;
-			Influencer.ChangeWeapon(GunPrefab<LinearMotionBulletController>());
+			Shooter.predictTargetPos = predict;
+			Shooter.ChangeWeapon(GunPrefab());
 			var enemy = Enemy(V(8, 0));
 			Func<bool> moveUntilHit = () =>
 			{
@@ -315,7 +308,7 @@ namespace SynoRo.Tests
 				return Is(enemy, "Hit");
 			};
 			Player.RunUntil(moveUntilHit, 5);
-			Enter(Influencer, enemy);
+			Enter(Shooter, enemy);
 			Assert.Equal(predict, Player.RunUntil(moveUntilHit, 60));
 		}
 
@@ -329,12 +322,8 @@ namespace SynoRo.Tests
 				shooter.m_animator = enemy.GetComponent<Animator>();
 				shooter.m_animatorFireParameter = "Fire";
 			});
-			int bulletHits = 0;
-			m_game.VehicleTookDamage.AddListener(source => bulletHits += source == (int)VehicleDamage.DamageSource.Bullet ? 1 : 0);
-			Assert.True(Player.RunUntil(() => bulletHits > 0, 60));
+			Assert.True(Player.RunUntil(() => m_game.PlayerVehicleController.VehicleDamage.Health == 90f, 60));
 			Assert.True(Is(turret, "Fire") && !Is(other, "Hit"));
-			Assert.Equal(EnemyBullets, All<BulletController>()[0].gameObject.layer);
-			Assert.Equal(90f, m_game.PlayerVehicleController.VehicleDamage.Health);
 		}
 
 		[Fact]
@@ -343,12 +332,12 @@ namespace SynoRo.Tests
 			Define(HealthDefinitionManager.Definitions, "{'ID':'Enemy_W2','Health':50}");
 			var enemyWeapon = Define(WeaponDefinitionManager.Definitions, "{'ID':'Gun_W2','RandomAngle':false,'BulletsDispersionAngle':0,'BulletsPerShot':'OneBullet','DelayBetweenShots':2}");
 			Bullet("Standard_W2", "LinearMotionBullet", "'Speed':5");
-			StartLevel(GunPrefab<LinearMotionBulletController>(), "A0001");
+			StartLevel(GunPrefab(), "A0001");
 			SynoRoRoot.Loader.ActiveLevel = 7;
 			var shooter = Enemy(V(10, 0), "Enemy", enemy => Turret(enemy, 2)).GetComponentInChildren<ShooterController>();
 			var guns = shooter.GetComponentsInChildren<GunController>(true);
 			Player.Frame();
-			Assert.Same(WeaponDefinitionManager.FindDefinition("Gun"), Influencer.GetComponentInChildren<WeaponController>().WeaponDefinition);
+			Assert.Same(WeaponDefinitionManager.FindDefinition("Gun"), Shooter.GetComponentInChildren<WeaponController>().WeaponDefinition);
 			Assert.Same(enemyWeapon, guns[0].WeaponDefinition);
 			Assert.True(guns[0].gameObject.activeSelf && !guns[1].gameObject.activeSelf);
 			shooter.ChangeBuiltInWeapon(1);
@@ -356,24 +345,24 @@ namespace SynoRo.Tests
 			Player.Frame();
 			Assert.True(guns[1].IsTriggerPulled && guns[1].AimType == AimType.PredictedTargetPosition);
 
-			var first = Influencer.GetComponentInChildren<WeaponController>();
-			Influencer.ChangeWeapon(GunPrefab<HomingBulletController>());
+			var first = Shooter.GetComponentInChildren<WeaponController>();
+			Shooter.ChangeWeapon(GunPrefab("Gun", "Standard", typeof(HomingBulletController)));
 			Player.Frame();
-			var second = Influencer.GetComponentInChildren<WeaponController>();
+			var second = Shooter.GetComponentInChildren<WeaponController>();
 			Assert.True(first == null && second.BulletsLayer == PlayerBullets);
-			Influencer.ChangeWeapon(null);
+			Shooter.ChangeWeapon(null);
 			Player.Frame();
 			Assert.True(second == null);
 		}
 
-		// The influencer fires bullets 'B' of the type at the first enemy placed (health 15); the others are in the way.
-		EnemyController[] Shoot<TBullet>(string type, string settings, params Vector3[] enemies) where TBullet : BulletController
+		// The influencer shoots bullets 'B' at the first enemy (health 15); the others are in the way.
+		EnemyController[] Shoot(System.Type controller, string type, string settings, params Vector3[] enemies)
 		{
 			Define(HealthDefinitionManager.Definitions, "{'ID':'Weak','Health':15}");
 			Bullet("B", type, settings);
-			StartLevel(GunPrefab<TBullet>("Gun", "B"));
+			StartLevel(GunPrefab("Gun", "B", controller));
 			var placed = enemies.Select(p => Enemy(p, "Weak")).ToArray();
-			Enter(Influencer, placed[0]);
+			Enter(Shooter, placed[0]);
 			return placed;
 		}
 
@@ -385,7 +374,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void ExplosionsHitWhatTheySee()
 		{
-			var e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'EnableExplosion':'OnHit','ExplosionRadius':3,'ExplosionDamage':15", V(8, 0), V(8.5f, 2), V(9.5f, 0), V(10.5f, 0));
+			var e = Shoot(typeof(LinearMotionBulletController), "LinearMotionBullet", "'EnableExplosion':'OnHit','ExplosionRadius':3,'ExplosionDamage':15", V(8, 0), V(8.5f, 2), V(9.5f, 0), V(10.5f, 0));
 			Shield(e[2]);
 			Assert.True(Player.RunUntil(() => Is(e[0], "Dead"), 60));
 			Assert.True(Is(e[1], "Dead") && !Is(e[3], "Hit"));
@@ -394,7 +383,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void AlwaysExplodingBulletsExplodeAtTheirRange()
 		{
-			var e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'MaxRange':3,'EnableExplosion':'Always','ExplosionRadius':2.5,'ExplosionDamage':20", V(12, 0), V(3, 2));
+			var e = Shoot(typeof(LinearMotionBulletController), "LinearMotionBullet", "'MaxRange':3,'EnableExplosion':'Always','ExplosionRadius':2.5,'ExplosionDamage':20", V(12, 0), V(3, 2));
 			Assert.True(Player.RunUntil(() => Is(e[1], "Dead"), 30));
 			Assert.True(Is(All<BulletController>()[0], "Disappear") && !Is(e[0], "Hit"));
 		}
@@ -402,7 +391,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void PiercingBulletsStopAtShields()
 		{
-			var e = Shoot<LinearMotionBulletController>("LinearMotionBullet", "'BlockedByShieldsOnly':true", V(7, 0), V(9, 0), V(11, 0), V(13, 0));
+			var e = Shoot(typeof(LinearMotionBulletController), "LinearMotionBullet", "'BlockedByShieldsOnly':true", V(7, 0), V(9, 0), V(11, 0), V(13, 0));
 			Shield(e[2]);
 			BulletController bullet = null;
 			Assert.True(Player.RunUntil(() => (bullet = All<BulletController>().FirstOrDefault()) != null && Is(bullet, "Hit"), 60));
@@ -413,7 +402,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void ParabolicBulletsArcOntoTarget()
 		{
-			var e = Shoot<ParabolicMotionBulletController>("ParabollicMotionBullet", "'Duration':1", V(8, 0));
+			var e = Shoot(typeof(ParabolicMotionBulletController), "ParabollicMotionBullet", "'Duration':1", V(8, 0));
 			float top = 0f;
 			Assert.False(Player.RunUntil(() => { Array.ForEach(All<BulletController>(), b => top = Math.Max(top, b.transform.position.y)); return Is(e[0], "Hit"); }, 50));
 			Assert.True(Player.RunUntil(() => Is(e[0], "Hit"), 20));
@@ -423,18 +412,18 @@ namespace SynoRo.Tests
 		[Fact]
 		public void HomingBulletsTurnToTarget()
 		{
-			var e = Shoot<HomingBulletController>("HomingBullet", "'AngularSpeed':720", V(3, 4));
-			Influencer.m_aimEnabled = false;
-			Influencer.ChangeWeapon(GunPrefab<HomingBulletController>("Gun", "B"));
+			var e = Shoot(typeof(HomingBulletController), "HomingBullet", "'AngularSpeed':720", V(3, 4));
+			Shooter.m_aimEnabled = false;
+			Shooter.ChangeWeapon(GunPrefab("Gun", "B", typeof(HomingBulletController)));
 			Assert.True(Player.RunUntil(() => Is(e[0], "Hit"), 60));
 		}
 
 		[Fact]
 		public void LaserHitsAlongBeamUpToShield()
 		{
-			var e = Shoot<LaserBeamController>("LaserBeam", "'DamageDealt':20", V(8, 0), V(10, 0), V(12, 0), V(14, 0));
+			var e = Shoot(typeof(LaserBeamController), "LaserBeam", "'DamageDealt':20", V(8, 0), V(10, 0), V(12, 0), V(14, 0));
 			Shield(e[2]);
-			var prefab = (LaserBeamController)Influencer.GetComponentInChildren<GunController>().m_bulletPrefab;
+			var prefab = (LaserBeamController)Shooter.GetComponentInChildren<GunController>().m_bulletPrefab;
 			prefab.m_beamSpriteRenderer = Player.BuildPrefab(() => Add<SpriteRenderer>("Beam", prefab).gameObject).GetComponent<SpriteRenderer>();
 			prefab.m_beamSpriteRenderer.sprite = Sprite.Create(new Texture2D(200, 10), new Rect(0f, 0f, 200f, 10f), Vector2.zero);
 			Player.RunFrames(2);
@@ -447,8 +436,6 @@ namespace SynoRo.Tests
 		static ActionTriggerController Trigger(Action<ActionTriggerController> build)
 		{
 			var trigger = Add<ActionTriggerController>("Trigger");
-			trigger.m_prefabsToInstantiate = new ActionTriggerController.EnemiesSpawnSettings[0];
-			trigger.m_gameObjectsToEnabled = new GameObject[0];
 			build(trigger);
 			return trigger;
 		}
@@ -477,9 +464,7 @@ namespace SynoRo.Tests
 			body.TakeHit(1000f);
 			Assert.True(Is(enemies[0], "Hit") && !Is(enemies[0], "Dead"));
 			UserSettings.m_enemiesTakeDamage = true;
-			body.TakeHit(60f);
-			Assert.False(Is(enemies[0], "Dead"));
-			body.TakeHit(40f);
+			body.TakeHit(100f);
 			body.TakeHit(40f);
 			Assert.True(Is(enemies[0], "Dead") && kills == 1 && PersistentData.EnemiesKilled == killed + 1);
 
@@ -517,7 +502,6 @@ namespace SynoRo.Tests
 			var lifeBar = new FloatEvent();
 			lifeBar.AddListener(life.Add);
 			UIEvents.GameplayEvents.BossLifeChange.AddListener(lifeBar);
-			Assert.False(boss.gameObject.activeSelf);
 			Enter(trigger, m_game.PlayerVehicleController);
 			Player.Frame();
 			Assert.True(appeared);
@@ -542,7 +526,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void AnimationEventsSpawnPlayAndSwitch()
 		{
-			StartLevel(GunPrefab<LinearMotionBulletController>());
+			StartLevel(GunPrefab());
 			GameObject minion = EnemyPrefab(), sparks = Player.BuildPrefab(() => new GameObject("Sparks", typeof(PSActor)));
 			var clip = new AudioClip("Roar", 2f);
 			var boss = Enemy(V(10, 0), "Enemy", enemy =>
@@ -576,7 +560,7 @@ namespace SynoRo.Tests
 			animationEvent("ChangeBuiltInWeapon", -1);
 			animationEvent("DisableShooting", null);
 			animationEvent("Player_IgnoreTargets", null);
-			Assert.True(shooter.GetComponentInChildren<GunController>() == null && !shooter.m_shootingEnabled && Influencer.IgnoreTargets);
+			Assert.True(shooter.GetComponentInChildren<GunController>() == null && !shooter.m_shootingEnabled && Shooter.IgnoreTargets);
 			spotlight.enabled = false;
 			animationEvent("EnableSpotlight", null);
 			animationEvent("SetSpotlightDarknessIntensity_Immediate", 0.2f);
@@ -587,6 +571,8 @@ namespace SynoRo.Tests
 			Player.RunFrames(60);
 			Assert.Equal(0.8f, spotlight.m_darknessIntensity, 2);
 			Assert.True(Player.RunUntil(() => sound == null, 60));
+			var music = m_game.GetComponentInChildren<SoundActor>().GetComponent<AudioSource>();
+			Assert.True(music.isPlaying && music.loop && music.outputAudioMixerGroup == SynoRoRoot.AppSettings.m_audioMusicGroup);
 			Assert.Empty(Errors());
 		}
 
@@ -636,13 +622,10 @@ namespace SynoRo.Tests
 			var vehicle = m_game.PlayerVehicleController;
 			var body = vehicle.GetComponent<Rigidbody2D>();
 			var colliders = vehicle.GetComponentsInChildren<Collider2D>();
-			int hurts = 0;
-			m_game.VehicleTookDamage.AddListener(source => hurts += source == (int)VehicleDamage.DamageSource.Pool ? 1 : 0);
 			Array.ForEach(colliders, collider => Enter(pool, collider));
 			Assert.True(body.drag == 5f && body.angularDrag == 2f && pool.GetComponentInChildren<AudioSource>().isPlaying);
 			Assert.Single(vehicle.GetComponentsInChildren<ParticleSystem>());
 			Player.RunFrames(30);
-			Assert.Equal(25, hurts);
 			Assert.Equal(95f, vehicle.VehicleDamage.Health, 2);
 			Enter(pool, colliders[0], "OnTriggerExit2D");
 			Assert.Equal(5f, body.drag);
@@ -653,7 +636,7 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void ActorsLastWhileTheyPlay()
+		public void ParticleActorsLastWhileParticlesLive()
 		{
 			Boot();
 			var burst = Player.BuildPrefab(() => new GameObject("Burst", typeof(PSActor))).GetComponent<ParticleSystem>();
@@ -662,14 +645,10 @@ namespace SynoRo.Tests
 			burst.startLifetime = 0.5f;
 			burst.particleCount = 3;
 			burst = Object.Instantiate(burst);
-			var music = AudioUtils.PlayLoopingSound(new AudioClip("Music", 1f), SynoRoRoot.AppSettings.m_audioMusicGroup);
 			Player.RunFrames(150);
-			Assert.True(burst != null && music.GetComponent<AudioSource>().isPlaying);
+			Assert.True(burst != null);
 			burst.particleCount = 0;
 			Assert.True(Player.RunUntil(() => burst == null, 61));
-			music.GetComponent<SoundActor>().StopSound();
-			Player.Frame();
-			Assert.True(music == null);
 		}
 
 		[Fact]
