@@ -79,7 +79,7 @@ namespace SynoRo.Tests
 			var cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
 			cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { zoom = 1f } };
 			Set(camera, "m_settings", cameraSettings);
-			Boot(globals =>
+			Boot(globals: globals =>
 			{
 				var settings = globals.GetComponent<AppSettings>();
 				settings.m_playerBulletsLayer = PlayerBullets;

@@ -17,6 +17,12 @@ namespace SynoRo.Tests
 
 		protected GameTest()
 		{
+			// A reset destroys without messages, so the last boot's UIEvents gets its OnDestroy here, which unbinds the static event hubs.
+			GameObject uiEvents = GameObject.Find("UIEvents");
+			if (uiEvents != null)
+			{
+				typeof(UIEvents).GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(uiEvents.GetComponent<UIEvents>(), null);
+			}
 			Player.Reset();
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
@@ -38,7 +44,8 @@ namespace SynoRo.Tests
 		// Launches the game from its first scene, as the example does, and runs the first frame;
 		// globals sets what a test's Globals prefab holds beyond the example's.
 		// StaticConstruct's static constructor runs once a process, so later boots run its code again by hand.
-		protected static unsafe void Boot(Action<GameObject> globals = null)
+		// wireScene adds the test's own inspector wiring to the first scene's objects.
+		protected static unsafe void Boot(Action wireScene = null, Action<GameObject> globals = null)
 		{
 			Host.RegisterPrefabs();
 			globals?.Invoke((GameObject)Resources.Load("Globals", typeof(GameObject)));
@@ -50,6 +57,7 @@ namespace SynoRo.Tests
 				}
 				s_staticConstructRan = true;
 				Host.BuildFirstScene();
+				wireScene?.Invoke();
 			});
 			SceneManager.LoadSceneAsync(Host.FirstScene);
 			Player.Frame();
