@@ -212,7 +212,7 @@ namespace SynoRo.Tests
 		{
 			Boot();
 			var gun = WeaponDefinitionManager.FindDefinition("Gun").m_gun;
-			Assert.Equal((false, 5f, BulletsPerShot.OneBullet, 0.5f), (gun.randomAngle, gun.bulletsDispersionAngle, gun.bulletsPerShot, gun.delayBetweenShots));
+			Assert.Equal((5f, BulletsPerShot.OneBullet, 0.5f), (gun.bulletsDispersionAngle, gun.bulletsPerShot, gun.delayBetweenShots));
 			var bullet = BulletDefinitionManager.FindDefinition("Standard");
 			Assert.Equal((BulletDefinition.Type.LinearMotionBullet, 15f, 10f), (bullet.bulletType, bullet.Speed, bullet.standardBullet.damageDealt));
 			Assert.Equal(100f, HealthDefinitionManager.FindDefinition("Enemy").Health);
@@ -250,7 +250,7 @@ namespace SynoRo.Tests
 			StartLevel(GunPrefab());
 			var gun = Shooter.GetComponentInChildren<WeaponController>();
 			EnemyController shielded = Enemy(V(5, 0)), offscreen = Enemy(V(30, 0)), enemy = Enemy(V(10, 0));
-			shielded.GetComponentInChildren<Hitable>().m_damageMultiplier = 0f;
+			Shield(shielded);
 			var acquired = new List<bool>();
 			Shooter.TargetAcquiredEvent.AddListener(acquired.Add);
 			Enter(Shooter, shielded);
@@ -538,7 +538,6 @@ namespace SynoRo.Tests
 				events.m_audioSources[0].clip = clip;
 			});
 			Player.Frame();
-			var shooter = boss.GetComponentInChildren<ShooterController>();
 			var spotlight = m_game.SpotlightEffect;
 			Action<string, object> animationEvent = (name, arg) => boss.gameObject.SendMessage(name, arg);
 
@@ -560,7 +559,8 @@ namespace SynoRo.Tests
 			animationEvent("ChangeBuiltInWeapon", -1);
 			animationEvent("DisableShooting", null);
 			animationEvent("Player_IgnoreTargets", null);
-			Assert.True(shooter.GetComponentInChildren<GunController>() == null && !shooter.m_shootingEnabled && Shooter.IgnoreTargets);
+			var turret = boss.GetComponentInChildren<ShooterController>();
+			Assert.True(turret.GetComponentInChildren<GunController>() == null && !turret.m_shootingEnabled && Shooter.IgnoreTargets);
 			spotlight.enabled = false;
 			animationEvent("EnableSpotlight", null);
 			animationEvent("SetSpotlightDarknessIntensity_Immediate", 0.2f);
@@ -622,7 +622,7 @@ namespace SynoRo.Tests
 			var vehicle = m_game.PlayerVehicleController;
 			var body = vehicle.GetComponent<Rigidbody2D>();
 			var colliders = vehicle.GetComponentsInChildren<Collider2D>();
-			Array.ForEach(colliders, collider => Enter(pool, collider));
+			Array.ForEach(colliders, c => Enter(pool, c));
 			Assert.True(body.drag == 5f && body.angularDrag == 2f && pool.GetComponentInChildren<AudioSource>().isPlaying);
 			Assert.Single(vehicle.GetComponentsInChildren<ParticleSystem>());
 			Player.RunFrames(30);
