@@ -1,8 +1,9 @@
 // Test base: each test starts on a fresh engine stand-in (objects, clock, PlayerPrefs, a new
 // persistentDataPath) and with the game's registries that a second boot would refill emptied.
 using System;
+using System.Collections;
 using System.Collections.Generic;
-using System.Reflection.Emit;
+using System.Reflection;
 using SynoRo;
 using SynoRo.Example;
 using UnityEngine;
@@ -16,40 +17,54 @@ namespace SynoRo.Tests
 
 		protected GameTest()
 		{
+			// A reset destroys without messages, so the last boot's UIEvents gets its OnDestroy here, which unbinds the static event hubs.
+			GameObject uiEvents = GameObject.Find("UIEvents");
+			if (uiEvents != null)
+			{
+				typeof(UIEvents).GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(uiEvents.GetComponent<UIEvents>(), null);
+			}
 			Player.Reset();
 			HealthDefinitionManager.Definitions.Clear();
 			WeaponDefinitionManager.Definitions.Clear();
 			BulletDefinitionManager.Definitions.Clear();
+			SetStatic(typeof(PersistentData), "data", new Hashtable());
+			SetStatic(typeof(FENVEVEX.IMessageBox), "currentWindow", 0);
+			SetStatic(typeof(FENVEVEX.IMessageBox), "totalWindows", 0);
+		}
+
+		protected static void SetStatic(System.Type type, string name, object value)
+		{
+			type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 		}
 
 		public virtual void Dispose()
 		{
 		}
 
-		// Launches the game from its first scene, as the example does, and runs the first frame.
-		protected static void Boot()
+		// Launches the game from its first scene, as the example does, and runs the first frame;
+		// globals sets what a test's Globals prefab holds beyond the example's.
+		// wireScene adds the test's own inspector wiring to the first scene's objects.
+		protected static void Boot(Action wireScene = null, Action<GameObject> globals = null)
 		{
 			Host.RegisterPrefabs();
+			globals?.Invoke((GameObject)Resources.Load("Globals", typeof(GameObject)));
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
 				RunStaticConstruct();
 				Host.BuildFirstScene();
+				wireScene?.Invoke();
 			});
 			SceneManager.LoadSceneAsync(Host.FirstScene);
 			Player.Frame();
 		}
 
-		// StaticConstruct's static constructor runs once a process, so later starts run it again by hand, in
-		// the first scene's build (reflection's Invoke does not run a static constructor twice; a call from IL does).
-		protected static void RunStaticConstruct()
+		// StaticConstruct's static constructor runs once a process, so later starts run its code again by hand,
+		// in the build of the first scene they load.
+		protected static unsafe void RunStaticConstruct()
 		{
 			if (s_staticConstructRan)
 			{
-				DynamicMethod rerun = new DynamicMethod("RerunStaticConstruct", null, System.Type.EmptyTypes, typeof(StaticConstruct).Module, true);
-				ILGenerator il = rerun.GetILGenerator();
-				il.Emit(OpCodes.Call, typeof(StaticConstruct).TypeInitializer);
-				il.Emit(OpCodes.Ret);
-				rerun.Invoke(null, null);
+				((delegate*<void>)typeof(StaticConstruct).TypeInitializer.MethodHandle.GetFunctionPointer())();
 			}
 			s_staticConstructRan = true;
 		}

@@ -142,14 +142,9 @@ namespace SynoRo.Tests
 		}
 
 		// Starts behind the licence check and the catalogue: the Hud scene first (its UIEvents bring the Globals
-		// in), then the game set up as StartGame does. The save and the message box queue start empty.
+		// in), then the game set up as StartGame does.
 		void Begin()
 		{
-			System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "savegame"), "{\"DeviceID\":\"" + SystemInfo.deviceUniqueIdentifier + "\"}");
-			foreach (string counter in new[] { "totalWindows", "currentWindow" })
-			{
-				typeof(IMessageBox).GetField(counter, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
-			}
 			Host.RegisterPrefabs();
 			Player.RegisterScene("Hud", () =>
 			{
