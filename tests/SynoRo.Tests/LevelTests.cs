@@ -206,6 +206,13 @@ namespace SynoRo.Tests
 			return GameController.Instance;
 		}
 
+		// The saved data as the next launch reads it.
+		static void Reload()
+		{
+			SetStatic(typeof(PersistentData), "data", new System.Collections.Hashtable());
+			PersistentData.LoadSaveGame();
+		}
+
 		static Collider2D Find(string name)
 		{
 			return GameObject.Find(name).GetComponent<Collider2D>();
@@ -257,7 +264,7 @@ namespace SynoRo.Tests
 			Assert.DoesNotContain("GameOverOther", m_events);
 			Assert.Equal("Win", LevelAttempt()["result"]);
 			Assert.Equal("10", LevelAttempt()["match_coins"]);
-			PersistentData.LoadSaveGame();
+			Reload();
 			Assert.Equal(4, PersistentData.CurrentLevel);
 			Assert.Equal(10, PersistentData.Coins);
 			Assert.Empty(Errors());
@@ -330,7 +337,7 @@ namespace SynoRo.Tests
 			Player.RunFrames(10);
 
 			Assert.Contains(endEvent, m_events);
-			PersistentData.LoadSaveGame();
+			Reload();
 			Assert.Equal(saved, PersistentData.CurrentLevel);
 			Assert.Equal(level == 30, PersistentData.CurrentGameCompleted);
 			Assert.Equal(rate, Player.Dialogs.Count > 0 && Player.Dialogs[Player.Dialogs.Count - 1].Title == Localization.GetString("_RATE_TITLE"));
@@ -480,7 +487,7 @@ namespace SynoRo.Tests
 			Player.Click(end);
 			Player.Frame();
 			Assert.Equal(GameController.GameStatus.TutorialEnded, game.gameStatus);
-			PersistentData.LoadSaveGame();
+			Reload();
 			Assert.Equal(1, PersistentData.CurrentLevel);
 			Assert.DoesNotContain(m_events, e => e.StartsWith("GameOver") || e == "LevelFinished");
 		}
@@ -514,13 +521,16 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void CameraLocksTheVehicleInItsFrameZoomsBySpeedAndTakesTheTriggersForcedY()
+		public void CameraLocksTheVehicleInItsFrameZoomsBySpeedAndTakesTheTriggersSettingsAndForcedY()
 		{
 			GameController game = Play(3, () =>
 			{
 				ActionTriggerController zone = Trigger<ActionTriggerController>("CameraZone", new Vector3(10, 10, 0));
 				zone.m_forcedCameraY = ActionTriggerController.ForcedCamera.Yes;
 				zone.m_forcedCameraYPosition = 2;
+				zone.m_cameraSettings = ScriptableObject.CreateInstance<CameraSettings>();
+				zone.m_cameraSettings.zoomNotches = new[] { new CameraSettings.ZoomNotch { zoom = 1 } };
+				zone.m_cameraSettings.targetLockViewportPosition = new Vector2(0.5f, 0.5f);
 				new GameObject("Overlay", typeof(CameraAnimatorConverter)).transform.position = new Vector3(0, 0, 5);
 			});
 			FollowCamera camera = game.Camera;
@@ -528,17 +538,22 @@ namespace SynoRo.Tests
 			Transform overlay = GameObject.Find("Overlay").transform;
 			camera.Settings.zoomHardness = 60;
 			vehicle.VehiclePhysics.RigidBody.velocity = new Vector2(10, 0);
-			Player.Frame();
+			Player.RunFrames(2);
 
-			Vector3 locked = camera.Camera.WorldToViewportPoint(vehicle.transform.position - new Vector3(vehicle.LocalBounds.extents.x, 0, 0));
-			Assert.Equal(new Vector2(0.2f, 0.5f), new Vector2((float)Math.Round(locked.x, 3), (float)Math.Round(locked.y, 3)));
+			Vector2 Locked()
+			{
+				Vector3 locked = camera.Camera.WorldToViewportPoint(vehicle.transform.position - new Vector3(vehicle.LocalBounds.extents.x, 0, 0));
+				return new Vector2((float)Math.Round(locked.x, 3), (float)Math.Round(locked.y, 3));
+			}
+			Assert.Equal(new Vector2(0.2f, 0.5f), Locked());
 			Assert.Equal(1.5f, camera.Zoom, 3);
 			Assert.True(camera.IsInSafeframe(vehicle.transform.position));
 			Assert.Same(camera.m_aspectRatioCorrector, overlay.parent);
+			Assert.Equal(camera.GetFrustumWidthForObject(overlay.position.z) / FollowCamera.screenWidthRef, overlay.localScale.x, 3);
 			GameObject.Find("CameraZone").SendMessage("OnTriggerEnter2D", vehicle.GetComponent<Collider2D>());
 			Player.RunFrames(130);
 			Assert.Equal(12, camera.transform.position.y, 3);
-			Assert.Equal(camera.GetFrustumWidthForObject(overlay.position.z) / FollowCamera.screenWidthRef, overlay.localScale.x, 3);
+			Assert.Equal(0.5f, Locked().x);
 			Assert.Empty(Errors());
 		}
 
