@@ -238,6 +238,8 @@ namespace SynoRo.Tests
 			Assert.Same(vehicle, game.Camera.Target);
 			AudioSource[] sounds = game.GetComponentsInChildren<AudioSource>();
 			Assert.Equal(new[] { "Music", "Ambience" }, Array.ConvertAll(sounds, a => a.loop ? a.clip.name : null));
+			game.BackFlipDetected.Invoke(2);
+			Assert.Contains("BackFlip 2", m_events);
 			Assert.Contains("GameBegin", m_events);
 			Assert.Contains("CurrentLevel 3", m_events);
 			Assert.Empty(Errors());
@@ -469,7 +471,10 @@ namespace SynoRo.Tests
 			VehicleController vehicle = game.PlayerVehicleController;
 			Transform billboards = GameObject.Find("Billboards").transform;
 			Assert.Contains("TutorialBegin", m_events);
+			game.BackFlipDetected.Invoke(2);
+			Assert.DoesNotContain("BackFlip 2", m_events);
 			Assert.DoesNotContain("GameBegin", m_events);
+			Assert.Contains("CurrentLevel 0", m_events);
 			Assert.False(vehicle.Seats[SeatRole.Influencer].Passenger.gameObject.activeSelf);
 			GameObject.Find("JumpZone").SendMessage("OnTriggerEnter2D", vehicle.GetComponent<Collider2D>());
 			Assert.True(billboards.Find("Jump").gameObject.activeSelf);
