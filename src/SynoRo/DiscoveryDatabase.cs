@@ -44,7 +44,7 @@ namespace SynoRo
             string[] games = InfluencersDB.Games;
 
             filteredItems = new List<DiscoveryItem>();
-            idIndex = new Dictionary<string, DiscoveryItem>();
+            idIndex = new Dictionary<string, DiscoveryItem>(StringComparer.OrdinalIgnoreCase);
 
             // Yields one frame before building items, which reads files synchronously.
             yield return null;
@@ -160,8 +160,7 @@ namespace SynoRo
         }
 
         /// <summary>
-        /// IDs are lower-cased before lookup, so the index keys must be lower-case; an unknown ID
-        /// throws.
+        /// The index ignores the case of IDs; an unknown ID throws.
         /// </summary>
         public DiscoveryItem GetItemById(string gameId)
         {   
@@ -217,15 +216,16 @@ namespace SynoRo
 
             if (string.IsNullOrEmpty(www.error))
             {
-                // The texture is sized to the Image's rect, truncated to whole pixels.
+                // The texture starts at the Image's rect size, truncated to whole pixels; loading
+                // the picture gives it the picture's size.
                 int height = (int)img.rectTransform.rect.height;
                 int width = (int)img.rectTransform.rect.width;
-
-                Rect finalTextureRect = new Rect(0,0,width,height);
 
                 Texture2D pictureT2D = new Texture2D(width, height, TextureFormat.RGBA32, false);
 
                 www.LoadImageIntoTexture(pictureT2D);
+
+                Rect finalTextureRect = new Rect(0,0,pictureT2D.width,pictureT2D.height);
 
                 img.sprite = Sprite.Create(pictureT2D, finalTextureRect, finalTextureRect.min, 1);
             }

@@ -31,7 +31,7 @@ namespace SynoRo
         #endregion
 
         /// <summary>
-        /// isOk only becomes true if the metadata file exists and was read; corrupt items are left
+        /// isOk only becomes true if the metadata file exists, was read and decodes; corrupt items are left
         /// with default fields.
         /// </summary>
         public DiscoveryItem(string myId)
@@ -48,10 +48,11 @@ namespace SynoRo
             {
                 string cad;
                 bool isReaded = FileSystem.ReadExternalTextFile(MetaPath, out cad);
+                Hashtable meta = isReaded ? Json.jsonDecode(cad) as Hashtable : null;
 
-                if (isReaded)
+                if (meta != null)
                 {
-                    JSonObject jso = new JSonObject(Json.jsonDecode(cad) as Hashtable);
+                    JSonObject jso = new JSonObject(meta);
                     LoadJSon(jso);
                     isOk = true;
                 }

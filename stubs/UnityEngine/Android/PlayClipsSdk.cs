@@ -6,7 +6,8 @@
 //   <contentFolder>/<channel>/media.txt            one line a media: mediaId|group1,group2|tag1,tag2 (groups or tags may be empty)
 //   <contentFolder>/<channel>/<mediaId>/<file>     the media's one file, any name (e.g. clip.mp4)
 // A load copies its medias into the same layout under Application.persistentDataPath/playclips/<channel>/ (whose media.txt lists the
-// medias on the device) and completes on a later frame; paths given back are the full paths of the copied files.
+// medias on the device) and completes on a later frame, once the server's delay (Player.SetPlayClipsServerDelay) has passed; paths given
+// back are the full paths of the copied files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +24,7 @@ namespace UnityEngine
 		const string PreviouslyDownloaded = "PREVIOUSLY_DOWNLOADED";
 
 		internal static string s_contentFolder;
+		internal static double s_delay;
 		internal static readonly List<string> s_events = new List<string>();
 		static PlayClipsSdk s_instance = new PlayClipsSdk();
 
@@ -33,6 +35,7 @@ namespace UnityEngine
 			Player.OnReset += () =>
 			{
 				s_contentFolder = null;
+				s_delay = 0;
 				s_events.Clear();
 				s_instance = new PlayClipsSdk();
 			};
@@ -201,6 +204,7 @@ namespace UnityEngine
 		{
 			Advance();
 			load.m_frame = Time.s_FrameCount;
+			load.m_time = Time.s_Time + s_delay;
 			m_loads.Add(load);
 			return load;
 		}
@@ -211,12 +215,12 @@ namespace UnityEngine
 			return m_loads.First(load => load.m_id == loadId);
 		}
 
-		// Loads started on an earlier frame and not paused have finished by now.
+		// Loads started on an earlier frame, not paused and past the server's delay have finished by now.
 		void Advance()
 		{
 			foreach (PlayClipsLoad load in m_loads)
 			{
-				if (!load.m_complete && !load.m_paused && load.m_frame < Time.s_FrameCount)
+				if (!load.m_complete && !load.m_paused && load.m_frame < Time.s_FrameCount && load.m_time <= Time.s_Time)
 				{
 					Complete(load);
 				}
@@ -357,6 +361,7 @@ namespace UnityEngine
 		internal readonly string[] m_groups;
 		internal readonly Dictionary<string, string> m_status = new Dictionary<string, string>();
 		internal int m_frame;
+		internal double m_time;
 		internal bool m_paused;
 		internal bool m_complete;
 		internal bool m_errors;

@@ -114,6 +114,12 @@ namespace UnityEngine
 			PlayClipsSdk.s_contentFolder = path;
 		}
 
+		// Seconds the PlayClips content server takes to answer a load (none by default: it completes on the next frame).
+		public static void SetPlayClipsServerDelay(float seconds)
+		{
+			PlayClipsSdk.s_delay = seconds;
+		}
+
 		// The statistics events sent to the PlayClips SDK, oldest first: TYPE|appId|appVersion[|channels|p1|p2].
 		public static IReadOnlyList<string> PlayClipsEvents
 		{
