@@ -43,11 +43,11 @@ namespace SynoRo
             List<string> featured = new List<string>(InfluencersDB.Featured);
             string[] games = InfluencersDB.Games;
 
-            filteredItems = new List<DiscoveryItem>();
-            idIndex = new Dictionary<string, DiscoveryItem>(StringComparer.OrdinalIgnoreCase);
-
             // Yields one frame before building items, which reads files synchronously.
             yield return null;
+
+            filteredItems = new List<DiscoveryItem>();
+            idIndex = new Dictionary<string, DiscoveryItem>(StringComparer.OrdinalIgnoreCase);
             int order = 0;
             foreach (string gameid in games)
             {

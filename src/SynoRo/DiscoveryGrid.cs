@@ -43,9 +43,9 @@ namespace SynoRo
         void CreateChildren()
         {
             List<string> list = DiscoveryScreen.DB.SortedGameList(string.Empty);
-            // Three extra inactive buttons leave room for hidden demo or featured results that a
+            // Extra inactive buttons leave room for hidden demo or featured results that a
             // search can add beyond the default list.
-            buttonList = new DiscoveryButton[list.Count+3];
+            buttonList = new DiscoveryButton[list.Count+3+InfluencersDB.Featured.Length];
 
             for (int i = 0; i < list.Count; ++i)
             {
@@ -59,7 +59,7 @@ namespace SynoRo
                 buttonList[i] = comp;               
             }
 
-            for (int i = 0; i < 3; ++i)
+            for (int i = 0; i < 3+InfluencersDB.Featured.Length; ++i)
             {
                 GameObject aux = Instantiate(buttonPrefab);
                 aux.SetActive(false);
@@ -72,8 +72,7 @@ namespace SynoRo
         }
 
         /// <summary>
-        /// One-character filters are ignored. Results beyond the button count would overflow the
-        /// array.
+        /// One-character filters are ignored.
         /// </summary>
         public void FilterElements(string filter)
         {

@@ -23,12 +23,14 @@ namespace SynoRo.Tests
 		readonly string m_server = Path.Combine(Path.GetTempPath(), "synoro-discovery-" + Guid.NewGuid().ToString("N"));
 		int m_loads;
 		DiscoveryGrid m_grid;
+		DiscoveryFeatured m_featured;
 		LandingScreen m_landing;
 		DiscoverySettingsList m_settings;
 
 		public DiscoveryTests()
 		{
 			PersistentDataTests.NewProcess();
+			typeof(SynoRoRoot).GetProperty("GameID").SetValue(null, null);
 			Shown.s_texts.Clear();
 		}
 
@@ -105,12 +107,16 @@ namespace SynoRo.Tests
 			return Host.SerializedField<T>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), field);
 		}
 
-		// Starts the game; m_loads counts the catalogue's loads (their DiscoveryStart).
+		// Starts the game; m_loads counts the catalogue's loads (their DiscoveryStart), "Screen" shows the discovery screen's notices.
 		void Launch()
 		{
 			Boot();
 			m_loads = 0;
 			Events<UIEvents.StartScreenEvents>("startScreenEvents").DiscoveryStartEv.AddListener(() => m_loads++);
+			Shown screen = new GameObject("Screen").AddComponent<Shown>();
+			DiscoveryScreen discovery = GameObject.Find("DiscoveryScreen").GetComponent<DiscoveryScreen>();
+			discovery.LandingNoSpace.AddPersistentListener(screen, "Add", "no space");
+			discovery.LandingToolTip.AddPersistentListener(screen, "Add", "tooltip");
 		}
 
 		// The app is closed and started again on the same device, its files kept; before: the device at the new start.
@@ -157,40 +163,30 @@ namespace SynoRo.Tests
 				button.gameTitle.AddPersistentListener(go.AddComponent<Shown>(), "Add");
 				return go;
 			});
-			Shown screen = new GameObject("Screen").AddComponent<Shown>();
+			Shown screen = GameObject.Find("Screen").GetComponent<Shown>();
 			m_grid = new GameObject("Grid").AddComponent<DiscoveryGrid>();
 			m_grid.buttonPrefab = tile;
-			DiscoveryFeatured featured = new GameObject("Featured").AddComponent<DiscoveryFeatured>();
-			featured.buttonPrefab = tile;
-			featured.NoFeaturedGames.AddPersistentListener(screen, "Add", "no featured");
+			m_featured = new GameObject("Featured").AddComponent<DiscoveryFeatured>();
+			m_featured.buttonPrefab = tile;
+			m_featured.NoFeaturedGames.AddPersistentListener(screen, "Add", "no featured");
 			m_landing = new GameObject("Landing").AddComponent<LandingScreen>();
 			m_landing.gameTitle.AddPersistentListener(m_landing.gameObject.AddComponent<Shown>(), "Add");
 			m_settings = new GameObject("Settings").AddComponent<DiscoverySettingsList>();
 			m_settings.buttonPrefab = row;
 			m_settings.NoInstalledGames.AddPersistentListener(screen, "Add", "none installed");
-			DiscoveryScreen discovery = GameObject.Find("DiscoveryScreen").GetComponent<DiscoveryScreen>();
-			discovery.LandingNoSpace.AddPersistentListener(screen, "Add", "no space");
-			discovery.LandingToolTip.AddPersistentListener(screen, "Add", "tooltip");
 			UIEvents.DiscoveryEvents events = Events<UIEvents.DiscoveryEvents>("discoveryEvents");
 			events.OpenLandingEv.AddPersistentListener(m_landing, "Configure");
 			events.StartGameEv.AddPersistentListener(GameObject.Find("UIActions").GetComponent<UIActions>(), "StartGame");
 			events.RefreshEv.AddPersistentListener(m_settings, "Refresh");
 			events.RefreshEv.AddPersistentListener(m_grid, "Refresh");
 			events.ReloadEv.AddPersistentListener(m_grid, "Reload");
-			events.ReloadEv.AddPersistentListener(featured, "Reload");
-			Player.Frame();
+			events.ReloadEv.AddPersistentListener(m_featured, "Reload");
+			Player.RunFrames(2);
 		}
 
 		static GameObject Tile(Component list, string gameId)
 		{
-			foreach (DiscoveryButton button in list.GetComponentsInChildren<DiscoveryButton>())
-			{
-				if (button.gameID == gameId)
-				{
-					return button.gameObject;
-				}
-			}
-			return null;
+			return Array.Find(list.GetComponentsInChildren<DiscoveryButton>(), button => button.gameID == gameId).gameObject;
 		}
 
 		// StartGame was reached with this game: its id set up, its credit and its one activation sent.
@@ -217,6 +213,264 @@ namespace SynoRo.Tests
 			Assert.True(Player.RunUntil(() => PurchasesManager.IsInitialize, 900));
 			Assert.Empty(Player.Dialogs);
 			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void OnlyAPlayerWithAnUnlockedGameIsAskedOnceToRestoreAndAVipBecomesPremium()
+		{
+			Serve(Discovery, Ann, Bob);
+			Saved(new Hashtable());
+			Launch();
+			Loaded();
+			PersistentData.UnlockGame("F0001");
+
+			// Asked neither then nor after unlocking a game.
+			Restart(() => Player.SetPlayClipsContentFolder(Path.Combine(m_server, "playclips")));
+			Loaded();
+			Assert.Empty(Player.Dialogs);
+
+			Restart(() =>
+			{
+				Saved(new Hashtable { { "GamesDelta", new ArrayList { "F0001" } } });
+				Player.SetStorePurchase("unlock_vip");
+			});
+			Assert.True(Player.RunUntil(() => Player.Dialogs.Count > 0, 600));
+			Assert.Equal("Restore purchases", Player.Dialogs[0].Title);
+			Assert.False(DB.IsLoaded);
+			Player.PressDialogButton(0);
+			Loaded();
+			Assert.True(PersistentData.IsVip && PersistentData.IsPremium && PersistentData.IsGameUnlocked("L0002"));
+			Assert.Equal(30000, Convert.ToInt32(((Hashtable)PersistentData.GetOnlineData()["Coins"])["L0002"]));
+
+			Restart();
+			Loaded();
+			Assert.Empty(Player.Dialogs);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void OfflineTheInstalledConfigAndTheDevicesMediaServeAndASlowServerTimesOut()
+		{
+			Serve(Discovery, Ann, Bob);
+			Saved(new Hashtable());
+			Launch();
+			Loaded();
+			Serve("{\"Featured\":[],\"Chapters\":[\"L0002\"],\"ForceValidation\":false,\"CountryCode\":\"\",\"DownloadGroup\":\"default\"}", Ann, Bob);
+
+			Restart(() => Player.SetInternetReachability(NetworkReachability.NotReachable));
+			Loaded();
+			Assert.Equal(new[] { "F0001", "L0002" }, InfluencersDB.Games);
+			Assert.Equal("Bob's war", DB.GetItemById("L0002").Title);
+
+			// The server would answer after a minute: the catalogue shows what the device has after 10 s.
+			Restart(() =>
+			{
+				Player.SetPlayClipsContentFolder(Path.Combine(m_server, "playclips"));
+				Player.SetPlayClipsServerDelay(60f);
+			});
+			Assert.True(Player.RunUntil(() => m_loads > 0, 60 * 13));
+			Assert.Equal(new[] { "L0002" }, DB.SortedGameList(""));
+			Assert.Empty(Player.Dialogs);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void DiscoveryConfigIsReadFromTheDownloadedFileElseFromResources()
+		{
+			Boot();
+			string version = null;
+			Events<UIEvents.ConfigurationEvents>("configurationEvents").VersionStringEv.AddListener(s => version = s);
+			ConfigTests.WriteDownloaded("DiscoveryConfig", "{\"content\":[{\"Discovery\":" + Discovery.Replace("false", "true").Replace("default", "b") + "}]}");
+
+			InfluencersDB.LoadDiscoveryConfig();
+
+			Assert.Equal(new[] { "L0002" }, InfluencersDB.Featured);
+			Assert.Equal(new[] { "F0001", "L0002" }, InfluencersDB.Games);
+			Assert.True(InfluencersDB.forceValidation);
+			Assert.Equal("b", InfluencersDB.DownloadGroup);
+			Assert.Equal("1_0 - 1.0ES", version);
+
+			ConfigTests.WriteDownloaded("DiscoveryConfig", "{\"content\":[{\"Discovery\":");
+			InfluencersDB.LoadDiscoveryConfig();
+
+			Assert.Equal(new[] { "F0001" }, InfluencersDB.Featured);
+			Assert.False(InfluencersDB.forceValidation);
+			Assert.Equal("default", InfluencersDB.DownloadGroup);
+			Assert.Equal("1_0 - 1.0", version);
+		}
+
+		[Fact]
+		public void CatalogueKeepsTheItemsWithGoodMetadataAndBuildsItsFeaturedAndSearchLists()
+		{
+			Serve(Discovery.Replace("\"L0002\"],\"F", "\"L0002\",\"L0003\",\"L0004\"],\"F"), Ann, Bob, "L0003 {\"channelName\":", "L0004");
+			Saved(new Hashtable());
+
+			Launch();
+
+			Loaded();
+			Assert.Equal(new[] { "F0001" }, DB.SortedGameList(""));
+			Assert.Equal(new[] { "F0001", "L0002" }, DB.SortedGameList("a"));
+			Assert.Equal(new[] { "L0002" }, DB.SortedGameList("BOB"));
+			Assert.Equal("Bob", DB.GetItemById("L0002").ChannelName);
+			Assert.Throws<KeyNotFoundException>(() => DB.GetItemById("L0003"));
+			Assert.Throws<KeyNotFoundException>(() => DB.GetItemById("L0004"));
+			Assert.StartsWith(Application.persistentDataPath, DB.GetItemById("F0001").CoverPath);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void UnlockedUnfinishedGamesComeFirstThenCompletedThenLockedInOrderAndPicturesLoadWhole()
+		{
+			string[] games = new string[6];
+			string ids = "";
+			for (int i = 1; i <= 6; i++)
+			{
+				games[i - 1] = "L010" + i + " {\"channelName\":\"C" + i + "\",\"searchName\":\"Game " + i + "\",\"hidden\":" + (i == 6 ? "true" : "false") + "}";
+				ids += (i > 1 ? "," : "") + "\"L010" + i + "\"";
+			}
+			Serve("{\"Featured\":[],\"Chapters\":[" + ids + "],\"ForceValidation\":false,\"CountryCode\":\"\",\"DownloadGroup\":\"default\"}", games);
+			Saved(new Hashtable { { "AskGamesRestore", 2 }, { "GamesDelta", new ArrayList { "L0102", "L0104", "L0105" } },
+				{ "CurrentLevel", new Hashtable { { "L0102", 3 }, { "L0104", 30 }, { "L0105", 8 } } }, { "GameCompleted", new Hashtable { { "L0104", true } } } });
+			Launch();
+			Loaded();
+
+			Assert.Equal(new[] { "L0105", "L0102", "L0104", "L0101", "L0103" }, DB.SortedGameList(""));
+			Assert.Equal(new[] { "L0106" }, DB.SortedGameList("!#Game 6"));
+			Image thumb = new GameObject("Thumb").AddComponent<Image>();
+			Image cover = new GameObject("Cover").AddComponent<Image>();
+			DB.LoadThumbImage("l0101", thumb);
+			DB.LoadCoverImage("L0101", cover);
+			Player.RunFrames(2);
+			Assert.Equal(new Vector2(200, 150), (Vector2)thumb.sprite.bounds.size);
+			Assert.Equal(new Vector2(64, 36), (Vector2)cover.sprite.bounds.size);
+		}
+
+		[Fact]
+		public void ALockedGameOpensItsLandingPageWhichStartsIt()
+		{
+			Serve(Discovery, Ann, Bob);
+			Saved(new Hashtable());
+			Launch();
+			Loaded();
+			Screens();
+
+			Player.Click(Tile(m_grid, "F0001"));
+			m_landing.StartGame();
+
+			Assert.Contains("Landing Ann's road", Shown.s_texts);
+			Assert.True(PersistentData.IsGameUnlocked("F0001"));
+			Started("F0001", "Ann");
+		}
+
+		[Fact]
+		public void TilesShowStateAndFreeProgressAndTheLandingPageStartsOnlyAPaidPurchase()
+		{
+			Serve(Discovery, Ann, Bob);
+			Saved(new Hashtable { { "AskGamesRestore", 2 }, { "GamesDelta", new ArrayList { "F0001" } }, { "CurrentLevel", new Hashtable { { "F0001", 14 } } } });
+			Launch();
+			Loaded();
+			Screens();
+
+			Assert.Equal(new[] { "Screen none installed", "F0001 10/30", "F0001 download", "F0001 purchased", "F0001 Ann", "L0002 notpurchased", "L0002 Bob" }, Shown.s_texts);
+			Assert.Equal(new Vector2(200, 150), (Vector2)Tile(m_grid, "F0001").GetComponent<Image>().sprite.bounds.size);
+
+			Player.Click(Tile(m_featured, "L0002"));
+			m_landing.PurchaseGame();
+			Assert.True(Player.RunUntil(() => Player.Dialogs.Count > 0, 900));
+			Assert.Equal("Purchase failed", Player.Dialogs[0].Title);
+			Player.PressDialogButton(0);
+			Assert.Null(SynoRoRoot.GameID);
+
+			Player.SetStorePurchase("unlock");
+			m_landing.PurchaseGame();
+			Assert.True(Player.RunUntil(() => SynoRoRoot.GameID != null, 600));
+			Assert.True(PersistentData.IsPremium);
+			Started("L0002", "Bob");
+		}
+
+		[Fact]
+		public void APremiumPlayersGameStartsAtOnceButADownloadNeedsFreeSpace()
+		{
+			Serve(Discovery, Ann, Bob);
+			Saved(new Hashtable { { "AskGamesRestore", 2 }, { "IsPremium", true }, { "GameBundle", new Hashtable { { "F0001", true } } }, { "CurrentLevel", new Hashtable { { "F0001", 14 } } } });
+			Player.SetDeviceFreeSpace(DiscoveryScreen.LANDING_MIN_FREE_SPACE - 1);
+			Launch();
+			Loaded();
+			Screens();
+			Assert.Contains("F0001 14/30", Shown.s_texts);
+			Shown.s_texts.Clear();
+
+			Player.Click(Tile(m_featured, "L0002"));
+			Assert.Equal(new[] { "Screen no space" }, Shown.s_texts);
+			Player.Click(Tile(m_grid, "F0001"));
+			Started("F0001", "Ann");
+
+			Player.SetDeviceFreeSpace(DiscoveryScreen.LANDING_MIN_FREE_SPACE);
+			Player.Click(Tile(m_featured, "L0002"));
+			Started("L0002", "Bob");
+		}
+
+		[Fact]
+		public void SearchFillsTheGridWithTheMatchesAndHidesTheOtherTiles()
+		{
+			string[] games = { Ann, "L0102 {\"searchName\":\"Racer 2\"}", "L0103 {\"searchName\":\"Racer 3\"}", "L0104 {\"searchName\":\"Racer 4\"}",
+				"L0105 {\"searchName\":\"Racer 5\"}", "L0106 {\"searchName\":\"Racer 6\"}", "L0107 {\"searchName\":\"Secret Racer\",\"hidden\":true}" };
+			Serve("{\"Featured\":[\"L0102\",\"L0103\",\"L0104\",\"L0105\",\"L0106\"],\"Chapters\":[\"F0001\",\"L0102\",\"L0103\",\"L0104\",\"L0105\",\"L0106\",\"L0107\"],"
+				+ "\"ForceValidation\":false,\"CountryCode\":\"\",\"DownloadGroup\":\"default\"}", games);
+			Saved(new Hashtable());
+			Launch();
+			Loaded();
+			Screens();
+			DiscoverySearch search = new GameObject("Search").AddComponent<DiscoverySearch>();
+			search.OnEmptySearch = new UnityEngine.Events.UnityEvent();
+			search.OnEmptySearch.AddPersistentListener(GameObject.Find("Screen").GetComponent<Shown>(), "Add", "empty search");
+			Func<string[]> shown = () => Array.ConvertAll(m_grid.GetComponentsInChildren<DiscoveryButton>(), button => button.gameID);
+
+			m_grid.FilterElements("r");
+			Assert.Equal(new[] { "F0001" }, shown());
+			m_grid.FilterElements("racer");
+			Assert.Equal(new[] { "F0001", "L0102", "L0103", "L0104", "L0105", "L0106" }, shown());
+			m_grid.FilterElements("!#Secret Racer");
+			Assert.Equal(new[] { "L0107" }, shown());
+			m_grid.FilterElements("");
+			search.SearchChanged("");
+			search.SearchChanged("ra");
+			Assert.Equal(new[] { "F0001" }, shown());
+			Assert.Single(Shown.s_texts, "Screen empty search");
+		}
+
+		[Fact]
+		public void SettingsListTheDownloadedGamesAndClearingOneDeletesItsMedia()
+		{
+			Serve(Discovery, Ann, Bob);
+			Saved(new Hashtable { { "AskGamesRestore", 2 }, { "GamesDelta", new ArrayList { "F0001", "L0002" } },
+				{ "GameBundle", new Hashtable { { "F0001", true } } }, { "MediaBundle", new Hashtable { { "L0002", true } } } });
+			string media = Path.Combine(Application.persistentDataPath, "playclips", "f0001_android");
+			List<string> lines = new List<string>();
+			Media(media, lines, "bundle_android", "game.bundle", new byte[8]);
+			File.WriteAllLines(Path.Combine(media, "media.txt"), lines);
+			Player.SetDeviceFreeSpace(DiscoveryScreen.LANDING_MIN_FREE_SPACE - 1);
+			Launch();
+			Loaded();
+			Assert.Equal(new[] { "Screen tooltip", "Screen no space" }, Shown.s_texts);
+			Screens();
+			Assert.Contains("F0001 Ann's road", Shown.s_texts);
+			Assert.Contains("L0002 Bob's war", Shown.s_texts);
+
+			Array.Find(m_settings.GetComponentsInChildren<DiscoverySettingsButton>(), row => row.gameID == "F0001").Select();
+			Player.Frame();
+			Assert.False(Directory.Exists(Path.Combine(media, "bundle_android")));
+			Assert.False(PersistentData.IsGameDownloaded("F0001"));
+			Assert.Equal(new[] { "L0002" }, Array.ConvertAll(m_settings.GetComponentsInChildren<DiscoverySettingsButton>(), row => row.gameID));
+			m_settings.GetComponentInChildren<DiscoverySettingsButton>().Select();
+			Player.Frame();
+			Assert.Contains("Screen none installed", Shown.s_texts);
+			Assert.Null(m_settings.GetComponentInChildren<DiscoverySettingsButton>());
+
+			// The tooltip shows once.
+			Restart();
+			Loaded();
+			Assert.Single(Shown.s_texts, "Screen tooltip");
 		}
 	}
 }
