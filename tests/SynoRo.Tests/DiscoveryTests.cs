@@ -133,11 +133,11 @@ namespace SynoRo.Tests
 			Launch();
 		}
 
-		// Runs until the catalogue has (again) loaded: the first scene's wiring starts a new set-up at the end of each load.
-		void Loaded(int loads = 1)
+		// Runs until the catalogue has loaded (again: the first scene's wiring starts a new set-up at the end of each load).
+		void Loaded()
 		{
 			int from = m_loads;
-			Assert.True(Player.RunUntil(() => m_loads >= from + loads, 900));
+			Assert.True(Player.RunUntil(() => m_loads > from, 900));
 		}
 
 		// The discovery screen's objects, made when the catalogue shows, with the inspector wiring of the discovery events.
@@ -168,7 +168,6 @@ namespace SynoRo.Tests
 			m_grid.buttonPrefab = tile;
 			m_featured = new GameObject("Featured").AddComponent<DiscoveryFeatured>();
 			m_featured.buttonPrefab = tile;
-			m_featured.NoFeaturedGames.AddPersistentListener(screen, "Add", "no featured");
 			m_landing = new GameObject("Landing").AddComponent<LandingScreen>();
 			m_landing.gameTitle.AddPersistentListener(m_landing.gameObject.AddComponent<Shown>(), "Add");
 			m_settings = new GameObject("Settings").AddComponent<DiscoverySettingsList>();
@@ -225,7 +224,7 @@ namespace SynoRo.Tests
 			PersistentData.UnlockGame("F0001");
 
 			// Asked neither then nor after unlocking a game.
-			Restart(() => Player.SetPlayClipsContentFolder(Path.Combine(m_server, "playclips")));
+			Restart();
 			Loaded();
 			Assert.Empty(Player.Dialogs);
 
