@@ -248,12 +248,19 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void OfflineTheInstalledConfigAndTheDevicesMediaServeAndASlowServerTimesOut()
+		public void OfflineTheFirstCatalogueWaitsForANetworkLaterOnesShowTheDevicesMediaAndASlowServerTimesOut()
 		{
 			Serve(Discovery, Ann, Bob);
 			Saved(new Hashtable());
+			Player.SetInternetReachability(NetworkReachability.NotReachable);
 			Launch();
+			Assert.True(Player.RunUntil(() => Player.Dialogs.Count > 0, 600));
+			Assert.Equal("No connection", Player.Dialogs[0].Title);
+			Player.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+			Player.PressDialogButton(0);
 			Loaded();
+			Assert.Equal(new[] { "F0001" }, InfluencersDB.Featured);
+			Assert.Equal(new[] { "L0002" }, DB.SortedGameList(""));
 			Serve("{\"Featured\":[],\"Chapters\":[\"L0002\"],\"ForceValidation\":false,\"CountryCode\":\"\",\"DownloadGroup\":\"default\"}", Ann, Bob);
 
 			Restart(() => Player.SetInternetReachability(NetworkReachability.NotReachable));
