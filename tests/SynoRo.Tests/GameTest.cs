@@ -41,12 +41,14 @@ namespace SynoRo.Tests
 		{
 		}
 
-		// Launches the game from its first scene, as the example does, and runs the first frame.
+		// Launches the game from its first scene, as the example does, and runs the first frame;
+		// globals sets what a test's Globals prefab holds beyond the example's.
 		// StaticConstruct's static constructor runs once a process, so later boots run its code again by hand.
 		// wireScene adds the test's own inspector wiring to the first scene's objects.
-		protected static unsafe void Boot(Action wireScene = null)
+		protected static unsafe void Boot(Action wireScene = null, Action<GameObject> globals = null)
 		{
 			Host.RegisterPrefabs();
+			globals?.Invoke((GameObject)Resources.Load("Globals", typeof(GameObject)));
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
 				if (s_staticConstructRan)
