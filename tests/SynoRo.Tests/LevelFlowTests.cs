@@ -81,7 +81,7 @@ namespace SynoRo.Tests
 			UIEvents.SpinnerEvents.ShowSpinner.RemoveListener(m_show);
 			UIEvents.SpinnerEvents.HideSpinner.RemoveListener(m_hide);
 			omniata.OmniataComponent.ChannelFolder = null;
-			PersistentDataTests.NewProcess();
+			NewProcess();
 			if (Directory.Exists(m_server))
 			{
 				Directory.Delete(m_server, true);
@@ -338,22 +338,11 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
-		public void TheContentIsDownloadedOnceOnlineAndThenLoadsOffline()
+		public void OnceItsContentIsOnTheDeviceAGameStartsOffline()
 		{
 			ServeGame("F0001", "Ann");
 			Saved(new Hashtable());
-			Boot(WireCatalogueOnce);
-			Scenes("F0001");
-			Assert.True(Await(() => DiscoveryScreen.DB.IsLoaded));
-			Player.SetInternetReachability(NetworkReachability.NotReachable);
-			SynoRoRoot.StartGame("f0001");
-			Assert.True(Await(() => Player.Dialogs.Count > 0));
-			Assert.Equal("No connection", Player.Dialogs[0].Title);
-			Player.PressDialogButton(0);
-			Assert.True(Await(() => Player.Dialogs.Count > 0));
-			Player.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
-			Player.PressDialogButton(0);
-			Assert.True(Shown("F0001_Level00"));
+			StartFromCatalogue("f0001", "F0001_Level00");
 
 			RestartOffline("F0001");
 			Assert.True(Await(() => DiscoveryScreen.DB.IsLoaded));
@@ -425,6 +414,7 @@ namespace SynoRo.Tests
 
 			ArrayList themes = PersistentData.ThemesConfigDelta;
 			Assert.Equal(6, themes.Cast<double>().Distinct().Count(theme => theme >= 1 && theme <= 8 && theme != 4));
+			Assert.Equal(new object[] { 1.0, 2.0, 3.0 }, themes.GetRange(0, 3).Cast<object>());
 			Assert.Equal(themes.Cast<object>(), PersistentData.ThemesPlayed.Cast<object>());
 			Assert.All(BackgroundsConfig.backgroundsSprites, sprites => Assert.Equal("uibackground_left uibackground_right", sprites.leftSprite.name + " " + sprites.rightSprite.name));
 			Assert.Equal(new[] { m_objects["UVAW5EXTRA"], m_objects["COAW1001"] }, new UnityEngine.Object[] { SynoRoRoot.LevelSettings.settings.m_vehicleCustomization, SynoRoRoot.LevelSettings.settings.m_driverOutfit });
@@ -496,6 +486,7 @@ namespace SynoRo.Tests
 			m_seen.Clear();
 			SynoRoRoot.StartGame("f0001");
 			Assert.True(Shown("F0001_Level00"));
+			Assert.Single(Player.PlayClipsEvents, e => e.StartsWith("ACTIVATION"));
 			Assert.Empty(Errors());
 		}
 
