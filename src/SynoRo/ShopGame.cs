@@ -194,7 +194,6 @@ namespace SynoRo
             // A pair is matched when the second card of the same prize index is revealed.
             if (prizeIndex != 0 && itemCount[prizeIndex] == 2)
             {
-                clickedItem.Match(prizeIndex);
                 foreach(ShopGameItem item in clickedItems)
                     item.Match(prizeIndex);
 
