@@ -41,24 +41,32 @@ namespace SynoRo.Tests
 		{
 		}
 
-		// Launches the game from its first scene, as the example does, and runs the first frame.
-		// StaticConstruct's static constructor runs once a process, so later boots run its code again by hand.
+		// Launches the game from its first scene, as the example does, and runs the first frame;
+		// globals sets what a test's Globals prefab holds beyond the example's.
 		// wireScene adds the test's own inspector wiring to the first scene's objects.
-		protected static unsafe void Boot(Action wireScene = null)
+		protected static void Boot(Action wireScene = null, Action<GameObject> globals = null)
 		{
 			Host.RegisterPrefabs();
+			globals?.Invoke((GameObject)Resources.Load("Globals", typeof(GameObject)));
 			Player.RegisterScene(Host.FirstScene, () =>
 			{
-				if (s_staticConstructRan)
-				{
-					((delegate*<void>)typeof(StaticConstruct).TypeInitializer.MethodHandle.GetFunctionPointer())();
-				}
-				s_staticConstructRan = true;
+				RunStaticConstruct();
 				Host.BuildFirstScene();
 				wireScene?.Invoke();
 			});
 			SceneManager.LoadSceneAsync(Host.FirstScene);
 			Player.Frame();
+		}
+
+		// StaticConstruct's static constructor runs once a process, so later starts run its code again by hand,
+		// in the build of the first scene they load.
+		protected static unsafe void RunStaticConstruct()
+		{
+			if (s_staticConstructRan)
+			{
+				((delegate*<void>)typeof(StaticConstruct).TypeInitializer.MethodHandle.GetFunctionPointer())();
+			}
+			s_staticConstructRan = true;
 		}
 
 		protected static List<string> Errors()
