@@ -18,23 +18,22 @@ namespace SynoRo.Tests
 	public class ItemsTests : GameTest
 	{
 		const string Game = "F0001";
-		static readonly string[] Categories = { "vehicles", "weapons", "outfits" };
 
 		public ItemsTests()
 		{
-			PersistentDataTests.NewProcess();
-			foreach (string name in new[] { "sharedContent", "uniqueContent", "LoadedAssetID", "LoadedAsset" })
-			{
-				SetStatic(typeof(DB), name, null);
-			}
+			Dispose();
 			SetStatic(typeof(UIActions), "inputBlockerCounter", 0);
 			Recorder.Heard.Clear();
 		}
 
+		// The item database's bundles and versions, and the saved data, as a new process has them.
 		public override void Dispose()
 		{
 			PersistentDataTests.NewProcess();
-			DB.DBReady = false;
+			foreach (string name in new[] { "sharedContent", "uniqueContent", "LoadedAssetID", "LoadedAsset", "dbVersion", "dbRevision", "dbCrc", "DBReady" })
+			{
+				SetStatic(typeof(DB), name, null);
+			}
 		}
 
 		static T Widget<T>(string name, Component parent = null) where T : Component
@@ -117,13 +116,13 @@ namespace SynoRo.Tests
 		}
 
 		// Boots behind the licence check on a device whose bundles are downloaded, with the saved game at this level; prizes, when given,
-		// is the card game's one prize pattern, as a downloaded game config gives it.
-		static void Boot(int level, Hashtable save, string prizes)
+		// are the card game's prize patterns ("weight:ranks"), as a downloaded game config gives them.
+		static void Boot(int level, Hashtable save, string[] prizes, Action<GameObject> globals)
 		{
 			if (prizes != null)
 			{
 				Hashtable config = (Hashtable)Json.jsonDecode(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", "GameConfig.json")));
-				((Hashtable)config["Shop"])["Probs"] = new ArrayList { new Hashtable { { "Weight", 1.0 }, { "Prize", prizes } } };
+				((Hashtable)config["Shop"])["Probs"] = new ArrayList(prizes.Select(p => new Hashtable { { "Weight", double.Parse(p.Split(':')[0]) }, { "Prize", p.Split(':')[1] } }).ToArray());
 				Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Configuration"));
 				File.WriteAllText(Path.Combine(Application.persistentDataPath, "Configuration", "GameConfig" + Application.version), Json.jsonEncode(config));
 			}
@@ -133,7 +132,7 @@ namespace SynoRo.Tests
 			save["GameBundle"] = save["MediaBundle"] = new Hashtable { { Game, true } };
 			save["CurrentLevel"] = new Hashtable { { Game, (double)level } };
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, "savegame"), Json.jsonEncode(save));
-			Boot();
+			Boot(null, globals);
 		}
 
 		// A saved game whose player has these coins, was given the gifts of this many worlds and owns these items.
@@ -221,7 +220,7 @@ namespace SynoRo.Tests
 			foreach (MonoBehaviour panel in new MonoBehaviour[] { m_selection, m_shopGame })
 			{
 				panel.gameObject.SetActive(false);
-				foreach (string category in Categories)
+				foreach (string category in new[] { "vehicles", "weapons", "outfits" })
 				{
 					Opener(panel.name + ":" + category, m_actions, "SetUserSelection", category).onClick.AddPersistentListener(panel.gameObject, "SetActive", true);
 				}
@@ -289,9 +288,9 @@ namespace SynoRo.Tests
 
 		// Loads the game from the start, as the player does, to its menu and map, with the database on the device: the weapons of world 2
 		// are one of rank A, B and D each, for the card game.
-		void LoadGame(int level, Hashtable save, Hashtable config = null, string prizes = null)
+		void LoadGame(int level, Hashtable save, Hashtable config = null, string[] prizes = null, Action<GameObject> globals = null)
 		{
-			Boot(level, save, prizes);
+			Boot(level, save, prizes, globals);
 			Hashtable shared = Tables("CVAW1001", 1, "A", 1, 2, "COAW1001", 1, "A", 1, 1, "COAW1002", 1, "B", 1, 2);
 			Hashtable unique = Tables("UVAW1001", 1, "A", 1, 1, "UVDW5_" + Game, 5, "D", 1, 3, "UVAW2001", 2, "A", 1, 4, "UWAW1001", 1, "A", 1, 1, "UWDW5_" + Game, 5, "D", 1, 3,
 				"UWAW2001", 2, "A", 1, 4, "UWAW2002", 2, "B", 1, 5, "UWAW2003", 2, "D", 1, 6);
@@ -391,9 +390,9 @@ namespace SynoRo.Tests
 			Player.RunFrames(10);
 		}
 
-		// Opens the card game of world 2's shop for weapons, with the given prize pattern, and taps the cards in order (a card of an
+		// Opens the card game of world 2's shop for weapons, with the given prize patterns, and taps the cards in order (a card of an
 		// ended game does nothing); gives what each tap brought and showed.
-		List<string> PlayWeaponsGame(string prizes)
+		List<string> PlayWeaponsGame(params string[] prizes)
 		{
 			LoadGame(3, Save(400, 1), ShopsConfig(), prizes);
 			ReachLevel(6);
@@ -416,7 +415,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void AWonWeaponIsShownAsARewardAndEquippedOnClick()
 		{
-			PlayWeaponsGame("AB");
+			PlayWeaponsGame("1:AB");
 			Player.RunFrames(90);
 			// The gift of world 2 is the weapon equipped.
 			Assert.Equal(new[] { "NUWAW2001|UWAW2001T selected", "NUWAW2002|UWAW2002T" }, Rewards());
@@ -466,7 +465,7 @@ namespace SynoRo.Tests
 		[Fact]
 		public void AMatchedPairUnlocksItsItemAndTheGameEndsWithTheRewards()
 		{
-			List<string> taps = PlayWeaponsGame("AB");
+			List<string> taps = PlayWeaponsGame("1:AB");
 
 			// Each tap reveals the tapped card; the game ends on the third loser, offering the won prizes in order, and shows the rest:
 			// the two prizes and a third item in pairs, and three losers.
@@ -493,7 +492,8 @@ namespace SynoRo.Tests
 		[Fact]
 		public void AGameWithNoPrizeEndsOnTheThirdLoserWithGameOver()
 		{
-			List<string> taps = PlayWeaponsGame("");
+			// A pattern of no weight is never drawn.
+			List<string> taps = PlayWeaponsGame("0:AB", "1:");
 			Player.RunFrames(90);
 
 			string all = string.Join(",", taps);
@@ -520,25 +520,28 @@ namespace SynoRo.Tests
 		}
 
 		// The level: its game controller with the item factory, the start, the ground of the layer items land on, and triggers that
-		// apply their item drop weights and wake their enemy; the game's settings give the camera and the items: a coin, then fuel.
+		// apply their item drop weights and wake their enemy; the game's settings (its Globals prefab) give the camera and the items:
+		// a coin, then fuel.
 		GameController m_level;
 		List<ActionTriggerController> m_triggers = new List<ActionTriggerController>();
 
 		void PlayLevel(params int[][] weights)
 		{
-			LoadGame(3, Save(0, 1));
-			AppSettings settings = SynoRoRoot.AppSettings;
-			settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 3, flippedOverMaxDuration = 3, flippedOverMaxSpeed = 1 };
-			settings.m_gameplayCameraPrefab = Player.BuildPrefab(() =>
+			LoadGame(3, Save(0, 1), globals: go =>
 			{
-				FollowCamera camera = Widget<Camera>("Camera").gameObject.AddComponent<FollowCamera>();
-				camera.transform.position = new Vector3(0, 0, -10);
-				camera.m_aspectRatioCorrector = Widget<Transform>("Corrector", camera);
-				Set(camera, "m_settings", ScriptableObject.CreateInstance<CameraSettings>());
-				camera.Settings.zoomNotches = new CameraSettings.ZoomNotch[0];
-				return camera.gameObject;
-			}).GetComponent<FollowCamera>();
-			Set(settings, "m_items", new[] { Item<CoinController>(), Item<FuelController>() });
+				AppSettings settings = go.GetComponent<AppSettings>();
+				settings.m_victoryAndLossConditions = new AppSettings.VictoryAndLossConditions { outOfFuelMaxDuration = 3, flippedOverMaxDuration = 3, flippedOverMaxSpeed = 1 };
+				settings.m_gameplayCameraPrefab = Player.BuildPrefab(() =>
+				{
+					FollowCamera camera = Widget<Camera>("Camera").gameObject.AddComponent<FollowCamera>();
+					camera.transform.position = new Vector3(0, 0, -10);
+					camera.m_aspectRatioCorrector = Widget<Transform>("Corrector", camera);
+					Set(camera, "m_settings", ScriptableObject.CreateInstance<CameraSettings>());
+					camera.Settings.zoomNotches = new CameraSettings.ZoomNotch[0];
+					return camera.gameObject;
+				}).GetComponent<FollowCamera>();
+				Set(settings, "m_items", new[] { Item<CoinController>(), Item<FuelController>() });
+			});
 			WriteBundle(PlayClipsManager.PlayClipsWrapper.GetChannelName(Game), "theme.01_android", "Theme", new Hashtable(), new Dictionary<string, UnityEngine.Object>());
 			Player.RegisterScene("Hud", () => Widget<DynamicSprites>("DynamicSprites"));
 			Player.RegisterScene(Game + "_Level03", () =>
@@ -567,7 +570,7 @@ namespace SynoRo.Tests
 				}
 			});
 			m_actions.StartLevel(3);
-			Assert.True(Player.RunUntil(() => GameController.Instance?.Camera != null, 300));
+			Assert.True(Player.RunUntil(() => m_level?.Camera != null, 300));
 		}
 
 		static GameObject Item<T>() where T : ItemController
