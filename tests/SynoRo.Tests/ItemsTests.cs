@@ -100,13 +100,13 @@ namespace SynoRo.Tests
 			VehicleCustomization customization = ScriptableObject.CreateInstance<VehicleCustomization>();
 			customization.m_vehiclePrefab = Player.BuildPrefab(() =>
 			{
-				VehiclePhysics physics = Widget<Rigidbody2D>("Vehicle").gameObject.AddComponent<VehiclePhysics>();
-				physics.m_frontWheelSetups = physics.m_rearWheelSetups = new VehiclePhysics.WheelSetup[0];
-				physics.gameObject.AddComponent<BoxCollider2D>();
-				physics.gameObject.AddComponent<VehicleInput>();
-				physics.gameObject.AddComponent<VehicleDamage>();
-				physics.gameObject.AddComponent<VehicleAudio>();
-				VehicleController vehicle = physics.gameObject.AddComponent<VehicleController>();
+				GameObject go = Widget<Rigidbody2D>("Vehicle").gameObject;
+				go.AddComponent<VehiclePhysics>().m_frontWheelSetups = go.GetComponent<VehiclePhysics>().m_rearWheelSetups = new VehiclePhysics.WheelSetup[0];
+				go.AddComponent<BoxCollider2D>();
+				go.AddComponent<VehicleInput>();
+				go.AddComponent<VehicleDamage>();
+				go.AddComponent<VehicleAudio>();
+				VehicleController vehicle = go.AddComponent<VehicleController>();
 				Seat[] seats = { Widget<Seat>("Driver", vehicle), Widget<Seat>("Shooter", vehicle) };
 				Set(seats[1], "m_seatRole", SeatRole.Influencer);
 				Set(vehicle, "m_seats", seats);
@@ -123,8 +123,8 @@ namespace SynoRo.Tests
 			{
 				Hashtable config = (Hashtable)Json.jsonDecode(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", "GameConfig.json")));
 				((Hashtable)config["Shop"])["Probs"] = new ArrayList(prizes.Select(p => new Hashtable { { "Weight", double.Parse(p.Split(':')[0]) }, { "Prize", p.Split(':')[1] } }).ToArray());
-				Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Configuration"));
-				File.WriteAllText(Path.Combine(Application.persistentDataPath, "Configuration", "GameConfig" + Application.version), Json.jsonEncode(config));
+				FileSystem.CreateDir("Configuration");
+				FileSystem.WriteTextFile("Configuration/GameConfig" + Application.version, Json.jsonEncode(config));
 			}
 			save["DeviceID"] = SystemInfo.deviceUniqueIdentifier;
 			save["GenuineCheck"] = false;
@@ -236,14 +236,7 @@ namespace SynoRo.Tests
 		static Button Opener(string name, UnityEngine.Object target, string method, string argument)
 		{
 			Button button = Widget<Button>(name, target as Component);
-			if (argument == null)
-			{
-				button.onClick.AddPersistentListener(target, method);
-			}
-			else
-			{
-				button.onClick.AddPersistentListener(target, method, argument);
-			}
+			Wire(button.onClick, target, method, argument);
 			return button;
 		}
 
@@ -251,13 +244,18 @@ namespace SynoRo.Tests
 		{
 			Recorder recorder = Widget<Recorder>(label);
 			recorder.m_label = label;
-			if (what == null)
+			Wire(e, recorder, "Hear", what);
+		}
+
+		static void Wire(UnityEventBase e, UnityEngine.Object target, string method, string argument)
+		{
+			if (argument == null)
 			{
-				e.AddPersistentListener(recorder, "Hear");
+				e.AddPersistentListener(target, method);
 			}
 			else
 			{
-				e.AddPersistentListener(recorder, "Hear", what);
+				e.AddPersistentListener(target, method, argument);
 			}
 		}
 
@@ -451,6 +449,13 @@ namespace SynoRo.Tests
 			Assert.Equal(new[] { "ButtonVehiclesStateEv=locked", "ButtonWeaponsStateEv=locked", "ButtonOutfitsStateEv=locked" }, Recorder.Heard);
 			Assert.Equal(0, PersistentData.Coins);
 			Assert.Equal(-400.0, ((Hashtable)SavedFile()["CoinsDelta"])[Game]);
+			// Nothing checks the coins again; each game draws one of the shipped prize patterns.
+			for (int i = 0; i < 9; i++)
+			{
+				m_shopGame.gameObject.SetActive(false);
+				Click("ShopGame:weapons");
+			}
+			Assert.Equal(-3600, PersistentData.Coins);
 
 			// Back on the map, the given shop stays closed until tapped.
 			Recorder.Heard.Clear();
