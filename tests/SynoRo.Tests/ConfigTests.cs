@@ -15,14 +15,8 @@ namespace SynoRo.Tests
 
 		readonly string m_channels = Path.Combine(Path.GetTempPath(), "synoro-channels-" + Guid.NewGuid().ToString("N"));
 
-		public ConfigTests()
-		{
-			PersistentDataTests.NewProcess();
-		}
-
 		public override void Dispose()
 		{
-			PersistentDataTests.NewProcess();
 			omniata.OmniataComponent.ChannelFolder = null;
 			if (Directory.Exists(m_channels))
 			{

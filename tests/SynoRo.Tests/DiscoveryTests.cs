@@ -29,14 +29,12 @@ namespace SynoRo.Tests
 
 		public DiscoveryTests()
 		{
-			PersistentDataTests.NewProcess();
 			typeof(SynoRoRoot).GetProperty("GameID").SetValue(null, null);
 			Shown.s_texts.Clear();
 		}
 
 		public override void Dispose()
 		{
-			PersistentDataTests.NewProcess();
 			omniata.OmniataComponent.ChannelFolder = null;
 			if (Directory.Exists(m_server))
 			{

@@ -1,5 +1,5 @@
 // Test base: each test starts on a fresh engine stand-in (objects, clock, PlayerPrefs, a new
-// persistentDataPath) and with the game's registries that a second boot would refill emptied.
+// persistentDataPath) and with the game's statics as a new process has them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,10 +24,11 @@ namespace SynoRo.Tests
 				typeof(UIEvents).GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(uiEvents.GetComponent<UIEvents>(), null);
 			}
 			Player.Reset();
-			HealthDefinitionManager.Definitions.Clear();
-			WeaponDefinitionManager.Definitions.Clear();
-			BulletDefinitionManager.Definitions.Clear();
-			SetStatic(typeof(PersistentData), "data", new Hashtable());
+			PersistentDataTests.NewProcess();
+			foreach (string name in new[] { "sharedContent", "uniqueContent", "LoadedAssetID", "LoadedAsset", "dbVersion", "dbRevision", "dbCrc", "DBReady" })
+			{
+				SetStatic(typeof(DB), name, null);
+			}
 			SetStatic(typeof(FENVEVEX.IMessageBox), "currentWindow", 0);
 			SetStatic(typeof(FENVEVEX.IMessageBox), "totalWindows", 0);
 		}

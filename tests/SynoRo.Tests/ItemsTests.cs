@@ -21,19 +21,8 @@ namespace SynoRo.Tests
 
 		public ItemsTests()
 		{
-			Dispose();
 			SetStatic(typeof(UIActions), "inputBlockerCounter", 0);
 			Recorder.Heard.Clear();
-		}
-
-		// The item database's bundles and versions, and the saved data, as a new process has them.
-		public override void Dispose()
-		{
-			PersistentDataTests.NewProcess();
-			foreach (string name in new[] { "sharedContent", "uniqueContent", "LoadedAssetID", "LoadedAsset", "dbVersion", "dbRevision", "dbCrc", "DBReady" })
-			{
-				SetStatic(typeof(DB), name, null);
-			}
 		}
 
 		static T Widget<T>(string name, Component parent = null) where T : Component

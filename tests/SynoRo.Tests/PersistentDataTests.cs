@@ -11,19 +11,9 @@ using Xunit;
 namespace SynoRo.Tests
 {
 	// Saved data, settings, cheats from config, pause and resume. Each test starts as a fresh process
-	// would (the game's static state new) and leaves it so.
+	// would (the game's static state new, see GameTest).
 	public class PersistentDataTests : GameTest
 	{
-		public PersistentDataTests()
-		{
-			NewProcess();
-		}
-
-		public override void Dispose()
-		{
-			NewProcess();
-		}
-
 		// The statics a new process of the app starts with: defaults, then their static constructor's code again.
 		internal static unsafe void NewProcess()
 		{
