@@ -1,23 +1,10 @@
 // Host API of the engine stand-in: the device's settings, the game's packaged assets, and what the device was asked to show (not engine API).
 using System.Collections.Generic;
-using System.IO;
 
 namespace UnityEngine
 {
 	public static partial class Player
 	{
-		// Each Player.Reset() makes a new empty temp folder; a test may point the app at its own instead.
-		public static void SetPersistentDataPath(string path)
-		{
-			Directory.CreateDirectory(path);
-			Application.s_persistentDataPath = path;
-		}
-
-		public static void SetAppVersion(string version)
-		{
-			Application.s_version = version;
-		}
-
 		public static void SetSystemLanguage(SystemLanguage language)
 		{
 			Application.s_systemLanguage = language;
@@ -37,13 +24,6 @@ namespace UnityEngine
 		public static IReadOnlyList<string> OpenedUrls
 		{
 			get { return Application.s_openedUrls; }
-		}
-
-		// The screen's size held upright (default 720 x 1280); it reads swapped in landscape.
-		public static void SetScreenSize(int width, int height)
-		{
-			Screen.s_portraitWidth = width;
-			Screen.s_portraitHeight = height;
 		}
 
 		public static IReadOnlyList<string> MoviesPlayed
