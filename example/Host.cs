@@ -63,7 +63,9 @@ namespace SynoRo.Example
 			new GameObject("DiscoveryScreen").AddComponent<DiscoveryScreen>();
 			UIEvents events = new GameObject("UIEvents").AddComponent<UIEvents>();
 			UIEvents.StartScreenEvents startScreen = SerializedField<UIEvents.StartScreenEvents>(events, "startScreenEvents");
-			startScreen.DiscoveryStartEv.AddPersistentListener(actions, "DiscoverySetUp");
+			// The splash screen moves on to the catalogue once a load: the first DiscoveryStart of this load sets it up, later ones do nothing.
+			bool setUp = false;
+			startScreen.DiscoveryStartEv.AddListener(() => { if (!setUp) { setUp = true; actions.DiscoverySetUp(); } });
 		}
 
 		// A private [SerializeField] as the inspector sets it.

@@ -131,7 +131,7 @@ namespace SynoRo.Tests
 			Launch();
 		}
 
-		// Runs until the catalogue has loaded (again: the first scene's wiring starts a new set-up at the end of each load).
+		// Runs until the catalogue has loaded.
 		void Loaded()
 		{
 			int from = m_loads;
@@ -203,6 +203,8 @@ namespace SynoRo.Tests
 			Launch();
 
 			Loaded();
+			Player.RunFrames(300);
+			Assert.Equal(1, m_loads);
 			Assert.Equal(new[] { "L0002" }, InfluencersDB.Featured);
 			Assert.Equal("ES", InfluencersDB.CountryCode);
 			Assert.Equal(new[] { "F0001" }, DB.SortedGameList(""));

@@ -71,7 +71,7 @@ namespace SynoRo.Tests
 			NewProcess();
 			m_registered.ForEach(register => register());
 			Player.SetInternetReachability(NetworkReachability.NotReachable);
-			Boot(WireCatalogueOnce);
+			Boot();
 			Scenes(id);
 		}
 
@@ -244,24 +244,6 @@ namespace SynoRo.Tests
 			{
 				m_seen.Add(Host.FirstScene);
 				Host.BuildFirstScene();
-				WireCatalogueOnce();
-			});
-		}
-
-		// The catalogue is set up once: its end raises DiscoveryStart again, which the example's wiring answers with a new setup
-		// (the catalogue's part, issue 6).
-		void WireCatalogueOnce()
-		{
-			UIEvents.StartScreenEvents start = Host.SerializedField<UIEvents.StartScreenEvents>(GameObject.Find("UIEvents").GetComponent<UIEvents>(), "startScreenEvents");
-			start.DiscoveryStartEv = new UnityEvent();
-			bool setUp = false;
-			start.DiscoveryStartEv.AddListener(() =>
-			{
-				if (!setUp)
-				{
-					setUp = true;
-					Actions.DiscoverySetUp();
-				}
 			});
 		}
 
@@ -300,7 +282,7 @@ namespace SynoRo.Tests
 		// Boots behind the licence check and waits for the catalogue, from which a game is started, and starts it.
 		void StartFromCatalogue(string id, string shownScene)
 		{
-			Boot(WireCatalogueOnce);
+			Boot();
 			Scenes(id.ToUpper());
 			Assert.True(Await(() => DiscoveryScreen.DB.IsLoaded));
 			m_seen.Clear();
