@@ -563,7 +563,7 @@ namespace SynoRo
 			}
 
 			if (null == data["FirstPlayDate"]) {
-                data["FirstPlayDate"] = DateTime.UtcNow.ToString(DATE_TIME_FORMAT);
+                data["FirstPlayDate"] = DateTime.UtcNow.ToString(DATE_TIME_FORMAT, s_cultureInfo);
 			}
 
 			if (null == data["InstalledGameMajor"]) {
@@ -663,11 +663,11 @@ namespace SynoRo
                     return stringToDateTime(time);
             }
             set {
-                //The datetime is stored as a string with an explicit format so that it is read back
-                // with the same format regardless of the device culture.
+                //The datetime is stored as a string with an explicit format and the fixed culture so that
+                // it is read back the same regardless of the device culture.
 
                 //Updates the session datetime when the game is saved.
-                data["SessionDT"] = value.ToString(DATE_TIME_FORMAT);
+                data["SessionDT"] = value.ToString(DATE_TIME_FORMAT, s_cultureInfo);
             }
 
         }

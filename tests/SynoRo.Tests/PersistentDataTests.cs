@@ -209,6 +209,21 @@ namespace SynoRo.Tests
 		[Fact]
 		public void ResumingActivatesAndCountsASessionAfterTheMinimumTimeAway()
 		{
+			// On a device whose date separator is not '/'.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Resume();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		void Resume()
+		{
 			File.WriteAllText(SaveFile, Json.jsonEncode(new Hashtable { { "DeviceID", SystemInfo.deviceUniqueIdentifier }, { "Session", 3 },
 				{ "SessionDT", DateTime.UtcNow.AddHours(-2).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture) } }));
 			Boot();
@@ -222,6 +237,16 @@ namespace SynoRo.Tests
 
 			Assert.Single(Player.PlayClipsEvents, e => e.StartsWith("INSTALL|"));
 			Assert.Equal(2, HYRoot.Instance.GetComponent<omniata.OmniataComponent>().Tracked.FindAll(e => e.Key == "om_load").Count);
+			Assert.Empty(Errors());
+
+			// With no minimum time away, the date the game saved reads back and the resume counts a session.
+			ConfigTests.WriteDownloaded("GeneralConfig", ConfigTests.Served("GeneralConfig", "\"MinSessionMinutes\": \"30\"", "\"MinSessionMinutes\": \"0\""));
+			Restart();
+			HYRoot.PushNotification.CreateLocalNotification("Come back", 3600f);
+			Player.Pause(true);
+			Player.Pause(false);
+			Assert.Equal(6, PersistentData.Session);
+			Assert.Empty(Player.LocalNotifications);
 			Assert.Empty(Errors());
 		}
 
