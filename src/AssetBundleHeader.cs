@@ -65,7 +65,7 @@ using System.IO;
 
             // The stream is opened with FileMode.Open, so a missing file throws rather than being
             // created.
-            using (BinaryReader reader = new BinaryReader(File.Open(bundleUrl, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.Open(bundleUrl, FileMode.Open, FileAccess.Read)))
             {
                 fileSize = reader.BaseStream.Length;
                 // A file shorter than 12 bytes gives a negative position and fails here.
@@ -95,7 +95,7 @@ using System.IO;
 
             long fileSize = 0;
 
-            using (BinaryReader reader = new BinaryReader(File.Open(bundleUrl, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.Open(bundleUrl, FileMode.Open, FileAccess.Read)))
             {
                 fileSize = reader.BaseStream.Length;
                 // The revision is the last 4 bytes of the footer, so it can be read without the
@@ -117,11 +117,11 @@ using System.IO;
         {
             string serialized = Convert.ToString(version);
 
-            // A major version below 10 loses its leading zero in the number, so five digits are
+            // A major version below 10 loses its leading zeros in the number, so fewer digits are
             // padded back to six, e.g. 10407 becomes "010407" and decodes to "1.4.7".
-            if (serialized.Length == 5)
+            if (serialized.Length < 6)
             {
-                serialized = "0" + serialized;
+                serialized = serialized.PadLeft(6, '0');
             }
             int MAJOR = Convert.ToInt32(serialized.Substring(0, 2));
             int MINOR = Convert.ToInt32(serialized.Substring(serialized.Length-4, 2));

@@ -81,35 +81,40 @@ public class HYAdsFyber : FENVEVEX.HYAdsBase {
 			ShowInterstitialCB (FENVEVEX.HYAds.ShowResult.Failed);
 		}
 
-		if (DownloadVideoCB != null) {
-			DownloadVideoCB(false);
+		// Download callbacks are cleared before the call, so a request made again from one keeps its own.
+		ReadyDelegate videoCB = DownloadVideoCB, interstitialCB = DownloadInterstitialCB;
+		DownloadVideoCB = null;
+		DownloadInterstitialCB = null;
+		if (videoCB != null) {
+			videoCB(false);
 		}
-		if (DownloadInterstitialCB != null) {
-			DownloadInterstitialCB(false);
+		if (interstitialCB != null) {
+			interstitialCB(false);
 		}
 
 		// Callbacks are cleared so a late SDK event cannot report twice.
 		ShowVideoCB = null;
 		ShowInterstitialCB = null;
-		DownloadVideoCB = null;
-		DownloadInterstitialCB = null;
 	}
 
 	// Brand Engage
 	//Called when the brand engage request sent to our native code was answered
 	void OnSPBrandEngageResponseReceived(bool offersAvailable) {
-		if (DownloadVideoCB != null) {
-			DownloadVideoCB(offersAvailable);
-		}
+		// Cleared before the call, so a request made again from the callback keeps its own.
+		ReadyDelegate cb = DownloadVideoCB;
 		DownloadVideoCB = null;
+		if (cb != null) {
+			cb(offersAvailable);
+		}
 	}
 	
 	//Called when the brand engage request sent to our native code produced an error
 	void OnSPBrandEngageErrorReceived(string message) {
-		if (DownloadVideoCB != null) {
-			DownloadVideoCB(false);
-		}
+		ReadyDelegate cb = DownloadVideoCB;
 		DownloadVideoCB = null;
+		if (cb != null) {
+			cb(false);
+		}
 	}
 	
 	//Called when the result of the mbe has been reveived from our native code
@@ -135,18 +140,20 @@ public class HYAdsFyber : FENVEVEX.HYAdsBase {
 	// Interstitial
 	//Called when an interstitial request answer has been received from our native code
 	public void OnSPInterstitialResponseReceived(bool adsAvailable) {
-		if (DownloadInterstitialCB != null) {
-			DownloadInterstitialCB(adsAvailable);
-		}
+		ReadyDelegate cb = DownloadInterstitialCB;
 		DownloadInterstitialCB = null;
+		if (cb != null) {
+			cb(adsAvailable);
+		}
 	}
 	
 	//Called when an interstitial error has been received from our native code
 	public void OnSPInterstitialErrorReceived(string message) {
-		if (DownloadInterstitialCB != null) {
-			DownloadInterstitialCB(false);
-		}
+		ReadyDelegate cb = DownloadInterstitialCB;
 		DownloadInterstitialCB = null;
+		if (cb != null) {
+			cb(false);
+		}
 	}
 	
 	//Called when the interstitial close status has been received from our native code

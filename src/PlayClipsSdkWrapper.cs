@@ -119,7 +119,7 @@ public class PlayclipsSdkWrapper : MonoBehaviour {
 			_SendEvent(dataString, INSTALL);
 			#endif
 		} else if (Application.platform == RuntimePlatform.Android) {
-			AndroidJavaObject installEvent = new AndroidJavaObject("com.playclips.sdk.stats.events.Install", new object[]{appId, float.Parse(appVersion.Replace(",","."))});
+			AndroidJavaObject installEvent = new AndroidJavaObject("com.playclips.sdk.stats.events.Install", new object[]{appId, float.Parse(appVersion.Replace(",","."), System.Globalization.CultureInfo.InvariantCulture)});
 			if(sdkManager != null){
 				sdkManager.Call("sendInstall", new object[]{installEvent});
 			}
@@ -141,7 +141,7 @@ public class PlayclipsSdkWrapper : MonoBehaviour {
 			_SendEvent(dataString, ACTIVATION);
 			#endif
 		} else if (Application.platform == RuntimePlatform.Android) {
-			AndroidJavaObject installEvent = new AndroidJavaObject("com.playclips.sdk.stats.events.Activation", new object[]{appId, channel, float.Parse(appVersion.Replace(",",".")), p1, p2});
+			AndroidJavaObject installEvent = new AndroidJavaObject("com.playclips.sdk.stats.events.Activation", new object[]{appId, channel, float.Parse(appVersion.Replace(",","."), System.Globalization.CultureInfo.InvariantCulture), p1, p2});
 			if(sdkManager != null){
 				sdkManager.Call("sendActivation", new object[]{installEvent});
 			}
@@ -161,7 +161,7 @@ public class PlayclipsSdkWrapper : MonoBehaviour {
 			_SendEvent(dataString, SESSION);
 			#endif
 		} else if (Application.platform == RuntimePlatform.Android) {
-			AndroidJavaObject installEvent = new AndroidJavaObject("com.playclips.sdk.stats.events.Session", new object[]{appId, channel, float.Parse(appVersion.Replace(",","."))});
+			AndroidJavaObject installEvent = new AndroidJavaObject("com.playclips.sdk.stats.events.Session", new object[]{appId, channel, float.Parse(appVersion.Replace(",","."), System.Globalization.CultureInfo.InvariantCulture)});
 			if(sdkManager != null){
 				sdkManager.Call("sendSession", new object[]{installEvent});
 			}
@@ -423,7 +423,7 @@ public class PlayclipsSdkWrapper : MonoBehaviour {
 				
 			}
 			if(string.Empty != mandatoryString){
-				mandatoryString.Substring(0, mandatoryString.Length - UNIQUE_VALUE_SEPARATOR.Length);
+				mandatoryString = mandatoryString.Substring(0, mandatoryString.Length - UNIQUE_VALUE_SEPARATOR.Length);
 			}
 			
 			string optionalString = string.Empty;
@@ -435,7 +435,7 @@ public class PlayclipsSdkWrapper : MonoBehaviour {
 				
 			}
 			if(string.Empty != optionalString){
-				optionalString.Substring(0, optionalString.Length - UNIQUE_VALUE_SEPARATOR.Length);
+				optionalString = optionalString.Substring(0, optionalString.Length - UNIQUE_VALUE_SEPARATOR.Length);
 			}
 			
 			string result = _GetPathForTags (mandatoryString, requestInfoString, optionalString, blackListString, groupString, ranking);
@@ -463,7 +463,7 @@ public class PlayclipsSdkWrapper : MonoBehaviour {
 				
 			}
 			if(string.Empty != mandatoryString){
-				mandatoryString.Substring(0, mandatoryString.Length - UNIQUE_VALUE_SEPARATOR.Length);
+				mandatoryString = mandatoryString.Substring(0, mandatoryString.Length - UNIQUE_VALUE_SEPARATOR.Length);
 			}
 			
 			string optionalString = string.Empty;
@@ -475,7 +475,7 @@ public class PlayclipsSdkWrapper : MonoBehaviour {
 				
 			}
 			if(string.Empty != optionalString){
-				optionalString.Substring(0, optionalString.Length - UNIQUE_VALUE_SEPARATOR.Length);
+				optionalString = optionalString.Substring(0, optionalString.Length - UNIQUE_VALUE_SEPARATOR.Length);
 			}
 			
 			AndroidJavaObject jRequestInfo = new AndroidJavaObject("com.playclips.sdk.media.RequestInfo", new System.Object[] {requestInfo.appId, requestInfo.appVersion, requestInfo.channel, requestInfo.language, getQuality(requestInfo.quality)});

@@ -111,8 +111,8 @@ namespace FENVEVEX {
 		// has had in a session
 		public static void TrackButtonsAnalytics() {
 			// Only buttons with an impression are reported; clicks on other names are dropped when
-			// the dictionaries are cleared. Batches count buttons, each adding three parameters,
-			// so 23 buttons give events of 10, 10 and 3 buttons, with suffixes restarting at 1.
+			// the dictionaries are cleared. Each button adds three parameters, so an event carries
+			// three buttons: 7 buttons give events of 3, 3 and 1 buttons, with suffixes restarting at 1.
 			var parameters = new Dictionary<string, string>();
 			int cont = 0;
 			const int omniataMaxParamsPerEvent = 10; // Omniata Limitation. 10 KeyValuePair per event maximum
@@ -135,7 +135,7 @@ namespace FENVEVEX {
 				cont ++;
 				
 				// If we arrive to our max, we track and create a new dictionary
-				if(cont == omniataMaxParamsPerEvent) {
+				if(cont == omniataMaxParamsPerEvent / 3) {
 					Analytics.Track("ButtonsAnalytics", parameters, omniata.API_Type.ANALYZER);
 					parameters = new Dictionary<string, string>();
 					cont = 0;

@@ -38,28 +38,30 @@ namespace FENVEVEX {
 				yield break;
 			}
 
-			bool bFinish;
+			int pending;
 			do
 			{
-				// One loop pass ends when either callback reports; the loop then repeats until
-				// both kinds are ready.
-				bFinish = false;
+				// One loop pass ends when every kind it requested has reported; the loop then
+				// repeats until both kinds are ready.
+				pending = 0;
 
 				if (!videoReady) {
+					pending++;
 					myAdNetwork.DownloadVideos((bool bOk) =>
 					{
 						videoReady = bOk;
-						bFinish = true;
+						pending--;
 					});
 				}
 				if (!interstitialReady) {
+					pending++;
 					myAdNetwork.DownloadInterstitials((bool bOk) =>
                     {
 						interstitialReady = bOk;
-						bFinish = true;
+						pending--;
 					});
 				}
-				while(!bFinish)
+				while(pending > 0)
 				{
 					// Polls once per second; a failed request is retried on the next pass with no
 					// further delay.

@@ -56,6 +56,8 @@ namespace FENVEVEX {
 							if(seconds<=maxSeconds) {
 								serverBusy = true;
 								yield return new WaitForSeconds(seconds);
+								// A finished request cannot be sent again, so each retry builds a new one.
+								www = new WWW(url, bytes, Headers);
 							} else {
 								result.Success = false;
 								result.Text = "Server Busy";

@@ -25,6 +25,9 @@ namespace FENVEVEX {
 				try {
 					// A response without a numeric status is treated as malformed and gets Status
 					// -777.
+					if(Result["status"] == null) {
+						throw new FormatException();
+					}
 					Status = Convert.ToInt32(Result["status"]);
 					// A negative status is an error reported by the server, and its message is
 					// read from data.

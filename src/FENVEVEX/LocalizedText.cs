@@ -29,8 +29,8 @@ namespace FENVEVEX {
 		/// Formatting again on every enable picks up changed config values.
 		/// </summary>
 		protected override void OnEnable() {
+			base.OnEnable();
 			if (Application.isPlaying) {
-				base.OnEnable();
 				FormatText();
 			}
 		}

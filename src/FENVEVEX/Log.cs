@@ -153,7 +153,7 @@ namespace FENVEVEX {
 				}
 				s += "\n";
 			}
-			
+			Info(s);
 		}
 	}
 }

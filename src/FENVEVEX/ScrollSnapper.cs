@@ -285,8 +285,8 @@ namespace FENVEVEX {
 		
 		
 		/// <summary>
-		/// Runs every frame. Pages are toggled by world position within half the viewport size of
-		/// this object's position.
+		/// Runs every frame. Pages are toggled by world position within half the viewport size and
+		/// half a page of this object's position, so a partly visible page stays shown.
 		/// </summary>
 		private void ChildRender() {
 			// We need to disable pages outside the visible screen in order to prevent rendering overdraw
@@ -303,9 +303,9 @@ namespace FENVEVEX {
 		
 		private bool ShouldRender(Transform trans) {
 			if (snapInH) {
-				return trans.position.x > base.transform.position.x - scrollWidth / 2 && trans.position.x < base.transform.position.x + scrollWidth / 2;
+				return trans.position.x > base.transform.position.x - (scrollWidth + screenWidth) / 2 && trans.position.x < base.transform.position.x + (scrollWidth + screenWidth) / 2;
 			}
-			return trans.position.y > base.transform.position.y - scrollHeight / 2 && trans.position.y < base.transform.position.y + scrollHeight / 2;
+			return trans.position.y > base.transform.position.y - (scrollHeight + screenHeight) / 2 && trans.position.y < base.transform.position.y + (scrollHeight + screenHeight) / 2;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // The PlayClips part: the media SDK bridge against the SDK stand-in's local content folder, clips played by tag,
 // the media players, and the condition triggers on a level's objects.
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -136,6 +137,24 @@ namespace SynoRo.Tests
 			Assert.Equal("file://" + Local(GameChannel, "clip1"), PlayClipsManager.PlayClipsWrapper.GetPlayClipPathByTag("Intro"));
 			Assert.Equal(new[] { "INSTALL|uandco|1", "ACTIVATION|uandco|1|" + GameChannel + "||", "SESSION|uandco|1|" + GameChannel }, Player.PlayClipsEvents);
 			Assert.Empty(Errors());
+		}
+
+		[Fact]
+		public void EventsCarryTheVersionOnACommaDecimalDevice()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+			try
+			{
+				Start();
+				PersistentData.GameActivation("F0001");
+				PlayClipsManager.SendSession();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(new[] { "INSTALL|uandco|1", "ACTIVATION|uandco|1|" + GameChannel + "||", "SESSION|uandco|1|" + GameChannel }, Player.PlayClipsEvents);
 		}
 
 		[Fact]

@@ -144,6 +144,23 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
+		public void ADownloadAskedAgainFromItsCallbackGetsItsOwnAnswer()
+		{
+			Boot();
+			SponsorPayPlugin fyber = SponsorPayPluginMonoBehaviour.PluginInstance;
+			Player.RunFrames(2);
+			HYAdsBase network = (HYAdsBase)typeof(HYAds).GetField("myAdNetwork", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			List<string> answers = new List<string>();
+			fyber.OffersAvailable = fyber.InterstitialsAvailable = false;
+
+			network.DownloadVideos(ok => { answers.Add("video " + ok); fyber.OffersAvailable = true; network.DownloadVideos(again => answers.Add("video again " + again)); });
+			network.DownloadInterstitials(ok => { answers.Add("interstitial " + ok); fyber.InterstitialsAvailable = true; network.DownloadInterstitials(again => answers.Add("interstitial again " + again)); });
+			Player.RunFrames(3);
+
+			Assert.Equal(new[] { "video False", "interstitial False", "video again True", "interstitial again True" }, answers);
+		}
+
+		[Fact]
 		public void BackendCallsPostTheirParametersAndReadTheAnswer()
 		{
 			BackendServer server = StartServers();
@@ -350,6 +367,26 @@ namespace SynoRo.Tests
 				"om_revenue total=1.99,currency_code=EUR",
 				"om_load om_bundle_version=1.0",
 			}, events.Where(e => !e.StartsWith("om_gcm_enable")).ToArray());
+		}
+
+		[Fact]
+		public void ButtonsAnalyticsKeepsToTenParametersAnEvent()
+		{
+			Boot();
+			foreach (string button in new[] { "Play", "Shop", "Play", "Back", "Rank" })
+			{
+				Analytics.AddButtonImpression(button);
+			}
+			Analytics.AddButtonClick("Play");
+
+			Analytics.TrackOmUser("1.0");
+
+			string[] events = Tracked().Where(e => e.Key == "ButtonsAnalytics").Select(e => string.Join(",", e.Value.Select(p => p.Key + "=" + p.Value))).ToArray();
+			Assert.Equal(new[]
+			{
+				"ButtonName1=Play,ButtonClicks1=1,ButtonImpressions1=2,ButtonName2=Shop,ButtonClicks2=0,ButtonImpressions2=1,ButtonName3=Back,ButtonClicks3=0,ButtonImpressions3=1",
+				"ButtonName1=Rank,ButtonClicks1=0,ButtonImpressions1=1",
+			}, events);
 		}
 
 		// The rate prompt of a menu scene, at the player's current level; returns whether it shows.

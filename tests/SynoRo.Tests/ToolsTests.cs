@@ -101,6 +101,14 @@ namespace SynoRo.Tests
 			Assert.Equal(0xFFFFFFFFu, AssetBundleHeader.ReadCrcFromFooter(path, out version, out revision));
 			Assert.Equal("12.34.56", version);
 			Assert.Equal(4000000000u, revision);
+
+			// A major version of zero packs to fewer digits.
+			AssetBundleHeader.AddCrcToBundle(path, 1u, "0.12", 3, "1");
+			AssetBundleHeader.ReadCrcFromFooter(path, out version, out revision);
+			Assert.Equal("0.12.3", version);
+			AssetBundleHeader.AddCrcToBundle(path, 1u, "0.9", 3, "1");
+			AssetBundleHeader.ReadCrcFromFooter(path, out version, out revision);
+			Assert.Equal("0.9.3", version);
 		}
 
 		[Fact]

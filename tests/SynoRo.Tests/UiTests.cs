@@ -418,7 +418,13 @@ namespace SynoRo.Tests
 			Assert.True(scroll.content.GetChild(0).gameObject.activeSelf);
 			Assert.False(scroll.content.GetChild(1).gameObject.activeSelf);
 
+			// Dragged part way to the next page: both pages in view are shown.
 			snapper.OnDrag(null);
+			scroll.content.localPosition = new Vector3(-700, 0, 0);
+			Player.Frame();
+			Assert.True(scroll.content.GetChild(0).gameObject.activeSelf && scroll.content.GetChild(1).gameObject.activeSelf);
+			Assert.False(scroll.content.GetChild(2).gameObject.activeSelf);
+
 			scroll.horizontalNormalizedPosition = 0.6f;
 			snapper.OnEndDrag(null);
 			Player.Frame();
