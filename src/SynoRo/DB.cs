@@ -74,8 +74,12 @@ namespace SynoRo
         public static IEnumerator LoadGameDB(string gameID)
         {
             DBReady = false;
-            // Holds the DB lock so asset loads wait until the bundles and tables are consistent.
-            FENVEVEX.CoLock.GetLock(DBLOAD_LOCK);
+            // Waits for and holds the DB lock, so the bundles are not swapped under a running asset
+            // load and asset loads wait until the bundles and tables are consistent.
+            while (!FENVEVEX.CoLock.GetLock(DBLOAD_LOCK))
+            {
+                yield return null;
+            }
 
             if (DB.sharedContent == null)
             {

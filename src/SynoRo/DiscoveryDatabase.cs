@@ -72,8 +72,8 @@ namespace SynoRo
 
         /// <summary>
         /// Unlocked games come first, and unfinished ones before completed ones. Within the same
-        /// status, higher progress comes first. Locked games keep their catalogue order. The
-        /// comparer never returns 0, even for an item compared with itself.
+        /// status, higher progress comes first, then catalogue order. Locked games keep their
+        /// catalogue order. The comparer returns 0 only for an item compared with itself.
         /// </summary>
         int ItemSort(DiscoveryItem a, DiscoveryItem b)
         {        
@@ -113,15 +113,19 @@ namespace SynoRo
                 if (progA > progB)
                     return -1;
 
-                return 1;
+                if (progB > progA)
+                    return 1;
             }
 
-            // LOCKED - Compare order in CMS
+            // LOCKED, or same status and progress - Compare order in CMS
 
             if (a.SortOrder < b.SortOrder)
                 return -1;
 
-            return 1;
+            if (b.SortOrder < a.SortOrder)
+                return 1;
+
+            return 0;
         }
 
         IEnumerator DownloadDiscoveryMedias()
@@ -167,6 +171,11 @@ namespace SynoRo
             gameId = gameId.ToLower();
             return idIndex[gameId];
             
+        }
+
+        public bool HasItem(string gameId)
+        {
+            return idIndex.ContainsKey(gameId);
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace SynoRo
 
 
         /// <summary>
-        /// Creates one button per featured game that is still locked and not hidden.
+        /// Creates one button per featured game that is in the catalogue, still locked and not hidden.
         /// NoFeaturedGames fires if none qualify.
         /// </summary>
         void CreateChildren()
@@ -41,7 +41,7 @@ namespace SynoRo
             buttonList = new List<DiscoveryButton>();
             foreach (string item in games)
             {
-                if (!PersistentData.IsGameUnlocked(item))
+                if (!PersistentData.IsGameUnlocked(item) && DiscoveryScreen.DB.HasItem(item))
                 {
                     if (!DiscoveryScreen.DB.GetItemById(item).isHidden)
                     {

@@ -742,6 +742,7 @@ namespace SynoRo
             ((ArrayList)data["ThemesPlayedDelta"]).Clear();
             data["ThemesConfig"] = onlineData.GetObject("ThemesConfig");
             ((Hashtable)data["ThemesConfigDelta"]).Clear();
+            bDirty = true;
             Save ();
         }
         #endregion

@@ -308,12 +308,14 @@ namespace SynoRo.Tests
 		[Fact]
 		public void CatalogueKeepsTheItemsWithGoodMetadataAndBuildsItsFeaturedAndSearchLists()
 		{
-			Serve(Discovery.Replace("\"L0002\"],\"F", "\"L0002\",\"L0003\",\"L0004\"],\"F"), Ann, Bob, "L0003 {\"channelName\":", "L0004");
+			Serve(Discovery.Replace("\"L0002\"],\"F", "\"L0002\",\"L0003\",\"L0004\"],\"F").Replace("[\"L0002\"],\"C", "[\"L0003\",\"L0002\"],\"C"), Ann, Bob, "L0003 {\"channelName\":", "L0004");
 			Saved(new Hashtable());
 
 			Launch();
 
 			Loaded();
+			Screens();
+			Assert.Equal(new[] { "L0002" }, Array.ConvertAll(m_featured.GetComponentsInChildren<DiscoveryButton>(), button => button.gameID));
 			Assert.Equal(new[] { "F0001" }, DB.SortedGameList(""));
 			Assert.Equal(new[] { "F0001", "L0002" }, DB.SortedGameList("a"));
 			Assert.Equal(new[] { "L0002" }, DB.SortedGameList("BOB"));
@@ -349,6 +351,23 @@ namespace SynoRo.Tests
 			Player.RunFrames(2);
 			Assert.Equal(new Vector2(200, 150), (Vector2)thumb.sprite.bounds.size);
 			Assert.Equal(new Vector2(64, 36), (Vector2)cover.sprite.bounds.size);
+		}
+
+		[Fact]
+		public void UnlockedGamesOfEqualProgressKeepTheirCatalogueOrder()
+		{
+			string[] ids = new string[20];
+			for (int i = 0; i < ids.Length; i++)
+			{
+				ids[i] = "L02" + (10 + i);
+			}
+			Serve("{\"Featured\":[],\"Chapters\":[\"" + string.Join("\",\"", ids) + "\"],\"ForceValidation\":false,\"CountryCode\":\"\",\"DownloadGroup\":\"default\"}",
+				Array.ConvertAll(ids, id => id + " {\"searchName\":\"" + id + "\"}"));
+			Saved(new Hashtable { { "AskGamesRestore", 2 }, { "GamesDelta", new ArrayList(ids) } });
+			Launch();
+			Loaded();
+
+			Assert.Equal(ids, DB.SortedGameList(""));
 		}
 
 		[Fact]

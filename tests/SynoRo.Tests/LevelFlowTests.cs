@@ -366,6 +366,22 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
+		public void TheItemDatabaseReloadsBetweenAssetLoads()
+		{
+			ServeGame("L0002", "Bob");
+			Saved(new Hashtable { { "CurrentLevel", new Hashtable { { "L0002", 1.0 } } } });
+			StartFromCatalogue("l0002", "Lite_ProgressMap");
+
+			// The reload waits for the vehicle's load, which holds the lock; the weapon's load waits for the reload.
+			SynoRoRoot.SelectVehicle("UVAW5EXTRA");
+			HYRoot.StartCo(DB.LoadGameDB("L0002"));
+			SynoRoRoot.SelectWeapon("UWAW5EXTRA");
+			Assert.True(Await(() => DB.DBReady && !CoLock.IsLocked("DBLOAD_LOCK")));
+			Assert.Same(((GameObject)m_objects["UWAW5EXTRA"]).GetComponent<WeaponController>(), SynoRoRoot.LevelSettings.settings.m_influencerWeaponPrefab);
+			Assert.Empty(Errors());
+		}
+
+		[Fact]
 		public void TheDemoStartsOnItsDemoChannelWithoutActivation()
 		{
 			m_shared = m_game = "l0002_demo";

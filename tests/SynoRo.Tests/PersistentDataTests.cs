@@ -88,6 +88,21 @@ namespace SynoRo.Tests
 		}
 
 		[Fact]
+		public void TheServersTotalsFromASyncAreSavedInPlaceOfTheSentDeltas()
+		{
+			Boot();
+			PersistentData.AddCoins(40, "l0002");
+			PersistentData.AddEnemyKilled();
+			PersistentData.Save();
+
+			PersistentData.SetOnlineData(new JSonObject((Hashtable)Json.jsonDecode("{\"Coins\":{\"L0002\":40},\"EnemiesKilled\":1,\"CurrentLevel\":{},\"GamesCompleted\":{},\"Items\":[],\"ThemesPlayed\":[],\"ThemesConfig\":{}}")));
+			Restart();
+
+			Assert.Empty((Hashtable)PersistentData.GetOnlineData()["Coins"]);
+			Assert.Equal(new object[] { 0, 1L }, new object[] { Convert.ToInt32(PersistentData.GetOnlineData()["EnemiesKilled"]), PersistentData.EnemiesKilled });
+		}
+
+		[Fact]
 		public void ASaveFromAnotherDeviceIsDiscarded()
 		{
 			File.WriteAllText(SaveFile, Json.jsonEncode(new Hashtable { { "DeviceID", "another-device" }, { "PreserveBattery", true }, { "GamesDelta", new ArrayList { "L0002" } } }));
