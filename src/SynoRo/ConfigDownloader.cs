@@ -105,8 +105,7 @@ namespace SynoRo
 					PersistentData.Save();
 				}
 
-				channel = Config.GetInt( Config.platformString, "DiscoveryConfigChannel");
-				yield return HYRoot.Instance.StartCoroutine( DownloadDiscoveryConfig( channel, "/DiscoveryConfig") );	
+				yield return HYRoot.Instance.StartCoroutine( DownloadDiscoveryConfig() );	
 				
 				System.DateTime nextUpdateTime = System.DateTime.UtcNow.AddHours( Config.GetFloat( "Global", "ConfigDownloadHours" ) );
 				// Polls each minute instead of one long wait, so a clock change is seen within a

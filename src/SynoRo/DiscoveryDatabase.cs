@@ -238,6 +238,11 @@ namespace SynoRo
 
                 img.sprite = Sprite.Create(pictureT2D, finalTextureRect, finalTextureRect.min, 1);
             }
+            else
+            {
+                // A failed load leaves no picture, not the one the image showed before.
+                img.sprite = null;
+            }
         }
 
         public void LoadThumbImage(string ID, Image img)
@@ -246,8 +251,8 @@ namespace SynoRo
         }
 
         /// <summary>
-        /// Caches the first loaded sprite. If the load fails, img.sprite may be stale and that
-        /// sprite gets cached.
+        /// Caches the first loaded sprite. If the load fails, nothing is cached and the next call
+        /// loads again.
         /// </summary>
         public IEnumerator CoLoadThumbImage(string ID, Image img)
         {

@@ -276,6 +276,7 @@ namespace SynoRo
             if (!bActivated)
             {
                 WriteGameVal("ActiveGames", gameID, true);
+                bDirty = true;
                 PlayClipsManager.SendActivation(gameID);
                 OmniataEvents.TrackActivation(gameID);
             }

@@ -44,7 +44,7 @@ namespace SynoRo
         {
             bool show = false;
 
-            if (PersistentData.RateShownLevel < lastLevelToShow)
+            if (PersistentData.RateShownLevel <= lastLevelToShow)
             {
                 // Si aún el juego no completó el nivel final,
                 // me fijo si alguno de estos casos se cumple.

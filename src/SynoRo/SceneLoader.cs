@@ -333,6 +333,13 @@ namespace SynoRo
                 assetsRef.Clear();
                 yield return Resources.UnloadUnusedAssets();
             }
+            else if (bOutSceneLoaded)
+            {
+                // The outro already unloaded the level scene; its config references are cleared
+                // here too, so the unload after the menu frees its assets.
+                SynoRoRoot.LevelSettings.settings.ClearIngameResources();
+                assetsRef.Clear();
+            }
             bLevelLoaded = false;
             bIntroSceneLoaded = false;
             bOutSceneLoaded = false;

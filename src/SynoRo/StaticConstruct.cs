@@ -49,8 +49,8 @@ namespace SynoRo
 		{
 			GameObject prefabObj = (GameObject)Resources.Load(prefabName, typeof(GameObject));
 			GameObject prefabInstance = Object.Instantiate(prefabObj) as GameObject;
-			// Both instances get the name GlobalsPrefabName, whichever prefab was loaded.
-			prefabInstance.name = GlobalsPrefabName;
+			// Each instance is named after its prefab.
+			prefabInstance.name = prefabName;
 
 			if (dontDestroyOnLoad)
 			{

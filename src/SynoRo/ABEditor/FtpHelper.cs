@@ -98,10 +98,11 @@ namespace SynoRo.ABEditor
 				FileStream localFileStream = new FileStream (localFile, FileMode.Create);
 				byte[] byteBuffer = new byte[bufferSize];
 				// Copies in bufferSize chunks until Read returns 0, the end of the stream.
-				int bytesRead = ftpStream.Read (byteBuffer, 0, bufferSize);
+				int bytesRead;
 
 				try 
 				{
+					bytesRead = ftpStream.Read (byteBuffer, 0, bufferSize);
 					while (bytesRead > 0) 
 					{
 						localFileStream.Write (byteBuffer, 0, bytesRead);
