@@ -276,6 +276,7 @@ namespace SynoRo
             if (!bActivated)
             {
                 WriteGameVal("ActiveGames", gameID, true);
+                bDirty = true;
                 PlayClipsManager.SendActivation(gameID);
                 OmniataEvents.TrackActivation(gameID);
             }
@@ -742,6 +743,7 @@ namespace SynoRo
             ((ArrayList)data["ThemesPlayedDelta"]).Clear();
             data["ThemesConfig"] = onlineData.GetObject("ThemesConfig");
             ((Hashtable)data["ThemesConfigDelta"]).Clear();
+            bDirty = true;
             Save ();
         }
         #endregion
