@@ -387,6 +387,7 @@ namespace SynoRo
                     PlayerVehicleController.VehicleInput.InputEnabled = false;
 
                     // Update UI with info about player vehicle status.
+                    if (PlayerVehicleController.VehicleDamage != null)
                     {
                         // The health is rounded up, so any health left above zero shows at least
                         // 1%. For example, 12.1 out of 50 gives 24.2, which is shown as "25%".

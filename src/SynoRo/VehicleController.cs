@@ -171,7 +171,10 @@ namespace SynoRo
 
             // Runs in Start instead of Awake because VehicleDamage.Parts is filled in its own
             // Awake.
-            CalculateLocalBounds();
+            if (VehicleDamage != null)
+            {
+                CalculateLocalBounds();
+            }
         }
 
 		public void FixedUpdate()

@@ -272,6 +272,24 @@ namespace SynoRo.Tests
 			Assert.Empty(Errors());
 		}
 
+		[Fact]
+		public void AVehicleWithoutDamageStillEndsTheLevelWithItsCoinsSaved()
+		{
+			GameController game = Play(3, () =>
+			{
+				VehicleCustomization custom = SynoRoRoot.LevelSettings.settings.m_vehicleCustomization;
+				custom.m_overrideVehicleSkin = custom.m_overrideVehicleDamage = false;
+				UnityEngine.Object.DestroyImmediate(custom.m_vehiclePrefab.GetComponent<VehicleDamage>());
+			});
+			game.PlayerVehicleController.gameObject.SendMessage("OnTriggerEnter2D", Find("Coin"));
+			game.PlayerVehicleController.gameObject.SendMessage("OnTriggerEnter2D", Find("FinishLine"));
+			Player.RunFrames(3);
+			Assert.Contains("LevelFinished", m_events);
+			Reload();
+			Assert.Equal(10, PersistentData.Coins);
+			Assert.Empty(Errors());
+		}
+
 		// Each loss, on its own level run: the branch's end event, its analytics result and the progress reached.
 		[Theory]
 		[InlineData("VehicleDestroyed", "GameOverOther")]
