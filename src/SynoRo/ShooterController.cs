@@ -190,9 +190,7 @@ namespace SynoRo
 					if (!Physics2D.GetIgnoreLayerCollision(gameObject.layer, collider2D.gameObject.layer))
 					{
 						Hitable playerHitable = collider2D.GetComponentInParent<Hitable>();
-						// This compares a Collider2D with a Hitable, so it never matches. Several
-						// colliders of the same player can each add an entry.
-						if (playerHitable != null && !playerHitable.IsInvulnerable && !m_nearbyTargetColliders.Exists(x => x.collider == playerHitable))
+						if (playerHitable != null && !playerHitable.IsInvulnerable && !m_nearbyTargetColliders.Exists(x => x.owningHitable == playerHitable))
 						{
 							HitableCollider hitableCollider = new HitableCollider();
 							hitableCollider.collider = collider2D;
@@ -210,7 +208,7 @@ namespace SynoRo
 		public void ChangeWeapon(WeaponController weaponPrefab)
 		{
 			// Only weapons created by ChangeWeapon are destroyed. Built-in ones stay on the prefab
-			// and are just switched off by ChangeBuiltInWeapon.
+			// and are just switched off.
 			if (m_weaponController != null && !m_weaponControllerIsBuiltIn)
 			{
 				Destroy(m_weaponController.gameObject);
@@ -218,6 +216,8 @@ namespace SynoRo
 			else
 			{
 				// Don't destroy built-in weapons ever.
+				SetBuiltInWeaponActive(CurrentBuiltInWeapon, false);
+				CurrentBuiltInWeapon = NO_WEAPON;
 			}
 
 			// A null prefab removes the current weapon and leaves no weapon at all.
@@ -244,7 +244,12 @@ namespace SynoRo
 			if (builtInWeaponIndex != CurrentBuiltInWeapon)
 			{
 				SetBuiltInWeaponActive(CurrentBuiltInWeapon, false);
+				if (m_weaponController != null && !m_weaponControllerIsBuiltIn)
+				{
+					Destroy(m_weaponController.gameObject);
+				}
 				m_weaponController = null;
+				m_weaponControllerIsBuiltIn = true;
 				
 				CurrentBuiltInWeapon = builtInWeaponIndex;
 
@@ -314,9 +319,7 @@ namespace SynoRo
 						{
 							float sqrDistanceFromMeToA = ((Vector2)(transform.position - a.owningHitable.transform.position)).sqrMagnitude;
 							float sqrDistanceFromMeToB = ((Vector2)(transform.position - b.owningHitable.transform.position)).sqrMagnitude;
-							// Never returns 0, even for equal distances. The order is still
-							// nearest first, but ties come out in no fixed order.
-							return (sqrDistanceFromMeToA <= sqrDistanceFromMeToB ? -1 : 1);
+							return sqrDistanceFromMeToA.CompareTo(sqrDistanceFromMeToB);
 						});
 
 						// Find the first target that's reachable by the player and that's in the safeframe rectangle.

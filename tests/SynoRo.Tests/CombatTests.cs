@@ -344,6 +344,14 @@ namespace SynoRo.Tests
 			Assert.True(!guns[0].gameObject.activeSelf && guns[1].gameObject.activeSelf);
 			Player.Frame();
 			Assert.True(guns[1].IsTriggerPulled && guns[1].AimType == AimType.PredictedTargetPosition);
+			// An added weapon switches the built-in one off, and a built-in one destroys the added one.
+			shooter.m_weaponSpawnPoint = shooter.transform;
+			shooter.ChangeWeapon(GunPrefab());
+			var added = shooter.GetComponentsInChildren<GunController>().Single();
+			Assert.True(added != guns[1] && guns[1] != null && !guns[1].gameObject.activeSelf);
+			shooter.ChangeBuiltInWeapon(1);
+			Player.Frame();
+			Assert.True(added == null && guns[1].gameObject.activeSelf);
 
 			var first = Shooter.GetComponentInChildren<WeaponController>();
 			Shooter.ChangeWeapon(GunPrefab("Gun", "Standard", typeof(HomingBulletController)));
@@ -353,6 +361,19 @@ namespace SynoRo.Tests
 			Shooter.ChangeWeapon(null);
 			Player.Frame();
 			Assert.True(second == null);
+		}
+
+		[Fact]
+		public void ShooterSortsManyTargetsAtOneDistance()
+		{
+			StartLevel(GunPrefab());
+			for (int i = 0; i < 17; i++)
+			{
+				Enter(Shooter, Enemy(V(8, 0)));
+			}
+			Player.Frame();
+			Assert.NotNull(Shooter.GetComponentInChildren<GunController>().Target);
+			Assert.Empty(Errors());
 		}
 
 		// The influencer shoots bullets 'B' at the first enemy (health 15); the others are in the way.
