@@ -88,7 +88,11 @@ namespace SynoRo
 
         public void OnTurboOff()
         {
-            // The turbo loop is not stopped here; only the end sound plays.
+            if (m_turbo.audioSource != null)
+            {
+                m_turbo.audioSource.Stop();
+            }
+
             if (m_turbo.audioSource != null && m_oneShotAudioSource != null && m_turbo.turboEndSound)
             {
                 m_oneShotAudioSource.PlayOneShot(m_turbo.turboEndSound);

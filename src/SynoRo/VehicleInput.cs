@@ -99,6 +99,12 @@ namespace SynoRo
 				physicsInput.resetVehicle = false;
 
                 VehiclePhysics.Input = physicsInput;
+
+				// A mouse button let go meanwhile still lets go of its virtual button.
+				if (!Input.touchSupported && Input.GetMouseButtonUp(0))
+				{
+					m_accelerating = m_braking = m_turbo = false;
+				}
 			}
 
 			// Notify event system if the accelerating state changed

@@ -448,11 +448,20 @@ namespace SynoRo.Tests
 			Assert.False(m_vp.Input.AnyInputPressed);
 			Assert.Equal(new[] { "gas1", "turbo1", "gas0", "brake1", "turbo0", "brake0", "gas1", "gas0" }, m_events);
 
-			// Paused, held buttons give no input.
+			// Paused, held buttons give no input; a virtual one let go meanwhile stays let go after.
+			Player.SetMouseButton(0, true);
+			Player.Frame();
 			Player.SetButton("Brake", true);
 			GameController.Instance.PauseGame(true);
 			Player.Frame();
 			Assert.False(m_vp.Input.AnyInputPressed);
+			Player.SetMouseButton(0, false);
+			Player.SetButton("Brake", false);
+			Player.Frame();
+			GameController.Instance.PauseGame(false);
+			Player.Frame();
+			Assert.False(m_vp.Input.AnyInputPressed);
+			Assert.Equal(new[] { "brake1", "brake0" }, m_events.GetRange(8, 2));
 		}
 
 		[Fact]
@@ -586,7 +595,7 @@ namespace SynoRo.Tests
 			Assert.False(m_sfx.isPlaying);
 			Button("Turbo", false);
 			Steps(1);
-			Assert.True(m_sfx.isPlaying);
+			Assert.True(m_sfx.isPlaying && !m_car.VehicleAudio.m_turbo.audioSource.isPlaying);
 		}
 
 		static PPParticle Particle(GameObject arm, float x, float y)
