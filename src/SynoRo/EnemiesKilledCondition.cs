@@ -13,8 +13,8 @@ public class EnemiesKilledCondition : TimedCondition
 		}
 		
 		/// <summary>
-		/// True only while a spree is live, the timer has not run out and the count equals the
-		/// target exactly.
+		/// True only while a spree is live, the timer has not run out and the count has reached the
+		/// target.
 		/// </summary>
 		public override bool Evaluate(){
 			if(GameController.Instance != null )
@@ -24,9 +24,7 @@ public class EnemiesKilledCondition : TimedCondition
 				{
 					if(!TimerTick())
 					{
-						// Uses ==, so kills beyond the target during one spree never match until
-						// the spree resets.
-						if(m_killCount == m_enemiesToKill)
+						if(m_killCount >= m_enemiesToKill)
 						{
 							killedEnaughEnemies = true;
 						}

@@ -20,8 +20,7 @@ namespace SynoRo {
 				{
 					if(!TimerTick())
 					{
-						// Exact match, so overshooting within one spree never succeeds.
-						if(m_killCount == m_obstaclesToKill)
+						if(m_killCount >= m_obstaclesToKill)
 						{
 							killedEnaughObstacles = true;
 						}

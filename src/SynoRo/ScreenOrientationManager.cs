@@ -42,8 +42,8 @@ namespace SynoRo
             {
                 m_desiredOrientation = value;
 
-                // While a switch is still running, only the new value is stored. A coroutine that
-                // is already running keeps its own target and does not re-apply it.
+                // While a switch is still running, only the new value is stored; the running
+                // coroutine applies it when it ends.
                 if (!m_coroutineRunning)
                 {
                     SetScreenOrientation(value);
@@ -172,9 +172,12 @@ namespace SynoRo
 
             // Okay, hacks are done.
             m_justReturnedFromBackground = false;
-            // Cleared last. DesiredOrientation changes made during the switch are not applied by
-            // this coroutine.
+            // Cleared last. A DesiredOrientation change made during the switch is applied now.
             m_coroutineRunning = false;
+            if (m_desiredOrientation != newOrientation)
+            {
+                SetScreenOrientation(m_desiredOrientation);
+            }
         }
 
         #endregion

@@ -585,7 +585,7 @@ namespace SynoRo.Tests
 		{
 			m_triggers[trigger].gameObject.SendMessage("OnTriggerEnter2D", m_level.PlayerVehicleController.GetComponent<Collider2D>());
 			EnemyController enemy = m_triggers[trigger].m_gameObjectsToEnabled[0].GetComponent<EnemyController>();
-			enemy.transform.position = new Vector3(8, 2, 0);
+			enemy.transform.position = new Vector3(8, -3, 0);
 			Player.RunFrames(2);
 			if (kill)
 			{

@@ -510,6 +510,13 @@ namespace SynoRo.Tests
 			Assert.Equal(55, Held(obstacles, 55));
 			Held(obstacles, 10);
 			Assert.Equal(0, Held(obstacles));
+			// A spree that passes its target between two evaluations still holds.
+			level.ObstacleKilled.Invoke();
+			level.ObstacleKilled.Invoke();
+			level.EnemyKilled.Invoke();
+			level.EnemyKilled.Invoke();
+			level.EnemyKilled.Invoke();
+			Assert.Equal(new[] { 2, 2 }, new[] { Held(obstacles), Held(kills) });
 
 			Assert.Equal(0, Held(outOfRange, 60));
 			Vector3 inView = level.Camera.transform.position;

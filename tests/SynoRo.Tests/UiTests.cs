@@ -573,14 +573,15 @@ namespace SynoRo.Tests
 			Player.SetDeviceOrientation(DeviceOrientation.LandscapeLeft);
 			Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
 
-			// One switch at a time: a request made while a switch runs is kept but not applied.
+			// One switch at a time: a request made while a switch runs is applied when it ends.
 			Player.SetDeviceOrientation(DeviceOrientation.PortraitUpsideDown);
 			manager.DesiredOrientation = SynoRoScreenOrientation.Portrait;
 			manager.DesiredOrientation = SynoRoScreenOrientation.Landscape;
-			Player.RunFrames(3);
 			Assert.Equal(ScreenOrientation.PortraitUpsideDown, Screen.orientation);
+			Player.RunFrames(3);
+			Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
 			Assert.Equal(SynoRoScreenOrientation.Landscape, manager.DesiredOrientation);
-			Assert.False(Screen.autorotateToLandscapeLeft);
+			Assert.True(Screen.autorotateToLandscapeLeft && !Screen.autorotateToPortrait);
 		}
 
 		[Fact]
