@@ -72,9 +72,8 @@ namespace SynoRo
 			// Restrict the angle using the shortest side of the range.
 			if (m_enableAngleLimits)
 			{
-				// The range test reads the local Z angle while the clamp writes world rotation, so
-				// both agree only when the parent is unrotated around Z.
-				if (!HYMath.IsAngleWithinRange(transform.localEulerAngles.z, m_minAngleLimit, m_maxAngleLimit))
+				// The range test reads the world Z angle, as the clamp writes world rotation.
+				if (!HYMath.IsAngleWithinRange(transform.eulerAngles.z, m_minAngleLimit, m_maxAngleLimit))
 				{
 					// Out of range, the rotation snaps to whichever limit is nearer by quaternion
 					// angle, e.g. with limits 10 and 170, an aim at 200 snaps to 170.

@@ -29,8 +29,7 @@ namespace SynoRo
 			
 			DrawWireCubeWithColor(new Vector3(worldWidth, worldHeight, 1f), aspectRatio16_9);
 
-			// The horizon line is always drawn red; the HorizonLine colour field is not read here.
-			Gizmos.color = Color.red;
+			Gizmos.color = HorizonLine;
 			// The horizon uses the 16:9 height left in worldHeight; 0 puts the line on the bottom
 			// edge and 1 on the top edge of that box.
 			float horizonPosY = (worldHeight * playerHorizon) - (worldHeight / 2f);

@@ -129,6 +129,11 @@ namespace SynoRo
             // Looked up before unparenting, since afterwards the part has no parent.
             Rigidbody2D oldRigidBody = transform.parent != null ? transform.parent.GetComponentInParent<Rigidbody2D>() : null;
             transform.SetParent( null , true );
+            // Without a body the part just stays where it came off.
+            if ( m_rigidBody == null )
+            {
+                return;
+            }
             // The body is synced to the transform before enabling physics so it does not jump.
             m_rigidBody.position = transform.position;
             m_rigidBody.rotation = transform.eulerAngles.z;

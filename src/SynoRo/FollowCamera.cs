@@ -162,6 +162,7 @@ namespace SynoRo
 			// Reapplies the zoom every frame so the FOV also follows aspect changes and writes to
 			// m_zoom from elsewhere.
 			Zoom = m_zoom; // PATCH Since this is not being applied when modified from other scripts.
+			m_normalizedSafeFrameHeight = Camera.aspect / aspectRatioRef;
 
 			float visibleAspectRatio16_9 = m_visibleWorldWidthAtZoom1 / aspectRatioRef;
 			float visibleAspectRatioFinal = m_visibleWorldWidthAtZoom1 / Camera.aspect;

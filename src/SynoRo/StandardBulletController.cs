@@ -197,6 +197,7 @@ namespace SynoRo
 								{
 									DoExplosionDamage();
 								}
+								hit = true;
 								break;
 							}
 						}
@@ -222,8 +223,8 @@ namespace SynoRo
 				}
 			}
 
-			// Always false, so ShouldSelfDestroy in Update is checked even when the bullet was
-			// stopped by a shield.
+			// True only when the bullet was stopped, so ShouldSelfDestroy in Update is then not
+			// checked.
 			return hit;
 
 		}

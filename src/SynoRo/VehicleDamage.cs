@@ -168,6 +168,10 @@ namespace SynoRo
                 }
                 else break;
             }
+
+            // The level shown since Awake is shown again with the override's particles.
+            m_damageLevel = -1;
+            UpdateDamageLevel();
         }
         	
         public void TakeGlobalDamage(float damageAmount, DamageSource source)
