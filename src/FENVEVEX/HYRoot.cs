@@ -82,7 +82,7 @@ namespace FENVEVEX
 
 		protected void InitPushNotification()
 		{
-			pushNotification = UtilFactory.GetPushNofitication();
+			pushNotification = UtilFactory.GetPushNotification();
 			pushNotification.Init();
 
 			// Sending the token runs as a coroutine on this object, after Init.

@@ -77,7 +77,7 @@ namespace FENVEVEX
 #endif
 		}
 
-		public static IPushNotification GetPushNofitication()
+		public static IPushNotification GetPushNotification()
 		{
 #if UNITY_EDITOR
 #	if AND_PUSH
