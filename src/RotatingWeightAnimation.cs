@@ -150,7 +150,7 @@ public class RotatingWeightAnimation : MonoBehaviour
 
 	public void ApplyWorldForceAtParticle(Vector2 worldForce)
 	{
-		Vector2 localForce = (Vector2)transform.InverseTransformDirection(worldForce);
+		Vector2 localForce = transform.InverseTransformDirection(worldForce);
 
 		ApplyLocalForceAtParticle(localForce);
 	}

@@ -43,11 +43,11 @@ namespace FENVEVEX {
 		
 		void Init() {
 			// We store a reference to the Button and the macro
-			myButton = GetComponent<Button>() as Button;
-			myMacros = GetComponent<HYUIMacro>() as HYUIMacro;
+			myButton = GetComponent<Button>();
+			myMacros = GetComponent<HYUIMacro>();
 			// The image must be assigned before State is set below, or the setter would call Init
 			// again.
-			myImage = GetComponent<Image>() as Image;
+			myImage = GetComponent<Image>();
 			// Register the button click event
 			myButton.onClick.AddListener(OnClick);
 			// With no initialState, States needs at least one entry.

@@ -12,7 +12,7 @@ namespace FENVEVEX {
 		private float fillPerUpdate = 0.00001f;
 		
 		void Awake() {
-			image = GetComponent<Image>() as Image;
+			image = GetComponent<Image>();
 		}
 		
 		void OnEnable() {

@@ -7,7 +7,7 @@ namespace FENVEVEX {
 		public string key;
 		
 		void Start() {
-			InputField inputField = GetComponent<InputField>() as InputField;
+			InputField inputField = GetComponent<InputField>();
 			inputField.onEndEdit.AddListener(SetConfigVariable);
 		}
 		
@@ -16,7 +16,7 @@ namespace FENVEVEX {
 		/// reappears after reopening.
 		/// </summary>
 		void OnEnable () {
-			InputField inputField = GetComponent<InputField>() as InputField;
+			InputField inputField = GetComponent<InputField>();
 			inputField.text = Config.GetString("UserInput", key);
 		}
 		

@@ -54,7 +54,7 @@ namespace FENVEVEX {
 
 		void Awake() {
 			// Initialization
-			scroll = gameObject.GetComponent<ScrollRect>() as ScrollRect;
+			scroll = gameObject.GetComponent<ScrollRect>();
 			RectTransform viewport = scroll.transform as RectTransform;
 			// Read once here, this size bounds which pages ShouldRender keeps active.
 			scrollWidth = viewport.rect.width;
