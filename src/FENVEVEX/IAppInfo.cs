@@ -113,26 +113,26 @@ namespace FENVEVEX
 		public Hashtable CreatePlayClipsData(string ch, string pn, string os, string co, string or, string currencyCode, float av)
 		{
 			string deviceId = GetDeviceId();
-			Hashtable hashAak = new Hashtable();
+			Hashtable playClipsData = new Hashtable();
 
-			hashAak.Add("ch", ch);
-			hashAak.Add("p1", string.Empty);
-			hashAak.Add("p2", string.Empty);
-			hashAak.Add("pc", currencyCode);
-			hashAak.Add("pn", pn);
-			hashAak.Add("ppv", os.ToUpper());
+			playClipsData.Add("ch", ch);
+			playClipsData.Add("p1", string.Empty);
+			playClipsData.Add("p2", string.Empty);
+			playClipsData.Add("pc", currencyCode);
+			playClipsData.Add("pn", pn);
+			playClipsData.Add("ppv", os.ToUpper());
 			// -1 and the empty p1/p2 are fixed values that every call sends.
-			hashAak.Add("pp", -1);
-			hashAak.Add("ai", "YOUR_APP_ID");
-			hashAak.Add("co", co);
-			hashAak.Add("or", or);
-			hashAak.Add("os", os);
-			hashAak.Add("osv", GetOSVersion());
-			hashAak.Add("ui", deviceId);
-			hashAak.Add("av", av);
-			hashAak.Add("sdkv", "1.1");
+			playClipsData.Add("pp", -1);
+			playClipsData.Add("ai", "YOUR_APP_ID");
+			playClipsData.Add("co", co);
+			playClipsData.Add("or", or);
+			playClipsData.Add("os", os);
+			playClipsData.Add("osv", GetOSVersion());
+			playClipsData.Add("ui", deviceId);
+			playClipsData.Add("av", av);
+			playClipsData.Add("sdkv", "1.1");
 
-			return hashAak;
+			return playClipsData;
 		}
 
 		/// <summary>
