@@ -60,7 +60,7 @@ namespace FENVEVEX
 			});
 		}
 
-		private void ShowLeaderBoardUI(string leadeBoard)
+		private void ShowLeaderBoardUI(string leaderBoard)
 		{
 			// Uses the field rather than the parameter, so the argument has no effect.
 			GameCenterPlatform.ShowLeaderboardUI(leaderBoardId, TimeScope.AllTime);
