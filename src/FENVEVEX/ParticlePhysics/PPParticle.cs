@@ -107,15 +107,15 @@ namespace FENVEVEX.ParticlePhysics
 			{
 				// Verlet integration, simplified with current position = velocity + previous position
 
-				Vector3 velocity = Position;
+				Vector3 currentPosition = Position;
 
 				// The previous position stands in for velocity, so damping of 0.99 keeps 99% of
 				// the per-step motion plus the gravity step.
-				Position = Position + damping * (velocity - m_previousPosition + m_acceleration * deltaTime * deltaTime);
+				Position = Position + damping * (currentPosition - m_previousPosition + m_acceleration * deltaTime * deltaTime);
 
 				// Holds the position from before this step, so the next step's velocity is the
 				// displacement just made.
-				m_previousPosition = velocity;
+				m_previousPosition = currentPosition;
 			}
 
 			// Forces only last one step and must be added again every tick.
