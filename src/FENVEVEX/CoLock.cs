@@ -45,35 +45,35 @@ namespace FENVEVEX
 
 		// Makes current coroutine wait for a given object lock to released
 		// IMPORTANT: this proc does NOT lock the given object
-		public static Coroutine Wait(object o, float pullSeconds)
+		public static Coroutine Wait(object o, float pollSeconds)
 		{
 			// The wait runs on the HYRoot instance, so it needs HYRoot.Instance and stops if that
 			// object is destroyed.
-			return HYRoot.StartCo(CoWait(o, pullSeconds));
+			return HYRoot.StartCo(CoWait(o, pollSeconds));
 		}
 
-		private static IEnumerator CoWait(object o, float pullSeconds)
+		private static IEnumerator CoWait(object o, float pollSeconds)
 		{
 			while (IsLocked(o))
 			{
-				yield return new WaitForSeconds(pullSeconds);
+				yield return new WaitForSeconds(pollSeconds);
 			}
 		}
 
 
 		// Makes current coroutine wait and locks object when lock is released
-		public static Coroutine WaitAndGetLock(object o, float pullSeconds)
+		public static Coroutine WaitAndGetLock(object o, float pollSeconds)
 		{
-			return HYRoot.StartCo(CoWaitAndGetLock(o, pullSeconds));
+			return HYRoot.StartCo(CoWaitAndGetLock(o, pollSeconds));
 		}
 
-		public static IEnumerator CoWaitAndGetLock(object o, float pullSeconds)
+		public static IEnumerator CoWaitAndGetLock(object o, float pollSeconds)
 		{
-			// Checks again every pullSeconds, so taking the lock can come up to one interval after
+			// Checks again every pollSeconds, so taking the lock can come up to one interval after
 			// it is released.
 			while (IsLocked(o))
 			{
-				yield return new WaitForSeconds(pullSeconds);
+				yield return new WaitForSeconds(pollSeconds);
 			}
 			GetLock(o);
 		}
