@@ -80,7 +80,7 @@ namespace FENVEVEX
 
 			Hashtable configFile = null;
 			string text;
-			bool successful = false; ;
+			bool successful = false;
 
 			//search side by side with app version
 			if (FileSystem.Exist(pathVersion) && FileSystem.ReadTextFile(pathVersion, out text))
