@@ -133,10 +133,9 @@ using System.IO;
 
         private static string FormatVersionToBytes(string bundleVersion, int buildVersion)
         {
-            string version = bundleVersion;
             string formatedBuildVersion = buildVersion.ToString("D2");
 
-            string[] versionParts = version.Split('.');
+            string[] versionParts = bundleVersion.Split('.');
 
             return string.Format("{0:D2}{1:D2}{2:D2}",
                 Convert.ToInt32(versionParts[0]).ToString("D2"),
