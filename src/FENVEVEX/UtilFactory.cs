@@ -98,14 +98,14 @@ namespace FENVEVEX
 #	if AND_FREE_REWARDS
 			return new AndroidShare();
 #	else
-			return new PHAppShare();				
+			return new PHShare();				
 #	endif
 #elif UNITY_ANDROID
 			return new AndroidShare();
 #elif UNITY_IPHONE
 			return new iOSShare();			
 #else
-			return new PHAppShare();				
+			return new PHShare();				
 #endif
 		}
 		
