@@ -34,7 +34,7 @@ namespace SynoRo
 		/// </summary>
 		private static int HIT_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Hit");
 		private static int DEAD_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Dead");
-		private static int EXPEL_ANIMATION_PARAMATER_HASH = Animator.StringToHash("Expel");
+		private static int EXPEL_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Expel");
 
 		public HealthDefinition HealthDefinition { get {return m_healthDefinition; } }
 		public float Health { get { return m_health; } }
@@ -105,7 +105,7 @@ namespace SynoRo
 
 		public void Expel()
 		{
-			Animator.SetTrigger(EXPEL_ANIMATION_PARAMATER_HASH);
+			Animator.SetTrigger(EXPEL_ANIMATION_PARAMETER_HASH);
 		}
 		
 		public void Die()

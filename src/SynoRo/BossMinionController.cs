@@ -15,8 +15,8 @@ namespace SynoRo
 		private Vector3 m_oldPositionVS;
 		private Vector3 m_velocityVS;
 
-		private static int DEAD_ANIMATION_PARAMATER_HASH = Animator.StringToHash("Dead");
-		private static int HIT_ANIMATION_PARAMATER_HASH = Animator.StringToHash("Hit");
+		private static int DEAD_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Dead");
+		private static int HIT_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Hit");
 
 		public override Vector3 VelocityVS
 		{
@@ -62,11 +62,11 @@ namespace SynoRo
 			// Once health reaches zero, each later hit refires Dead rather than Hit.
 			if (m_health <= 0f)
 			{
-				m_animator.SetTrigger(DEAD_ANIMATION_PARAMATER_HASH);
+				m_animator.SetTrigger(DEAD_ANIMATION_PARAMETER_HASH);
 			}
 			else
 			{
-				m_animator.SetTrigger(HIT_ANIMATION_PARAMATER_HASH);
+				m_animator.SetTrigger(HIT_ANIMATION_PARAMETER_HASH);
 			}
 		}
 		
