@@ -168,7 +168,7 @@ namespace SynoRo
 			// enabled.
 			prefab.SetActive (false);
             Vector3 pos = spawnPoint != null ? spawnPoint.position : transform.position;
-            GameObject spawnInstance = (GameObject) Instantiate (prefab, pos, Quaternion.identity);
+            GameObject spawnInstance = Instantiate (prefab, pos, Quaternion.identity);
 #pragma warning disable 0252, 0253
             // Without a visual layer the spawn stays at the root and only an error is logged.
             if (GameController.Instance.DefaultVisualLayer != null)

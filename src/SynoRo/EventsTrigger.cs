@@ -15,14 +15,14 @@ namespace SynoRo
 			GameObject eventObj = null ;
 			if( m_spawnJoke )
 			{
-				eventObj = (GameObject)Instantiate( SynoRoRoot.LevelSettings.settings.m_jokePrefab , Vector3.zero , Quaternion.identity ) ;
+				eventObj = Instantiate( SynoRoRoot.LevelSettings.settings.m_jokePrefab , Vector3.zero , Quaternion.identity ) ;
 				// False keeps local placement, so the prefab sits at this object's origin.
 				eventObj.transform.SetParent( transform , false );
 			}
 			
 			if( m_spawnScreen )
 			{
-				eventObj = (GameObject)Instantiate( SynoRoRoot.LevelSettings.settings.m_screenPrefab , Vector3.zero , Quaternion.identity ) ;
+				eventObj = Instantiate( SynoRoRoot.LevelSettings.settings.m_screenPrefab , Vector3.zero , Quaternion.identity ) ;
 				eventObj.transform.SetParent( transform , false );
 			}
 

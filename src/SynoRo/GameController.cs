@@ -490,7 +490,7 @@ namespace SynoRo
             // this frame. The Y axis is flipped to match the effect's top-down coordinates.
             if (SpotlightEffect != null && SpotlightEffect.isActiveAndEnabled && PlayerVehicleController != null)
             {
-                SpotlightEffect.m_spotlightPosition = Camera.Camera.WorldToViewportPoint(PlayerVehicleController.transform.position + (Vector3)PlayerVehicleController.LocalBounds.center);
+                SpotlightEffect.m_spotlightPosition = Camera.Camera.WorldToViewportPoint(PlayerVehicleController.transform.position + PlayerVehicleController.LocalBounds.center);
                 SpotlightEffect.m_spotlightPosition.y = 1.0f - SpotlightEffect.m_spotlightPosition.y;
             }
         }

@@ -93,7 +93,7 @@ namespace SynoRo
         /// </summary>
         BulletController SpawnBullet(Vector3 worldDirection, GameObject target)
         {
-            BulletController bullet = (BulletController)Instantiate(m_bulletPrefab, m_bulletSpawn.position, m_bulletSpawn.rotation);
+            BulletController bullet = Instantiate(m_bulletPrefab, m_bulletSpawn.position, m_bulletSpawn.rotation);
             bullet.BulletDefinition = m_bulletDefinition;
             bullet.gameObject.layer = BulletsLayer;
             bullet.WorldDirection = worldDirection;
