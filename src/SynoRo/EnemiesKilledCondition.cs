@@ -19,14 +19,14 @@ public class EnemiesKilledCondition : TimedCondition
 		public override bool Evaluate(){
 			if(GameController.Instance != null )
 			{
-				bool killedEnaughEnemies = false;
+				bool killedEnoughEnemies = false;
 				if(m_killingSpree)
 				{
 					if(!TimerTick())
 					{
 						if(m_killCount >= m_enemiesToKill)
 						{
-							killedEnaughEnemies = true;
+							killedEnoughEnemies = true;
 						}
 						else
 						{
@@ -43,10 +43,10 @@ public class EnemiesKilledCondition : TimedCondition
 				else
 				{
 					ResetTimer();
-					killedEnaughEnemies = false;
+					killedEnoughEnemies = false;
 				}
 				
-				return killedEnaughEnemies;
+				return killedEnoughEnemies;
 			}
 		
 			return false;

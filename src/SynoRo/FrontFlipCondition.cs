@@ -35,9 +35,9 @@ namespace SynoRo {
 		public void OnFrontFlip(int comboCount) {
 			// After a match, a combo larger than quantity is ignored until a smaller combo
 			// restarts tracking, so one long combo is not counted again.
-			bool canAnalizeFlips = !m_waitingForStart || !(comboCount > (int)quantity);
+			bool canAnalyzeFlips = !m_waitingForStart || !(comboCount > (int)quantity);
 			
-			if (canAnalizeFlips) {
+			if (canAnalyzeFlips) {
 				m_waitingForStart = false;
 				// Combos of three or more all map to ThreeOrMore.
 				comboCount = Mathf.Clamp(comboCount, 1, 3);

@@ -65,7 +65,7 @@ namespace SynoRo
 		{
 			string modIdsStr = string.Empty;
 			// Tags are never filled in, so the "tags" part of the output is always empty.
-			string tagsSTr = string.Empty;
+			string tagsStr = string.Empty;
 
 			// Throws if ids is null.
 			foreach( string id in ids )
@@ -73,7 +73,7 @@ namespace SynoRo
 				modIdsStr += id + " ";
 			}
 			
-			return "ZoneType: " + zoneType + ", Length: " + Length + ", ModDiff: " + modDiff + ", ids: " + modIdsStr + ", tags: " + tagsSTr + ", Enemies Diff: " + enemiesDifficulty;
+			return "ZoneType: " + zoneType + ", Length: " + Length + ", ModDiff: " + modDiff + ", ids: " + modIdsStr + ", tags: " + tagsStr + ", Enemies Diff: " + enemiesDifficulty;
 		}
 		
 		public ModuleDifficulty EnemiesDifficulty {
