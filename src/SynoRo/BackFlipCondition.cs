@@ -59,8 +59,8 @@ namespace SynoRo
             // After a match, later events in the same combo with a higher count are ignored until
             // the combo restarts with a lower count. This stops one long combo from firing the
             // goal again.
-            bool goalCountIsZero = m_waitingForStart && comboCount > (int)quantity;
-            if (!goalCountIsZero)
+            bool comboAlreadyMet = m_waitingForStart && comboCount > (int)quantity;
+            if (!comboAlreadyMet)
             {
                 m_waitingForStart = false;
 

@@ -92,8 +92,8 @@ namespace SynoRo
         {
             // With enemy damage turned off in user settings, hits still play the hit animation but
             // cost no health.
-            float s = UserSettings.m_enemiesTakeDamage ? damage : 0.0f;
-            m_health -= s;
+            float effectiveDamage = UserSettings.m_enemiesTakeDamage ? damage : 0.0f;
+            m_health -= effectiveDamage;
             if ( m_health <= 0f )
             {
                 // Health can keep dropping after death; the flag makes the death trigger and kill

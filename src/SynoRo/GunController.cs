@@ -146,8 +146,8 @@ namespace SynoRo
                     // Both points are unprojected at the turret's depth. Their difference is a
                     // world direction that ignores the depth offset, not a position.
                     Vector3 predictedAimPositionWS = camera.Camera.ViewportToWorldPoint(new Vector3(predictedAimPositionVS.x, predictedAimPositionVS.y, turretPositionVS.z));
-                    Vector3 predictedAimWorldPositionWS = camera.Camera.ViewportToWorldPoint(new Vector3(0.0f, 0.0f, turretPositionVS.z));
-                    worldDirection = predictedAimPositionWS - predictedAimWorldPositionWS;
+                    Vector3 viewportOriginWS = camera.Camera.ViewportToWorldPoint(new Vector3(0.0f, 0.0f, turretPositionVS.z));
+                    worldDirection = predictedAimPositionWS - viewportOriginWS;
                     break;
 
                 default:

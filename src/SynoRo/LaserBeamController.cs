@@ -45,10 +45,10 @@ namespace SynoRo
 
 			bool hit = false;
 			bool hitShield = false;
-			int LayerMask = SynoRoRoot.AppSettings.GetDetectionLayerMaskForBulletLayer(gameObject.layer);
+			int layerMask = SynoRoRoot.AppSettings.GetDetectionLayerMaskForBulletLayer(gameObject.layer);
 			// Uses the shared m_hits buffer, so hits beyond the buffer's size are ignored. The
 			// mask depends on the bullet's layer.
-			int count = Physics2D.CircleCastNonAlloc(transform.position, m_circleCollider.radius, WorldDirection, m_hits, BulletDefinition.laserBeam.length, LayerMask);
+			int count = Physics2D.CircleCastNonAlloc(transform.position, m_circleCollider.radius, WorldDirection, m_hits, BulletDefinition.laserBeam.length, layerMask);
 
 			for (int i = 0; i < count; i++)
 			{
