@@ -6,8 +6,8 @@ namespace SynoRo
 	[ExecuteInEditMode]
 	public class AniHelper : MonoBehaviour
 	{
-		private const float aspectRatio2 = 4.0f / 3.0f;
-		private const float aspectRatio1 = 16.0f / 9.0f;
+		private const float ratio4_3 = 4.0f / 3.0f;
+		private const float ratio16_9 = 16.0f / 9.0f;
 		
 		[Range(0.0f, 1.0f)]
 		public float playerHorizon;
@@ -21,11 +21,11 @@ namespace SynoRo
 			float worldWidth = FollowCamera.screenWidthRef;
 			// Both guide boxes share the reference width and differ only in height, e.g. a width
 			// of 16 gives 12 for 4:3 and 9 for 16:9.
-			float worldHeight = worldWidth / aspectRatio2;
+			float worldHeight = worldWidth / ratio4_3;
 			
 			DrawWireCubeWithColor(new Vector3(worldWidth, worldHeight, 1f), aspectRatio4_3);
 			
-			worldHeight = worldWidth / aspectRatio1;
+			worldHeight = worldWidth / ratio16_9;
 			
 			DrawWireCubeWithColor(new Vector3(worldWidth, worldHeight, 1f), aspectRatio16_9);
 

@@ -249,11 +249,11 @@ namespace SynoRo
 					// Accelerates towards turbo framing only with turbo on and enough forward
 					// speed; otherwise it falls back, faster while braking.
 					float lockAcceleration = (Target.VehiclePhysics.IsTurboActive && turboSpeedDiff >= 0f) ? m_settings.m_turboMode.transitionAcceleration : -m_settings.m_turboMode.transitionAcceleration * brakeMultiplier;
-					float lockSpeedKph = m_settings.m_turboMode.transitionSpeed * brakeMultiplier;
+					float maxLockSpeed = m_settings.m_turboMode.transitionSpeed * brakeMultiplier;
 
 					m_lockSpeed += lockAcceleration * Time.deltaTime;
 
-					m_lockSpeed = Mathf.Clamp(m_lockSpeed, -lockSpeedKph, lockSpeedKph);
+					m_lockSpeed = Mathf.Clamp(m_lockSpeed, -maxLockSpeed, maxLockSpeed);
 
 					// b. Use lockSpeed to calculate lockLambda.
 					m_lockLambda += m_lockSpeed * Time.deltaTime + 0.5f * lockAcceleration * Time.deltaTime * Time.deltaTime;
@@ -322,12 +322,12 @@ namespace SynoRo
 			Vector3 lockPos = lockedviewportPosition;
 			lockPos.z = m_originalZ;
 
-			Vector3 referenceViewport2 = new Vector3 (0.5f, 0.5f, m_originalZ);
+			Vector3 viewportCentre = new Vector3 (0.5f, 0.5f, m_originalZ);
 
 
 			// Offset between the lock point and the viewport centre at the camera's depth, in
 			// world units; the camera moves by it so the target appears at the lock point.
-			Vector3 viewportDelta = Camera.ViewportToWorldPoint (lockPos) - Camera.ViewportToWorldPoint (referenceViewport2);
+			Vector3 viewportDelta = Camera.ViewportToWorldPoint (lockPos) - Camera.ViewportToWorldPoint (viewportCentre);
 
 			Vector3 newPosition = Target.transform.position + offsetFromTarget + viewportDelta;
 			newPosition.z = m_originalZ;
@@ -403,18 +403,18 @@ namespace SynoRo
 		{
 			Camera cam = Camera.current.GetComponent<Camera>();
 
-			float localAspectRatio = 0.05f;
-			float localAspectRatioY = localAspectRatio * cam.aspect;
+			float markerHalfWidth = 0.05f;
+			float markerHalfHeight = markerHalfWidth * cam.aspect;
 
 			Gizmos.color = Color.red;
-			Vector3 from = cam.ViewportToWorldPoint(Settings.targetLockViewportPosition - new Vector2(localAspectRatio, 0f) );
-			Vector3 to = cam.ViewportToWorldPoint(Settings.targetLockViewportPosition + new Vector2(localAspectRatio, 0f)  );
+			Vector3 from = cam.ViewportToWorldPoint(Settings.targetLockViewportPosition - new Vector2(markerHalfWidth, 0f) );
+			Vector3 to = cam.ViewportToWorldPoint(Settings.targetLockViewportPosition + new Vector2(markerHalfWidth, 0f)  );
 			from.z = cam.nearClipPlane;
 			to.z = cam.nearClipPlane;
 			Gizmos.DrawLine(from, to);
 
-			from = cam.ViewportToWorldPoint( Settings.targetLockViewportPosition - new Vector2(0f, localAspectRatioY) );
-			to = cam.ViewportToWorldPoint( Settings.targetLockViewportPosition + new Vector2(0f, localAspectRatioY) );
+			from = cam.ViewportToWorldPoint( Settings.targetLockViewportPosition - new Vector2(0f, markerHalfHeight) );
+			to = cam.ViewportToWorldPoint( Settings.targetLockViewportPosition + new Vector2(0f, markerHalfHeight) );
 			from.z = cam.nearClipPlane;
 			to.z = cam.nearClipPlane;
 			Gizmos.DrawLine(from, to);
