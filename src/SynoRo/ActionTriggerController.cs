@@ -141,9 +141,9 @@ namespace SynoRo
 				go.SetActive(false);
 			}
 			
-			// One extra slot for the boss, kept last at index ne - 1.
-			int ne = m_prefabsToInstantiate.Length + (m_spawnLevelBoss ? 1 : 0);
-			m_instantiatedPrefabs = new GameObject[ne];
+			// One extra slot for the boss, kept last at index slotCount - 1.
+			int slotCount = m_prefabsToInstantiate.Length + (m_spawnLevelBoss ? 1 : 0);
+			m_instantiatedPrefabs = new GameObject[slotCount];
 			for (int i = 0; i < m_prefabsToInstantiate.Length; i++)
 			{
 				if (m_prefabsToInstantiate[i].prefab == null)
@@ -160,7 +160,7 @@ namespace SynoRo
 				settings.prefab = SynoRoRoot.LevelSettings.settings.m_bossPrefab;
 				settings.hierarchyPoint = m_bossHierarchyPoint;
 				GameObject boss = InstantiatePrefab(settings);
-				m_instantiatedPrefabs[ne - 1] = boss;
+				m_instantiatedPrefabs[slotCount - 1] = boss;
 				// Registers the boss and makes this trigger the end-of-level marker.
 				GameController.Instance.ConfigureBoss(boss.GetComponentInChildren<BossController>(true));
 				GameController.Instance.EndOfLevelMarker = this.gameObject;

@@ -41,12 +41,12 @@ namespace SynoRo
 				priorityTot += resolutions[i].priority;
 			}
 
-			float priorityOld = 0f;
+			float prioritySoFar = 0f;
 
 			for (int i = 0; i < resolutions.Length; i++)
 			{
-				priorityOld += resolutions[i].priority;
-				resolutions[i].priorityNormalized = priorityOld / priorityTot;
+				prioritySoFar += resolutions[i].priority;
+				resolutions[i].priorityNormalized = prioritySoFar / priorityTot;
 			}
 
 			// An empty resolutions array throws in SelectResolution; a priority total of zero

@@ -61,10 +61,10 @@ namespace SynoRo
 			Vector3 pos = transform.position;
 			if (isFalling)
 			{
-				int tMask = LayerMask.GetMask("Player Terrain");
+				int terrainMask = LayerMask.GetMask("Player Terrain");
 				// Casts a 2x2 box down the "Player Terrain" layer. The Fall animation moves the
 				// item, and this code only detects when it lands.
-				RaycastHit2D hit = Physics2D.BoxCast(new Vector2(pos.x, pos.y), new Vector2(2, 2), 0, new Vector2(0, -1), speedDown, tMask);
+				RaycastHit2D hit = Physics2D.BoxCast(new Vector2(pos.x, pos.y), new Vector2(2, 2), 0, new Vector2(0, -1), speedDown, terrainMask);
 				if (hit.collider != null)
 				{
 					FollowCamera gCamera = GameController.Instance.Camera;
