@@ -97,10 +97,10 @@ namespace SynoRo
 		public void LateUpdate()
 		{
 			FollowCamera camera = GameController.Instance.Camera;
-			Vector3 boss = camera.Camera.WorldToViewportPoint(Animator.transform.position);
+			Vector3 positionVS = camera.Camera.WorldToViewportPoint(Animator.transform.position);
 			// A frame with deltaTime of zero gives an infinite or NaN velocity.
-			m_velocityVS = (boss - m_oldPositionVS) / Time.deltaTime;
-			m_oldPositionVS = boss;
+			m_velocityVS = (positionVS - m_oldPositionVS) / Time.deltaTime;
+			m_oldPositionVS = positionVS;
 		}
 
 		public void Expel()

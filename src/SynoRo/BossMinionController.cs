@@ -48,9 +48,9 @@ namespace SynoRo
 		public void Update()
 		{
 			FollowCamera camera = GameController.Instance.Camera;
-			Vector3 boss = camera.Camera.WorldToViewportPoint(m_animator.transform.position);
-			m_velocityVS = (boss - m_oldPositionVS) / Time.deltaTime;
-			m_oldPositionVS = boss;
+			Vector3 positionVS = camera.Camera.WorldToViewportPoint(m_animator.transform.position);
+			m_velocityVS = (positionVS - m_oldPositionVS) / Time.deltaTime;
+			m_oldPositionVS = positionVS;
 		}
 
 		public override void OnHitableTookHit(Hitable hitable, float damage)
