@@ -18,11 +18,11 @@ namespace SynoRo
 			/// <summary>
 			/// Entries are ordered (begin, end); the first entry runs from -10000 up to 0.
 			/// </summary>
-			public SectionConfig(int upper, int lower)
+			public SectionConfig(int first, int last)
 			{
-				begin = upper;
-				end = lower;
-				current = upper;
+				begin = first;
+				end = last;
+				current = first;
 			}
 		}
 		/// <summary>
