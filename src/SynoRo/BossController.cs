@@ -34,7 +34,7 @@ namespace SynoRo
 		/// </summary>
 		private static int HIT_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Hit");
 		private static int DEAD_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Dead");
-		private static int EXPEL_ANIMATION_PARAMATER_HASH = Animator.StringToHash("Expel");
+		private static int EXPEL_ANIMATION_PARAMETER_HASH = Animator.StringToHash("Expel");
 
 		public HealthDefinition HealthDefinition { get {return m_healthDefinition; } }
 		public float Health { get { return m_health; } }
@@ -97,15 +97,15 @@ namespace SynoRo
 		public void LateUpdate()
 		{
 			FollowCamera camera = GameController.Instance.Camera;
-			Vector3 boss = camera.Camera.WorldToViewportPoint(Animator.transform.position);
+			Vector3 positionVS = camera.Camera.WorldToViewportPoint(Animator.transform.position);
 			// A frame with deltaTime of zero gives an infinite or NaN velocity.
-			m_velocityVS = (boss - m_oldPositionVS) / Time.deltaTime;
-			m_oldPositionVS = boss;
+			m_velocityVS = (positionVS - m_oldPositionVS) / Time.deltaTime;
+			m_oldPositionVS = positionVS;
 		}
 
 		public void Expel()
 		{
-			Animator.SetTrigger(EXPEL_ANIMATION_PARAMATER_HASH);
+			Animator.SetTrigger(EXPEL_ANIMATION_PARAMETER_HASH);
 		}
 		
 		public void Die()
