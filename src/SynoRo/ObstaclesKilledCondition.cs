@@ -15,14 +15,14 @@ namespace SynoRo {
 		public override bool Evaluate(){
 			if(GameController.Instance != null )
 			{
-				bool killedEnaughObstacles = false;
+				bool killedEnoughObstacles = false;
 				if(m_killingSpree)
 				{
 					if(!TimerTick())
 					{
 						if(m_killCount >= m_obstaclesToKill)
 						{
-							killedEnaughObstacles = true;
+							killedEnoughObstacles = true;
 						}
 						else
 						{
@@ -39,10 +39,10 @@ namespace SynoRo {
 				else
 				{
 					ResetTimer();
-					killedEnaughObstacles = false;
+					killedEnoughObstacles = false;
 				}
 				
-				return killedEnaughObstacles;
+				return killedEnoughObstacles;
 			}
 		
 			return false;
