@@ -59,13 +59,13 @@ namespace SynoRo
             {
                 // The strongest of acceleration, reverse and turbo sets the pitch. A factor of 0.5
                 // with the 1..2 defaults gives a pitch of 1.5.
-                float progressiveAcceleationFactor = Mathf.Max(new float[]
+                float progressiveAccelerationFactor = Mathf.Max(new float[]
                 {
                 VehiclePhysics.CurrentProgressiveAccelerationFactor,
                 VehiclePhysics.CurrentProgressiveBackwardsFactor,
                 VehiclePhysics.CurrentProgressiveTurboFactor
                 });
-                m_engine.audioSource.pitch = Mathf.Lerp(m_engine.minPitch, m_engine.maxPitch, progressiveAcceleationFactor);
+                m_engine.audioSource.pitch = Mathf.Lerp(m_engine.minPitch, m_engine.maxPitch, progressiveAccelerationFactor);
             }
         }
 
