@@ -14,10 +14,9 @@ namespace SynoRo {
 				VehiclePhysics vehiclePhysics = GameController.Instance.PlayerVehicleController.VehiclePhysics;
 				
 				bool conditionMet = false;
-				VehiclePhysics vP = GameController.Instance.PlayerVehicleController.VehiclePhysics;
 				
 				// Speed is local x velocity, so reversing is negative.
-				float vehicleSpeed = vP.LocalVelocity.x;
+				float vehicleSpeed = vehiclePhysics.LocalVelocity.x;
 				
 				// Bounds are fractions of m_maxSpeed and exclusive; leaving the band restarts the
 				// timer.
