@@ -301,11 +301,8 @@ namespace SynoRo
 					// If the new level has a particle, then instantiate it
 					if (m_damageLevels[newDamageLevel].particles != null)
 					{
-						var particleSystem = Instantiate(
-                            m_damageLevels[newDamageLevel].particles) 
-                                as ParticleSystem;
-
-						m_damageParticles = particleSystem;					
+						m_damageParticles = Instantiate(
+                            m_damageLevels[newDamageLevel].particles);
 
                         if(m_damageParticles != null)
 						{
