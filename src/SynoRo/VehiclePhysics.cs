@@ -571,16 +571,16 @@ namespace SynoRo
                     // Converts the linear speed limit into wheel spin in degrees per second, the
                     // unit of Rigidbody2D.angularVelocity, and negates it. Example: maxSpeed 10 on
                     // a wheel of radius 0.5 gives -10 / 0.5 * 57.3, about -1146.
-                    float maxSpeedRadPerSec = -maxSpeed / wheel.wheelController.Radius * Mathf.Rad2Deg;
-                    float actualSpeedRadPerSec = wheel.wheelController.RigidBody.angularVelocity;
+                    float maxSpeedDegPerSec = -maxSpeed / wheel.wheelController.Radius * Mathf.Rad2Deg;
+                    float actualSpeedDegPerSec = wheel.wheelController.RigidBody.angularVelocity;
 
                     // Torque is added only while the wheel spins slower than the limit in the
                     // direction the torque pushes. Negative torque is added while the spin is
                     // above the negative limit, and positive torque while it is below the positive
                     // one. With maxSpeed 0 each sign acts only against spin in the opposite sense,
                     // so braking slows the wheel to a stop and never spins it the other way.
-                    if ((individualEngineTorque < 0.0f && actualSpeedRadPerSec > maxSpeedRadPerSec) ||
-                        (individualEngineTorque > 0.0f && actualSpeedRadPerSec < -maxSpeedRadPerSec))
+                    if ((individualEngineTorque < 0.0f && actualSpeedDegPerSec > maxSpeedDegPerSec) ||
+                        (individualEngineTorque > 0.0f && actualSpeedDegPerSec < -maxSpeedDegPerSec))
                     {
                         wheel.wheelController.RigidBody.AddTorque(individualEngineTorque);
                     }
