@@ -800,35 +800,35 @@ namespace SynoRo
                 case LandingDetection.State.TouchDownOnFrontWheel:
                 case LandingDetection.State.TouchDownOnRearWheel:
                     {
-                        float firstTouchedFrontOfRearWheelGroundedTimer;
-                        float secondTouchedFrontOfRearWheelGroundedTimer;
+                        float firstTouchedFrontOrRearWheelGroundedTimer;
+                        float secondTouchedFrontOrRearWheelGroundedTimer;
 
                         if (m_landingDetection.state == LandingDetection.State.TouchDownOnFrontWheel)
                         {
-                            firstTouchedFrontOfRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
-                            secondTouchedFrontOfRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
+                            firstTouchedFrontOrRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
+                            secondTouchedFrontOrRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
                         }
                         else
                         {
-                            firstTouchedFrontOfRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
-                            secondTouchedFrontOfRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
+                            firstTouchedFrontOrRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
+                            secondTouchedFrontOrRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
                         }
 
                         m_landingDetection.timer += Time.deltaTime;
 
                         // There is no timeout while waiting; the elapsed time is checked only once
                         // the second group lands.
-                        if (firstTouchedFrontOfRearWheelGroundedTimer > 0.0f && secondTouchedFrontOfRearWheelGroundedTimer <= 0.0f)
+                        if (firstTouchedFrontOrRearWheelGroundedTimer > 0.0f && secondTouchedFrontOrRearWheelGroundedTimer <= 0.0f)
                         {
                             // Stay on this state
                         }
-                        else if (firstTouchedFrontOfRearWheelGroundedTimer <= 0.0f && secondTouchedFrontOfRearWheelGroundedTimer <= 0.0f)
+                        else if (firstTouchedFrontOrRearWheelGroundedTimer <= 0.0f && secondTouchedFrontOrRearWheelGroundedTimer <= 0.0f)
                         {
                             // Both groups bounced off. The next touchdown restarts the timer
                             // without needing minRequiredMidAirTime again.
                             m_landingDetection.state = LandingDetection.State.InMidAir;
                         }
-                        else if (firstTouchedFrontOfRearWheelGroundedTimer > 0.0f && secondTouchedFrontOfRearWheelGroundedTimer > 0.0f)
+                        else if (firstTouchedFrontOrRearWheelGroundedTimer > 0.0f && secondTouchedFrontOrRearWheelGroundedTimer > 0.0f)
                         {
                             // Good when the second group lands within
                             // maxTimeBetweenWheelsTouchDown and the angle stays within
