@@ -898,11 +898,11 @@ namespace SynoRo
                     // A group with no grounded wheel leaves its point at zero. If both points
                     // coincide the result is the zero vector, the dot product below is 0 and no
                     // boost is given.
-                    Vector2 landingLineNormal = (frontContactPoint - rearContactPoint).normalized;
+                    Vector2 landingLineDirection = (frontContactPoint - rearContactPoint).normalized;
                     // (-y, x) turns the line direction 90 degrees counter-clockwise. For a line
                     // pointing right, (1, 0), it is (0, 1), so a negative downVelocityFactor
                     // pushes toward the ground.
-                    Vector2 landingLineDownVector = new Vector2(-landingLineNormal.y, landingLineNormal.x);
+                    Vector2 landingLineDownVector = new Vector2(-landingLineDirection.y, landingLineDirection.x);
 
                     // A chain breaks once more than comboTimeOut seconds have passed since the
                     // last rewarded landing.
@@ -911,14 +911,14 @@ namespace SynoRo
                         m_landingDetection.comboIndex = 0;
                     }
 
-                    float velocityDotNormal = Vector2.Dot(RigidBody.velocity, landingLineNormal);
+                    float velocityDotDirection = Vector2.Dot(RigidBody.velocity, landingLineDirection);
 
                     // Only a landing that moves along the line toward the front contact is
                     // rewarded.
-                    if (velocityDotNormal > 0.0f)
+                    if (velocityDotDirection > 0.0f)
                     {
-                        // Project velocity vector onto landing line normal
-                        Vector2 projectedVelocity = velocityDotNormal * landingLineNormal;
+                        // Project velocity vector onto landing line direction
+                        Vector2 projectedVelocity = velocityDotDirection * landingLineDirection;
                         Vector2 downwardVelocity = landingLineDownVector * m_goodLandingDetection.downVelocityFactor;
                         Vector2 boostVelocity = projectedVelocity.normalized * m_goodLandingDetection.comboLevels[m_landingDetection.comboIndex].boost;
                         // The velocity becomes its part along the landing line, plus the combo
