@@ -198,28 +198,25 @@ namespace SynoRo
             get
             {
                 // True when the body touches a ground collider or any wheel group is grounded.
-                bool grounded = m_groundCollidersInContact.Count > 0
+                return m_groundCollidersInContact.Count > 0
                     || m_frontWheelsGroundedTimer > 0
                     || m_rearWheelsGroundedTimer > 0;
-                return grounded;
             }
         }
         public bool AnyWheelGrounded
         {
             get
             {
-                bool anyWheelGrounded = m_frontWheelsGroundedTimer > 0
+                return m_frontWheelsGroundedTimer > 0
                     || m_rearWheelsGroundedTimer > 0;
-                return anyWheelGrounded;
             }
         }
         public bool BothWheelsGrounded
         {
             get
             {
-                bool bothWheelsGrounded = m_frontWheelsGroundedTimer > 0
+                return m_frontWheelsGroundedTimer > 0
                     && m_rearWheelsGroundedTimer > 0;
-                return bothWheelsGrounded;
             }
         }
         public bool FlippedOver
@@ -227,10 +224,9 @@ namespace SynoRo
             get
             {
                 // The body rests on ground while no wheel does.
-                bool flippedOver = m_groundCollidersInContact.Count > 0
+                return m_groundCollidersInContact.Count > 0
                     && m_frontWheelsGroundedTimer <= 0
                     && m_rearWheelsGroundedTimer <= 0;
-                return flippedOver;
             }
         }
         public bool GoingBackwards
