@@ -95,14 +95,14 @@ namespace SynoRo
 				}
 
 				// Do my thang *after* the animation will have been updated
-				AfterFixedUpdate();
+				AfterUpdate();
 			}
 		}
 
 		/// <summary>
 		/// Called at the end of each Update while the bullet is flying.
 		/// </summary>
-		protected virtual void AfterFixedUpdate()
+		protected virtual void AfterUpdate()
 		{
 		}
 
