@@ -38,7 +38,7 @@ namespace SynoRo
 		public TargetCategory m_targetCategory;
 
 		[Tooltip("Built-in weapon it will start with. Set it to -1 to leave all the built-in weapons disabled.")]
-		public int m_defaultBuiltInWeapon = -1;
+		public int m_defaultBuiltInWeapon = NO_WEAPON;
 		public BuiltInWeaponData[] m_builtInWeapons;
 		public int CurrentBuiltInWeapon { get; private set; }
 
