@@ -198,28 +198,25 @@ namespace SynoRo
             get
             {
                 // True when the body touches a ground collider or any wheel group is grounded.
-                bool grounded = m_groundCollidersInContact.Count > 0
+                return m_groundCollidersInContact.Count > 0
                     || m_frontWheelsGroundedTimer > 0
                     || m_rearWheelsGroundedTimer > 0;
-                return grounded;
             }
         }
         public bool AnyWheelGrounded
         {
             get
             {
-                bool anyWheelGrounded = m_frontWheelsGroundedTimer > 0
+                return m_frontWheelsGroundedTimer > 0
                     || m_rearWheelsGroundedTimer > 0;
-                return anyWheelGrounded;
             }
         }
         public bool BothWheelsGrounded
         {
             get
             {
-                bool bothWheelsGrounded = m_frontWheelsGroundedTimer > 0
+                return m_frontWheelsGroundedTimer > 0
                     && m_rearWheelsGroundedTimer > 0;
-                return bothWheelsGrounded;
             }
         }
         public bool FlippedOver
@@ -227,10 +224,9 @@ namespace SynoRo
             get
             {
                 // The body rests on ground while no wheel does.
-                bool flippedOver = m_groundCollidersInContact.Count > 0
+                return m_groundCollidersInContact.Count > 0
                     && m_frontWheelsGroundedTimer <= 0
                     && m_rearWheelsGroundedTimer <= 0;
-                return flippedOver;
             }
         }
         public bool GoingBackwards
@@ -571,16 +567,16 @@ namespace SynoRo
                     // Converts the linear speed limit into wheel spin in degrees per second, the
                     // unit of Rigidbody2D.angularVelocity, and negates it. Example: maxSpeed 10 on
                     // a wheel of radius 0.5 gives -10 / 0.5 * 57.3, about -1146.
-                    float maxSpeedRadPerSec = -maxSpeed / wheel.wheelController.Radius * Mathf.Rad2Deg;
-                    float actualSpeedRadPerSec = wheel.wheelController.RigidBody.angularVelocity;
+                    float maxSpeedDegPerSec = -maxSpeed / wheel.wheelController.Radius * Mathf.Rad2Deg;
+                    float actualSpeedDegPerSec = wheel.wheelController.RigidBody.angularVelocity;
 
                     // Torque is added only while the wheel spins slower than the limit in the
                     // direction the torque pushes. Negative torque is added while the spin is
                     // above the negative limit, and positive torque while it is below the positive
                     // one. With maxSpeed 0 each sign acts only against spin in the opposite sense,
                     // so braking slows the wheel to a stop and never spins it the other way.
-                    if ((individualEngineTorque < 0.0f && actualSpeedRadPerSec > maxSpeedRadPerSec) ||
-                        (individualEngineTorque > 0.0f && actualSpeedRadPerSec < -maxSpeedRadPerSec))
+                    if ((individualEngineTorque < 0.0f && actualSpeedDegPerSec > maxSpeedDegPerSec) ||
+                        (individualEngineTorque > 0.0f && actualSpeedDegPerSec < -maxSpeedDegPerSec))
                     {
                         wheel.wheelController.RigidBody.AddTorque(individualEngineTorque);
                     }
@@ -800,35 +796,35 @@ namespace SynoRo
                 case LandingDetection.State.TouchDownOnFrontWheel:
                 case LandingDetection.State.TouchDownOnRearWheel:
                     {
-                        float firstTouchedFrontOfRearWheelGroundedTimer;
-                        float secondTouchedFrontOfRearWheelGroundedTimer;
+                        float firstTouchedFrontOrRearWheelGroundedTimer;
+                        float secondTouchedFrontOrRearWheelGroundedTimer;
 
                         if (m_landingDetection.state == LandingDetection.State.TouchDownOnFrontWheel)
                         {
-                            firstTouchedFrontOfRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
-                            secondTouchedFrontOfRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
+                            firstTouchedFrontOrRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
+                            secondTouchedFrontOrRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
                         }
                         else
                         {
-                            firstTouchedFrontOfRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
-                            secondTouchedFrontOfRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
+                            firstTouchedFrontOrRearWheelGroundedTimer = m_rearWheelsGroundedTimer;
+                            secondTouchedFrontOrRearWheelGroundedTimer = m_frontWheelsGroundedTimer;
                         }
 
                         m_landingDetection.timer += Time.deltaTime;
 
                         // There is no timeout while waiting; the elapsed time is checked only once
                         // the second group lands.
-                        if (firstTouchedFrontOfRearWheelGroundedTimer > 0.0f && secondTouchedFrontOfRearWheelGroundedTimer <= 0.0f)
+                        if (firstTouchedFrontOrRearWheelGroundedTimer > 0.0f && secondTouchedFrontOrRearWheelGroundedTimer <= 0.0f)
                         {
                             // Stay on this state
                         }
-                        else if (firstTouchedFrontOfRearWheelGroundedTimer <= 0.0f && secondTouchedFrontOfRearWheelGroundedTimer <= 0.0f)
+                        else if (firstTouchedFrontOrRearWheelGroundedTimer <= 0.0f && secondTouchedFrontOrRearWheelGroundedTimer <= 0.0f)
                         {
                             // Both groups bounced off. The next touchdown restarts the timer
                             // without needing minRequiredMidAirTime again.
                             m_landingDetection.state = LandingDetection.State.InMidAir;
                         }
-                        else if (firstTouchedFrontOfRearWheelGroundedTimer > 0.0f && secondTouchedFrontOfRearWheelGroundedTimer > 0.0f)
+                        else if (firstTouchedFrontOrRearWheelGroundedTimer > 0.0f && secondTouchedFrontOrRearWheelGroundedTimer > 0.0f)
                         {
                             // Good when the second group lands within
                             // maxTimeBetweenWheelsTouchDown and the angle stays within
@@ -898,11 +894,11 @@ namespace SynoRo
                     // A group with no grounded wheel leaves its point at zero. If both points
                     // coincide the result is the zero vector, the dot product below is 0 and no
                     // boost is given.
-                    Vector2 landingLineNormal = (frontContactPoint - rearContactPoint).normalized;
+                    Vector2 landingLineDirection = (frontContactPoint - rearContactPoint).normalized;
                     // (-y, x) turns the line direction 90 degrees counter-clockwise. For a line
                     // pointing right, (1, 0), it is (0, 1), so a negative downVelocityFactor
                     // pushes toward the ground.
-                    Vector2 landingLineDownVector = new Vector2(-landingLineNormal.y, landingLineNormal.x);
+                    Vector2 landingLineDownVector = new Vector2(-landingLineDirection.y, landingLineDirection.x);
 
                     // A chain breaks once more than comboTimeOut seconds have passed since the
                     // last rewarded landing.
@@ -911,14 +907,14 @@ namespace SynoRo
                         m_landingDetection.comboIndex = 0;
                     }
 
-                    float velocityDotNormal = Vector2.Dot(RigidBody.velocity, landingLineNormal);
+                    float velocityDotDirection = Vector2.Dot(RigidBody.velocity, landingLineDirection);
 
                     // Only a landing that moves along the line toward the front contact is
                     // rewarded.
-                    if (velocityDotNormal > 0.0f)
+                    if (velocityDotDirection > 0.0f)
                     {
-                        // Project velocity vector onto landing line normal
-                        Vector2 projectedVelocity = velocityDotNormal * landingLineNormal;
+                        // Project velocity vector onto landing line direction
+                        Vector2 projectedVelocity = velocityDotDirection * landingLineDirection;
                         Vector2 downwardVelocity = landingLineDownVector * m_goodLandingDetection.downVelocityFactor;
                         Vector2 boostVelocity = projectedVelocity.normalized * m_goodLandingDetection.comboLevels[m_landingDetection.comboIndex].boost;
                         // The velocity becomes its part along the landing line, plus the combo
