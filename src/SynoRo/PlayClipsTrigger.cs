@@ -56,7 +56,7 @@ namespace SynoRo
                     // to WaitingForTrue before it can fire again.
                     if (conditionsAreTrue)
                     {
-                        // When the game is not NORMAL, the state stays WaitingForTrue, so the clip
+                        // When the game is not Playing, the state stays WaitingForTrue, so the clip
                         // fires on a later frame once play resumes, if the conditions still hold.
                         if (GameController.Instance.gameStatus == GameController.GameStatus.Playing || triggerWhenNotPlaying)
                         {
