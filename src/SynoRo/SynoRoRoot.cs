@@ -390,8 +390,7 @@ public class SynoRoRoot : FENVEVEX.HYRoot
         if (level == 0) return 0;
 
         // 1-5: World 1, 6-10: World 2, ......, 26-30: World 6
-        int GetWorldByLevel = (level - 1) /5 + 1;
-        return GetWorldByLevel;
+        return (level - 1) /5 + 1;
     }
 
     public static int GetThemeByLevel(int level)
