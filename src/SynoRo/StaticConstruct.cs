@@ -21,7 +21,7 @@ namespace SynoRo
 			LevelSettings globalLevelSettings = globalsScenePrefab.GetComponent<LevelSettings>();
 			DefaultLevelSettings localLevelSettings = localsScenePrefab.GetComponent<DefaultLevelSettings>();
 
-			if (globalLevelSettings != null && localLevelSettings != null && localLevelSettings != null
+			if (globalLevelSettings != null && localLevelSettings != null
 				&& localLevelSettings.m_settingsInUse >= 0 && localLevelSettings.m_settingsInUse < localLevelSettings.m_settings.Length)
 			{
 				LevelSettingsData settingsData = localLevelSettings.m_settings[localLevelSettings.m_settingsInUse];
@@ -48,7 +48,7 @@ namespace SynoRo
 		private static GameObject InstantiatePrefab(string prefabName, bool dontDestroyOnLoad)
 		{
 			GameObject prefabObj = (GameObject)Resources.Load(prefabName, typeof(GameObject));
-			GameObject prefabInstance = Object.Instantiate(prefabObj) as GameObject;
+			GameObject prefabInstance = Object.Instantiate(prefabObj);
 			// Each instance is named after its prefab.
 			prefabInstance.name = prefabName;
 
