@@ -209,7 +209,7 @@ namespace SynoRo
             if (itemCount[0] == 3 || availTileCount == 0)
             {
                 foreach(ShopGameItem sgi in shopGameItems) {
-                    Button btn = sgi.GetComponentInChildren<Button>() as Button;
+                    Button btn = sgi.GetComponentInChildren<Button>();
                     if (btn != null) btn.enabled = false;
                 }
                 UIActions.ShowInputBlocker(true);
