@@ -262,15 +262,15 @@ namespace SynoRo.ABEditor
 			foreach (string entry in entries) 
 			{
 				//split by any number of whitespace character
-				string[] splitedParts = entry.Split(new char[]{' '}, 9, StringSplitOptions.RemoveEmptyEntries);
+				string[] splitParts = entry.Split(new char[]{' '}, 9, StringSplitOptions.RemoveEmptyEntries);
 
-				if(splitedParts.Length < 9)
+				if(splitParts.Length < 9)
 				{
 					continue;
 				}
 
-				string name = splitedParts[8];
-				string premissions = splitedParts[0];
+				string name = splitParts[8];
+				string permissions = splitParts[0];
 				string localFilePath = Path.Combine(localDir, name);
 				// remoteDir must end with '/', as the recursive call ensures.
 				string remoteFilePath = remoteDir + name;
@@ -284,7 +284,7 @@ namespace SynoRo.ABEditor
 				}
 
 				//its a diretory
-				if (premissions[0] == 'd')
+				if (permissions[0] == 'd')
 				{
 					// Excluded Root
 					if (excludedDirIndex != null && excludedDirIndex.Contains(name))
