@@ -22,7 +22,7 @@ namespace SynoRo
 
 		private static string DISCOVERYCONFIG = "DiscoveryConfig";
 
-		static System.DateTime nexDiscoveryConfigUpdateTime = System.DateTime.UtcNow ;
+		static System.DateTime nextDiscoveryConfigUpdateTime = System.DateTime.UtcNow ;
 			 
 		/// <summary>
 		/// Does nothing when the platform disables config download; otherwise starts the endless
@@ -46,7 +46,7 @@ namespace SynoRo
 		{
 			if( Config.GetBool( Config.platformString, "DownloadConfig" ) )
 			{
-				if( nexDiscoveryConfigUpdateTime < System.DateTime.UtcNow )
+				if( nextDiscoveryConfigUpdateTime < System.DateTime.UtcNow )
 				{
 					// Waits one frame before testing the lock.
 					yield return null;
@@ -59,7 +59,7 @@ namespace SynoRo
 						discoveryInstall = false;
 						yield return HYRoot.Instance.StartCoroutine( DownloadDiscoveryConfig( Config.GetInt( Config.platformString, "DiscoveryConfigChannel"), "/DiscoveryConfig") );
 						// The next refresh is allowed only after the configured number of hours.
-						nexDiscoveryConfigUpdateTime = System.DateTime.UtcNow.AddHours( Config.GetFloat( "Global", "DiscoveryConfigDownloadHours" ) );
+						nextDiscoveryConfigUpdateTime = System.DateTime.UtcNow.AddHours( Config.GetFloat( "Global", "DiscoveryConfigDownloadHours" ) );
 						CoLock.ReleaseLock( DISCOVERYCONFIG );
 					}
 				}
