@@ -46,9 +46,9 @@ namespace SynoRo
 
             if (!string.IsNullOrEmpty(MetaPath))
             {
-                string cad;
-                bool isReaded = FileSystem.ReadExternalTextFile(MetaPath, out cad);
-                Hashtable meta = isReaded ? Json.jsonDecode(cad) as Hashtable : null;
+                string metaText;
+                bool isRead = FileSystem.ReadExternalTextFile(MetaPath, out metaText);
+                Hashtable meta = isRead ? Json.jsonDecode(metaText) as Hashtable : null;
 
                 if (meta != null)
                 {
