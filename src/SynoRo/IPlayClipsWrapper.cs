@@ -237,19 +237,19 @@ namespace SynoRo
 		//Comparte canal con bundle
 		public string GetSharedChannelName()
 		{
-			string sufix = null;
+			string suffix = null;
 			if (UserSettings.m_isDemo){
 				// In demo builds the shared channel is the game's lower-cased chapter id plus
 				// "_demo", not the shared channel constant.
 				var id = Config.GetString("Chapters", SynoRoRoot.GameID).ToLower();
-				sufix = "_demo";
-				return id + sufix;
+				suffix = "_demo";
+				return id + suffix;
 			}else if (!UnityEngine.Application.isEditor){
-				sufix = Config.GetString(Config.platformString, "PlayClipsChannelSufix");
+				suffix = Config.GetString(Config.platformString, "PlayClipsChannelSufix");
 			}
-			// In the editor, sufix stays null, and concatenation leaves just the shared channel
+			// In the editor, suffix stays null, and concatenation leaves just the shared channel
 			// constant.
-			return SHARED_CHANNEL + sufix;
+			return SHARED_CHANNEL + suffix;
 		}
 
 		protected abstract string GetAssetPath(string assetName, string channel);
