@@ -26,11 +26,11 @@ namespace SynoRo
 		/// <summary>
 		/// Set by StaticInit; the static SDK calls need it first.
 		/// </summary>
-		static IPlayClipsWrapper playClipsSDK;
+		static IPlayClipsWrapper playClipsWrapper;
 		
 		public static void StaticInit()
 		{
-			playClipsSDK = InitPlayClipSDK();
+			playClipsWrapper = InitPlayClipSDK();
 		}
 
 		void Awake() {	
@@ -105,17 +105,17 @@ namespace SynoRo
 			
 			// Tags are consumed even when clips are disabled, so they are not replayed later.
 			if (!string.IsNullOrEmpty(chosenTag) && PersistentData.PlayClipsEnabled) {
-				var pathToPlayClip = playClipsSDK.GetPlayClipPathByTag(chosenTag);
+				var pathToPlayClip = playClipsWrapper.GetPlayClipPathByTag(chosenTag);
 				m_mediaPlayer.Load(pathToPlayClip);
 			}
 		}
 		
 		public static IEnumerator DownLoadAll(){
-			yield return FENVEVEX.HYRoot.StartCo(playClipsSDK.DownloadAll());
+			yield return FENVEVEX.HYRoot.StartCo(playClipsWrapper.DownloadAll());
 		}
 		
 		public static IEnumerator DownloadMedias ( string[] medias , string gameid , bool bRetry = false ){
-			yield return FENVEVEX.HYRoot.StartCo(playClipsSDK.CoDownloadMedias(medias , playClipsSDK.GetChannelName(gameid) , bRetry));
+			yield return FENVEVEX.HYRoot.StartCo(playClipsWrapper.CoDownloadMedias(medias , playClipsWrapper.GetChannelName(gameid) , bRetry));
 		}
 		
 		protected static IPlayClipsWrapper InitPlayClipSDK () {
@@ -133,65 +133,65 @@ namespace SynoRo
 
 		public static void ClearGameMedias ( string gameID )
 		{
-			playClipsSDK.ClearAllMediasByGameID(gameID);
+			playClipsWrapper.ClearAllMediasByGameID(gameID);
 		}
 
 		public static string GetSharedBDPath()
 		{
-			return playClipsSDK.GetSharedBDPath();
+			return playClipsWrapper.GetSharedBDPath();
 		}
 		
 		public static string GetThemePathByActiveLevel(int level)
 		{
-			return playClipsSDK.GetThemePathByActiveLevel(level);
+			return playClipsWrapper.GetThemePathByActiveLevel(level);
 		}
 
 		public static string GetMainPath()
 		{
-			return playClipsSDK.GetMainPath();
+			return playClipsWrapper.GetMainPath();
 		}
 		
 		public static string GetFullBDPath()
 		{
-			return playClipsSDK.GetFullBDPath();
+			return playClipsWrapper.GetFullBDPath();
 		}
 		
 		public static string GetLiteBDPath()
 		{
-			return playClipsSDK.GetLiteBDPath();
+			return playClipsWrapper.GetLiteBDPath();
 		}
 		
 		public static string GetScenesPath()
 		{
-			return playClipsSDK.GetScenesPath();
+			return playClipsWrapper.GetScenesPath();
 		}
 		
 		public static string GetAssetPathLite(string assetName)
 		{
-			return playClipsSDK.GetAssetPathLite(assetName);
+			return playClipsWrapper.GetAssetPathLite(assetName);
 		}
 		
 		public static string GetMediaPath(string medianame, string channel)
 		{
-			return playClipsSDK.GetMediaPath(medianame, channel);
+			return playClipsWrapper.GetMediaPath(medianame, channel);
 		}
 		
 		public static void SendInstall(){
-			playClipsSDK.SendInstall();
+			playClipsWrapper.SendInstall();
 		}
 		
 		public static void SendSession(){
-			playClipsSDK.SendSession();
+			playClipsWrapper.SendSession();
 		}
 		
 		public static void SendActivation(string gameID){
-			playClipsSDK.SendActivation(gameID);
+			playClipsWrapper.SendActivation(gameID);
 		}
 
 
 		public static PlayClipsManager Instance{ get{ return m_uniqueInstance;} }
 
-		public static IPlayClipsWrapper PlayClipsWrapper{ get{ return playClipsSDK;} }
+		public static IPlayClipsWrapper PlayClipsWrapper{ get{ return playClipsWrapper;} }
 
 
 	}
