@@ -47,10 +47,8 @@ namespace SynoRo
 
         public override string GetPlayClipPathByTag(string tag)
         {
-            string result = string.Empty;
             // Every tag maps to this same clip, so the file must already exist at this path.
-            result = Application.persistentDataPath + "/PlayClips/Placeholder/playclip_4_3_017.mp4";
-            return result;
+            return Application.persistentDataPath + "/PlayClips/Placeholder/playclip_4_3_017.mp4";
         }
 
         public override string GetPlayClipsVersion()

@@ -152,9 +152,7 @@ namespace SynoRo
 			var theme = SynoRoRoot.GetThemeByLevel(level);
 			// The theme number is zero-padded to two digits; for example, theme 3 gives
 			// "theme.03".
-			string themeName = string.Format("theme.{0:D2}", theme);
-
-			return themeName;
+			return string.Format("theme.{0:D2}", theme);
 		}
 
 		public string GetThemePathByActiveLevel(int level){

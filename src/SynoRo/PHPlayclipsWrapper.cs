@@ -39,12 +39,8 @@ namespace SynoRo
 		}
 
 		public override string GetPlayClipPathByTag(string tag){
-			string mylocationPath = string.Empty;
-
 			// Every tag resolves to the same local clip.
-			mylocationPath = Application.dataPath + "/../Builds/PlayClips/Placeholder/playclip_4_3_017.mp4";
-
-			return mylocationPath;
+			return Application.dataPath + "/../Builds/PlayClips/Placeholder/playclip_4_3_017.mp4";
 		}
 
 		public override string GetPlayClipsVersion ()
