@@ -6,7 +6,7 @@ namespace SynoRo
 	[RequireComponent(typeof(Button))]
 	public class BackButtonProxy : MonoBehaviour {
 
-		Button bckButton;
+		Button backButton;
 		public static int numButtons = 0;
 
 		// Use this for initialization
@@ -14,7 +14,7 @@ namespace SynoRo
 			if(Application.platform != RuntimePlatform.Android)
 				Destroy(this);
 			else
-				bckButton = GetComponent<Button>();
+				backButton = GetComponent<Button>();
 		}
 		
 		/// <summary>
@@ -34,7 +34,7 @@ namespace SynoRo
 		/// </summary>
 		void LateUpdate() {
 			if (Input.GetKeyUp (KeyCode.Escape))
-				bckButton.onClick.Invoke ();
+				backButton.onClick.Invoke ();
 		}
 	}
 }
