@@ -44,10 +44,10 @@ namespace SynoRo
 			// considered.
 			buttons = GameObject.FindGameObjectsWithTag("Button_ProgressMap");
 
-			RectTransform contentSize = content.GetComponent<RectTransform>(); 
+			RectTransform contentRect = content.GetComponent<RectTransform>(); 
 			
-			limitLeftX = contentSize.offsetMin.x;
-			limitRightX = contentSize.offsetMax.x;
+			limitLeftX = contentRect.offsetMin.x;
+			limitRightX = contentRect.offsetMax.x;
 
 			foreach( GameObject btn in buttons)
 			{				
