@@ -431,16 +431,16 @@ namespace SynoRo
         #endregion
 
         #region Versioning
-        public static void CompareRevision(string url)
+        public static void CompareRevision(string path)
         {
             // A missing bundle is left to the load that follows, which handles it.
-            if (!System.IO.File.Exists(url))
+            if (!System.IO.File.Exists(path))
             {
                 return;
             }
             string version;
             uint revision;
-            uint crc = AssetBundleHeader.ReadCrcFromFooter(url, out version, out revision);
+            uint crc = AssetBundleHeader.ReadCrcFromFooter(path, out version, out revision);
             // The newest revision among the bundles read is the one reported.
             if (dbVersion == null || revision > dbRevision)
             {
